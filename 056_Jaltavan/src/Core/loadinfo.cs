@@ -1,0 +1,12 @@
+namespace Jaltavan.Core
+{
+    /// <summary>
+    /// Outcome of loading core system data.
+    /// </summary>
+    public enum LoadInfo
+    {
+        LoadDone,
+        LoadDesynch,
+        LoadAborted
+    }
+}

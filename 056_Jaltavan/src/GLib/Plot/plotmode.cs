@@ -1,0 +1,14 @@
+namespace Jaltavan.GLib.Plot
+{
+	/// <summary>
+	/// Plot styles, stored as a byte.
+	/// </summary>
+	public enum PlotMode : byte
+	{
+		Line,
+		Scatter,
+		ScatterLine,
+		Spline,
+		Bars
+	}
+}
