@@ -269,7 +269,7 @@ namespace Jaltavan.Fuzzy {
         private FusingPropertyGrid propGrid;
         private TreeView systemTree;
         private SplitContainer plotPanel;
-        private PlotSurface2D plotArea;
+        private NPlot.Windows.PlotSurface2D plotArea;
         private GroupBox btnGroup;
         private Button addBtn;
         private ComboBox funCombo;

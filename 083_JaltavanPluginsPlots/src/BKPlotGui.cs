@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Jaltavan.Learning;
 using Jaltavan.Core;
 using NPlot;
-using NPlot.Bitmap;
 using Jaltavan.Maths;
 using Jaltavan.GLib;
 
