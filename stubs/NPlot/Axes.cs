@@ -195,6 +195,8 @@ namespace NPlot
             double mag = Math.Pow(10, Math.Floor(Math.Log10(raw)));
             double f = raw / mag;
             double step = (f <= 1 ? 1 : f <= 2 ? 2 : f <= 5 ? 5 : 10) * mag;
+            if (!(step > 0) || double.IsInfinity(step))
+                return;
             double first = Math.Ceiling(lo / step) * step;
             for (int i = 0; i < 1000; i++)
             {

@@ -686,7 +686,7 @@ namespace NPlot
         /// </summary>
         internal static int TickCount(int length, bool horizontal)
         {
-            return Math.Max(2, length / (horizontal ? 80 : 40));
+            return Math.Max(2, length / (horizontal ? 60 : 40));
         }
     }
 }
