@@ -276,9 +276,21 @@ namespace NPlot.Windows
                     new ToolStripMenuItem("Copy To Clipboard", null, delegate { PlotSurface.CopyToClipboard(); }),
                     new ToolStripMenuItem("Copy Data To Clipboard", null, delegate { PlotSurface.CopyDataToClipboard(); }),
                     new ToolStripSeparator(),
-                    new ToolStripMenuItem("Print...", null, delegate { PlotSurface.Print(true); }),
+                    new ToolStripMenuItem("Print...", null, delegate { Print(); }),
                     coordinates
                 });
+            }
+
+            private void Print()
+            {
+                try
+                {
+                    PlotSurface.Print(true);
+                }
+                catch (Exception e)
+                {
+                    MessageBox.Show("Printing Failed." + Environment.NewLine + e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
 
             /// <summary>

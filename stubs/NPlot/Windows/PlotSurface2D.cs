@@ -495,6 +495,13 @@ namespace NPlot.Windows
             Changed();
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && coordinates != null)
+                coordinates.Dispose();
+            base.Dispose(disposing);
+        }
+
         #endregion
 
         #region Mouse
