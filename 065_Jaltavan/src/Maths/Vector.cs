@@ -128,6 +128,23 @@ namespace Jaltavan.Maths
             return new Vector(a.x - b.x, a.y - b.y);
         }
 
+        // Point and PointF have operators of their own with a Size, which a Vector converts to, so
+        // these pairs are written out to pick the Vector ones.
+        public static Vector operator +(PointF p, Vector a)
+        {
+            return new Vector(p.X + a.x, p.Y + a.y);
+        }
+
+        public static Vector operator -(PointF p, Vector a)
+        {
+            return new Vector(p.X - a.x, p.Y - a.y);
+        }
+
+        public static Vector operator -(Point p, Vector a)
+        {
+            return new Vector(p.X - a.x, p.Y - a.y);
+        }
+
         /// <summary>
         /// Subtracts f from both coordinates.
         /// </summary>
