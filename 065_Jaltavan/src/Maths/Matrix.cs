@@ -64,14 +64,14 @@ namespace Jaltavan.Maths
         /// <summary>
         /// One row for each inner array; every inner array must have the length of the first.
         /// </summary>
-        public Matrix(double[][] rows)
-            : this(rows.Length, rows.Length == 0 ? 0 : rows[0].Length)
+        public Matrix(double[][] values)
+            : this(values.Length, values.Length == 0 ? 0 : values[0].Length)
         {
-            for (int r = 0; r < rows.Length; r++)
+            for (int r = 0; r < values.Length; r++)
             {
-                if (rows[r].Length != cols)
+                if (values[r].Length != cols)
                     throw new ArgumentException("All rows must have the same length.");
-                Array.Copy(rows[r], 0, data, r * cols, cols);
+                Array.Copy(values[r], 0, data, r * cols, cols);
             }
         }
 
