@@ -1,7 +1,6 @@
 using System;
 using Jaltavan.Fuzzy;
 using System.Collections.Generic;
-using Jaltavan.ML;
 using Jaltavan.Core;
 using System.Windows.Forms;
 using Jaltavan.Settings;
@@ -47,7 +46,7 @@ namespace Jaltavan.Plugins.Fuzzy
 	}
 
 
-	public class FuComGUI : FuCom, GuiPlug
+	public class FuComGUI : FuCom, GuiPlug, SettingProvider, DescribedItem
 	{
 		FuComControl gui;
 		FuComSettings settings;
