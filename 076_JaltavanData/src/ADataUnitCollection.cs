@@ -149,6 +149,14 @@ namespace Jaltavan.Data
             }
         }
 
+        /// <summary>
+        /// The member units are what the collection draws on.
+        /// </summary>
+        IEnumerable<DataUnit> DataUnitCollection.Dependencies
+        {
+            get { return dataUnits; }
+        }
+
         #region IEnumerable<DataUnit> Members
 
         public IEnumerator<DataUnit> GetEnumerator()

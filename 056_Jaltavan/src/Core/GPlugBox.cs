@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
-using Jaltavan.Serialization;
 using System.Reflection;
 using System.Resources;
 using Jaltavan.Settings;
-using Jaltavan.Logging;
-using Jaltavan.GExtensions;
 using System.Xml;
 using System.Drawing;
 

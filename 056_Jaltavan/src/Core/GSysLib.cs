@@ -6,7 +6,6 @@ using Jaltavan.Learning;
 using Jaltavan.Core;
 using Jaltavan.Data;
 using System.Reflection;
-using Jaltavan.Math;
 using System.CodeDom.Compiler;
 using System.IO;
 

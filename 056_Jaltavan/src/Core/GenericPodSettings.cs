@@ -1,10 +1,9 @@
 using System;
 
 using Jaltavan.GLib.Gui;
-using Jaltavan.GLib.Core.Base;
 
 namespace Jaltavan.Core {
-	public class GenericPodSettings<T> : Jaltavan.GLib.Core.Base.SettingsFormatted where T: NamedItem {
+	public class GenericPodSettings<T> : SettingsFormatted where T: NamedItem {
 		private T dad;
 		private SettingsTable settings;
 		
@@ -15,7 +14,7 @@ namespace Jaltavan.Core {
 		/// <summary>
 		/// Returns settings to be displayed by a property browser control.
 		/// </summary>
-		SettingsTable Jaltavan.GLib.Core.Base.SettingsFormatted.GetSettings() {
+		SettingsTable SettingsFormatted.GetSettings() {
 			// A new table is built on every call and replaces the one stored earlier.
 			settings = new SettingsTable();
 			

@@ -10,7 +10,7 @@ using Jaltavan.Learning;
 
 namespace Jaltavan.Core
 {
-	public class Structure : Atom, Helmsman, Resettable, Validatable, NamedItem, Jaltavan.Xml.XmlSerializable, SettingProvider
+	public class Structure : Atom, Helmsman, Resettable, Validatable, NamedItem, XmlSerializable, SettingProvider
 	{
 		public class GroupInfo
 		{

@@ -1,6 +1,5 @@
 using System;
 using System.Xml;
-using Jaltavan.Xml;
 using Jaltavan.Data;
 using System.Collections.Generic;
 

@@ -375,6 +375,14 @@ namespace Jaltavan.Data
       units.CopyTo(array, arrayIndex);
     }
 
+    /// <summary>
+    /// The number of units, for <see cref="Indexer{T}"/>.
+    /// </summary>
+    int Indexer<DataUnit>.Length
+    {
+      get { return Count; }
+    }
+
     public int Count
     {
       get { return units.Count; }

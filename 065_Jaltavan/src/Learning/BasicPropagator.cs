@@ -1,4 +1,3 @@
-using Jaltavan.Learning.ControlSystemLibrary;
 using Jaltavan.Core;
 
 namespace Jaltavan.Learning

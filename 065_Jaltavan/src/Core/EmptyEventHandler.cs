@@ -1,0 +1,7 @@
+namespace Jaltavan.Core
+{
+    /// <summary>
+    /// Handles an event that carries no arguments.
+    /// </summary>
+    public delegate void EmptyEventHandler();
+}

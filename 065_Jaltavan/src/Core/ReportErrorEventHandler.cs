@@ -1,0 +1,7 @@
+namespace Jaltavan.Core
+{
+    /// <summary>
+    /// Handles an error, warning or message reported by a component.
+    /// </summary>
+    public delegate void ReportErrorEventHandler(object sender, ReportErrorEventArgs e);
+}

@@ -1,0 +1,9 @@
+namespace Jaltavan.Core
+{
+    /// <summary>
+    /// TODO
+    /// </summary>
+    public interface SignalEmitter
+    {
+    }
+}
