@@ -83,14 +83,14 @@ using Jaltavan.Util;namespace Jaltavan.Data
 		public string[] GetNames()
 		{
 			string[] ret=new string[c.Count];
-			for (int i=0; i<ret.Length; i++) ret[i]=(c[i] as ColumnInfo).Name;
+			for (int i=0; i<ret.Length; i++) ret[i]=c[i].Name;
 			return ret;
 		}
 
 		public string[] GetNames(params int[] idx)
 		{
 			string[] ret=new string[idx.Length];
-			for (int i=0; i<idx.Length; i++) ret[i]=(c[idx[i]] as ColumnInfo).Name;
+			for (int i=0; i<idx.Length; i++) ret[i]=c[idx[i]].Name;
 			return ret;
 		}
 

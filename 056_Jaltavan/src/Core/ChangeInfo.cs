@@ -29,7 +29,7 @@ namespace Jaltavan.Core
 		/// Carries neither groups nor links, so ToString shows just the change.
 		/// </summary>
 		public ChangeInfo(Structure.Change change)
-			: this(change, null, null)
+			: this(change, (Group[])null, (GLink[])null)
 		{
 		}
 

@@ -63,7 +63,7 @@ namespace Jaltavan.Core
         /// <param name="plug">the plugin to include in the structure</param>
         /// <param name="p">The structure this plugbox will belong</param>
         public GPlugBox(GuiPlug plug, Structure p)
-            : base(plug is Cameleon ? (plug as Cameleon).BaseComponent : plug)
+            : base(plug is Cameleon ? (plug as Cameleon).BaseComponent : (Atom)plug)
         {
             this.plug = plug;
             if ((plug) is Cameleon)
@@ -89,7 +89,7 @@ namespace Jaltavan.Core
         /// <param name="preProcessor">The plugin to include in the structure.</param>
         /// <param name="p">The structure that this plugbox will belong to.</param>
         public GPlugBox(Hidden preProcessor, Structure p)
-            : base(preProcessor)
+            : base((Atom)preProcessor)
         {
             // This box has no GuiPlug, so ToXml marks its component as Low.
             structure = p;
@@ -180,9 +180,9 @@ namespace Jaltavan.Core
                         Propagator = (GPropagator)GSysLib.GPropagatorLib.GetCompatible(comp, cs);
                     }
 
-                    if (!BackUpdate.IsCompatible(Propagator, cs))
+                    if (!BackUpdate.IsCompatible((Atom)Propagator, cs))
                     {
-                        BackUpdate = (GUpdateRule)GSysLib.GUpdateRuleLib.GetCompatible(Propagator, cs);
+                        BackUpdate = (GUpdateRule)GSysLib.GUpdateRuleLib.GetCompatible((Atom)Propagator, cs);
                     }
                 }
             }
@@ -333,9 +333,9 @@ namespace Jaltavan.Core
                 // An existing back rule is kept only if it suits the new propagator under the
                 // current control system. Otherwise a default or compatible one is chosen through
                 // the BackUpdate setter.
-                if (propRule != null && propRule.IsCompatible(prop, structure.ControlSystem))
+                if (propRule != null && propRule.IsCompatible((Atom)prop, structure.ControlSystem))
                 {
-                    propRule.AttachTo(prop);
+                    propRule.AttachTo((Atom)prop);
                 }
                 else
                 {
@@ -368,7 +368,7 @@ namespace Jaltavan.Core
         {
             get
             {
-                return prop;
+                return (GPropagator)prop;
             }
             set
             {
@@ -399,7 +399,7 @@ namespace Jaltavan.Core
         {
             get
             {
-                return compRule;
+                return (GUpdateRule)compRule;
             }
             set
             {
@@ -431,7 +431,7 @@ namespace Jaltavan.Core
         {
             get
             {
-                return propRule;
+                return (GUpdateRule)propRule;
             }
             set
             {
@@ -440,7 +440,7 @@ namespace Jaltavan.Core
                 if (value == null)
                     throw new NullReferenceException();
                 if (prop != null
-                    && !value.IsCompatible(prop, structure.ControlSystem))
+                    && !value.IsCompatible((Atom)prop, structure.ControlSystem))
                     throw new ArgumentException("The rule is not compatible");
 
                 if (propRule != null)
@@ -450,7 +450,7 @@ namespace Jaltavan.Core
                 // attachPropagator attaches it later if it suits the propagator assigned then.
                 if (prop != null)
                 {
-                    propRule.AttachTo(prop);
+                    propRule.AttachTo((Atom)prop);
                 }
 
                 OnRuleOrPropSwitch(BoxPart.BackUpdate);
@@ -525,11 +525,11 @@ namespace Jaltavan.Core
 
             // A configured default that is unknown or incompatible falls back to the first
             // compatible rule from the library.
-            if (bu != null && !bu.IsCompatible(prop, structure.ControlSystem))
+            if (bu != null && !bu.IsCompatible((Atom)prop, structure.ControlSystem))
             {
                 bu = null;
             }
-            BackUpdate = (bu != null) ? bu : (GUpdateRule)GSysLib.GUpdateRuleLib.GetCompatible(prop, structure.ControlSystem);
+            BackUpdate = (bu != null) ? bu : (GUpdateRule)GSysLib.GUpdateRuleLib.GetCompatible((Atom)prop, structure.ControlSystem);
         }
 
 
@@ -659,7 +659,7 @@ namespace Jaltavan.Core
                     plug = XMLProducer.GetLoadedPlugin<GuiPlug>(
                         root.SelectSingleNode("Plug"), this.Structure.Context,
                         new ReportErrorEventHandler(HandleErrorRouting));
-                    comp = (plug is Cameleon) ? (plug as Cameleon).BaseComponent : plug;
+                    comp = (plug is Cameleon) ? (plug as Cameleon).BaseComponent : (Atom)plug;
                 }
 
                 // The exception thrown here is caught by the outer catch, so a missing component
@@ -701,7 +701,7 @@ namespace Jaltavan.Core
                     root.SelectSingleNode("BackUpdate"), new ReportErrorEventHandler(HandleErrorRouting));
                 // The back rule fallback uses the Propagator assigned just above, so the three
                 // rules must load in this order.
-                BackUpdate = bu != null ? bu : GSysLib.GUpdateRuleLib.GetCompatible(Propagator, ControlSystem);
+                BackUpdate = bu != null ? bu : GSysLib.GUpdateRuleLib.GetCompatible((Atom)Propagator, ControlSystem);
 
                 if (bu == null)
                 {

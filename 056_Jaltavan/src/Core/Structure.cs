@@ -41,7 +41,12 @@ namespace Jaltavan.Core
 			GroupUnGrouped = 0x8000,
 			GroupShattered = 0x16000,
 			StructureNameChanged = 0x80000,
-			HighLevelMask = 0xFF000
+			HighLevelMask = 0xFF000,
+			// Changes that leave the topology as it was: swapped link ports, a cloned box, a new
+			// box colour.
+			GLinkSwapPorts = 0x100000,
+			PlugBoxCloned = 0x200000,
+			PlugBoxColorSet = 0x400000
 		}
 
 		private SomeEventHandler<Structure, StructureChangedEventArgs> bf;
@@ -102,7 +107,7 @@ namespace Jaltavan.Core
 
 			molly = new StructureCore(ctx);
 			molly.ErrorDetected += new ReportErrorEventHandler(this.HandleErrorRouting);
-			this.ControlSystem = SysLib.ControlSystemLib.GetDefault();
+			this.ControlSystem = GSysLib.GControlSystemLib.GetDefault();
 		}
 
 		public Structure(Context ctx, XmlDocument xml)
@@ -124,7 +129,7 @@ namespace Jaltavan.Core
 		private void setupNameServer()
 		{
 			List<char> invalidNameChars = new List<char>(Path.GetInvalidFileNameChars());
-			string invalidChars = Jaltavan.Settings.ConfigManager.GetParam("InvalidStructureNameChars", " \u00A0%()[]{}.#@!^*+-");
+			string invalidChars = ConfigManager.GetParam("InvalidStructureNameChars", " \u00A0%()[]{}.#@!^*+-");
 			invalidNameChars.AddRange(invalidChars.ToCharArray());
 			nameServer = new Jaltavan.Util.NameServer(invalidNameChars.ToArray());
 		}
@@ -1138,7 +1143,7 @@ namespace Jaltavan.Core
 				XmlNode csXmlRoot = xml.SelectSingleNode("//Structure/ControlSystem");
 				try
 				{
-					gcs = SysLib.ControlSystemLib.GetInstance(csXmlRoot.Attributes.GetNamedItem("Type").InnerText);
+					gcs = GSysLib.GControlSystemLib.GetInstance(csXmlRoot.Attributes.GetNamedItem("Type").InnerText);
 					try
 					{
 						XmlDocument csXml = new XmlDocument();
@@ -1153,10 +1158,10 @@ namespace Jaltavan.Core
 
 			try
 			{
-				if (gcs == null) gcs = SysLib.ControlSystemLib.GetDefault();
+				if (gcs == null) gcs = GSysLib.GControlSystemLib.GetDefault();
 				this.ControlSystem = gcs;
 			}
-			catch { OnErrorDetected("!!!", "Error Attaching ControlSystem " + gcs.Name + ". Will retry with default.", ErrorAlert.Error, ErrorReportStyle.None); this.ControlSystem = SysLib.ControlSystemLib.GetDefault(); }
+			catch { OnErrorDetected("!!!", "Error Attaching ControlSystem " + gcs.Name + ". Will retry with default.", ErrorAlert.Error, ErrorReportStyle.None); this.ControlSystem = GSysLib.GControlSystemLib.GetDefault(); }
 			
 			try
 			{

@@ -74,7 +74,7 @@ namespace Jaltavan.Core {
 				(o as Del).Delegate(); 
 			}
 			catch (Exception e) {
-				OnErrorDetected("Error", e.Message, ErrorAlert.CRITICAL);
+				OnErrorDetected("Error", e.Message, ErrorAlert.CRITICAL, ErrorReportStyle.Message);
 			}
 			finally {
 				///And in order to make sure that the Sisyphus thread pointer is updated,

@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An item that works within a <see cref="Context"/>.
     /// </summary>
     public interface Atomic
     {
+        Context Context { get; set; }
     }
 }

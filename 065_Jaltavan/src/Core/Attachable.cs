@@ -1,9 +1,12 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An item that works on a target it is attached to.
     /// </summary>
     public interface Attachable<T>
     {
+        void AttachTo(T target);
+
+        void Detach();
     }
 }

@@ -1,9 +1,11 @@
+using Jaltavan.Learning;
+
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An update rule or propagator that knows which atoms in which control systems it works with.
     /// </summary>
-    public interface Compatiblesque
+    public interface Compatiblesque : CompatibleTwo<Atom, ControlSystem>
     {
     }
 }

@@ -94,7 +94,7 @@ namespace Jaltavan.Core
             }
             // Null means no atom in the library is compatible with the reference in this control
             // system.
-            return null;
+            return default(T);
         }
 
         /// <summary>

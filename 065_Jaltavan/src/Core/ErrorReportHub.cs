@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An item that collects the error reports of other items and passes them on.
     /// </summary>
     public interface ErrorReportHub
     {
+        void OnErrorDetected(object sender, ReportErrorEventArgs arg);
     }
 }

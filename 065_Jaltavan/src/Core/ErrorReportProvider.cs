@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An item that reports errors, warnings and messages.
     /// </summary>
     public interface ErrorReportProvider
     {
+        event ReportErrorEventHandler ErrorDetected;
     }
 }

@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An atom whose port widths can be changed to match its links.
     /// </summary>
     public interface FeatureAdaptive
     {
+        FeatureDynamics FeatureDynamics { get; }
     }
 }

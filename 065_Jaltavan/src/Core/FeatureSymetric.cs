@@ -1,7 +1,7 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An atom whose outputs have the widths of its inputs.
     /// </summary>
     public interface FeatureSymetric
     {

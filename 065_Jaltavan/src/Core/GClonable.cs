@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An item that makes a copy of itself of its own type.
     /// </summary>
     public interface GClonable<T>
     {
+        T GClone();
     }
 }

@@ -1,7 +1,7 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An atom that keeps past signals.
     /// </summary>
     public interface HasMemory
     {

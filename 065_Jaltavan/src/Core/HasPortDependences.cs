@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An atom whose port widths depend on each other.
     /// </summary>
     public interface HasPortDependences
     {
+        PortDependences PortDependences { get; }
     }
 }

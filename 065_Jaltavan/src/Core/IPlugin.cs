@@ -1,7 +1,7 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// A component that is loaded from a plug-in assembly and listed by the program.
     /// </summary>
     public interface IPlugin
     {

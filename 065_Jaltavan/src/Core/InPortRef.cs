@@ -13,5 +13,13 @@ namespace Jaltavan.Core
             Host = (Atom)host;
             Port = port;
         }
+
+        /// <summary>
+        /// The number of features the port takes.
+        /// </summary>
+        public int Channels
+        {
+            get { return ((SignalReciever)Host).Inputs[Port]; }
+        }
     }
 }

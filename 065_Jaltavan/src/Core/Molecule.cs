@@ -57,6 +57,13 @@ namespace Jaltavan.Core
             ForwardUpdate = 0x200,
             BackwardUpdate = 0x400,
             lesser = 0xF00,
+            // The other names the listeners use for these changes.
+            LinkAdded = LinkPlaced,
+            WhatMask = Structural,
+            Prop = Propagator,
+            FRule = ForwardUpdate,
+            BRule = BackwardUpdate,
+            All = Structural | lesser,
         }
 
 
@@ -212,7 +219,7 @@ namespace Jaltavan.Core
         
 
         protected Molecule(Context ctx)
-            : this(ctx, null)
+            : this(ctx, (ReportErrorEventHandler)null)
         {
            
         }

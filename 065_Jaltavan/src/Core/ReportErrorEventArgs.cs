@@ -41,6 +41,14 @@ namespace Jaltavan.Core
         }
 
         /// <summary>
+        /// A notice: a message the user is shown in the error list.
+        /// </summary>
+        public ReportErrorEventArgs(string errortype, string description)
+            : this(errortype, description, ErrorAlert.Notice, ErrorReportStyle.Message)
+        {
+        }
+
+        /// <summary>
         /// Default constructor
         /// </summary>
         /// <param name="source"></param>

@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An item that can be put back into its starting state.
     /// </summary>
     public interface Resettable
     {
+        void Reset();
     }
 }

@@ -1,7 +1,7 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An atom that holds the signals it took for a later step, such as learning.
     /// </summary>
     public interface SignalCapacitor
     {

@@ -1,7 +1,7 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An atom that needs signals of a given length.
     /// </summary>
     public interface SignalLengthSensitive
     {

@@ -1,7 +1,7 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An atom that feeds the signals of a data set into a network.
     /// </summary>
     public interface Source
     {

@@ -1,9 +1,10 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// TODO
+    /// An item that checks whether it is ready for use.
     /// </summary>
     public interface Validatable
     {
+        bool Validate();
     }
 }

@@ -82,6 +82,14 @@ namespace Jaltavan.Core
 		#region declare xml generation methods
 
 		/// <summary>
+		/// Set up XML document for generation, for a type that is not deployed.
+		/// </summary>
+		public XMLProducer(string Guid, Type typeof_not_GetType)
+			: this(Guid, typeof_not_GetType, false)
+		{
+		}
+
+		/// <summary>
 		/// Set up XML document for generation
 		/// </summary>
 		public XMLProducer(string Guid, Type typeof_not_GetType, bool deployable)

@@ -28,6 +28,16 @@ namespace Jaltavan.Data
         }
 
         /// <summary>
+        /// Gives the context of the unit to the filters that work within one.
+        /// </summary>
+        public void ContextChanged()
+        {
+            foreach (UnitFilter f in filters)
+                if (f is Atomic && unit != null)
+                    ((Atomic)f).Context = unit.Context;
+        }
+
+        /// <summary>
         /// Passes the info through the active filters without applying them, so each filter knows
         /// what it will get and give.
         /// </summary>

@@ -3,5 +3,10 @@ namespace Jaltavan.Data {
     /// Identifies the way in which data have been partitioned.
     /// There are 3 basic classes of data in any problem.
     /// </summary>
-    public enum SetType : byte { Training, Validation, Testing}
+    public enum SetType : byte { Training, Validation, Testing,
+        // The other names the components use for the three sets, and for no set at all.
+        Train = Training, Learn = Training, TrainingSet = Training, Unit = Training,
+        Valid = Validation, Validate = Validation, ValidationSet = Validation,
+        Test = Testing, Item = Testing,
+        None = 3, Unknown = None, Free = None }
 }

@@ -16,6 +16,10 @@ namespace Jaltavan.Maths {
         /// would defeat.
         /// </summary>
         bool SameAs(InvertableColumnOperatorInfo invertableColumnOperatorInfo);
+        /// <summary>
+        /// Reads the description back from the element AddXML wrote.
+        /// </summary>
+        void LoadFromNode(System.Xml.XmlNode x);
        
 
       

@@ -11,5 +11,5 @@ namespace Jaltavan.Maths
     /// Constants that describe the types of tokens that may occur in an expression.
     /// </summary>
     [Flags]
-    public enum ExpressionType : int { Arithmetic = 1, Comparison = 2, Logical = 4 }
+    public enum ExpressionType : int { Arithmetic = 1, Comparison = 2, Logical = 4, AllOperators = Arithmetic | Comparison | Logical }
 }

@@ -9,6 +9,10 @@ namespace Jaltavan.GLib.Plot
 		Scatter,
 		ScatterLine,
 		Spline,
-		Bars
+		Bars,
+		// The names the plotter uses for the first, third and fourth styles.
+		Lines = Line,
+		LinesAndScatter = ScatterLine,
+		Lines_Spline = Spline
 	}
 }

@@ -12,6 +12,11 @@ namespace Jaltavan.Settings.Controls
         static Parser<double> parse = new Parser<double>(ParseD);
         static StringConverter<double> toString = new StringConverter<double>(ToStringD);
 
+        public DoubleTextBox()
+            : base(parse, toString)
+        {
+        }
+
         static bool ParseD(string text, out double result) 
         { 
             return double.TryParse ( text, out result); 
@@ -29,6 +34,17 @@ namespace Jaltavan.Settings.Controls
     public class BoundDoubleTextBox : SafeTextBox<double>
     {
         static StringConverter<double> toString = new StringConverter<double>(ToStringD);
+
+        /// <summary>
+        /// Accepts values strictly between min and max, as BoundIntTextBox does.
+        /// </summary>
+        public BoundDoubleTextBox(double min, double max)
+            : base(delegate(string text, out double result)
+            {
+                return double.TryParse(text, out result) && result > min && result < max;
+            }, toString)
+        {
+        }
 
         static string ToStringD(double value)
         {
