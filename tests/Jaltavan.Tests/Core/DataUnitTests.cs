@@ -1,0 +1,54 @@
+using System.Xml;
+using Jaltavan.Core;
+using Jaltavan.Data;
+using Jaltavan.Maths;
+using Xunit;
+
+namespace Jaltavan.Tests.Core
+{
+    public class DataUnitTests
+    {
+        [Fact]
+        public void UnitWithEmbeddedDataIsSavedToXmlAndReadBack()
+        {
+            TypeHolder.LoadedTypes.Add(typeof(MatrixInputFormat));
+            MatrixInputFormat format = new MatrixInputFormat();
+            format.SetSignal(new Matrix(3, 2, new double[] { 1, 2, 3, 4, 5, 6.5 }, false));
+            DataUnit unit = new DataUnit(format);
+            unit.Name = "Iris";
+            unit.ReCalc(true);
+            // A unit that no longer follows its format carries its data in the XML.
+            unit.ByRef = false;
+
+            XmlDocument xml = unit.ToXml();
+            DataUnit back = new DataUnit();
+            back.FromXml(xml);
+
+            Assert.Equal("Iris", back.Name);
+            Assert.Equal(unit.GUID, back.GUID);
+            Assert.Equal(new double[] { 1, 2, 3, 4, 5, 6.5 }, back[SetType.Training].Data.data);
+            Assert.Null(back[SetType.Testing]);
+        }
+
+        [Fact]
+        public void DepotKeepsUnitNamesUnique()
+        {
+            DataUnitDepot depot = new DataUnitDepot();
+            DataUnit a = new DataUnit(), b = new DataUnit(), c = new DataUnit();
+            a.Name = "Iris";
+            b.Name = "Iris";
+            c.Name = "";
+            depot.Add(a);
+            depot.Add(b);
+            depot.Add(c);
+            Assert.Equal(new[] { "Iris", "Iris1", "Unit 1" }, new[] { a.Name, b.Name, c.Name });
+
+            // A rename to a taken name is numbered; a name given back can be taken again.
+            c.Name = "Iris";
+            Assert.Equal("Iris2", c.Name);
+            depot.Remove(a);
+            c.Name = "Iris";
+            Assert.Equal("Iris", c.Name);
+        }
+    }
+}
