@@ -36,9 +36,9 @@ namespace Jaltavan.Plugins.Fuzzy
 						new Settings.Common.SettingBool(target.FixedScale,"Determines if the output of the component should be scaled from -1 to 1"
 					     ,delegate(bool a){target.FixedScale = a;});
 			settings["Editors","MFEditor"] = 
-						new Settings.Common.SettingButton("Show","Show Membership Function Editor",delegate(){target.ShowMFE();});
+						new Settings.Common.SettingButton("Show","Show Membership Function Editor",delegate{target.ShowMFE();});
 			settings["Editors","Rule Editor"] = 
-						new Settings.Common.SettingButton("Show","Show Rule Editor",delegate(){target.ShowRule();}); 
+						new Settings.Common.SettingButton("Show","Show Rule Editor",delegate{target.ShowRule();}); 
 			
 			
 			return settings; 
@@ -92,7 +92,7 @@ namespace Jaltavan.Plugins.Fuzzy
 			get {return new int[]{inputs};}
 			set {SetInputs(value[0]);}
 		}
-		public virtual int[] Outputs
+		public override int[] Outputs
 		{
 			get {return new int[]{outputs};}
 			set {SetOutputs(value[0]);}
