@@ -1,0 +1,9 @@
+namespace Jaltavan.Core
+{
+    /// <summary>
+    /// An atom that needs signals of a given length.
+    /// </summary>
+    public interface SignalLengthSensitive
+    {
+    }
+}
