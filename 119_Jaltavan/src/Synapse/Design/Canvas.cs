@@ -14,7 +14,6 @@ using System.Threading;
 using System.Xml.Serialization;
 
 using DevComponents.DotNetBar;
-using DevComponents.DotNetBar.Rendering;
 
 using Jaltavan.Data;
 using Jaltavan.Maths;
