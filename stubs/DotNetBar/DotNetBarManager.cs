@@ -17,7 +17,7 @@ namespace DevComponents.DotNetBar
     /// DefinitionName, an embedded resource of the form's assembly or a file beside the program:
     /// a root of bar elements (name, text, dockside, dockline, dockoffset, width, height, visible,
     /// menu, stretch, layout) holding item elements (type button, label or dock; name, text,
-    /// tooltip, checked, visible, separator, shortcut) that may hold items of their own.
+    /// tooltip, checked, visible, separator) that may hold items of their own.
     /// </summary>
     public class DotNetBarManager : Component
     {
@@ -52,6 +52,7 @@ namespace DevComponents.DotNetBar
         public event EventHandler BarDock;
 
         public bool AlwaysShowFullMenus { get; set; }
+        /// <summary>Stored only: the keys stay with the focused control, which handles its own.</summary>
         public List<eShortcut> AutoDispatchShortcuts { get; } = new List<eShortcut>();
         public string DefinitionName { get; set; }
         public ImageList Images { get; set; }
@@ -227,9 +228,6 @@ namespace DevComponents.DotNetBar
             item.Tooltip = Attr(e, "tooltip", "");
             item.Visible = Attr(e, "visible", "true") == "true";
             item.BeginGroup = Attr(e, "separator", "false") == "true";
-            string keys = Attr(e, "shortcut", "");
-            if (keys != "")
-                item.Shortcut = (Keys)Enum.Parse(typeof(Keys), keys);
             foreach (XmlElement sub in e.SelectNodes("item"))
             {
                 item.SubItems.Add(ReadItem(sub, containers));
@@ -315,9 +313,10 @@ namespace DevComponents.DotNetBar
     }
 
     /// <summary>
-    /// A strip at one edge of the form that holds the docked bars of that side, in lines
-    /// (rows at the top and bottom, columns at the left and right) ordered by DockLine, and
-    /// within a line by DockOffset.
+    /// A strip at one edge of the form that holds the docked bars of that side in lines (rows
+    /// at the top and bottom, columns at the left and right). Tool bars take the lines nearest
+    /// the edge, then dock containers; each kind by DockLine, and within a line by DockOffset.
+    /// A row of tool bars wider than the site wraps.
     /// </summary>
     public class DockSite : Control
     {
@@ -325,48 +324,88 @@ namespace DevComponents.DotNetBar
 
         internal void LayoutBars(List<Bar> bars)
         {
-            SortedDictionary<int, List<Bar>> lines = new SortedDictionary<int, List<Bar>>();
+            List<Bar> shown = new List<Bar>();
             foreach (Bar b in bars)
             {
                 if (b.Parent != this)
                     Controls.Add(b);
                 b.Dock = DockStyle.None;
                 ((Control)b).Visible = b.Visible;
-                if (!b.Visible)
-                    continue;
-                if (!lines.ContainsKey(b.DockLine))
-                    lines[b.DockLine] = new List<Bar>();
-                lines[b.DockLine].Add(b);
+                if (b.Visible)
+                    shown.Add(b);
             }
             foreach (Control c in Controls)
             {
                 if (!bars.Contains(c as Bar))
                     c.Visible = false;
             }
+            shown.Sort(delegate(Bar x, Bar y)
+            {
+                int c = (x.LayoutType == eLayoutType.DockContainer).CompareTo(y.LayoutType == eLayoutType.DockContainer);
+                if (c == 0)
+                    c = x.DockLine.CompareTo(y.DockLine);
+                return c != 0 ? c : x.DockOffset.CompareTo(y.DockOffset);
+            });
 
             bool across = Dock == DockStyle.Top || Dock == DockStyle.Bottom;
-            int at = 0;
-            foreach (List<Bar> line in lines.Values)
+            List<List<Bar>> lines = new List<List<Bar>>();
+            List<Bar> line = null;
+            for (int i = 0; i < shown.Count; i++)
             {
-                List<Bar> ordered = new List<Bar>(line);
-                ordered.Sort((x, y) => x.DockOffset.CompareTo(y.DockOffset));
+                Bar b = shown[i];
+                bool next = line == null || b.DockLine != line[0].DockLine || b.LayoutType != line[0].LayoutType;
+                if (!next && across && !b.Stretch)
+                {
+                    int used = 0;
+                    foreach (Bar o in line)
+                    {
+                        used += o.Stretch ? 0 : o.PreferredLineWidth;
+                    }
+                    next = used + b.PreferredLineWidth > ClientSize.Width;
+                }
+                if (next)
+                {
+                    line = new List<Bar>();
+                    lines.Add(line);
+                }
+                line.Add(b);
+            }
+
+            int total = 0;
+            int[] thickness = new int[lines.Count];
+            for (int i = 0; i < lines.Count; i++)
+            {
+                foreach (Bar b in lines[i])
+                {
+                    thickness[i] = Math.Max(thickness[i], across ? b.PreferredLineHeight : b.PreferredLineWidth);
+                }
+                total += thickness[i];
+            }
+            // The first line sits at the edge of the form: the top, bottom, left or right.
+            bool fromFar = Dock == DockStyle.Bottom || Dock == DockStyle.Right;
+            int at = fromFar ? total : 0;
+            for (int i = 0; i < lines.Count; i++)
+            {
+                if (fromFar)
+                    at -= thickness[i];
                 if (across)
-                    at += LayoutRow(ordered, at);
+                    LayoutRow(lines[i], at, thickness[i]);
                 else
-                    at += LayoutColumn(ordered, at);
+                    LayoutColumn(lines[i], at, thickness[i]);
+                if (!fromFar)
+                    at += thickness[i];
             }
             if (across)
-                base.Height = at;
+                base.Height = total;
             else
-                base.Width = at;
+                base.Width = total;
         }
 
-        private int LayoutRow(List<Bar> row, int y)
+        private void LayoutRow(List<Bar> row, int y, int height)
         {
-            int height = 0, fixedWidth = 0, stretching = 0;
+            int fixedWidth = 0, stretching = 0;
             foreach (Bar b in row)
             {
-                height = Math.Max(height, b.PreferredLineHeight);
                 if (b.Stretch)
                     stretching++;
                 else
@@ -380,16 +419,10 @@ namespace DevComponents.DotNetBar
                 b.SetBounds(x, y, w, height);
                 x += w;
             }
-            return height;
         }
 
-        private int LayoutColumn(List<Bar> column, int x)
+        private void LayoutColumn(List<Bar> column, int x, int width)
         {
-            int width = 0;
-            foreach (Bar b in column)
-            {
-                width = Math.Max(width, b.PreferredLineWidth);
-            }
             int share = ClientSize.Height / column.Count;
             int y = 0;
             for (int i = 0; i < column.Count; i++)
@@ -398,7 +431,6 @@ namespace DevComponents.DotNetBar
                 column[i].SetBounds(x, y, width, h);
                 y += h;
             }
-            return width;
         }
 
         protected override void OnSizeChanged(EventArgs e)

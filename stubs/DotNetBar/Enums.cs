@@ -17,7 +17,7 @@ namespace DevComponents.DotNetBar
     [Flags]
     public enum eBorderSide { None = 0, Left = 1, Right = 2, Top = 4, Bottom = 8 }
 
-    /// <summary>Keyboard shortcuts the manager dispatches.</summary>
+    /// <summary>Keyboard shortcuts; stored only (the canvas and panes read their own keys).</summary>
     public enum eShortcut { Ins, Del, F1, CtrlA, CtrlC, CtrlV, CtrlX, CtrlZ }
 
     /// <summary>How a button shows its image and text.</summary>

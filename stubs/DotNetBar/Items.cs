@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -131,11 +130,6 @@ namespace DevComponents.DotNetBar
                     if (bar != null && bar.Manager != null)
                         bar.Manager.OnPopupOpen(this);
                 };
-                if (Shortcut != Keys.None)
-                {
-                    try { m.ShortcutKeys = Shortcut; }
-                    catch (InvalidEnumArgumentException) { }
-                }
                 v = m;
             }
             else if (SubItems.Count > 0)
@@ -162,9 +156,6 @@ namespace DevComponents.DotNetBar
             View = v;
             return v;
         }
-
-        /// <summary>A keyboard shortcut read from a bar definition; shown in menus.</summary>
-        internal Keys Shortcut { get; set; }
 
         /// <summary>True when a separator goes before the item (from a bar definition).</summary>
         internal bool BeginGroup { get; set; }

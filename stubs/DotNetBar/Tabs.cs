@@ -125,6 +125,7 @@ namespace DevComponents.DotNetBar
     {
         private TabItem selected;
         private Form mdiForm;
+        private readonly HashSet<Form> hooked = new HashSet<Form>();
 
         public TabStrip()
         {
@@ -209,7 +210,10 @@ namespace DevComponents.DotNetBar
             SyncMdiTabs();
         }
 
-        /// <summary>Adds tabs for new children, drops those of closed ones, selects the active one.</summary>
+        /// <summary>
+        /// Adds tabs for new children, drops those of hidden or closed ones, names each tab after
+        /// its child and selects the active one, which is shown maximized.
+        /// </summary>
         private void SyncMdiTabs()
         {
             if (!MdiTabbedDocuments)
@@ -219,7 +223,7 @@ namespace DevComponents.DotNetBar
             foreach (TabItem t in Tabs)
             {
                 Form f = t.AttachedControl as Form;
-                if (f == null || f.IsDisposed || !f.Visible || !children.Contains(f))
+                if (f == null || f.IsDisposed || f.Disposing || !f.Visible || !children.Contains(f))
                     gone.Add(t);
                 else
                     t.Text = f.Text;
@@ -237,7 +241,12 @@ namespace DevComponents.DotNetBar
                 t.Text = f.Text;
                 t.AttachedControl = f;
                 Tabs.Add(t);
-                f.TextChanged += delegate { t.Text = f.Text; };
+                if (hooked.Add(f))
+                {
+                    f.VisibleChanged += MdiChildActivated;
+                    f.TextChanged += MdiChildActivated;
+                    f.Disposed += MdiChildActivated;
+                }
             }
             Form active = mdiForm.ActiveMdiChild;
             if (active != null)
