@@ -259,7 +259,7 @@ namespace DevComponents.DotNetBar
     {
         private Control control;
 
-        public DockContainerItem()
+        internal DockContainerItem()
         {
         }
 

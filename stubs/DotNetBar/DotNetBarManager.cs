@@ -26,14 +26,9 @@ namespace DevComponents.DotNetBar
         private bool suspended;
         private readonly Dictionary<Control, string> contextMenus = new Dictionary<Control, string>();
 
-        public DotNetBarManager()
+        public DotNetBarManager(IContainer container)
         {
             bars = new BarCollection(this);
-        }
-
-        public DotNetBarManager(IContainer container)
-            : this()
-        {
             container.Add(this);
         }
 
@@ -268,11 +263,6 @@ namespace DevComponents.DotNetBar
         public int Count
         {
             get { return list.Count; }
-        }
-
-        public Bar this[int index]
-        {
-            get { return list[index]; }
         }
 
         /// <summary>The bar with the given name, or null.</summary>

@@ -33,7 +33,7 @@ namespace DevComponents.DotNetBar
         public eDotNetBarStyle Style { get; set; }
 
         /// <summary>The item that holds this one in its SubItems, if any.</summary>
-        public BaseItem Parent { get; internal set; }
+        internal BaseItem Parent { get; set; }
 
         /// <summary>The bar or side bar this item, or the item above it, sits in.</summary>
         internal Control Owner { get; set; }
@@ -247,12 +247,6 @@ namespace DevComponents.DotNetBar
             }
         }
 
-        public void Clear()
-        {
-            list.Clear();
-            Changed();
-        }
-
         public IEnumerator GetEnumerator()
         {
             return list.GetEnumerator();
@@ -294,16 +288,6 @@ namespace DevComponents.DotNetBar
         private bool isChecked;
         private Image image;
         private eButtonStyle buttonStyle;
-
-        public ButtonItem()
-        {
-        }
-
-        public ButtonItem(string name, string text)
-        {
-            Name = name;
-            Text = text;
-        }
 
         public bool Checked
         {

@@ -16,7 +16,7 @@ namespace DevComponents.DotNetBar
         private bool visible = true;
         internal TabStrip Strip;
 
-        public TabItem()
+        internal TabItem()
         {
         }
 
@@ -47,16 +47,14 @@ namespace DevComponents.DotNetBar
         }
     }
 
-    /// <summary>Arguments of SelectedTabChanged: the tab left and the tab chosen.</summary>
+    /// <summary>Arguments of SelectedTabChanged: the tab chosen.</summary>
     public class TabStripTabChangedEventArgs : EventArgs
     {
-        public TabStripTabChangedEventArgs(TabItem oldTab, TabItem newTab)
+        internal TabStripTabChangedEventArgs(TabItem newTab)
         {
-            OldTab = oldTab;
             NewTab = newTab;
         }
 
-        public TabItem OldTab { get; }
         public TabItem NewTab { get; }
     }
 
@@ -77,12 +75,12 @@ namespace DevComponents.DotNetBar
             this.strip = strip;
         }
 
-        public int Count
+        internal int Count
         {
             get { return list.Count; }
         }
 
-        public TabItem this[int index]
+        internal TabItem this[int index]
         {
             get { return list[index]; }
         }
@@ -98,7 +96,7 @@ namespace DevComponents.DotNetBar
             strip.Invalidate();
         }
 
-        public void Remove(TabItem tab)
+        internal void Remove(TabItem tab)
         {
             list.Remove(tab);
             if (strip.SelectedTab == tab)
@@ -106,7 +104,7 @@ namespace DevComponents.DotNetBar
             strip.Invalidate();
         }
 
-        public int IndexOf(TabItem tab)
+        internal int IndexOf(TabItem tab)
         {
             return list.IndexOf(tab);
         }
@@ -158,14 +156,13 @@ namespace DevComponents.DotNetBar
             {
                 if (selected == value)
                     return;
-                TabItem old = selected;
                 selected = value;
                 Form child = value == null ? null : value.AttachedControl as Form;
                 if (child != null)
                     child.Activate();
                 else
                     ShowAttached();
-                SelectedTabChanged?.Invoke(this, new TabStripTabChangedEventArgs(old, value));
+                SelectedTabChanged?.Invoke(this, new TabStripTabChangedEventArgs(value));
             }
         }
 
