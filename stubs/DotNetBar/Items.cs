@@ -120,10 +120,7 @@ namespace DevComponents.DotNetBar
             if (menu)
             {
                 ToolStripMenuItem m = new ToolStripMenuItem();
-                foreach (BaseItem sub in SubItems)
-                {
-                    m.DropDownItems.Add(sub.CreateView(true));
-                }
+                AddSubViews(m);
                 m.DropDownOpening += delegate
                 {
                     Bar bar = ContainerControl as Bar;
@@ -135,10 +132,7 @@ namespace DevComponents.DotNetBar
             else if (SubItems.Count > 0)
             {
                 ToolStripDropDownButton d = new ToolStripDropDownButton();
-                foreach (BaseItem sub in SubItems)
-                {
-                    d.DropDownItems.Add(sub.CreateView(true));
-                }
+                AddSubViews(d);
                 v = d;
             }
             else
@@ -155,6 +149,16 @@ namespace DevComponents.DotNetBar
             v.MouseHover += delegate { RaiseMouseHover(); };
             View = v;
             return v;
+        }
+
+        private void AddSubViews(ToolStripDropDownItem menu)
+        {
+            foreach (BaseItem sub in SubItems)
+            {
+                if (sub.BeginGroup)
+                    menu.DropDownItems.Add(new ToolStripSeparator());
+                menu.DropDownItems.Add(sub.CreateView(true));
+            }
         }
 
         /// <summary>True when a separator goes before the item (from a bar definition).</summary>
