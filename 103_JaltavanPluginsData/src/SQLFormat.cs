@@ -219,10 +219,10 @@ namespace Jaltavan.Plugins.Data
 			Dictionary<DataColumn, int> dateColumns = new Dictionary<DataColumn, int>();
 			Dictionary<Guid, int> parsedColumns = new Dictionary<Guid, int>();
 			Dictionary<Guid, Matrix> parsedData = new Dictionary<Guid, Matrix>();
-			Dictionary<int, string> parsedColnames = new Dictionary<int, string>();
+			Dictionary<Guid, string> parsedColnames = new Dictionary<Guid, string>();
 
 			// Date columns are converted into separate matrices and removed, and each is keyed by
-			// its original index so it can be put back in place later.
+			// its index among the other columns so it can be put back in place later.
 			if (parseDates)
 			{
 				for (int i = 0; i < dt.Columns.Count; i++)
@@ -243,13 +243,13 @@ namespace Jaltavan.Plugins.Data
 								m[i, n] = daTa[n];
 							}
 						}
-						// This index is the column's position before the date columns were
-						// removed, so it does not refer to the same column in the reduced table.
-						int idx = dateColumns[dc];
+						// The position in the table once the date columns are removed: the date
+						// columns before this one (each already parsed) no longer count.
+						int idx = dateColumns[dc] - parsedColumns.Count;
 						Guid g = Guid.NewGuid();
 						parsedColumns[g] = idx;
 						parsedData[g] = m;
-						parsedColnames[idx] = dc.ColumnName;
+						parsedColnames[g] = dc.ColumnName;
 					}
 				}
 				foreach (DataColumn dc in dateColumns.Keys)
@@ -292,7 +292,7 @@ namespace Jaltavan.Plugins.Data
 				List<Matrix> final = new List<Matrix>();
 				List<string> finalNames = new List<string>();
 				//if original signal contained dates, insert them...
-				for (int n = 0; n < dat.Columns; n++)
+				for (int n = 0; n <= dat.Columns; n++)
 				{
 					foreach (Guid g in parsedData.Keys)
 						if (n == parsedColumns[g])
@@ -301,12 +301,16 @@ namespace Jaltavan.Plugins.Data
 							final.Add(c);
 							if (c.Columns > 1)
 								for (int cn = 0; cn < c.Columns; cn++)
-									finalNames.Add(parsedColnames[n] + "_" + (cn + 1));
+									finalNames.Add(parsedColnames[g] + "_" + (cn + 1));
 							else
-								finalNames.Add(parsedColnames[n]);
+								finalNames.Add(parsedColnames[g]);
 						}
-					final.Add(dat[false, n]);
-					finalNames.Add(colnames[n]);
+					// The last round only places date columns that stood after every other column.
+					if (n < dat.Columns)
+					{
+						final.Add(dat[false, n]);
+						finalNames.Add(colnames[n]);
+					}
 				}
 				outs.Data = Matrix.Concat(true, final.ToArray());
 				outs.ColumnDescriptors = finalNames.ToArray();

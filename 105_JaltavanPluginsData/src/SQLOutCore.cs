@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using Jaltavan.Core;
 using Jaltavan.Maths;
-using Jaltavan.Core.MultiThreading;
 using Jaltavan.Data;
 using System.Xml;
 using Jaltavan.Util;
