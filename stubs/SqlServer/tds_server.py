@@ -5,7 +5,7 @@ It speaks the part of TDS 7.4 that Mono's System.Data.SqlClient uses (pre-login 
 encryption, login with SQL authentication, SQL batches, sp_executesql RPCs, transactions and
 bulk loads) and hands every statement to SQLite, one file per database in --dir. Only the
 T-SQL that the project sends is translated (TOP n, N'' literals, a trailing comma in CREATE
-TABLE, CREATE DATABASE, USE, SET FMTONLY, @@trancount, sp_tablecollations_100).
+TABLE, the dbo schema, CREATE DATABASE, USE, SET FMTONLY, @@trancount, sp_tablecollations_100).
 
 Start: python3 tds_server.py --port 1433 --dir /tmp/sqldata   (or env SQLSTUB_PORT / SQLSTUB_DIR)
 """
@@ -13,7 +13,6 @@ import argparse
 import datetime
 import os
 import re
-import socket
 import socketserver
 import sqlite3
 import struct
@@ -260,6 +259,7 @@ def split_batch(sql):
 
 def translate(sql):
     sql = re.sub(r"(?<![\w'])N'", "'", sql)
+    sql = re.sub(r"(?i)(\[dbo\]|\bdbo)\.", "", sql)
     m = re.match(r"(?is)^\s*SELECT\s+(DISTINCT\s+)?TOP\s*\(?\s*(\d+)\s*\)?\s+(.*)$", sql)
     if m:
         sql = "SELECT " + (m.group(1) or "") + m.group(3) + " LIMIT " + m.group(2)
