@@ -3,12 +3,16 @@ using System;
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// How readily an atom lets the widths of its inputs and outputs be changed to match its links.
-    /// Each side has three adapt levels and a lock; <see cref="InMask"/> and <see cref="OutMask"/>
-    /// pick one side, and <see cref="Molecule.TryRepairLinks"/> adapts a side whose masked value is
-    /// not zero and below the valve of the repair (StrictConstraints, InputDominantConstraints or
-    /// ReceiverManaged, from the most to the least reluctant). A side that is locked is never
-    /// adapted. The other names are the words the components use for these flags.
+    /// How firmly an atom holds the widths of its inputs and outputs when
+    /// <see cref="Molecule.TryRepairLinks"/> matches them over the links. Each side has four
+    /// grades: locked, reluctant, adaptive and fluid; <see cref="InMask"/> and
+    /// <see cref="OutMask"/> pick one side. A side whose masked value is not zero and below the
+    /// valve of the repair is a ground: its widths stay and its neighbours follow it. The valve is
+    /// ReceiverManaged for a fluid repair (only locked sides are grounds), InputDominantConstraints
+    /// for a reluctant one (reluctant sides too) and StrictConstraints for a resistant one
+    /// (adaptive sides too). Fluid sides are never grounds, and the lower an end ranks, the more
+    /// the other end of its link follows it. The other names are the words the components use
+    /// for these grades.
     /// </summary>
     [Flags]
     public enum FeatureDynamics : int
@@ -19,16 +23,43 @@ namespace Jaltavan.Core
         Plugin = Fixed,
         NoInternalMemory = Fixed,
         Eventdriven = Fixed,
+        Export = Fixed,
 
-        /// <summary>Inputs follow any link (level 1).</summary>
-        FluidIn = 0x001,
+        /// <summary>The input widths can not be changed.</summary>
+        LockedI = 0x001,
+        Input = LockedI,
+        /// <summary>The output widths can not be changed.</summary>
+        LockedO = 0x002,
+        Output = LockedO,
+        Locked = LockedI | LockedO,
+
+        /// <summary>Inputs change only in a fluid repair.</summary>
+        ReluctantIn = 0x004,
+        /// <summary>Outputs change only in a fluid repair.</summary>
+        ReluctantOut = 0x008,
+        DependantOutputs = ReluctantOut,
+        Competitive = ReluctantIn | ReluctantOut,
+        Evaluates = Competitive,
+
+        /// <summary>Inputs change unless the repair is resistant.</summary>
+        AdaptiveIn = 0x010,
+        /// <summary>Outputs change unless the repair is resistant.</summary>
+        AdaptiveOut = 0x020,
+        Talkable = AdaptiveOut,
+        Adaptive = AdaptiveIn | AdaptiveOut,
+        Adapts = Adaptive,
+        Plastic = Adaptive,
+        Dynamic = Adaptive,
+
+        /// <summary>Inputs follow any link.</summary>
+        FluidIn = 0x100,
         MixedInA = FluidIn,
         Layout = FluidIn,
         Mono = FluidIn,
         DeltaValues = FluidIn,
         Filtered = FluidIn,
-        /// <summary>Outputs follow any link (level 1).</summary>
-        FluidOut = 0x002,
+        /// <summary>Outputs follow any link.</summary>
+        FluidOut = 0x200,
         MixedOutA = FluidOut,
         Dimension = FluidOut,
         BIAS = FluidOut,
@@ -36,43 +67,16 @@ namespace Jaltavan.Core
         Fluid = FluidIn | FluidOut,
         Values = Fluid,
         Any = Fluid,
-        Export = 0x002,
+        Symetric = Fluid,
 
-        /// <summary>Inputs adapt at level 2.</summary>
-        AdaptiveIn = 0x004,
-        /// <summary>Outputs adapt at level 2.</summary>
-        AdaptiveOut = 0x008,
-        Talkable = AdaptiveOut,
-        Adaptive = AdaptiveIn | AdaptiveOut,
-        Adapts = Adaptive,
-        Plastic = Adaptive,
-        Dynamic = Adaptive,
-        Symetric = Adaptive,
+        InMask = LockedI | ReluctantIn | AdaptiveIn | FluidIn,
+        OutMask = LockedO | ReluctantOut | AdaptiveOut | FluidOut,
 
-        /// <summary>Inputs adapt at level 3.</summary>
-        ReluctantIn = 0x010,
-        /// <summary>Outputs adapt at level 3.</summary>
-        ReluctantOut = 0x020,
-        DependantOutputs = ReluctantOut,
-        Competitive = ReluctantIn | ReluctantOut,
-        Evaluates = Competitive,
-
-        /// <summary>The input widths can not be changed.</summary>
-        LockedI = 0x100,
-        Input = LockedI,
-        /// <summary>The output widths can not be changed.</summary>
-        LockedO = 0x200,
-        Output = LockedO,
-        Locked = LockedI | LockedO,
-
-        InMask = FluidIn | AdaptiveIn | ReluctantIn | LockedI,
-        OutMask = FluidOut | AdaptiveOut | ReluctantOut | LockedO,
-
-        /// <summary>Valve: only level 1 adapts.</summary>
-        StrictConstraints = 0x003,
-        /// <summary>Valve: levels 1 and 2 adapt.</summary>
+        /// <summary>Valve of a fluid repair: only locked sides are grounds.</summary>
+        ReceiverManaged = 0x003,
+        /// <summary>Valve of a reluctant repair: locked and reluctant sides are grounds.</summary>
         InputDominantConstraints = 0x010,
-        /// <summary>Valve: levels 1 to 3 adapt.</summary>
-        ReceiverManaged = 0x040
+        /// <summary>Valve of a resistant repair: all but fluid sides are grounds.</summary>
+        StrictConstraints = 0x040
     }
 }

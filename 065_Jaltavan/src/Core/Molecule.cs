@@ -977,7 +977,7 @@ namespace Jaltavan.Core
                         bool first = true;
                         hot[src] = new bool[pl + 1];
                         foreach (Link lk in inc) {
-                            were[lk.ToPort] = true;
+                            were[lk.ToPort + 1] = true;
                         }
                         for (int i = 0; i < were.Length; i++) {
                             first = (hot[src][i] = !were[i])&&first;
@@ -998,7 +998,7 @@ namespace Jaltavan.Core
                         bool first = true;
                         hof[src] = new bool[pl + 1];
                         foreach (Link lk in outg) {
-                            were[lk.FromPort] = true;
+                            were[lk.FromPort + 1] = true;
                         }
                         for (int i = 0; i < were.Length; i++) {
                             first = (hof[src][i] =!were[i])&&first;
