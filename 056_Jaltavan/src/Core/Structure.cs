@@ -46,7 +46,16 @@ namespace Jaltavan.Core
 			// box colour.
 			GLinkSwapPorts = 0x100000,
 			PlugBoxCloned = 0x200000,
-			PlugBoxColorSet = 0x400000
+			PlugBoxColorSet = 0x400000,
+			// The names the designer's views use for these changes, and kinds only they tell.
+			ControlSystem = ControlSystemChanged,
+			Location = LayoutChanged,
+			Name = GroupRenamed,
+			Dependency = 0x800000,
+			Selection = 0x1000000,
+			MinorGroupChange = 0x2000000,
+			UpdateExistingUnit = 0x4000000,
+			UpdateGroup = 0x8000000
 		}
 
 		private SomeEventHandler<Structure, StructureChangedEventArgs> bf;
