@@ -1,60 +1,64 @@
 using System;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace Jaltavan.Util
 {
     /// <summary>
-    /// Encrypts short texts (saved credentials, encrypted solutions) with a text key: AES with the
-    /// SHA-256 of the key, a random IV in front, Base64 text out.
+    /// Encrypts text with a key, for what the program keeps protected: saved solutions with an
+    /// encryption key, and stored database passwords. AES with a key derived from the key text
+    /// and a fresh salt for each text; the result is base-64 text that carries the salt.
     /// </summary>
     public static class Cryptic
     {
-        /// <summary>
-        /// Encrypts a text with a key; a null text is taken as empty.
-        /// </summary>
+        const int SaltSize = 16;
+        const int Iterations = 10000;
+
         public static string EncryptString(string text, string key)
         {
-            using (Aes aes = Create(key))
+            byte[] salt = new byte[SaltSize];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+                rng.GetBytes(salt);
+            using (Aes aes = CreateAes(key, salt))
+            using (MemoryStream ms = new MemoryStream())
             {
-                aes.GenerateIV();
-                byte[] plain = Encoding.UTF8.GetBytes(text ?? "");
-                byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
-                byte[] all = new byte[aes.IV.Length + cipher.Length];
-                aes.IV.CopyTo(all, 0);
-                cipher.CopyTo(all, aes.IV.Length);
-                return Convert.ToBase64String(all);
+                ms.Write(salt, 0, salt.Length);
+                using (CryptoStream cs = new CryptoStream(ms, aes.CreateEncryptor(), CryptoStreamMode.Write))
+                {
+                    byte[] plain = Encoding.UTF8.GetBytes(text);
+                    cs.Write(plain, 0, plain.Length);
+                }
+                return Convert.ToBase64String(ms.ToArray());
             }
         }
 
         /// <summary>
-        /// Decrypts what EncryptString gave with the same key; a wrong key gives null.
+        /// Throws a CryptographicException when the key is not the one the text was encrypted
+        /// with.
         /// </summary>
         public static string DecryptString(string text, string key)
         {
-            using (Aes aes = Create(key))
+            byte[] data = Convert.FromBase64String(text);
+            byte[] salt = new byte[SaltSize];
+            Array.Copy(data, salt, SaltSize);
+            using (Aes aes = CreateAes(key, salt))
+            using (MemoryStream ms = new MemoryStream())
             {
-                byte[] all = Convert.FromBase64String(text);
-                byte[] iv = new byte[16];
-                Array.Copy(all, iv, iv.Length);
-                aes.IV = iv;
-                try
-                {
-                    byte[] plain = aes.CreateDecryptor().TransformFinalBlock(all, iv.Length, all.Length - iv.Length);
-                    return Encoding.UTF8.GetString(plain);
-                }
-                catch (CryptographicException)
-                {
-                    return null;
-                }
+                using (CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Write))
+                    cs.Write(data, SaltSize, data.Length - SaltSize);
+                return Encoding.UTF8.GetString(ms.ToArray());
             }
         }
 
-        private static Aes Create(string key)
+        private static Aes CreateAes(string key, byte[] salt)
         {
             Aes aes = Aes.Create();
-            using (SHA256 sha = SHA256.Create())
-                aes.Key = sha.ComputeHash(Encoding.UTF8.GetBytes(key));
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(key, salt, Iterations))
+            {
+                aes.Key = kdf.GetBytes(32);
+                aes.IV = kdf.GetBytes(16);
+            }
             return aes;
         }
     }
