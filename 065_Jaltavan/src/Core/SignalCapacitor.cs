@@ -1,3 +1,5 @@
+using Jaltavan.Maths;
+
 namespace Jaltavan.Core
 {
     /// <summary>
@@ -5,5 +7,9 @@ namespace Jaltavan.Core
     /// </summary>
     public interface SignalCapacitor
     {
+        /// <summary>
+        /// The matrix the atom holds, such as its weights.
+        /// </summary>
+        Matrix DataMatrix { get; set; }
     }
 }
