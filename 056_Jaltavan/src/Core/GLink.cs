@@ -1,4 +1,5 @@
 using System;
+using Jaltavan.Maths;
 
 namespace Jaltavan.Core
 {
@@ -10,6 +11,7 @@ namespace Jaltavan.Core
     {
         private GPlugBox from;
         private GPlugBox to;
+        private Vector[] points;
 
         public GLink(GPlugBox from, int fromPort, GPlugBox to, int toPort)
             : base((SignalEmitter)from.Component, fromPort, (SignalReciever)to.Component, toPort)
@@ -40,6 +42,15 @@ namespace Jaltavan.Core
         public new GPlugBox To
         {
             get { return to; }
+        }
+
+        /// <summary>
+        /// The bend points of the drawn link, along and across the line from its start to its
+        /// end; null for a straight link.
+        /// </summary>
+        public Vector[] Points
+        {
+            get { return points; }
         }
     }
 }
