@@ -197,7 +197,7 @@ namespace Jaltavan.Synapse
             {
                 // The new snippet is built from the groups currently selected and is always
                 // centred with FitInMid.
-                SnipMan form = new SnipMan(new NetSnippet(commie.Structure.FormSnippet(commie.Structure.Selected.Groups)) { PivotStyle = PivotStyle.FitInMid });
+                SnipMan form = new SnipMan(new NetSnippet(commie.Structure.FormSnippet(commie.Structure.Selected.Groups)) { PivotStyle = PivotStyle.Center });
                 form.StartPosition = FormStartPosition.CenterParent;
                 form.ShowDialog();
                 // Reloads after the dialog closes whatever its result, so a newly saved file
