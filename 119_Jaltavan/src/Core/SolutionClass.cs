@@ -5,15 +5,10 @@ using System.IO;
 using System.Text;
 
 using Jaltavan.GLib;
-using Jaltavan.GLib.Design;
 using Jaltavan.GLib.Gui;
-using Jaltavan.Artificial;
-using Jaltavan.Stateless;
 using Jaltavan.Data;
-using Jaltavan.Value;
 using Jaltavan.Settings;
 using Jaltavan.Synapse;
-using Jaltavan.Core.Components.Math;
 using Jaltavan.Util;
 
 namespace Jaltavan.Core

@@ -1,6 +1,5 @@
 using Jaltavan.Synapse;
 using Jaltavan.Core;
-using iLib;
 using System.Windows.Forms;
 using DevComponents.DotNetBar;
 

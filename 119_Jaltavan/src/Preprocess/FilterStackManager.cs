@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Jaltavan.Parameters;
-using Jaltavan.GLib.Data;
 using Jaltavan.GLib.Gui;
-using Jaltavan.GLib.IO;
 using Jaltavan.Data;
-using Jaltavan.Data.FilterLib;
 using Jaltavan.Core;
 
 namespace Jaltavan.Preprocess

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Jaltavan.GLib;
 using Jaltavan.GLib.Gui;
 using Jaltavan.Core;
-using Jaltavan.Core.CommandImpl;
 using System.Reflection;
 
 namespace Jaltavan.Synapse

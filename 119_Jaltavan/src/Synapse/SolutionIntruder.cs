@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using Jaltavan.GDesign.SMC;
-using Jaltavan.GDesign;
 using Jaltavan.Data;
 using Jaltavan.GLib;
 using Jaltavan.GLib.Gui;

@@ -16,7 +16,6 @@ using Jaltavan;
 using Jaltavan.Util;
 using Jaltavan.Core;
 using Jaltavan.Extras;
-using Jaltavan.Misc;
 using Jaltavan.Learning;  
 using Jaltavan.Synapse;
 using Jaltavan.Preprocess;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 
 using Jaltavan.Data;
 using Jaltavan.Core;
-using Jaltavan.Modules;
 using Jaltavan.Helpers;
 using Jaltavan.GLib.Gui;
 
