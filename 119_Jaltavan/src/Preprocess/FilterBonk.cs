@@ -6,13 +6,25 @@ using DevComponents.DotNetBar;
 namespace Jaltavan.Preprocess
 {
     /// <summary>
-    /// Adds no categories or buttons itself; all behaviour comes from ComponentSidebar.
+    /// The filter bar of Preprocess mode: the component sidebar filled with the unit filters of
+    /// the loaded plug-ins, under their categories.
     /// </summary>
     public class FilterBonk : Jaltavan.Synapse.ComponentSidebar
     {
         public FilterBonk(Nexus nex)
             : base(nex)
         {
+            orderSetting = "FilterBar_Order";
+        }
+
+        protected override NamedItem[] GetItems()
+        {
+            return GSysLib.GUnitFilterLib.ToArray();
+        }
+
+        protected override string[] GetCategories(NamedItem item)
+        {
+            return new string[] { ((Jaltavan.Data.GUnitFilter)item).Category };
         }
     }
 }

@@ -91,6 +91,79 @@ namespace Jaltavan.Synapse
         #region Init and index
 
         /// <summary>
+        /// Fills the bar with one button per component, in a panel for each of its categories.
+        /// A button's Tag holds the component's Type, which a drop on a canvas or the filter stack
+        /// instantiates. Components without a category are left out. The user's saved order is
+        /// applied last.
+        /// </summary>
+        public void CreateSidePanel()
+        {
+            SortedDictionary<string, List<ButtonItem>> buttons = new SortedDictionary<string, List<ButtonItem>>();
+            foreach (NamedItem item in GetItems())
+            {
+                string[] categories = GetCategories(item);
+                if (categories == null)
+                {
+                    continue;
+                }
+                foreach (string category in categories)
+                {
+                    if (category == null)
+                    {
+                        continue;
+                    }
+                    ButtonItem btn = new ButtonItem();
+                    btn.Text = item.Name;
+                    btn.Tag = item.GetType();
+                    btn.Tooltip = item is DescribedItem ? ((DescribedItem)item).Description : "";
+                    IconProvider icons = item is GuiPlug ? ((GuiPlug)item).Control : item as IconProvider;
+                    if (icons != null)
+                    {
+                        btn.Image = icons.GetSmallIcon();
+                    }
+                    btn.ButtonStyle = eButtonStyle.ImageAndText;
+                    btn.MouseHover += new EventHandler(btn_MouseHover);
+                    if (!buttons.ContainsKey(category))
+                    {
+                        buttons[category] = new List<ButtonItem>();
+                    }
+                    buttons[category].Add(btn);
+                }
+            }
+
+            InitCategories(new List<string>(buttons.Keys));
+            foreach (KeyValuePair<string, List<ButtonItem>> pair in buttons)
+            {
+                foreach (ButtonItem btn in pair.Value)
+                {
+                    panelHash[pair.Key].SubItems.Add(btn);
+                }
+            }
+            IndexElements();
+            ReOrder(orderSetting);
+            if (sideBar.Panels.Count > 0)
+            {
+                sideBar.ExpandedPanel = (SideBarPanelItem)sideBar.Panels[0];
+            }
+        }
+
+        /// <summary>
+        /// The components this bar offers: the GUI plugs of the loaded plug-ins.
+        /// </summary>
+        protected virtual NamedItem[] GetItems()
+        {
+            return GSysLib.GuiPlugLib.ToArray();
+        }
+
+        /// <summary>
+        /// The categories under which a component is shown; null leaves it out.
+        /// </summary>
+        protected virtual string[] GetCategories(NamedItem item)
+        {
+            return ((GuiPlug)item).Category;
+        }
+
+        /// <summary>
         /// Initializes the categories - called after each new panel type is created
         /// </summary>
         /// <param name="categories">The list of categories that shall be added</param>
