@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
-using Jaltavan.GDesign.SMC;
 using Jaltavan.Data;
 using Jaltavan.GLib;
 using Jaltavan.GLib.Gui;
