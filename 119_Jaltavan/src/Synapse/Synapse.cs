@@ -323,6 +323,9 @@ namespace Jaltavan.Synapse
 			// Plugins are read from a folder named "plugins" next to the parent of the current
 			// directory. For example, C:\App\bin gives C:\App\plugins.
 			new TypeLoader(Directory.GetParent ( Directory.GetCurrentDirectory()).FullName+@"\plugins", true);
+			// The designer's own core loader is registered by hand, after the plug-ins, as SysLib and
+			// GSysLib register their own types.
+			TypeHolder.LoadedTypes.Add(typeof(SynapseCoreLoader));
 			
 			
 
