@@ -641,6 +641,15 @@ namespace Jaltavan.Core
             }
         }
 
+        /// <summary>
+        /// Gives the solution a new, empty context, which becomes the context of the GUI.
+        /// </summary>
+        private void ResetStuff()
+        {
+            ctx = new GContext();
+            GSysLib.Context = ctx;
+        }
+
         private class GContext : Context
         {
 
