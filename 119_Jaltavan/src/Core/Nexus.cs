@@ -2,7 +2,6 @@ namespace Jaltavan.Core {
 
     using DevComponents.DotNetBar;
 
-    using GSysLib;
 
     using Jaltavan.Data;
     using Jaltavan.Extras;
@@ -131,8 +130,8 @@ namespace Jaltavan.Core {
             w.WindowState = FormWindowState.Maximized;
             w.Closing += new System.ComponentModel.CancelEventHandler(dad.WorkAreaClosing);
             
-            w.Structure.ControlSystemEvent += new SomeEventHandler<GSysLib.Structure, ProgressUpdateArgument>(dad.Protein_ControlSystemEvent);
-            w.Structure.ChangedEvent += new SomeEventHandler<GSysLib.Structure, StructureChangedEventArgs>(sin.Structure_ChangedEvent);
+            w.Structure.ControlSystemEvent += new SomeEventHandler<Structure, ProgressUpdateArgument>(dad.Protein_ControlSystemEvent);
+            w.Structure.ChangedEvent += new SomeEventHandler<Structure, StructureChangedEventArgs>(sin.Structure_ChangedEvent);
             w.PreprocessSelectionChanged += new SomeEventHandler<Data.IndexedDataUnit, bool>(stats.w_PreprocessSelectionChanged);
             w.PreprocessIndexedSelectionChanged += new Jaltavan.Synapse.Preprocess.PreprocessCanvas.DataUnitSelectionEventHandler(stats.w_PreprocessIndexedSelectionChanged);
             w.ModeChangeRequested += new SingleEventHandler<WorkModes>(w_ModeChangeRequested);
@@ -140,12 +139,12 @@ namespace Jaltavan.Core {
             Sync += new DeSyncedHandeler(w.SyncGui);
             w.KeyBoard = dad.keyboard;
 
-            w.Structure.SelectionEvent += new SomeEventHandler<GSysLib.Structure, StructureSelection>(sin.Structure_SelectionEvent);
-            w.Structure.SelectionEvent += new SomeEventHandler<GSysLib.Structure, StructureSelection>(propViewer.Structure_SelectionEvent);
-            w.Structure.ChangedEvent += new SomeEventHandler<GSysLib.Structure, StructureChangedEventArgs>(propViewer.Structure_ChangedEvent);
-            w.Structure.SelectionEvent += new SomeEventHandler<GSysLib.Structure, StructureSelection>(sBrowse.Structure_SelectionEvent);
-            w.Structure.ChangedEvent += new SomeEventHandler<GSysLib.Structure, StructureChangedEventArgs>(Structure_ChangedEvent);
-            w.Structure.ChangedEvent += new SomeEventHandler<GSysLib.Structure, StructureChangedEventArgs>(sBrowse.Structure_ChangedEvent);
+            w.Structure.SelectionEvent += new SomeEventHandler<Structure, StructureSelection>(sin.Structure_SelectionEvent);
+            w.Structure.SelectionEvent += new SomeEventHandler<Structure, StructureSelection>(propViewer.Structure_SelectionEvent);
+            w.Structure.ChangedEvent += new SomeEventHandler<Structure, StructureChangedEventArgs>(propViewer.Structure_ChangedEvent);
+            w.Structure.SelectionEvent += new SomeEventHandler<Structure, StructureSelection>(sBrowse.Structure_SelectionEvent);
+            w.Structure.ChangedEvent += new SomeEventHandler<Structure, StructureChangedEventArgs>(Structure_ChangedEvent);
+            w.Structure.ChangedEvent += new SomeEventHandler<Structure, StructureChangedEventArgs>(sBrowse.Structure_ChangedEvent);
             optExplore.AttachTo(w.Structure);
             w.Structure.ChangedEvent += new SomeEventHandler<Structure, StructureChangedEventArgs>(filthMonger.structure_ChangedEvent);
         }
@@ -164,7 +163,7 @@ namespace Jaltavan.Core {
         /// <summary>
         /// Only changes StructureProcessor counts as permanent mark the solution dirty.
         /// </summary>
-        void Structure_ChangedEvent(GSysLib.Structure sender, StructureChangedEventArgs e) {
+        void Structure_ChangedEvent(Structure sender, StructureChangedEventArgs e) {
             if (StructureProcessor.PermanentChange(e))
                 dirty = true;
 

@@ -5,7 +5,6 @@ namespace Jaltavan.Core {
     using System.IO;
     using System.Xml;
 
-    using GSysLib;
 
 
     /// <summary>

@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Xml;
 using System.Drawing.Drawing2D;
+using Matrix = System.Drawing.Drawing2D.Matrix;
 using Jaltavan.Core;
 using Jaltavan.Maths;
 
