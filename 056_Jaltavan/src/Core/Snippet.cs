@@ -23,7 +23,7 @@ namespace Jaltavan.Core
     /// A snippet read from XML gives its groups new IDs when they are first taken, so a paste does
     /// not clash with what it was copied from, unless <see cref="regenerate"/> is cleared first.
     /// </remarks>
-    public class Snippet
+    public class Snippet : PlaceHolder
     {
         /// <summary>
         /// Whether the groups read from XML get new IDs before they are handed out.
@@ -33,8 +33,6 @@ namespace Jaltavan.Core
         private Group[] groups;
         private GLink[] links;
             private bool fromXml;
-        private PivotStyle pivotStyle = PivotStyle.UpperLeft;
-        private Vector pivot;
 
         public Snippet(Group[] groups, GLink[] links)
         {
@@ -119,7 +117,7 @@ namespace Jaltavan.Core
         /// <summary>
         /// The smallest rectangle that holds all groups.
         /// </summary>
-        public RectangleF Bounds
+        public override RectangleF Bounds
         {
             get
             {
@@ -134,37 +132,18 @@ namespace Jaltavan.Core
             }
         }
 
-        public PivotStyle PivotStyle
-        {
-            get { return pivotStyle; }
-            set { pivotStyle = value; }
-        }
-
         /// <summary>
-        /// The point of the snippet that is placed where it is pasted, as PivotStyle tells. Setting
-        /// it makes the pivot Custom.
+        /// The frame of each group, shown where the snippet is being placed.
         /// </summary>
-        public Vector Pivot
+        public override RectangleF[] Contours
         {
             get
             {
-                RectangleF b = Bounds;
-                switch (pivotStyle)
-                {
-                    case PivotStyle.MiddleLeft:
-                        return new Vector(b.X, b.Y + b.Height / 2);
-                    case PivotStyle.Center:
-                        return new Vector(b.X + b.Width / 2, b.Y + b.Height / 2);
-                    case PivotStyle.Custom:
-                        return pivot;
-                    default:
-                        return new Vector(b.X, b.Y);
-                }
-            }
-            set
-            {
-                pivot = value;
-                pivotStyle = PivotStyle.Custom;
+                RectangleF[] r = new RectangleF[groups.Length];
+                for (int i = 0; i < groups.Length; i++)
+                    r[i] = Shifted(new RectangleF((float)groups[i].Location.x, (float)groups[i].Location.y,
+                        (float)groups[i].Size.x, (float)groups[i].Size.y));
+                return r;
             }
         }
 

@@ -4,15 +4,18 @@ using Jaltavan.Maths;
 namespace Jaltavan.Core
 {
 	/// <summary>
-	/// A frame that stands for items being placed on a canvas, such as a dragged component or a
-	/// snippet. It is positioned through its pivot: the point of its bounds named by PivotStyle,
-	/// or the CustomPivot offset from its upper left corner.
+	/// The frame shown for items while they are being placed on a canvas, such as a dragged
+	/// component or a snippet. Bounds is where the items are; setting Pivot shows the frame
+	/// elsewhere, Offset away from them, with its pivot (the point of the frame PivotStyle
+	/// names, or CustomPivot from its upper left corner) on the given point. The items themselves
+	/// do not move.
 	/// </summary>
 	public class PlaceHolder
 	{
-		protected RectangleF bounds;
-		protected PivotStyle pivotStyle = PivotStyle.Center;
-		protected Vector customPivot = new Vector(0, 0);
+		private RectangleF bounds;
+		private PivotStyle pivotStyle = PivotStyle.Center;
+		private Vector customPivot = new Vector(0, 0);
+		private Vector offset = new Vector(0, 0);
 
 		public PlaceHolder(RectangleF bounds)
 		{
@@ -24,7 +27,7 @@ namespace Jaltavan.Core
 		}
 
 		/// <summary>
-		/// The area covered, in world coordinates.
+		/// Where the items are, in world coordinates.
 		/// </summary>
 		public virtual RectangleF Bounds
 		{
@@ -32,11 +35,19 @@ namespace Jaltavan.Core
 		}
 
 		/// <summary>
-		/// The upper left corner of the bounds.
+		/// How far the frame is shown from the items.
+		/// </summary>
+		public Vector Offset
+		{
+			get { return offset; }
+		}
+
+		/// <summary>
+		/// The upper left corner of the frame.
 		/// </summary>
 		public Vector Location
 		{
-			get { return new Vector(Bounds.X, Bounds.Y); }
+			get { return new Vector(Bounds.X, Bounds.Y) + offset; }
 		}
 
 		public PivotStyle PivotStyle
@@ -59,12 +70,12 @@ namespace Jaltavan.Core
 		}
 
 		/// <summary>
-		/// The pivot in world coordinates. Setting it moves the frame so that its pivot lies there.
+		/// The pivot of the frame in world coordinates. Setting it moves the frame there.
 		/// </summary>
 		public Vector Pivot
 		{
 			get { return Location + PivotOffset; }
-			set { MoveTo(value - PivotOffset); }
+			set { offset = value - PivotOffset - new Vector(Bounds.X, Bounds.Y); }
 		}
 
 		/// <summary>
@@ -72,10 +83,19 @@ namespace Jaltavan.Core
 		/// </summary>
 		public virtual RectangleF[] Contours
 		{
-			get { return new RectangleF[] { Bounds }; }
+			get { return new RectangleF[] { Shifted(Bounds) }; }
 		}
 
-		protected Vector PivotOffset
+		/// <summary>
+		/// The rectangle moved by Offset.
+		/// </summary>
+		protected RectangleF Shifted(RectangleF r)
+		{
+			r.Offset((float)offset.x, (float)offset.y);
+			return r;
+		}
+
+		private Vector PivotOffset
 		{
 			get
 			{
@@ -91,14 +111,6 @@ namespace Jaltavan.Core
 				}
 				return new Vector(0, 0);
 			}
-		}
-
-		/// <summary>
-		/// Puts the upper left corner at location.
-		/// </summary>
-		protected virtual void MoveTo(Vector location)
-		{
-			bounds.Location = location;
 		}
 	}
 }

@@ -79,13 +79,18 @@ namespace Jaltavan.Synapse
 		}
 
 		/// <summary>
-		/// Adds the snippet's groups and links with its pivot placed at p and selects them.
+		/// Adds a copy of the snippet's groups and links, placed so that the snippet's pivot lies
+		/// at p, and selects them. The snippet itself is left as it was, so it can be dropped
+		/// again.
 		/// </summary>
 		public void AddCopy(Snippet snip, Vector p)
 		{
 			snip.Pivot = p;
-			Group[] groups = snip.Groups;
-			Invoke(new AddGroupCommand(groups, snip.Links, structure));
+			Snippet copy = new Snippet(snip.ToXml(), structure);
+			Group[] groups = copy.Groups;
+			foreach (Group g in groups)
+				g.Location += snip.Offset;
+			Invoke(new AddGroupCommand(groups, copy.Links, structure));
 			Select(false, groups);
 		}
 
