@@ -8,6 +8,13 @@ namespace Jaltavan.Core
         PreProcess,
         Design,
         Training,
-        PostProcess
+        PostProcess,
+        // The names the designer uses for the same four modes.
+        Preprocess = PreProcess,
+        Structure = Design,
+        Existing = Design,
+        Train = Training,
+        Instantiated = Training,
+        Deploy = PostProcess
     }
 }
