@@ -7,6 +7,10 @@ namespace Jaltavan.Core
     {
         LoadDone,
         LoadDesynch,
-        LoadAborted
+        LoadAborted,
+        /// <summary>
+        /// No core system loader was found.
+        /// </summary>
+        Miss
     }
 }
