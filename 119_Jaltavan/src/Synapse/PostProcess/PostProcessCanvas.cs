@@ -72,6 +72,26 @@ namespace Jaltavan.Synapse.PostProcess{
     }
 
     /// <summary>
+    /// Shows the post-processor of the type picked in the post-process bank: the one already
+    /// started, or a new one, attached to the structure and given the settings stored for its
+    /// type.
+    /// </summary>
+    public void ReceiveType(Type t, Structure s) {
+      PostProcessor p = startedPlugs.Find(delegate(PostProcessor x) { return x.GetType() == t; });
+      if (p != null) {
+        LoadPlug(p, null);
+        return;
+      }
+      p = TypeHolder.GetInstance(t) as PostProcessor;
+      if (p == null)
+        return;
+      startedPlugs.Add(p);
+      if (p is XmlSerializable && loadedXml.ContainsKey(t.FullName))
+        (p as XmlSerializable).FromXml(loadedXml[t.FullName]);
+      LoadPlug(p, s);
+    }
+
+    /// <summary>
     /// Only one plug-in control is shown at a time, because Controls.Clear removes the one shown
     /// before. The plug-in is attached to a structure only when one is given.
     /// </summary>
