@@ -404,5 +404,39 @@ namespace Jaltavan.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+        internal static System.Drawing.Bitmap elevated {
+            get {
+                object obj = ResourceManager.GetObject("elevated", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap guarded {
+            get {
+                object obj = ResourceManager.GetObject("guarded", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap high {
+            get {
+                object obj = ResourceManager.GetObject("high", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap severe {
+            get {
+                object obj = ResourceManager.GetObject("severe", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap unknown32 {
+            get {
+                object obj = ResourceManager.GetObject("unknown32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using Jaltavan.Core;
 using Jaltavan.Data;
+using Jaltavan.Properties;
 
 namespace Jaltavan.Synapse
 {

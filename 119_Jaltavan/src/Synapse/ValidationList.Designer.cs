@@ -328,7 +328,7 @@ namespace Jaltavan.Synapse
             // 
             this.severeFilter.ButtonStyle = DevComponents.DotNetBar.eButtonStyle.ImageAndText;
             this.severeFilter.Checked = true;
-            this.severeFilter.Image = global::Jaltavan.Synapse.Properties.Resources.severe;
+            this.severeFilter.Image = global::Jaltavan.Properties.Resources.severe;
             this.severeFilter.Name = "severeFilter";
             this.severeFilter.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
             this.severeFilter.Text = "0 Severe";
@@ -339,7 +339,7 @@ namespace Jaltavan.Synapse
             // 
             this.highFilter.ButtonStyle = DevComponents.DotNetBar.eButtonStyle.ImageAndText;
             this.highFilter.Checked = true;
-            this.highFilter.Image = global::Jaltavan.Synapse.Properties.Resources.high;
+            this.highFilter.Image = global::Jaltavan.Properties.Resources.high;
             this.highFilter.Name = "highFilter";
             this.highFilter.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
             this.highFilter.Text = "0 High";
@@ -350,7 +350,7 @@ namespace Jaltavan.Synapse
             // 
             this.elevatedFilter.ButtonStyle = DevComponents.DotNetBar.eButtonStyle.ImageAndText;
             this.elevatedFilter.Checked = true;
-            this.elevatedFilter.Image = global::Jaltavan.Synapse.Properties.Resources.elevated;
+            this.elevatedFilter.Image = global::Jaltavan.Properties.Resources.elevated;
             this.elevatedFilter.Name = "elevatedFilter";
             this.elevatedFilter.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
             this.elevatedFilter.Text = "0 Elevated";
@@ -361,7 +361,7 @@ namespace Jaltavan.Synapse
             // 
             this.guardedFilter.ButtonStyle = DevComponents.DotNetBar.eButtonStyle.ImageAndText;
             this.guardedFilter.Checked = true;
-            this.guardedFilter.Image = global::Jaltavan.Synapse.Properties.Resources.guarded;
+            this.guardedFilter.Image = global::Jaltavan.Properties.Resources.guarded;
             this.guardedFilter.Name = "guardedFilter";
             this.guardedFilter.Style = DevComponents.DotNetBar.eDotNetBarStyle.Office2003;
             this.guardedFilter.Text = "0 Guarded";
