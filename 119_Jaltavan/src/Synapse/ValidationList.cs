@@ -241,31 +241,31 @@ namespace Jaltavan.Synapse
         {
             // The flag and the button's Checked state flip together, so they cannot drift apart.
             // The counters are unchanged because they count hidden items too.
-            filtered[(int)AlertLevel.Severe] = severeFilter.Checked = !filtered[(int)AlertLevel.Severe];
+            filtered[(int)ErrorAlert.Severe] = severeFilter.Checked = !filtered[(int)ErrorAlert.Severe];
             ReDrawAllItems();
         }
 
         private void highFilter_Click(object sender, EventArgs e)
         {
-            filtered[(int)AlertLevel.High] = highFilter.Checked = !filtered[(int)AlertLevel.High];
+            filtered[(int)ErrorAlert.High] = highFilter.Checked = !filtered[(int)ErrorAlert.High];
             ReDrawAllItems();
         }
 
         private void elevatedFilter_Click(object sender, EventArgs e)
         {
-            filtered[(int)AlertLevel.Elevated] = elevatedFilter.Checked = !filtered[(int)AlertLevel.Elevated];
+            filtered[(int)ErrorAlert.Elevated] = elevatedFilter.Checked = !filtered[(int)ErrorAlert.Elevated];
             ReDrawAllItems();
         }
         
         private void guardedFilter_Click(object sender, EventArgs e)
         {
-            filtered[(int)AlertLevel.Guarded] = guardedFilter.Checked = !filtered[(int)AlertLevel.Guarded];
+            filtered[(int)ErrorAlert.Guarded] = guardedFilter.Checked = !filtered[(int)ErrorAlert.Guarded];
             ReDrawAllItems();
         }
 
         private void lowFilter_Click(object sender, EventArgs e)
         {
-            filtered[(int)AlertLevel.Low] = lowFilter.Checked = !filtered[(int)AlertLevel.Low];
+            filtered[(int)ErrorAlert.Low] = lowFilter.Checked = !filtered[(int)ErrorAlert.Low];
             ReDrawAllItems();
         }
 
