@@ -168,6 +168,28 @@ namespace Jaltavan.Training
         }
 
         /// <summary>
+        /// Activates the processor selected in the list: the structure's control system is saved
+        /// so that disabling restores it, the processor is attached to the active work area's
+        /// structure and its control replaces the list. Nothing happens without a selection.
+        /// </summary>
+        private void LoadSelected()
+        {
+            if (active != null || batchList.SelectedItems.Count == 0)
+                return;
+            BatchProcessor bp = (BatchProcessor)batchList.SelectedItems[0].Tag;
+            Structure s = nex.ActiveWorkArea.Structure;
+            cs = s.ControlSystem.ToXml();
+            bp.AttachTo(s);
+            active = bp;
+            batchList.Visible = false;
+            active.Control.Dock = DockStyle.Fill;
+            this.mainContainer.ContentPanel.Controls.Add(active.Control);
+            active.Control.Visible = true;
+            OnBPActivationChanged(true);
+            enableButton.Text = "Disable";
+        }
+
+        /// <summary>
         /// Does nothing when no processor is active. The processor is terminated before its control
         /// is removed. The event is raised after active is cleared, so handlers see no active
         /// processor.
