@@ -1,6 +1,7 @@
 using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.Settings;
+using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Preprocess
 {
