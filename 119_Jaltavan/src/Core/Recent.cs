@@ -257,7 +257,7 @@ namespace Jaltavan.Core {
         /// </summary>
         public Recent() {
 
-            string recentList = ConfigManager.GetParam<string>("RecentFiles", "");
+            string recentList = ConfigManager.GetParam("RecentFiles", "");
             string[] lists = recentList.Split(new char[] { '{', '}', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             list = new List<ProjInfo>(lists.Length);
 
@@ -304,7 +304,7 @@ namespace Jaltavan.Core {
         /// </summary>
         public void Add(string path, bool saved) {
 
-            int maxRecent = ConfigManager.GetParam<int>("MaxRecent", 10);
+            int maxRecent = ConfigManager.GetParam("MaxRecent", 10);
             if (maxRecent < 0)
                 maxRecent = 0;
 

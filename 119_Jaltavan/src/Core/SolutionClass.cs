@@ -700,7 +700,7 @@ namespace Jaltavan.Core
 		/// <param name="args">property info</param>
 		public void Update(object sender, EventArgs args)
 		{
-			PropertyValueChangedEventArgs pv= (PropertyValueChangedEventArgs)args;
+			System.Windows.Forms.PropertyValueChangedEventArgs pv= (System.Windows.Forms.PropertyValueChangedEventArgs)args;
 			switch(pv.ChangedItem.Label)
 			{
 				case "Name":
