@@ -390,7 +390,7 @@ namespace Jaltavan.Core
                         }
                         catch
                         {
-                            OnErrorDetected(this, new ReportErrorEventArgs("Unit Calculation", "Recalculation of DataUnit '" + ctx.DataUnits[i].Name + "' resulted in error.",Jaltavan.Util.ErrorAlert.Error));
+                            OnErrorDetected(this, new ReportErrorEventArgs("Unit Calculation", "Recalculation of DataUnit '" + ctx.DataUnits[i].Name + "' resulted in error.",ErrorAlert.Error));
                         }
                     }
                 }
