@@ -319,6 +319,14 @@ namespace Jaltavan.Core {
 
         #region MyRegion
         /// <summary>
+        /// Repaints the components of every work area.
+        /// </summary>
+        public void ReDraw() {
+            foreach (WorkArea w in sol.GetWorkAreas())
+                w.ReDrawComponents();
+        }
+
+        /// <summary>
         /// Guards against re-entry. A handler that triggers SyncGui again returns at once instead
         /// of recursing. An exception skips the remaining handlers, and the flag is still reset.
         /// </summary>

@@ -385,6 +385,17 @@ namespace Jaltavan.GLib.Gui
         }
 
         /// <summary>
+        /// Repaints the controls on the pages that can be told to.
+        /// </summary>
+        public void ReDraw()
+        {
+            foreach (TabPage page in TabPages)
+                foreach (Control c in page.Controls)
+                    if (c is DeSynced)
+                        ((DeSynced)c).ReDraw();
+        }
+
+        /// <summary>
         /// Call this on sync gui
         /// </summary>
         public void SyncGui()
