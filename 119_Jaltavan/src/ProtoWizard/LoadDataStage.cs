@@ -34,11 +34,11 @@ namespace Jaltavan.ProtoWizard
         {
             // The stage opens on its first page, so Previous starts disabled and Finish is never
             // enabled by this stage.
-            this.WButtonState[WizardStage.cancel]   = true;
-            this.WButtonState[WizardStage.next]     = true;
-            this.WButtonState[WizardStage.previous] = false;
-            this.WButtonState[WizardStage.finish]   = false;
-            this.WButtonState[WizardStage.help]     = true;
+            this.WButtonState[(int)WizBtns.Cancel]   = true;
+            this.WButtonState[(int)WizBtns.Next]     = true;
+            this.WButtonState[(int)WizBtns.Previous] = false;
+            this.WButtonState[(int)WizBtns.Finish]   = false;
+            this.WButtonState[(int)WizBtns.Help]     = true;
 
             this.nex = nex;
 
@@ -148,7 +148,7 @@ namespace Jaltavan.ProtoWizard
                 stageArea.Controls.Add(sid);
                 sid.Dock = DockStyle.Fill;
                 sid.Visible = true;
-                WButtonState[WizardStage.previous] = false;
+                WButtonState[(int)WizBtns.Previous] = false;
                 OnButtonModeChangeEvent();
             }
             #endregion
@@ -168,7 +168,7 @@ namespace Jaltavan.ProtoWizard
                 stageArea.Controls.Clear();
                 stageArea.Controls.Add(sf);
                 sf.Dock = DockStyle.Fill;
-                WButtonState[WizardStage.previous] = true;
+                WButtonState[(int)WizBtns.Previous] = true;
                 sf.Visible = true;
                 OnButtonModeChangeEvent();
             }
@@ -181,7 +181,7 @@ namespace Jaltavan.ProtoWizard
                 stageArea.Controls.Add(sid);
                 sid.Dock = DockStyle.Fill;
                 sid.Visible = true;
-                WButtonState[WizardStage.previous] = true;
+                WButtonState[(int)WizBtns.Previous] = true;
                 OnButtonModeChangeEvent();
             }
             #endregion
@@ -204,13 +204,13 @@ namespace Jaltavan.ProtoWizard
                 // With no target preselected, Next is disabled on this page.
                 if (selectedOutputFeatures.Count == 0)
                 {
-                    WButtonState[WizardStage.next] = false;
+                    WButtonState[(int)WizBtns.Next] = false;
                 }
                 sf = new SelectFeatures(this, OutData, false);
                 stageArea.Controls.Clear();
                 stageArea.Controls.Add(sf);
                 sf.Dock = DockStyle.Fill;
-                WButtonState[WizardStage.previous] = true;
+                WButtonState[(int)WizBtns.Previous] = true;
                 sf.Visible = true;
                 OnButtonModeChangeEvent();
             }
