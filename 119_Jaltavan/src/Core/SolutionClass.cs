@@ -767,7 +767,7 @@ namespace Jaltavan.Core
             bool ERNIE = true;
             foreach (ChangeInfo CI in e.Info)
             {
-                ERNIE &= (CI.Change == StructureChange.Validation);
+                ERNIE &= (CI.Change == Structure.Change.Validation);
             }
             if (!ERNIE)
             {

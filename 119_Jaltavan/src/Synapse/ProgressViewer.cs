@@ -56,7 +56,7 @@ namespace Jaltavan.Synapse
 		{
 			foreach(ChangeInfo info in e.Info)
 			{
-				if(info.Change == Structure.Change.ControlSystem)
+				if(info.Change == Structure.Change.ControlSystemChanged)
 				{
 					Attach(sender.ControlSystem);
 					return;

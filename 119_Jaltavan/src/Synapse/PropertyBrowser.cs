@@ -85,9 +85,9 @@ namespace Jaltavan.Synapse
         public void Structure_ChangedEvent(Structure sender, StructureChangedEventArgs e)
         {
             List<Structure.Change> skip = new List<Structure.Change>();
-            skip.Add(Structure.Change.Location);
+            skip.Add(Structure.Change.LayoutChanged);
             skip.Add(Structure.Change.Dependency);
-            skip.Add(Structure.Change.Name);
+            skip.Add(Structure.Change.GroupRenamed);
             skip.Add(Structure.Change.Selection);
             HandleQuickUpdate(this, null);
         }

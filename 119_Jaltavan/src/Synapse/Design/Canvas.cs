@@ -193,7 +193,7 @@ namespace Jaltavan.Synapse.Design
 			bool needsReCalculateBound = false;
 			for (int i = 0; i < a.Count; i++ )
 			{				
-				if ( (a[i].Change & StructureChanges.GroupInsert)>0)
+				if ( (a[i].Change & Structure.Change.GroupAdded)>0)
 				{
 					// Members of an inserted group lose their own displays before the group's
 					// display is added.
@@ -209,7 +209,7 @@ namespace Jaltavan.Synapse.Design
 					}
 				}
 					
-				if ((a[i].Change & StructureChanges.LinkInsert)>0)
+				if ((a[i].Change & Structure.Change.LinkAdded)>0)
 				{
 					Add(a[i].Links);
 					debout.Append("-= Links Added =-");
@@ -219,7 +219,7 @@ namespace Jaltavan.Synapse.Design
 					}
 				}
 
-				if ((a[i].Change & StructureChanges.GroupRemove)>0)
+				if ((a[i].Change & Structure.Change.GroupRemoved)>0)
 				{
 					Remove(a[i].Groups);
 					debout.Append("-= Groups Removed =-");
@@ -229,7 +229,7 @@ namespace Jaltavan.Synapse.Design
 					}
 				}
 				
-				if ((a[i].Change & StructureChanges.LinkRemove)>0)
+				if ((a[i].Change & Structure.Change.LinkRemoved)>0)
 				{
 					Remove(a[i].Links);
 					debout.Append("-= Links Removed =-");
@@ -239,7 +239,7 @@ namespace Jaltavan.Synapse.Design
 					}
 				}
 
-				needsReCalculateBound |= (a[i].Change & StructureChanges.Resize) >0;
+				needsReCalculateBound |= (a[i].Change & Structure.Change.LayoutChanged) >0;
 			}
 	
 			if (needsReCalculateBound)

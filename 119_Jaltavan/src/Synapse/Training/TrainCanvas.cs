@@ -140,7 +140,7 @@ namespace Jaltavan.Synapse.Training
 			bool updateScroll = false;
 			for (int i = 0; i < e.Count; i++)
 			{
-				if ((e[i].Change & Jaltavan.Core.StructureChange.GroupNew) > 0)
+				if ((e[i].Change & Jaltavan.Core.Structure.Change.GroupAdded) > 0)
 				{
 					// The displays of a new group's members are removed before the group's own
 					// display is added.
@@ -150,17 +150,17 @@ namespace Jaltavan.Synapse.Training
 					Add(e[i].Groups);
 				}
 
-				if ((e[i].Change & Jaltavan.Core.StructureChange.LinkNew) > 0)
+				if ((e[i].Change & Jaltavan.Core.Structure.Change.LinkAdded) > 0)
 					Add(e[i].Links);
 
-				if ((e[i].Change & Jaltavan.Core.StructureChange.GroupRemove) > 0)
+				if ((e[i].Change & Jaltavan.Core.Structure.Change.GroupRemoved) > 0)
 					Remove(e[i].Groups);
 
-				if ((e[i].Change & Jaltavan.Core.StructureChange.LinkRemove) > 0)
+				if ((e[i].Change & Jaltavan.Core.Structure.Change.LinkRemoved) > 0)
 					Remove(e[i].Links);
 
 				// Scroll bounds are updated only if some change carried the Select flag.
-				updateScroll |= ((e[i].Change & Jaltavan.Core.StructureChange.Select) > 0);
+				updateScroll |= ((e[i].Change & Jaltavan.Core.Structure.Change.Selection) > 0);
 			}
 
 			if (updateScroll)
