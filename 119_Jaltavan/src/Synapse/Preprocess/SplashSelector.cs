@@ -180,7 +180,7 @@ namespace Jaltavan.Synapse.Preprocess
 
 					p1.Done += new EmptyEventHandler(this.done_Click);
 					
-					canvas.Controls.Add(p1);
+					canvas.Controls.Add((Control)p1);
 					instuctions.Text = uv.Name;
 					info.Text = uv.Description;
 
