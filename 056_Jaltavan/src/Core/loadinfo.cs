@@ -9,7 +9,7 @@ namespace Jaltavan.Core
         LoadDesynch,
         LoadAborted,
         /// <summary>
-        /// No core system loader was found.
+        /// No core system loader was found or it failed.
         /// </summary>
         Miss
     }
