@@ -1,4 +1,7 @@
 using System;
+using Jaltavan.Maths;
+using Jaltavan.Settings;
+using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Core
 {
@@ -6,7 +9,7 @@ namespace Jaltavan.Core
     /// A <see cref="Link"/> between the boxes of a structure. The links of a structure's molecule
     /// are GLinks, so a Link taken from it can be cast back.
     /// </summary>
-    public class GLink : Link
+    public class GLink : Link, SettingProvider
     {
         private GPlugBox from;
         private GPlugBox to;
@@ -40,6 +43,33 @@ namespace Jaltavan.Core
         public new GPlugBox To
         {
             get { return to; }
+        }
+
+        /// <summary>
+        /// The points the drawn link bends through, between its ends; null draws it direct.
+        /// </summary>
+        public Vector[] Points { get; set; }
+
+        /// <summary>
+        /// The settings of a link: whether it is enabled and the order of its memory (0 for
+        /// none).
+        /// </summary>
+        public SettingTable GetSettings()
+        {
+            SettingTable table = new SettingTable();
+            table[@"General", 0.1, "Enabled"] = new SettingBool(Enabled, "Whether the link passes signals",
+                delegate(bool enabled) { Enabled = enabled; });
+            table[@"General", 0.1, "Memory"] = new SettingInt(Z != null ? Z.Order : 0, "Order of the link's memory, 0 for none",
+                delegate(int order)
+                {
+                    if (order <= 0)
+                        RemoveMemory();
+                    else if (Z != null)
+                        Z.Order = order;
+                    else
+                        AddMemory(order);
+                });
+            return table;
         }
     }
 }

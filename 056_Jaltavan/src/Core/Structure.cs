@@ -46,7 +46,16 @@ namespace Jaltavan.Core
 			// box colour.
 			GLinkSwapPorts = 0x100000,
 			PlugBoxCloned = 0x200000,
-			PlugBoxColorSet = 0x400000
+			PlugBoxColorSet = 0x400000,
+			// The kinds of change the designer's panes tell apart: a selection, a validation, a
+			// changed dependency, a minor change of a group, an update of an existing unit or
+			// group.
+			Selection = 0x800000,
+			Validation = 0x1000000,
+			Dependency = 0x2000000,
+			MinorGroupChange = 0x4000000,
+			UpdateExistingUnit = 0x8000000,
+			UpdateGroup = 0x10000000
 		}
 
 		private SomeEventHandler<Structure, StructureChangedEventArgs> bf;

@@ -41,6 +41,14 @@ namespace Jaltavan.Core
         }
 
         /// <summary>
+        /// A report of the given level, shown in the error list.
+        /// </summary>
+        public ReportErrorEventArgs(string errortype, string description, ErrorAlert alertLevel)
+            : this(errortype, description, alertLevel, ErrorReportStyle.Message)
+        {
+        }
+
+        /// <summary>
         /// A notice: a message the user is shown in the error list.
         /// </summary>
         public ReportErrorEventArgs(string errortype, string description)

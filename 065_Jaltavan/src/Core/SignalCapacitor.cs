@@ -5,5 +5,9 @@ namespace Jaltavan.Core
     /// </summary>
     public interface SignalCapacitor
     {
+        /// <summary>
+        /// What it holds, such as the weights of a layer.
+        /// </summary>
+        Jaltavan.Maths.Matrix DataMatrix { get; set; }
     }
 }

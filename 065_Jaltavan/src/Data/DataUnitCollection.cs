@@ -11,5 +11,7 @@ namespace Jaltavan.Data
         /// The units the collection draws on.
         /// </summary>
         IEnumerable<DataUnit> Dependencies { get; }
+
+        void AddRange(IEnumerable<DataUnit> collection);
     }
 }
