@@ -106,6 +106,13 @@ namespace DevComponents.DotNetBar
             strip.Invalidate();
         }
 
+        public void Clear()
+        {
+            list.Clear();
+            strip.SelectedTab = null;
+            strip.Invalidate();
+        }
+
         public int IndexOf(TabItem tab)
         {
             return list.IndexOf(tab);
