@@ -258,7 +258,7 @@ namespace Jaltavan.Core
 			Assembly assem = Assembly.GetAssembly(s.GetType());
 			CompilerParamaters.ReferencedAssemblies.Add(assem.ManifestModule.FullyQualifiedName);
 			AssemblyName[] refAsseb = assem.GetReferencedAssemblies();
-			string[] asseblyFiles = Directory.GetFiles(Path.GetDirectoryName(assem.CodeBase).Substring(6), "*.dll", SearchOption.TopDirectoryOnly);
+			string[] asseblyFiles = Directory.GetFiles(Path.GetDirectoryName(new Uri(assem.CodeBase).LocalPath), "*.dll", SearchOption.TopDirectoryOnly);
 
 			// Add all referenced assemblies as we don't know what's required.
 			foreach (AssemblyName rAssem in refAsseb)

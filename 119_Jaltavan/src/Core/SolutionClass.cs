@@ -642,11 +642,17 @@ namespace Jaltavan.Core
         }
 
         /// <summary>
-        /// Gives the solution a new, empty context, which becomes the context of the GUI.
+        /// Sets up what the solution reports through and works on: the error handler of the
+        /// Nexus, which keeps the reports and writes them to the log file, receives every error
+        /// reported to the solution, and a new, empty context, which reports to the solution,
+        /// becomes the context of the GUI.
         /// </summary>
         private void ResetStuff()
         {
+            nexus.ErrorHandler = new ErrorHandler(lfw);
+            ErrorDetected += new ReportErrorEventHandler(nexus.ErrorHandler.HandleReceivedError);
             ctx = new GContext();
+            ctx.ErrorDetected += new ReportErrorEventHandler(OnErrorDetected);
             GSysLib.Context = ctx;
         }
 
