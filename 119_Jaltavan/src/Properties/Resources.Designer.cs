@@ -11,7 +11,7 @@ namespace Jaltavan.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    internal partial class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -401,6 +401,40 @@ namespace Jaltavan.Properties {
         internal static System.Drawing.Bitmap WizFrameY {
             get {
                 object obj = ResourceManager.GetObject("WizFrameY", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        internal static System.Drawing.Bitmap elevated {
+            get {
+                object obj = ResourceManager.GetObject("elevated", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap guarded {
+            get {
+                object obj = ResourceManager.GetObject("guarded", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap high {
+            get {
+                object obj = ResourceManager.GetObject("high", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap severe {
+            get {
+                object obj = ResourceManager.GetObject("severe", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static System.Drawing.Bitmap unknown32 {
+            get {
+                object obj = ResourceManager.GetObject("unknown32", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
