@@ -104,6 +104,13 @@ namespace DevComponents.DotNetBar
             strip.Invalidate();
         }
 
+        public void Clear()
+        {
+            list.Clear();
+            strip.SelectedTab = null;
+            strip.Invalidate();
+        }
+
         internal int IndexOf(TabItem tab)
         {
             return list.IndexOf(tab);
