@@ -24,6 +24,11 @@ using Jaltavan.Util;namespace Jaltavan.Data
 		protected FilterInfo(int training, int validation, int testing)
 			{ c = new List<ColumnInfo>(); names = new NameServer(); r = new int[]{training,validation,testing}; }
 
+		/// <summary>
+		/// An info with no columns and no rows, to be filled with AddRange.
+		/// </summary>
+		public FilterInfo() : this(0, 0, 0) { }
+
 		public FilterInfo(int columns, int trainingRows, int validationRows, int testingRows)
 			: this(trainingRows, validationRows, testingRows)
 			{ for (int n=0; n<columns; n++) c.Add(new ColumnInfo(names.GetNextName("Column ","Column "))); }

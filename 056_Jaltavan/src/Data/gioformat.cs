@@ -7,7 +7,7 @@ namespace Jaltavan.Data
 	/// <summary>
 	/// Kind of source or sink a data format handles.
 	/// </summary>
-	public enum IODataType { File, DataBase, Streamed }
+	public enum IODataType { File, DataBase, Streamed, Both }
 
 	/// <summary>
 	/// Data format for loading or saving, with wizard, icon and FinishedLoading.

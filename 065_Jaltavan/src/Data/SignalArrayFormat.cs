@@ -18,7 +18,9 @@ namespace Jaltavan.Data
 		public enum Mode : byte
 		{
 			OverWrite = 0,
-			Update    = 1
+			Update    = 1,
+			// Merges as Update does: only OverWrite replaces the whole buffer.
+			Continous = 2
 		}
 
 		public SignalArrayFormat()
