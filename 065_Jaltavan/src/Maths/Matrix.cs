@@ -336,6 +336,9 @@ namespace Jaltavan.Maths
 
         /// <summary>
         /// Joins the matrices side by side (columns true) or one below the other (columns false).
+        /// Side by side the result has the rows of the last matrix: a taller one gives its first
+        /// rows, a shorter one leaves zeros below (the CSV reader joins expanded string columns,
+        /// which hold only the rows read, with columns sized for every line).
         /// </summary>
         public static Matrix Concat(bool columns, params Matrix[] m)
         {
@@ -359,7 +362,8 @@ namespace Jaltavan.Maths
             {
                 if (columns)
                 {
-                    res[0, End, at, x.cols] = x;
+                    int n = Math.Min(x.rows, r);
+                    res[0, n, at, x.cols] = x[0, n, 0, End];
                     at += x.cols;
                 }
                 else
