@@ -9,7 +9,6 @@ using System.Runtime.CompilerServices;
 using Jaltavan.Core;
 using Jaltavan.Data;
 
-using Jaltavan.Plugins.Data.CSVFile;
 
 namespace Jaltavan.Plugins.Data
 {

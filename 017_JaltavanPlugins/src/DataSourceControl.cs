@@ -8,12 +8,9 @@ namespace Jaltavan.Plugins
 
     using Jaltavan.Core;
     using Core = Jaltavan.Core;
-    using Jaltavan.Xml;
     using Jaltavan.Data;
     using Jaltavan.GLib;
     using Jaltavan.Maths;
-    using Jaltavan.Plugins.Gui;
-    using Jaltavan.Xml.IPT;
 
     public enum Detaile : byte 
     {

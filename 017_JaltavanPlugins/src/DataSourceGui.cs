@@ -6,7 +6,6 @@ using Jaltavan.Maths;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.Data.Controls;
 using scf2 = Jaltavan.Plugins.Data.ScNrFilterII;
 using Jaltavan.Data;
 using Jaltavan.Learning;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Jaltavan.Parameter;
-using gLibrary;
 using Jaltavan.Maths;
 using System.Drawing;
 

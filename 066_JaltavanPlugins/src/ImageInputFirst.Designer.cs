@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
-using Jaltavan.Parameter;
-using gLibrary;
 
 using System.Drawing;
 using Jaltavan.Maths;

@@ -111,7 +111,7 @@ namespace Jaltavan.Plugins
 				}
 
 				Matrix train = m[0, trainrows, 0, m.Columns];
-				Matrix val = m[trainrows - 1, valrows, 0, m.Columns];
+				Matrix val = m[trainrows, valrows, 0, m.Columns];
 
 				List<string> colnames = new List<string>();
 				foreach (FeatureCapsule fc in this.featureCapsules)
@@ -137,9 +137,9 @@ namespace Jaltavan.Plugins
 			{
 				Matrix m = new Matrix(mrows, 1);
 				// A Zero-mode feature keeps the freshly constructed column and draws nothing.
-				if (fc.RandomMode != RandomMode.Zero)
+				if (fc.RandomMode != RandomMode.zero)
 				{
-					if (fc.RandomMode == RandomMode.Flat)
+					if (fc.RandomMode == RandomMode.flat_distribution)
 					{
 						if (useSeed)
 						{
@@ -158,7 +158,7 @@ namespace Jaltavan.Plugins
 						MatrixOperator.InvertOperation(m, new ScaleInfo[] { si.Inverse });
 					}
 
-					if (fc.RandomMode == RandomMode.Gauss)
+					if (fc.RandomMode == RandomMode.gauss)
 					{
 						// Five uniform draws per row are summed below. The sum of several uniform
 						// values clusters toward the middle, which gives the Gaussian-like shape.
@@ -426,6 +426,6 @@ namespace Jaltavan.Plugins
 
 	public enum RandomMode
 	{
-		Gauss, Flat, Zero
+		gauss, flat_distribution, zero
 	}
 }

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Drawing;
 using System.ComponentModel;
 using System.Windows.Forms;
-using gLibrary;
-using iLibrary;
 
 namespace Jaltavan.Plugins
 {

@@ -9,14 +9,14 @@ namespace Jaltavan.Plugins.Data.Res {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources2 {
+    internal class res {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
         private static global::System.Globalization.CultureInfo resourceCulture;
         
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-        internal Resources2() {
+        internal res() {
         }
         
         /// <summary>
@@ -26,7 +26,7 @@ namespace Jaltavan.Plugins.Data.Res {
         internal static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("iProto.Plugins.Data.res", typeof(Resources2).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("iProto.Plugins.Data.res", typeof(res).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -49,6 +49,11 @@ namespace Jaltavan.Plugins.Data.Res {
         internal static System.Drawing.Bitmap csv32 {
             get {
                 return ((System.Drawing.Bitmap)(ResourceManager.GetObject("csv32", resourceCulture)));
+            }
+        }
+        internal static System.Drawing.Bitmap sql32 {
+            get {
+                return ((System.Drawing.Bitmap)(ResourceManager.GetObject("sql32", resourceCulture)));
             }
         }
     }

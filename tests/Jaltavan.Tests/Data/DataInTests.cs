@@ -1,0 +1,208 @@
+using System;
+using System.IO;
+using System.Xml;
+using Jaltavan.Core;
+using Jaltavan.Data;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.Data;
+using Jaltavan.Plugins.Formats;
+using Xunit;
+
+namespace Jaltavan.Tests.Data
+{
+    public class DataInTests
+    {
+        static string TempFile(string text)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
+            File.WriteAllText(path, text);
+            return path;
+        }
+
+        static double[] Row(Signal s, int r)
+        {
+            double[] row = new double[s.Columns];
+            for (int c = 0; c < row.Length; c++)
+                row[c] = s.Data[r, c];
+            return row;
+        }
+
+        static CVSFileGUI Csv(string path)
+        {
+            // The patterns the wizard builds with the comma box ticked.
+            CVSFileGUI csv = new CVSFileGUI();
+            csv.Filename = path;
+            csv.RegxRow = "[^\\r|^\\n]+";
+            csv.RegxCol = "[^,^\\r^\\n*]+";
+            return csv;
+        }
+
+        [Fact]
+        public void CsvFileWithHeaderLoadsIntoAUnit()
+        {
+            // The row with two fields is dropped; the string column is expanded into one column
+            // per class; the last quarter goes to validation.
+            string path = TempFile("x,y,kind\n1,2.5,cat\n2,3.5,dog\n3,4.5,cat\noops,1\n4,5.5,dog\n");
+            CVSFileGUI csv = Csv(path);
+            csv.PercentAsValidation = 25;
+            DataUnit unit = new DataUnit(csv);
+
+            unit.ReCalc(true);
+
+            NamedSignal train = (NamedSignal)unit.TrainingSet;
+            Assert.Equal(new[] { "x", "y", "C_cat", "C_dog" }, train.ColumnDescriptors);
+            Assert.Equal(3, train.Rows);
+            Assert.Equal(new double[] { 1, 2.5, 1, 0 }, Row(train, 0));
+            Assert.Equal(new double[] { 3, 4.5, 1, 0 }, Row(train, 2));
+            Assert.Equal(new double[] { 4, 5.5, 0, 1 }, Row(unit.ValidationSet, 0));
+            File.Delete(path);
+        }
+
+        [Fact]
+        public void CsvStringColumnsAreEnumeratedOrRemovedAndBadSettingsAreCaught()
+        {
+            // A row with a field that is not a number is the header.
+            CVSFileGUI csv = Csv(TempFile("n,s\n1,a\n2,b\n3,a\n"));
+            csv.ValPercent = 0;
+            csv.ExpMode = ExpansionMode.Enumerate;
+            DataUnit unit = new DataUnit();
+            csv.FillData(unit);
+            Assert.Equal(new double[] { 1, 0, 2, 1, 3, 0 }, unit.InputBuffer[0].Data.data);
+
+            csv.ExpMode = ExpansionMode.Remove;
+            csv.FillData(unit);
+            Assert.Equal(new[] { "n" }, ((NamedSignal)unit.InputBuffer[0]).ColumnDescriptors);
+            File.Delete(csv.Filename);
+
+            Assert.Throws<ArgumentException>(() => csv.PercentAsValidation = 101);
+            // A file with no rows gives an empty signal.
+            Assert.Equal(0, csv.ParseToSignal("", new System.Text.RegularExpressions.Regex(csv.RegxRow),
+                new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 0).Rows);
+        }
+
+        [Fact]
+        public void GeneratedUnitHasTheAskedFeaturesAndSets()
+        {
+            UnitGenerationFormatGUI gen = new UnitGenerationFormatGUI();
+            gen.Rows = 10;
+            gen.ValPerc = 0.2;
+            gen.Custom = true;
+            gen.UseSeed = true;
+            gen.Seed = 7;
+            FeatureCapsule a = new FeatureCapsule(), b = new FeatureCapsule();
+            a.Name = "a"; a.Min = 2; a.Max = 4; a.RandomMode = RandomMode.flat_distribution;
+            b.Name = "b"; b.RandomMode = RandomMode.zero;
+            gen.FeatureCapsules = new[] { a, b };
+            DataUnit unit = new DataUnit(gen);
+
+            unit.ReCalc(true);
+
+            NamedSignal train = (NamedSignal)unit.TrainingSet;
+            Signal val = unit.ValidationSet;
+            Assert.Equal(new[] { "a", "b" }, train.ColumnDescriptors);
+            Assert.Equal(8, train.Rows);
+            Assert.Equal(2, val.Rows);
+            // Validation takes the rows after the training rows: none is shared.
+            Assert.NotEqual(train.Data[7, 0], val.Data[0, 0]);
+            Matrix all = Matrix.Concat(false, train.Data, val.Data);
+            Assert.Equal(2, all[false, 0].Min(), 9);
+            Assert.Equal(4, all[false, 0].Max(), 9);
+            Assert.Equal(0, all[false, 1].Max());
+        }
+
+        [Fact]
+        public void GenerationSettingsGoThroughXml()
+        {
+            UnitGenerationFormatGUI gen = new UnitGenerationFormatGUI();
+            gen.Custom = true;
+            FeatureCapsule a = new FeatureCapsule();
+            a.Name = "a"; a.Min = -1; a.Max = 1; a.RandomMode = RandomMode.gauss;
+            gen.FeatureCapsules = new[] { a };
+
+            UnitGenerationFormatGUI back = new UnitGenerationFormatGUI();
+            back.FromXml(gen.ToXml());
+            Assert.Equal(gen.Seed, back.Seed);
+            Assert.Equal("a", back.FeatureCapsules[0].Name);
+            Assert.Equal(RandomMode.gauss, back.FeatureCapsules[0].RandomMode);
+
+            // Without the seed elements the format still loads, unseeded.
+            XmlDocument old = gen.ToXml();
+            XmlNode root = XMLProducer.RootNode(old);
+            root.RemoveChild(root["Seed"]);
+            back.FromXml(old);
+            Assert.False(back.UseSeed);
+        }
+
+        [Fact]
+        public void UnitIsImportedFromASolutionXmlFile()
+        {
+            TypeHolder.LoadedTypes.Add(typeof(MatrixInputFormat));
+            MatrixInputFormat m = new MatrixInputFormat();
+            m.SetSignal(new Matrix(2, 2, new double[] { 1, 2, 3, 4 }, false));
+            DataUnit source = new DataUnit(m);
+            source.Name = "Iris";
+            source.ReCalc(true);
+            source.ByRef = false;
+            string path = TempFile("<Solution Name=\"s\" Date=\"d\"><Resource Name=\"Iris\" GUID=\"" + source.GUID
+                + "\" Dependency=\"\">" + XMLProducer.RootNode(source.ToXml()).OuterXml
+                + "</Resource><Resource Name=\"empty\" GUID=\"x\" Dependency=\"\"/></Solution>");
+
+            SXMLFormatGUI sxml = new SXMLFormatGUI();
+            var units = sxml.LoadSXML(path);
+            // A resource without content is not listed.
+            Assert.Single(units);
+            Assert.Equal("Iris", units[0].Name);
+            sxml.Selected = units[0];
+            DataUnit unit = new DataUnit();
+            sxml.FillData(unit);
+
+            Assert.Equal("Iris", unit.Name);
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, unit[SetType.Training].Data.data);
+            File.Delete(path);
+        }
+
+        static DataUnit Unit(string name, int rows, int cols, double start)
+        {
+            double[] d = new double[rows * cols];
+            for (int i = 0; i < d.Length; i++)
+                d[i] = start + i;
+            string[] names = new string[cols];
+            for (int i = 0; i < cols; i++)
+                names[i] = name + i;
+            MatrixInputFormat m = new MatrixInputFormat();
+            m.Features = cols;
+            m.Names = names;
+            m.SetSignal(new Matrix(rows, cols, d, false));
+            DataUnit u = new DataUnit(m);
+            u.ReCalc(true);
+            return u;
+        }
+
+        [Fact]
+        public void JoinFormatJoinsUnitsByFeaturesOrSamples()
+        {
+            DataUnit a = Unit("a", 3, 1, 0), b = Unit("b", 2, 2, 10);
+            JoinFormat join = new JoinFormat();
+            join.Add(a);
+            join.Add(b);
+            DataUnit unit = new DataUnit(join);
+
+            // Side by side the sets are cut to the shortest unit.
+            unit.ReCalc(true);
+            Assert.Equal(new[] { "a0", "b0", "b1" }, ((NamedSignal)unit.TrainingSet).ColumnDescriptors);
+            Assert.Equal(new double[] { 0, 10, 11, 1, 12, 13 }, unit.TrainingSet.Data.data);
+
+            // Stacked, the feature counts must agree.
+            join.JoinMode = JoinFormat.Mode.Samples;
+            Assert.False(join.Validate());
+            join.Remove(b);
+            join.Add(Unit("c", 1, 1, 5));
+            unit.ReCalc(true);
+            Assert.Equal(new double[] { 0, 1, 2, 5 }, unit.TrainingSet.Data.data);
+
+            // The host unit can not be part of its own join.
+            Assert.False(join.Acceptable(new[] { a, unit }));
+        }
+    }
+}
