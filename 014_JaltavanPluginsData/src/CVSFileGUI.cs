@@ -15,7 +15,7 @@ namespace Jaltavan.Plugins.Data
 	/// <summary>
 	/// A reader for input to Fabric from CVS files.
 	/// </summary>
-	public class CVSFileGUI : CVSFile, GInputFormat{
+	public class CVSFileGUI : CVSFile, GInputFormat, IPlugin{
 		
 		private AnyEventHandler FinishedLoadingEvent;
 		public event AnyEventHandler FinishedLoading{

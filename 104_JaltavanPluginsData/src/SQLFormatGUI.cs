@@ -8,7 +8,7 @@ using Jaltavan.Plugins.Data.Res;
 
 namespace Jaltavan.Plugins.Data
 {
-    public class SQLFormatGUI : SQLFormat, GInputFormat
+    public class SQLFormatGUI : SQLFormat, GInputFormat, IPlugin
     {    
         public event AnyEventHandler FinishedLoading;
 

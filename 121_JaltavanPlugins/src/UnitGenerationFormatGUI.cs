@@ -10,7 +10,7 @@ namespace Jaltavan.Plugins
 	/// The unit generation format as the designer lists it: its settings are made in
 	/// <see cref="UnitGenerationControl"/>.
 	/// </summary>
-	public class UnitGenerationFormatGUI : UnitGenerationFormat, GInputFormat
+	public class UnitGenerationFormatGUI : UnitGenerationFormat, GInputFormat, IPlugin
 	{
 		public event AnyEventHandler FinishedLoading;
 

@@ -204,5 +204,65 @@ namespace Jaltavan.Tests.Data
             // The host unit can not be part of its own join.
             Assert.False(join.Acceptable(new[] { a, unit }));
         }
+
+        static string Png(string dir, string name, int w, int h, System.Drawing.Color c)
+        {
+            string file = Path.Combine(dir, name);
+            using (System.Drawing.Bitmap b = new System.Drawing.Bitmap(w, h))
+            {
+                using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(b))
+                    g.Clear(c);
+                b.Save(file, System.Drawing.Imaging.ImageFormat.Png);
+            }
+            return file;
+        }
+
+        [Fact]
+        public void ImagesWithClassesLoadIntoAUnit()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            ImageInputFormatGUI img = new ImageInputFormatGUI();
+            img.FilePaths = new[] { Png(dir, "a.png", 4, 2, System.Drawing.Color.White), Png(dir, "b.png", 3, 3, System.Drawing.Color.Black),
+                Png(dir, "c.png", 2, 2, System.Drawing.Color.White) };
+            img.ImageSize = new System.Drawing.Size(2, 2);
+            img.InterpMode = 2;
+            img.ValPart = 0.34;
+            img.ClassAss = true;
+            // As the wizard does: resample each image, convert the classed ones, in file order.
+            Matrix rows = new Matrix(0, 4);
+            foreach (string f in img.FilePaths)
+            {
+                img.ImageHash[f] = img.FixedSize(img.LoadImage(f), 2, 2, img.ForceAspect, img.Compatibility, img.Scale, img.BgColor);
+                img.ImageClass[f] = f.EndsWith("b.png") ? "dark" : "light";
+                rows = Matrix.Concat(false, rows, new Matrix(1, 4, img.BitmapToDoubleRow(img.ImageHash[f]), false));
+            }
+            img.Buffer = rows;
+            DataUnit unit = new DataUnit(img);
+            unit.ReCalc(true);
+
+            NamedSignal train = (NamedSignal)unit.TrainingSet;
+            Assert.Equal(new[] { "Pixel0", "Pixel1", "Pixel2", "Pixel3", "C_dark", "C_light" }, train.ColumnDescriptors);
+            // The wide image is fitted and padded below with the background (red: a third).
+            Assert.Equal(new double[] { 1, 1, 1 / 3.0, 1 / 3.0, 0, 1 }, Row(train, 0), new Tolerance());
+            Assert.Equal(new double[] { 0, 0, 0, 0, 1, 0 }, Row(train, 1));
+            Assert.Equal(new double[] { 1, 1, 1, 1, 0, 1 }, Row(unit.ValidationSet, 0));
+
+            // Cropped, the wide image fills the size; stretched, too.
+            Assert.Equal(new double[] { 1, 1, 1, 1 }, img.BitmapToDoubleRow(img.FixedSize(img.LoadImage(img.FilePaths[0]), 2, 2, true, false, false)));
+            Assert.Equal(new double[] { 1, 1, 1, 1 }, img.BitmapToDoubleRow(img.FixedSize(img.LoadImage(img.FilePaths[0]), 2, 2, false, false, true)));
+
+            ImageInputFormatGUI back = new ImageInputFormatGUI();
+            back.FromXml(img.ToXml());
+            Assert.Equal("dark", back.ImageClass[img.FilePaths[1]]);
+            Assert.Equal(rows.data, back.Buffer.data);
+            Directory.Delete(dir, true);
+        }
+
+        class Tolerance : System.Collections.Generic.IEqualityComparer<double>
+        {
+            public bool Equals(double a, double b) { return Math.Abs(a - b) < 1e-9; }
+            public int GetHashCode(double a) { return 0; }
+        }
     }
 }
