@@ -5,7 +5,6 @@ namespace Jaltavan.Core {
     using System.IO;
     using System.Xml;
 
-    using GSysLib;
 
 
     /// <summary>
@@ -258,7 +257,7 @@ namespace Jaltavan.Core {
         /// </summary>
         public Recent() {
 
-            string recentList = ConfigManager.GetParam<string>("RecentFiles", "");
+            string recentList = ConfigManager.GetParam("RecentFiles", "");
             string[] lists = recentList.Split(new char[] { '{', '}', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             list = new List<ProjInfo>(lists.Length);
 
@@ -305,7 +304,7 @@ namespace Jaltavan.Core {
         /// </summary>
         public void Add(string path, bool saved) {
 
-            int maxRecent = ConfigManager.GetParam<int>("MaxRecent", 10);
+            int maxRecent = ConfigManager.GetParam("MaxRecent", 10);
             if (maxRecent < 0)
                 maxRecent = 0;
 
