@@ -33,6 +33,7 @@ namespace Jaltavan.Core
         MildError = Elevated,
         Significant = Elevated,
         SevereWarning = Elevated,
+        ErrorLevel2 = Elevated,
 
         High = 3,
         Error = High,

@@ -35,7 +35,9 @@ namespace Jaltavan.Core
 
         #region
 
-        public enum kind : int { None = 0, Propagator = 1, ForwardUpdate = 2, BackUpdate = 4 }
+        public enum kind : int { None = 0, Propagator = 1, ForwardUpdate = 2, BackUpdate = 4,
+            // The names the control systems use.
+            Prop = Propagator, FRule = ForwardUpdate, BRule = BackUpdate }
 
 
         /// <summary>
@@ -925,6 +927,8 @@ namespace Jaltavan.Core
             Fluid = 0,
             Reluctant = 1,
             Resistant = 3,
+            // Every constraint bit: the strictest match.
+            All = Resistant,
         }
 
         public struct OldInOut

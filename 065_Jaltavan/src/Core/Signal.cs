@@ -62,8 +62,9 @@ namespace Jaltavan.Core {
       get					{ return br; }
       set					{ br=value; }
     }
+    // Auto: the signals' rows follow one another, as for signals of one sample each.
     public enum Dir: byte
-    { Rows=0, Columns=1 };
+    { Rows=0, Columns=1, Auto=Rows };
     /// <summary> concatenates all signals. signals must be of the same type.</summary>
     public virtual Signal Concat(Dir dir, Signal[] signals)
     {  

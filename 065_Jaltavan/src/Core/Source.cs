@@ -1,3 +1,5 @@
+using Jaltavan.Data;
+
 namespace Jaltavan.Core
 {
     /// <summary>
@@ -5,5 +7,16 @@ namespace Jaltavan.Core
     /// </summary>
     public interface Source
     {
+        /// <summary>
+        /// Gives from now on count samples of the set, starting at index.
+        /// </summary>
+        void SetActiveRange(SetType set, int index, int count);
+
+        /// <summary>
+        /// Goes to the start of the next epoch and returns its length.
+        /// </summary>
+        int StepToNextEpoch(SetType set);
+
+        int GetEpochLength(SetType set);
     }
 }

@@ -48,6 +48,22 @@ namespace Jaltavan.GLib.Gui
             }
         }
 
+        /// <summary>
+        /// Adds an entry that is shown only.
+        /// </summary>
+        public void Add(string name, object value, string description, string category)
+        {
+            this[name] = new FusingPropertySetting(value, description, category, null, false);
+        }
+
+        /// <summary>
+        /// Adds an entry whose edits are passed to update.
+        /// </summary>
+        public void Add(string name, object value, string description, string category, System.EventHandler update)
+        {
+            this[name] = new FusingPropertySetting(value, description, category, update, true);
+        }
+
         public void ForceCategory(string category)
         {
             FusingPropertySetting sett;
