@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Jaltavan.Learning;
 using Jaltavan.Plugins.ControlSystems.Parser;
 using Jaltavan.Plugins.ControlSystems;
-using Jaltavan.Molecule;
 using Jaltavan.Util;
 using Jaltavan.Core;
 using Jaltavan.Data;

@@ -40,6 +40,38 @@ namespace Jaltavan.Plugins.ControlSystems
             if (Store != null) Store.FakeClear();
 
         }
+        /// <summary>
+        /// Runs the kernel on the signals of the capsules before it. Inputs and outputs are kept
+        /// in Buffer and OutBuffer for a twin that needs them, and a kernel that needs the
+        /// buffered signals or outputs of its twin gets them first.
+        /// </summary>
+        public override void Feed(int sample)
+        {
+            if (AsReceiver == null)
+            {
+                Executed = true;
+                return;
+            }
+            Signal[] signals = GatherSignal();
+            if (signals == null)
+            {
+                Executed = AlwaysExecuted;
+                return;
+            }
+            if (HeedTwinRequirements && Buffer != null && twin != null && twin.AsRequiresBufferedSignal != null)
+                Buffer.Push(signals);
+            if (twin != null)
+            {
+                if (AsRequiresBufferedSignal != null && twin.Buffer != null)
+                    AsRequiresBufferedSignal.BufferedSignal = twin.Buffer.QPop();
+                if (AsRequiresBufferedOutput != null && twin.OutBuffer != null)
+                    AsRequiresBufferedOutput.BufferedOutput = twin.OutBuffer.QPop();
+            }
+            SetKernelSignal(signals);
+            if (HeedTwinRequirements && OutBuffer != null && AsEmitter != null)
+                OutBuffer.Push(AsEmitter.GetSignal());
+            Executed = true;
+        }
         private void Cap_KernelSet()
         {
         }
@@ -99,7 +131,7 @@ namespace Jaltavan.Plugins.ControlSystems
         public override void SetSignal(params Signal[] signal)
         {
             src.Source = signal;
-            int epl = src.GetEpochLength(SetType.Learn);
+            int epl = src.GetEpochLength(Jaltavan.Data.SetType.Learn);
             if (epl % size != 0)
                 throw new ArgumentException("signal length is not a multiple of chop size");
             emt.Ready(epl / size);
@@ -114,7 +146,7 @@ namespace Jaltavan.Plugins.ControlSystems
             }
             for (int i = 0; i < epl; i += size)
             {
-                src.SetActiveRange(SetType.Learn, i, size);
+                src.SetActiveRange(Jaltavan.Data.SetType.Learn, i, size);
                 emt.Row = i;
                 for (int j = 1; j < caps.Length; j++)
                 {

@@ -54,15 +54,15 @@ namespace Jaltavan.Plugins.ControlSystems
 		{
 			// A new table is built on each call, so the initial values reflect the controller's
 			// state at that moment.
-			return new SettingsRedux( this ).GetSettings();
+			return new DynamicSettingsRedux( this ).GetSettings();
 		}
 	}
 
-	class SettingsRedux: SettingProvider
+	class DynamicSettingsRedux: SettingProvider
 	{
 		DynamicXPropGUI target;
 
-		public SettingsRedux( DynamicXPropGUI target )
+		public DynamicSettingsRedux( DynamicXPropGUI target )
 		{
 			this.target = target;
 		}
@@ -137,7 +137,7 @@ namespace Jaltavan.Plugins.ControlSystems
 
 			ret["Verification", "Verify"]		 = new SettingButton( "Verify",
 																		"Invoke explicit verification of system",
-																		delegate()
+																		delegate
 																		{
 																			// Runs verification on demand, using the repair and
 																			// channel policies currently set above.
@@ -155,11 +155,11 @@ namespace Jaltavan.Plugins.ControlSystems
 	/// Property grid variant of the same settings; changes arrive through Update rather than
 	/// per-setting delegates.
 	/// </summary>
-	class Settings : SettingsTable, Jaltavan.Core.SettingsFormatted
+	class DynamicSettings : SettingsTable, Jaltavan.Core.SettingsFormatted
 	{
 		DynamicXPropGUI host;
 
-		public Settings( DynamicXPropGUI host ) : base()
+		public DynamicSettings( DynamicXPropGUI host ) : base()
 		{
 			this.host = host;
 

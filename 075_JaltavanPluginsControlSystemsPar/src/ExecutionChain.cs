@@ -1,6 +1,5 @@
 using System;
 using Jaltavan.Core;
-using Jaltavan.Ctrl;
 using Jaltavan.Learning;
 using Signal=Jaltavan.Core.Signal;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using Jaltavan.Core;
-using Jaltavan.Ctrl;
 
 namespace Jaltavan.Plugins.ControlSystems.Parser
 {

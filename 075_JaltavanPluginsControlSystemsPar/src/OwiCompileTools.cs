@@ -373,7 +373,7 @@ namespace Jaltavan.Plugins.ControlSystems.Parser {
         Atom Source { get; set; }
     }
 
-    public interface ChopChop<C> : Propagator {
+    public interface ChopChop<C> : Propagator, UpdateRule {
         C[] Core { get; }
 
         void Populate(params C[] cs);
@@ -406,6 +406,15 @@ namespace Jaltavan.Plugins.ControlSystems.Parser {
         SetSignalError = 1090,
         SetActiveRangeError = 274,
         NotEnoughSamples = 384,
+        EpochInfoWeak = 2048,
+        Aborted = 4096,
+        // The names the control systems use: a topology error is an invalid system (so the
+        // feature and port interrupts are too), a wrong length a bad signal length.
+        TopologyError = InvalidSystem,
+        LengthWrong = BadSignalLength,
+        NoEpochData = SourceFailure,
+        CantLetmeHaveIt = GeneralError,
+        OutOfData = NotEnoughSamples,
     }
 
     public enum Restrictions : ushort {
@@ -424,6 +433,22 @@ namespace Jaltavan.Plugins.ControlSystems.Parser {
         MatchingUpdateRules = 0x200,
         TestValidatable = 0x400,
         NoUnusedInPorts = 0x1000,
-        NoUnusedOutPorts = 0x2000
+        NoUnusedOutPorts = 0x2000,
+        RequireStatic = 0x0040,
+        DisableMems = 0x0080,
+        LiveOutsInChopChopsOnly = 0x0800,
+        noConstLoop = 0x4000,
+        /// <summary>
+        /// The channel bits, as ChannelPolicy has them.
+        /// </summary>
+        ChannelsMask = AutoMatchChannelsForced,
+        // The names the control systems use: what is reported, and (no bit) what is kept quiet.
+        DetectUnfocussedPasses = Focused,
+        ReportLooseReceiver = NoUnusedInPorts,
+        ReportLooseEmitter = NoUnusedOutPorts,
+        ReportExecutionChainErrors = TestValidatable,
+        QuietChainErrors = 0,
+        QuietImageCorruption = 0,
+        QuietLooseEmitter = 0
     }
 }

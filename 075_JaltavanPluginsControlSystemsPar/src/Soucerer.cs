@@ -1,7 +1,6 @@
 using System;
 using Jaltavan.Core;
 using Jaltavan.Data;
-using Jaltavan.Ctrl;
 using Signal=Jaltavan.Core.Signal;
 
 namespace Jaltavan.Plugins.ControlSystems.Parser

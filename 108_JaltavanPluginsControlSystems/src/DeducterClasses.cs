@@ -44,6 +44,28 @@ namespace Jaltavan.Plugins.ControlSystems
 	      ErrorAlert.Error, ErrorReportStyle.Warning));  
       }
     }
+    /// <summary>
+    /// Runs the kernel on the signals of the capsules before it. The inputs are kept in Buffer
+    /// for a twin that needs them, and a kernel that needs the buffered signals of its twin gets
+    /// them first.
+    /// </summary>
+    public override void Feed(int sample) {
+      if (AsReceiver == null) {
+        Executed = true;
+        return;
+      }
+      Jaltavan.Core.Signal[] signals = GatherSignal();
+      if (signals == null) {
+        Executed = AlwaysExecuted;
+        return;
+      }
+      if (HeedTwinRequirements && Buffer != null && twin != null && twin.AsRequiresBufferedSignal != null)
+        Buffer.Push(signals);
+      if (AsRequiresBufferedSignal != null && twin != null && twin.Buffer != null)
+        AsRequiresBufferedSignal.BufferedSignal = twin.Buffer.QPop();
+      SetKernelSignal(signals);
+      Executed = true;
+    }
     private void Cap_KernelSet() {
     }
     private void Cap_TwinSet() {
@@ -98,7 +120,7 @@ namespace Jaltavan.Plugins.ControlSystems
         for (int o = 1; o < caps.Length; o++)
         {
           caps[o].Feed(sampleBse + i);
-          if(learningOn && caps[o].Rule != null) updates[o].Add(caps[o].Rule.Update());
+          if(learningOn && caps[o].Rule != null) updates[o].Add(caps[o].Rule.Update(false));
         }
       }
 

@@ -51,7 +51,7 @@ namespace Jaltavan.Plugins.ControlSystems{
 			batchSlide.Value = Math.Min(host.BatchLength, batchSlide.Maximum);
 			// The mode enum value is used as the combo index. This relies on the items being added
 			// in Enum.GetNames order.
-			if(oldMode != host.Mode){modeBox.SelectedIndex = (int)(oldMode = host.Mode); xvalf.Enabled = oldMode == ModusOperandi.CrossValidatingTraining;}
+			if(oldMode != host.Mode){modeBox.SelectedIndex = (int)(oldMode = host.Mode); xvalf.Enabled = oldMode == ModusOperandi.TrainingAndValidation;}
 			if(oldXvl != host.CrossValidationIntervall) xvalf.Text = "" + (oldXvl = host.CrossValidationIntervall);
 			updateOn.Checked = !host.NoUpdate;
 			disableBackIfNoUpdate.Checked = host.DisableBackPassOnNoLearing;

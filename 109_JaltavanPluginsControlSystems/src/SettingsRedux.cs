@@ -3,11 +3,9 @@ using Jaltavan.Settings;
 using Jaltavan.Plugins;
 using Jaltavan.Core;
 using Jaltavan.Settings.Common;
-using Jaltavan.Settings.Io;
 using Jaltavan.GLib.Gui;
 using System.Windows.Forms;
 using Jaltavan.Learning;
-using Jaltavan.Settings.Common.Tables;
 
 namespace Jaltavan.Plugins.ControlSystems
 {
@@ -74,7 +72,7 @@ namespace Jaltavan.Plugins.ControlSystems
 			// A button carries no stored value, so there is no current state to show; each press
 			// calls target.Validate once.
 			settings["Verification", "Verify"] = new SettingButton("Verify", "Invoke explicit verification of system",
-						new EmptyEventHandler(delegate() { target.Validate(); }));
+						delegate { target.Validate(); });
 
 			// The caller owns the returned table; the handlers inside it still hold a reference to
 			// target.

@@ -7,7 +7,6 @@ using Jaltavan.Core;
 using Jaltavan.Learning;
 using Jaltavan.Plugins.ControlSystems.Parser;
 using System.Collections.Generic;
-using Jaltavan.Plugins.ControlSystems.Learning;
 
 #endregion
 
@@ -233,6 +232,57 @@ namespace Jaltavan.Plugins.ControlSystems
 
 		abstract public void Feed(int sample);
 		abstract public void RoleBack();
+
+		/// <summary>
+		/// The signals for the input ports, read from the outputs that Prev names; the signals of
+		/// several links on one port are added. A port without links stays null, or gets zeros
+		/// when the capsule is grounded. Null when a linked port got no signal, as when its
+		/// emitter did not run or is disabled.
+		/// </summary>
+		protected Signal[] GatherSignal()
+		{
+			int n = AsReceiver.Inputs != null ? AsReceiver.Inputs.Length : (prev == null ? 0 : prev.Length);
+			Signal[] signals = new Signal[n];
+			int rows = 0;
+			for (int p = 0; p < n; ++p) {
+				if (prev == null || p >= prev.Length || prev[p] == null || prev[p].Length == 0)
+					continue;
+				foreach (End<CAP> end in prev[p]) {
+					CAP from = end.Target;
+					if (!from.Executed || from.AsEmitter == null)
+						continue;
+					if (from.AsConditionalEmitter != null && !from.AsConditionalEmitter.EmitterEnabled)
+						continue;
+					Signal[] outs = from.AsEmitter.GetSignal();
+					Signal s = outs != null && end.Port < outs.Length ? outs[end.Port] : null;
+					if (s != null)
+						signals[p] = signals[p] == null ? s : signals[p] + s;
+				}
+				if (signals[p] == null)
+					return null;
+				rows = signals[p].Rows;
+			}
+			if (Ground && rows > 0)
+				for (int p = 0; p < n; ++p)
+					if (signals[p] == null)
+						signals[p] = new Signal(rows, AsReceiver.Inputs[p]);
+			return signals;
+		}
+
+		/// <summary>
+		/// Gives the signals to the kernel; a failure comes back as a ControlSystemRuntimeException,
+		/// which the control system rolls back on.
+		/// </summary>
+		protected void SetKernelSignal(Signal[] signals)
+		{
+			try {
+				AsReceiver.SetSignal(signals);
+			} catch (ControlSystemRuntimeException) {
+				throw;
+			} catch (Exception e) {
+				throw new ControlSystemRuntimeException(kernel.IDTag + " could not take its signals.", e, Status.PropagationFailure);
+			}
+		}
 
 		#endregion
 

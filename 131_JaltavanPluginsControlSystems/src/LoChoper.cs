@@ -7,7 +7,6 @@ using Jaltavan.Learning;
 using Jaltavan.Util;
 using Jaltavan.Plugins.ControlSystems.Parser;
 using System.Collections.Generic;
-using Jaltavan.Plugins.ControlSystems.Learning;
 using Jaltavan.Data;
 
 #endregion
@@ -306,6 +305,106 @@ namespace Jaltavan.Plugins.ControlSystems
 			}
 			sens = tempSens.ToArray();
 			vals = tempVals.ToArray();
+		}
+		#endregion
+
+		#region SetIO
+		/// <summary>
+		/// Makes the ports of the block: a port of a core capsule named in InMap (its port to the
+		/// block's input port) is fed from the block's inputs through the OneLiner in the first
+		/// slot, one named in OutMap gives its signal to the block's outputs through the Gatherer
+		/// in the last slot. Links between core capsules stay as they are; the maps may name
+		/// capsules of other blocks, which are passed over. Can be called again as the maps grow.
+		/// </summary>
+		public void SetIO(Dictionary<CAPSULE, SortedTable<int, int>> InMap, Dictionary<CAPSULE, SortedTable<int, int>> OutMap)
+		{
+			CAPSULE[] core = Core;
+			int nIn = 0, nOut = 0;
+			SortedTable<int, int> map;
+			foreach (CAPSULE c in core) {
+				if (InMap.TryGetValue(c, out map))
+					foreach (int k in map.Values) nIn = Math.Max(nIn, k + 1);
+				if (OutMap.TryGetValue(c, out map))
+					foreach (int k in map.Values) nOut = Math.Max(nOut, k + 1);
+			}
+			inputs = new int[nIn];
+			outputs = new int[nOut];
+			CAPSULE first = new CAPSULE();
+			CAPSULE last = new CAPSULE();
+			first.ErrorDetected += new ReportErrorEventHandler(OnErrorDetected);
+			last.ErrorDetected += new ReportErrorEventHandler(OnErrorDetected);
+			List<End<CAPSULE>>[] fromFirst = new List<End<CAPSULE>>[nIn];
+			End<CAPSULE>[][] toLast = new End<CAPSULE>[nOut][];
+			foreach (CAPSULE c in core) {
+				if (InMap.TryGetValue(c, out map)) {
+					int[] ins = ((SignalReciever)c.Kernel).Inputs;
+					if (c.Prev == null) c.Prev = new End<CAPSULE>[ins.Length][];
+					foreach (KeyValuePair<int, int> pk in map) {
+						inputs[pk.Value] = ins[pk.Key];
+						c.Prev[pk.Key] = Append(Inner(c.Prev[pk.Key], core), new End<CAPSULE>(first, pk.Value));
+						if (fromFirst[pk.Value] == null) fromFirst[pk.Value] = new List<End<CAPSULE>>(1);
+						fromFirst[pk.Value].Add(new End<CAPSULE>(c, pk.Key));
+					}
+				}
+				if (OutMap.TryGetValue(c, out map)) {
+					int[] outs = ((SignalEmitter)c.Kernel).Outputs;
+					if (c.Next == null) c.Next = new End<CAPSULE>[outs.Length][];
+					foreach (KeyValuePair<int, int> pk in map) {
+						outputs[pk.Value] = outs[pk.Key];
+						c.Next[pk.Key] = Append(Inner(c.Next[pk.Key], core), new End<CAPSULE>(last, pk.Value));
+						toLast[pk.Value] = new End<CAPSULE>[] { new End<CAPSULE>(c, pk.Key) };
+					}
+				}
+			}
+			src = new OneLiner(inputs);
+			emt = new Gatherer(outputs);
+			first.Kernel = src;
+			last.Kernel = emt;
+			first.Next = new End<CAPSULE>[nIn][];
+			for (int i = 0; i < nIn; ++i)
+				if (fromFirst[i] != null) first.Next[i] = fromFirst[i].ToArray();
+			last.Prev = toLast;
+			caps[0] = first;
+			caps[caps.Length - 1] = last;
+		}
+
+		/// <summary>
+		/// Every port of the one core capsule is a port of the block, by the same number.
+		/// </summary>
+		public void SetIO()
+		{
+			Dictionary<CAPSULE, SortedTable<int, int>> inMap = new Dictionary<CAPSULE, SortedTable<int, int>>();
+			Dictionary<CAPSULE, SortedTable<int, int>> outMap = new Dictionary<CAPSULE, SortedTable<int, int>>();
+			foreach (CAPSULE c in Core) {
+				SortedTable<int, int> map = new SortedTable<int, int>();
+				if (c.AsReceiver != null)
+					for (int i = 0; i < c.AsReceiver.Inputs.Length; ++i) map[i] = i;
+				inMap[c] = map;
+				map = new SortedTable<int, int>();
+				if (c.AsEmitter != null)
+					for (int i = 0; i < c.AsEmitter.Outputs.Length; ++i) map[i] = i;
+				outMap[c] = map;
+			}
+			SetIO(inMap, outMap);
+		}
+
+		/// <summary>
+		/// The ends that lead to core capsules; ends to the first or last slot of an earlier SetIO
+		/// are dropped.
+		/// </summary>
+		private static List<End<CAPSULE>> Inner(End<CAPSULE>[] ends, CAPSULE[] core)
+		{
+			List<End<CAPSULE>> l = new List<End<CAPSULE>>();
+			if (ends != null)
+				foreach (End<CAPSULE> e in ends)
+					if (Array.IndexOf(core, e.Target) >= 0) l.Add(e);
+			return l;
+		}
+
+		private static End<CAPSULE>[] Append(List<End<CAPSULE>> ends, End<CAPSULE> end)
+		{
+			ends.Add(end);
+			return ends.ToArray();
 		}
 		#endregion
 

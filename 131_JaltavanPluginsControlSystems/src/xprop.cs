@@ -9,7 +9,7 @@ using Jaltavan.Plugins.ControlSystems.Parser;
 
 namespace Jaltavan.Plugins.ControlSystems {
 	public abstract class XProp<CAPSULE, CHOPER>
-		:Atom, ControlSystem, Helmsman
+		:Atom, ControlSystem, Helmsman, ErrorReportHub
 		where CAPSULE:LoCap<CAPSULE,CHOPER>, new()
 		where CHOPER:LoChoper<CAPSULE,CHOPER>, new() {
 		
