@@ -5,8 +5,9 @@ namespace Jaltavan.Data {
     /// </summary>
     public enum SetType : byte { Training, Validation, Testing,
         // The other names the components use for the three sets, and for no set at all.
-        Train = Training, Learn = Training, TrainingSet = Training, Unit = Training,
+        // Free: the set a control system runs freely, between validation epochs.
+        Train = Training, Learn = Training, TrainingSet = Training, Unit = Training, Free = Training,
         Valid = Validation, Validate = Validation, ValidationSet = Validation,
         Test = Testing, Item = Testing,
-        None = 3, Unknown = None, Free = None }
+        None = 3, Unknown = None }
 }
