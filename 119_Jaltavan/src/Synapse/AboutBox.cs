@@ -90,7 +90,6 @@ namespace Jaltavan.Synapse
 			// 
 			// version
 			// 
-			this.version.BackColor = System.Drawing.Color.Transparent;
 			this.version.Font = new System.Drawing.Font("Tahoma", 8.25F);
 			this.version.Location = new System.Drawing.Point(8, 8);
 			this.version.Name = "version";
