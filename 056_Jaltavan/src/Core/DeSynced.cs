@@ -1,13 +1,13 @@
 namespace Jaltavan.Core
 {
     /// <summary>
-    /// A view that is not redrawn on every change of what it shows, but when it is told to:
-    /// ReDraw repaints it completely, SyncGui brings it in step with its components (the
-    /// designer's guardian timer calls it on the GUI thread).
+    /// A view that is not brought up to date on every change of what it shows, but when it is
+    /// told to: SyncGui takes in the changes, ReDraw draws anew.
     /// </summary>
     public interface DeSynced
     {
         void ReDraw();
+
         void SyncGui();
     }
 }
