@@ -33,7 +33,7 @@ namespace DevComponents.DotNetBar
         public eDotNetBarStyle Style { get; set; }
 
         /// <summary>The item that holds this one in its SubItems, if any.</summary>
-        public BaseItem Parent { get; internal set; }
+        internal BaseItem Parent { get; set; }
 
         /// <summary>The bar or side bar this item, or the item above it, sits in.</summary>
         internal Control Owner { get; set; }
@@ -120,10 +120,7 @@ namespace DevComponents.DotNetBar
             if (menu)
             {
                 ToolStripMenuItem m = new ToolStripMenuItem();
-                foreach (BaseItem sub in SubItems)
-                {
-                    m.DropDownItems.Add(sub.CreateView(true));
-                }
+                AddSubViews(m);
                 m.DropDownOpening += delegate
                 {
                     Bar bar = ContainerControl as Bar;
@@ -135,10 +132,7 @@ namespace DevComponents.DotNetBar
             else if (SubItems.Count > 0)
             {
                 ToolStripDropDownButton d = new ToolStripDropDownButton();
-                foreach (BaseItem sub in SubItems)
-                {
-                    d.DropDownItems.Add(sub.CreateView(true));
-                }
+                AddSubViews(d);
                 v = d;
             }
             else
@@ -155,6 +149,16 @@ namespace DevComponents.DotNetBar
             v.MouseHover += delegate { RaiseMouseHover(); };
             View = v;
             return v;
+        }
+
+        private void AddSubViews(ToolStripDropDownItem menu)
+        {
+            foreach (BaseItem sub in SubItems)
+            {
+                if (sub.BeginGroup)
+                    menu.DropDownItems.Add(new ToolStripSeparator());
+                menu.DropDownItems.Add(sub.CreateView(true));
+            }
         }
 
         /// <summary>True when a separator goes before the item (from a bar definition).</summary>
@@ -247,12 +251,6 @@ namespace DevComponents.DotNetBar
             }
         }
 
-        public void Clear()
-        {
-            list.Clear();
-            Changed();
-        }
-
         public IEnumerator GetEnumerator()
         {
             return list.GetEnumerator();
@@ -294,16 +292,6 @@ namespace DevComponents.DotNetBar
         private bool isChecked;
         private Image image;
         private eButtonStyle buttonStyle;
-
-        public ButtonItem()
-        {
-        }
-
-        public ButtonItem(string name, string text)
-        {
-            Name = name;
-            Text = text;
-        }
 
         public bool Checked
         {
