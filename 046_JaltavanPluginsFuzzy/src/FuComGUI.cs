@@ -1,7 +1,6 @@
 using System;
 using Jaltavan.Fuzzy;
 using System.Collections.Generic;
-using Jaltavan.ML;
 using Jaltavan.Core;
 using System.Windows.Forms;
 using Jaltavan.Settings;
@@ -37,9 +36,9 @@ namespace Jaltavan.Plugins.Fuzzy
 						new Settings.Common.SettingBool(target.FixedScale,"Determines if the output of the component should be scaled from -1 to 1"
 					     ,delegate(bool a){target.FixedScale = a;});
 			settings["Editors","MFEditor"] = 
-						new Settings.Common.SettingButton("Show","Show Membership Function Editor",delegate(){target.ShowMFE();});
+						new Settings.Common.SettingButton("Show","Show Membership Function Editor",delegate{target.ShowMFE();});
 			settings["Editors","Rule Editor"] = 
-						new Settings.Common.SettingButton("Show","Show Rule Editor",delegate(){target.ShowRule();}); 
+						new Settings.Common.SettingButton("Show","Show Rule Editor",delegate{target.ShowRule();}); 
 			
 			
 			return settings; 
@@ -47,7 +46,7 @@ namespace Jaltavan.Plugins.Fuzzy
 	}
 
 
-	public class FuComGUI : FuCom, GuiPlug
+	public class FuComGUI : FuCom, GuiPlug, SettingProvider, DescribedItem
 	{
 		FuComControl gui;
 		FuComSettings settings;
@@ -93,7 +92,7 @@ namespace Jaltavan.Plugins.Fuzzy
 			get {return new int[]{inputs};}
 			set {SetInputs(value[0]);}
 		}
-		public virtual int[] Outputs
+		public override int[] Outputs
 		{
 			get {return new int[]{outputs};}
 			set {SetOutputs(value[0]);}
