@@ -1,3 +1,5 @@
+using Jaltavan.Maths;
+
 namespace Jaltavan.Core
 {
     /// <summary>
@@ -6,8 +8,8 @@ namespace Jaltavan.Core
     public interface SignalCapacitor
     {
         /// <summary>
-        /// What it holds, such as the weights of a layer.
+        /// The matrix the atom holds, such as its weights.
         /// </summary>
-        Jaltavan.Maths.Matrix DataMatrix { get; set; }
+        Matrix DataMatrix { get; set; }
     }
 }
