@@ -5,9 +5,10 @@ namespace Jaltavan.Learning
 {
     /// <summary>
     /// Top level components attach to a control system in order to perform learning.
-    /// There are very few base implementations of this interface.
+    /// There are very few base implementations of this interface. Control systems are loaded
+    /// from the plug-in assemblies like the other components.
     /// </summary>
-    public interface ControlSystem : Helmsman, Resettable, NamedItem, Validatable, ErrorReportProvider, XmlSerializable
+    public interface ControlSystem : IPlugin, Helmsman, Resettable, NamedItem, Validatable, ErrorReportProvider, XmlSerializable
     {
         /// <summary>
         /// Attach the control system to the top-level molecule. When a CS instructs a molecule
