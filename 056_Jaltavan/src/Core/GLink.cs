@@ -56,8 +56,8 @@ namespace Jaltavan.Core
         }
 
         /// <summary>
-        /// The settings of a link: whether it is enabled and the order of its memory (0 for
-        /// none).
+        /// The settings of a link, as the settings browser shows a selected link: whether it is
+        /// enabled and the order of its memory (0 for none).
         /// </summary>
         public SettingTable GetSettings()
         {
