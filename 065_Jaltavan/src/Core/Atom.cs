@@ -137,6 +137,13 @@ namespace Jaltavan.Core
 			}
 		}
 
+		/// <summary>
+		/// Reports with the default style.
+		/// </summary>
+		public void OnErrorDetected(string errortype, string description, ErrorAlert errorLevel) {
+			OnErrorDetected(errortype, description, errorLevel, ErrorReportStyle.Default);
+		}
+
 		public virtual void OnErrorDetected(ReportErrorEventArgs arg) {
 			if(ErrorDetected!=null) {
 				try {

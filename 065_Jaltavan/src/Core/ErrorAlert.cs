@@ -23,10 +23,12 @@ namespace Jaltavan.Core
         Guarded = 1,
         Message = Guarded,
         Notice = Guarded,
+        notice = Guarded,
         Minor = Guarded,
 
         Elevated = 2,
         Warning = Elevated,
+        warning = Elevated,
         Yellow = Elevated,
         Alert = Elevated,
         PopUp = Elevated,

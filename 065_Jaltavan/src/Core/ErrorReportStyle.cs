@@ -33,10 +33,12 @@ namespace Jaltavan.Core
         Text = Log,
         WriteToReport = Log,
         Report = Log,
+        internalOnly = Log,
 
         Message = 2,
         Default = Message,
         Normal = Message,
+        regular = Message,
         User = Message,
         UserFriendly = Message,
         Show = Message,

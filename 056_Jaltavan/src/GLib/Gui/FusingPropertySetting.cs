@@ -33,6 +33,10 @@ namespace Jaltavan.GLib.Gui
             : this(val, desc, category, null, Update, writable)
         { }
 
+        public FusingPropertySetting(object val, string desc, string category, System.EventHandler Update)
+            : this(val, desc, category, null, Update, true)
+        { }
+
         public FusingPropertySetting(object val, string desc, string category)
             : this(val, desc, category, null, false)
         { }

@@ -114,6 +114,12 @@ namespace Jaltavan.Settings.Common {
 			: base(value, description, eventHandler, new BoundIntTextBox(min, max)) {
 			Tag=tag;
 		}
+
+		/// <summary>
+		/// Constructor: the handler gets the new value and the tag.
+		/// </summary>
+		public SettingBoundInt(int value, int min, int max, string description, object tag, SomeEventHandler<int, object> eventHandler)
+			: this(value, min, max, description, tag, delegate(string n, Setting<int> s) { eventHandler(s.Value, s.Tag); }) {}
 		
 		/// <summary>
 		/// Constructor

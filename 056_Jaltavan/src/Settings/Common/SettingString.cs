@@ -50,6 +50,12 @@ namespace Jaltavan.Settings.Common {
 		}
 
 		/// <summary>
+		/// Constructor: the handler gets the new value and the tag.
+		/// </summary>
+		public SettingString(string value, string description, object tag, SomeEventHandler<string, object> eventHandler)
+			: this(value, description, tag, delegate(string n, Setting<string> s) { eventHandler(s.Value, s.Tag); }) {}
+
+		/// <summary>
 		/// Constructor
 		/// </summary>
 		/// <param name="value">Initial value</param>
