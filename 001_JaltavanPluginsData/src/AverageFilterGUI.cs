@@ -1,6 +1,7 @@
 using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.Settings;
+using Common = Jaltavan.Settings.Common;
 using System.Drawing;
 
 namespace Jaltavan.Plugins.Data

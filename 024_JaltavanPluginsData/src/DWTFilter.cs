@@ -211,13 +211,13 @@ namespace Jaltavan.Plugins.Data
                 List<Matrix> matris = new List<Matrix>();
                 // Each reconstruction gives signalCount values, one per input row, so the results
                 // line up with the buffer rows.
-                double[] x1 = WRCoef(ReconstructionMode.Approximations, decomp, df, lev);
+                double[] x1 = WRCoef(ReconstructionMode.Approximation, decomp, df, lev);
                 Matrix m1 = new Matrix(signalCount, 1, x1, false);
                 matris.Add(m1);
 
                 for (int j = lev; j >= 1; j--)
                 {
-                    double[] x2 = WRCoef(ReconstructionMode.Details, decomp, df, j);
+                    double[] x2 = WRCoef(ReconstructionMode.Detail, decomp, df, j);
                     Matrix m2 = new Matrix(signalCount, 1, x2, false);
                     matris.Add(m2);
                 }

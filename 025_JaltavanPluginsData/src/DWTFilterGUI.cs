@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Drawing;
 using DWTProp;
-using DWTProp.Common;
 using Jaltavan.Core;
 using Jaltavan.Data;
-using Jaltavan.Maths.Filters.DWTSys;
+using static Jaltavan.Maths.Filters.DWTSys;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 

@@ -125,8 +125,8 @@ namespace Jaltavan.Plugins.Data
             settings = new SettingTable();
 
             // The by-reference option, the child column count and the Orphan button are left out
-            // in Invert mode, where no child unit is shown.
-            if (target.Mode != ExtractMode.Invert)
+            // in Remove mode, where no child unit is shown.
+            if (target.Mode != ExtractMode.Remove)
                 settings["Mode", 1, "New By Ref", 2] = new SettingBool(target.NewByRef,
                               "Create new Data Unit by reference",
                                 delegate(bool n) { target.NewByRef = n; });
@@ -145,7 +145,7 @@ namespace Jaltavan.Plugins.Data
                        new SettingInt(incomming.Count, "Original column count");
                 settings["Info", "Columns Out", 2] =
                         new SettingInt(outgoing.Count, "Remaining column count");
-                if (target.Mode != ExtractMode.Invert)
+                if (target.Mode != ExtractMode.Remove)
                     settings["Info", "Child Columns", 3] =
                            new SettingInt(target.Selected.IntersectionCount(
                                            incomming),
@@ -178,22 +178,22 @@ namespace Jaltavan.Plugins.Data
 
                     settings["Operator", 3, "Invert"] =
                             new SettingButton("Invert", "Invert the selection." + affect,
-                                   delegate()
+                                   delegate
                                    {
                                        target.Selected.Invert(false);
                                    });
 
                     settings["Operator", "Clear"] =
                              new SettingButton("Clear", "Clear the selection." + affect,
-                                   delegate()
+                                   delegate
                                    {
                                        target.Selected.Clear();
                                    });
 
-                    if (target.Mode != ExtractMode.Invert)
+                    if (target.Mode != ExtractMode.Remove)
                         settings["Operator", "Orphan"] =
                             new SettingButton("Orphan", "Abandon child unit",
-                                   delegate()
+                                   delegate
                                    {
                                        target.Orphan();
                                    });

@@ -2,7 +2,6 @@ using System.Xml;
 using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.Maths;
-using Jaltavan.Maths.Optimization;
 
 namespace Jaltavan.Plugins.Data
 {

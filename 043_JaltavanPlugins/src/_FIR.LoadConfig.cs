@@ -5,7 +5,6 @@ namespace Jaltavan.Plugins {
 	using System.Xml.XPath;
 
 	using Jaltavan.Core;
-	using Jaltavan.Files;
 	using Jaltavan.Maths;
 	using Jaltavan.Maths.Filters;
 	using Jaltavan.Data;

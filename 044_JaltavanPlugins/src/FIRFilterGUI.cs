@@ -3,7 +3,6 @@ using Jaltavan.Data;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 using Jaltavan.Core;
-using Jaltavan.Data.Features;
 using System.Drawing;
 using Jaltavan.Plugins.Properties;
 

@@ -2,6 +2,7 @@ using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
+using Jaltavan.Plugins.Data.Properties;
 using System.Drawing;
 
 namespace Jaltavan.Plugins.Data
@@ -65,8 +66,8 @@ namespace Jaltavan.Plugins.Data
 			settings["Kalman", "NoiseVar"] = new SettingDouble(target.PercentVar, "Initial noise variance estimate",
 				delegate(double v) { target.PercentVar = v; });
 
-			DataInfo incommingInfo = (target as CoreUnitFilter).IncommingInfo;
-			DataInfo outgoingInfo = (target as CoreUnitFilter).OutgoingInfo;
+			FilterInfo incommingInfo = (target as CoreUnitFilter).IncommingInfo;
+			FilterInfo outgoingInfo = (target as CoreUnitFilter).OutgoingInfo;
 
 			ColumnSelection selected = target.Selected;
 			if (selected != null)
@@ -75,8 +76,8 @@ namespace Jaltavan.Plugins.Data
 				// 100 when unset; at or above it a single "All" switch replaces them.
 				if (selected.ToArray(incommingInfo).Length < ConfigManager.GetParam("Filter_ShowFeatureLimit", 100))
 				{
-					settings["Operator", 3, "Invert"] = new SettingButton("Invert", "Invert the selection", () => { target.Selected.Invert(false); });
-					settings["Operator", "Clear"] = new SettingButton("Clear", "Clear the selection", () => { target.Selected.Clear(); });
+					settings["Operator", 3, "Invert"] = new SettingButton("Invert", "Invert the selection", delegate { target.Selected.Invert(false); });
+					settings["Operator", "Clear"] = new SettingButton("Clear", "Clear the selection", delegate { target.Selected.Clear(); });
 					foreach (ColumnInfo feature in incommingInfo)
 					{
 						settings["Selected", feature.Name] = new SettingBool(selected[feature], "Selects if this feature is to be operated upon",

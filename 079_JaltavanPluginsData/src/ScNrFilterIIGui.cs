@@ -168,7 +168,7 @@ namespace Jaltavan.Plugins.Data {
 			switch(i) {
 				case 1: target.SetAllActions(ScNrFilterII.Action.Scale); break;
 				case 2: target.SetAllActions(ScNrFilterII.Action.Normalize); break;
-				case 3: target.SetAllActions(ScNrFilterII.Action.None); break;
+				case 3: target.SetAllActions(ScNrFilterII.Action.Preserve); break;
 				case 4: target.SetAllActions(ScNrFilterII.Action.Range); break;
 			}
 		}

@@ -3,7 +3,6 @@ using System.Xml;
 using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.Maths;
-using Jaltavan.Parameter;
 
 namespace Jaltavan.Plugins.Data
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Jaltavan.Core;
 
-using gl = Jaltavan.gLibrary;
-using Jaltavan.iLibrary;
 
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
@@ -11,7 +9,6 @@ using Jaltavan.Settings.Common;
 using Jaltavan.Data;
 using Pd = Jaltavan.Data;
 
-using Jaltavan.ExternalCode;
 
 using System.Xml;
 

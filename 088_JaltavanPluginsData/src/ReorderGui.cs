@@ -1,7 +1,5 @@
 using System.Resources;
 
-using gLibrary;
-using iLibrary;
 
 using Jaltavan.Core;
 using Jaltavan.Data;

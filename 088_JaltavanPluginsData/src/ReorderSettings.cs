@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 
 
-using gLibrary;
-using iLibrary;
 
 using Jaltavan.Core;
 using Jaltavan.Data;

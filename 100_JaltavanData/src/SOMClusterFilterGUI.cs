@@ -1,11 +1,7 @@
 using Jaltavan.Core;
-using Jaltavan.Core.Common;
-using Jaltavan.Data.Utility;
 using Jaltavan.Maths;
-using Jaltavan.Modules;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.Utility;
 
 namespace Jaltavan.Data {
 	/// <summary>

@@ -1,8 +1,6 @@
 using System ;
 using System.Windows.Forms ;
 using Jaltavan.Core ;
-using Jaltavan.Engine ;
-using Jaltavan.Objects.IndexedObjects ;
 using Jaltavan.GLib ;
 using SString = System.String ;
 using IOException = System.IO.IOException ;

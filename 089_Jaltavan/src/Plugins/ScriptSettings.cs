@@ -1,5 +1,4 @@
 using System ;
-using iLibrary ;
 using Jaltavan.GLib ;
 using Jaltavan.Settings ;
 using Jaltavan.Settings.Common ;
@@ -20,7 +19,7 @@ namespace Jaltavan.Plugins {
 		public SettingTable GetSettings() {
 			SettingTable a = new SettingTable() ;
 			// Keyed by group "Edit" and name "Code".
-			a["Edit", "Code"] = new SettingButton("Edit", "Code editor", delegate(){target.ShowCodeWindow() ;}) ;
+			a["Edit", "Code"] = new SettingButton("Edit", "Code editor", delegate{target.ShowCodeWindow() ;}) ;
 			return a ;
 		}
 	}

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 
 using Jaltavan.Data;
-using Jaltavan.Document;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
@@ -78,7 +77,7 @@ namespace Jaltavan.Plugins.Data
 
             // Only one amount is editable at a time: a percentage between 0 and 100, or a sample
             // count.
-            if (Style == CropStyle.Percent)
+            if (Style == CropStyle.Percentage)
             {
                 settings["Amount", "Percent"] = new SettingDouble(Percent, "Percentage of the data to be cropped (kept). Must be between 0 and 100", p => Percent = p);
             }

@@ -68,22 +68,22 @@ namespace Jaltavan.Plugins.Data
                   base.FixedSize = f;
               });
         // Training and validation are switched on separately; ChanActive is indexed by the
-        // DataUnit.Type value, so both flags can be on at once.
+        // SetType value, so both flags can be on at once.
         t[ "Operation", "Training" ] = 
           new Jaltavan.Settings.Common.SettingBool(
-              base.ChanActive[(int)Jaltavan.Data.DataUnit.Type.Training],
+              base.ChanActive[(int)Jaltavan.Data.SetType.Training],
               "Apply to training",
               delegate(bool t1)
               {
-                  base.ChanActive[(int)Jaltavan.Data.DataUnit.Type.Training] = t1;
+                  base.ChanActive[(int)Jaltavan.Data.SetType.Training] = t1;
               } );
         t[ "Operation", "Validation" ] = 
           new Jaltavan.Settings.Common.SettingBool(
-              base.ChanActive[(int)Jaltavan.Data.DataUnit.Type.Validation],
+              base.ChanActive[(int)Jaltavan.Data.SetType.Validation],
               "Apply to validation",
               delegate(bool t1)
               {
-                  base.ChanActive[(int)Jaltavan.Data.DataUnit.Type.Validation] = t1;
+                  base.ChanActive[(int)Jaltavan.Data.SetType.Validation] = t1;
               } );
         return t;
     }

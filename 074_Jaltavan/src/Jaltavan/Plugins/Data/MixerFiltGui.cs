@@ -58,19 +58,19 @@ namespace Jaltavan.Plugins.Data {
 					// Only the field for the current SplitMode is added, so the table must be
 					// rebuilt after SplitMode changes for the right field to appear.
 					switch(target.SplitMode) {
-					case Mixer.ChopMode.percent:
+					case Mixer.ChopMode.Percentage:
 						// The table shows a percentage while ValidationShare holds a fraction,
 						// e.g. 0.25 is shown as 25 and an entry of 25 is stored as 0.25.
 						settings["Mode", "Percent"] = new SettingDouble(100.0 * target.ValidationShare, "Percentage of total data as validation. Must be between 0 and 100", 
 							delegate(double p) { target.ValidationShare = p / 100.0;	});
 						break;
-					case Mixer.ChopMode.fixedTrain:
+					case Mixer.ChopMode.FixedTraining:
 						// Both fixed modes share the "Fixed" key and FixedShare; only the
 						// description says which set the count applies to.
 						settings["Mode", "Fixed"] = new SettingInt(target.FixedShare, "Number of samples in the training set.", 
 							delegate(int p) { target.FixedShare = p;	});
 						break;
-						case Mixer.ChopMode.fixedVal:
+						case Mixer.ChopMode.FixedValidation:
 						settings["Mode", "Fixed"] = new SettingInt(target.FixedShare, "Number of samples in the validation set.", 
 							delegate(int p) { target.FixedShare = p;	});
 						break;

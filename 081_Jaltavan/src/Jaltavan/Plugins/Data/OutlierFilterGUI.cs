@@ -5,7 +5,6 @@ namespace Jaltavan.Plugins.Data {
     using Jaltavan.Core;
     using Jaltavan.Data;
     using Jaltavan.GLib.Gui;
-    using Jaltavan.GLib.Gui.Icons;
     using Jaltavan.Plugins.Data.GOutlier;
     using Jaltavan.Settings;
 

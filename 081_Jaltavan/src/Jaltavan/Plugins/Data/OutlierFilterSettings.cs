@@ -23,10 +23,10 @@ namespace Jaltavan.Plugins.Data {
 	    settings["Mode"] = new FusingPropertySetting(target.Mode, "Outlier removal mode. Sigma mode is statistical removal, i.e removing data that falls outside a gaussian normal distribution. Histogram mode removes the samples from a histogram bin that contains fewer samples than a specified limit. Full mode uses both statistical and histogram removal.", "General", updateEvent);
 	    settings["Training"] = new FusingPropertySetting(target.Training, "Apply on Training.", "General", updateEvent);
 	    settings["Validation"] = new FusingPropertySetting(target.Validation, "Apply on Validation.", "General", updateEvent);
-	    if (target.Mode == OutlierFilterMode.FULL || target.Mode == OutlierFilterMode.SIGMA) {
+	    if (target.Mode == OutlierFilterMode.Full || target.Mode == OutlierFilterMode.Sigma) {
 		settings["xSigma"] = new FusingPropertySetting(target.Sigma, "Sigma multiplier for normal distributions. Beyond X Sigma the data is cut off. 2xSigma ^= 96%", "General", updateEvent);
 	    }
-	    if (target.Mode == OutlierFilterMode.FULL || target.Mode == OutlierFilterMode.HISTOGRAM) {
+	    if (target.Mode == OutlierFilterMode.Full || target.Mode == OutlierFilterMode.Histogram) {
 		settings["Cutoff"] = new FusingPropertySetting(target.Cutoff, "Minimum cutoff level (samples). Bins with less than [cutoff] samples get discarded.", "General", updateEvent);
 		settings["Bins"] = new FusingPropertySetting(target.Bins, "Number of bins in histogram. More bins means higher resolution but comes with the risk of spreading the data too thin.", "General", updateEvent);
 	    }

@@ -41,7 +41,7 @@ namespace Jaltavan.Plugins.Data {
 		}
 	    );
 
-	    if (target.Mode == OutlierFilterMode.FULL || target.Mode == OutlierFilterMode.SIGMA) {
+	    if (target.Mode == OutlierFilterMode.Full || target.Mode == OutlierFilterMode.Sigma) {
 		settings["Settings", "xSigma"] = new SettingDouble(target.Sigma, "Sigma multiplier for normal distributions. Beyond X Sigma the data is cut off. 2xSigma ^= 96%",
 		    delegate(double s) {
 			target.Sigma = s;
@@ -49,7 +49,7 @@ namespace Jaltavan.Plugins.Data {
 		);
 	    }
 
-	    if (target.Mode == OutlierFilterMode.FULL || target.Mode == OutlierFilterMode.HISTOGRAM) {
+	    if (target.Mode == OutlierFilterMode.Full || target.Mode == OutlierFilterMode.Histogram) {
 		settings["Settings", "Cutoff"] = new SettingInt(target.Cutoff, "Minimum cutoff level (samples). Bins with less than [cutoff] samples get discarded",
 		    delegate(int c) {
 			target.Cutoff = c;
@@ -86,12 +86,12 @@ namespace Jaltavan.Plugins.Data {
 		// features are hidden by paging.
 		string addInfo = (incomming.Count > wSize) ? " This affects all features not just the ones displayed." : "";
 		settings["Operator", 3, "Invert"] = new SettingButton("Invert", "Invert the selection." + addInfo,
-		    delegate() {
+		    delegate {
 			target.Selected.Invert(false);
 		    }
 		);
 		settings["Operator", "Clear"] = new SettingButton("Clear", "Clear the selection." + addInfo,
-		    delegate() {
+		    delegate {
 			target.Selected.Clear();
 		    }
 		);
