@@ -20,7 +20,7 @@ namespace Jaltavan.Plugins.Data {
     /// on a simple substitution basis. 
     /// (i.e. Column[idx] = name)
     ///</summary>
-    public class Rename: Pd.CoreUnitFilter, IconProvider, SettingProvider, DescribedItem {
+    public class Rename: Pd.CoreUnitFilter, Pd.GUnitFilter, IconProvider, SettingProvider, DescribedItem {
         // Storage during setup
         private List<KeyValuePair<Pd.ColumnInfo, string>> swap = null;
         // Storage during persistance

@@ -13,7 +13,7 @@ namespace Jaltavan.Plugins.Data
     /// Adds icons, a category, a description and a settings table to the reorder filter so the tool
     /// can list and edit it.
     /// </summary>
-    public class ReorderGui : Reorder, IconProvider, SettingProvider, DescribedItem
+    public class ReorderGui : Reorder, GUnitFilter, IconProvider, SettingProvider, DescribedItem
     {
         private ReorderSettings settings;
 

@@ -131,6 +131,27 @@ namespace Jaltavan.Plugins.Data.Properties {
             }
         }
 
+        internal static global::System.Drawing.Bitmap script16 {
+            get {
+                object obj = ResourceManager.GetObject("script16", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static global::System.Drawing.Bitmap script32 {
+            get {
+                object obj = ResourceManager.GetObject("script32", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static global::System.Drawing.Bitmap script64 {
+            get {
+                object obj = ResourceManager.GetObject("script64", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+
         internal static global::System.Drawing.Bitmap select16 {
             get {
                 object obj = ResourceManager.GetObject("select16", resourceCulture);

@@ -4,9 +4,11 @@ using Jaltavan.GLib.Gui ;
 using SString = System.String ;
 
 namespace Jaltavan.Plugins {
-	public class Settings : SettingsFormatted {
+	// Named ScriptFilterSettings: a class named Settings here would hide the namespace
+	// Jaltavan.Settings from every plug-in under Jaltavan.Plugins.
+	public class ScriptFilterSettings : SettingsFormatted {
 		ScriptFilter target ;
-		public Settings(ScriptFilter target) {
+		public ScriptFilterSettings(ScriptFilter target) {
 			this.target = target ;
 		}
 		public SettingsTable GetSettings() {

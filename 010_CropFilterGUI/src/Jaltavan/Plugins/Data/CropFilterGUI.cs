@@ -11,7 +11,7 @@ namespace Jaltavan.Plugins.Data
     /// Adds icons, a category, a description and an editable setting table on top of the crop
     /// filter.
     /// </summary>
-    public class CropFilterGUI : CropFilter, IconProvider, SettingProvider, DescribedItem
+    public class CropFilterGUI : CropFilter, GUnitFilter, IconProvider, SettingProvider, DescribedItem
     {
         public CropFilterGUI()
             : base()

@@ -7,7 +7,7 @@ namespace Jaltavan.Plugins.Data
   /// <summary>
   /// Adds icons, category, description and editable settings on top of EqualizeFilter.
   /// </summary>
-  public class EqualizeFilterGUI : EqualizeFilter, Jaltavan.Core.IconProvider, Jaltavan.Settings.SettingProvider, Jaltavan.Core.DescribedItem
+  public class EqualizeFilterGUI : EqualizeFilter, Jaltavan.Data.GUnitFilter, Jaltavan.Core.IconProvider, Jaltavan.Settings.SettingProvider, Jaltavan.Core.DescribedItem
   {
     public EqualizeFilterGUI() : base() {}      
 

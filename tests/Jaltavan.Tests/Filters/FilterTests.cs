@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using Jaltavan.Core;
+using Jaltavan.Data;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.Data;
+using Xunit;
+
+namespace Jaltavan.Tests.Filters
+{
+    public class FilterTests
+    {
+        /// <summary>A unit holding the rows as its training set, run through the filters.</summary>
+        static DataUnit Unit(int columns, double[] rows, params UnitFilter[] filters)
+        {
+            MatrixInputFormat format = new MatrixInputFormat();
+            format.SetSignal(new Matrix(rows.Length / columns, columns, rows, true));
+            DataUnit unit = new DataUnit(format);
+            foreach (UnitFilter f in filters)
+                unit.AddFilter(f);
+            unit.ReCalc(true);
+            return unit;
+        }
+
+        static double[] Training(DataUnit unit)
+        {
+            return unit[SetType.Training].Data.data;
+        }
+
+        // After the first fill the units are recalculated as the filter stack does it, from the
+        // data they hold, so the columns keep their identities.
+        [Fact]
+        public void MovingAverageSmoothsTheSelectedColumn()
+        {
+            AverageFilterGUI f = new AverageFilterGUI();
+            f.Window = 3;
+            f.Selected = new ColumnSelection(true);
+            DataUnit unit = Unit(1, new double[] { 1, 2, 3, 4, 5, 6 }, f);
+            Assert.Equal(new double[] { 1, 1.5, 2, 3, 4, 5 }, Training(unit));
+        }
+
+        [Fact]
+        public void CropKeepsTheFirstRowsAndRejectsTooLargeAPercentage()
+        {
+            var f = new Jaltavan.Plugins.Data.CropFilterGUI();
+            f.Mode = CropMode.Start;
+            f.Style = CropStyle.Sample;
+            f.NumSamples = 2;
+            DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4, 5, 6 }, f);
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, Training(unit));
+
+            // Over 100 percent is refused with an error and set back to 100.
+            f.Style = CropStyle.Percentage;
+            f.Percent = 150;
+            unit.ReCalc(false);
+            Assert.True(f.HasErrors);
+            Assert.Equal(100, f.Percent);
+        }
+
+        [Fact]
+        public void DftOfASineHasItsPeakAtTheSineFrequency()
+        {
+            double[] x = new double[16];
+            for (int i = 0; i < x.Length; i++)
+                x[i] = Math.Sin(2 * Math.PI * 2 * i / x.Length);
+            var f = new Jaltavan.Plugins.Data.DFTFilterGUI();
+            f.Outtype = DFTOutputType.Abs;
+            double[] y = Training(Unit(1, x, f));
+            Assert.Equal(8, y[2], 9);
+            Assert.Equal(8, y[14], 9);
+            Assert.Equal(0, y[0], 9);
+            Assert.Equal(0, y[5], 9);
+        }
+
+        [Fact]
+        public void OutlierOfTheSelectedColumnIsRemoved()
+        {
+            OutlierFilterGUI f = new OutlierFilterGUI();
+            DataUnit unit = Unit(1, new double[] { 1, 2, 1, 2, 1, 2, 1, 2, 1, 100 }, f);
+            f.Selected[unit.Info[0]] = true;
+            unit.ReCalc(false);
+            Assert.Equal(new double[] { 1, 2, 1, 2, 1, 2, 1, 2, 1 }, Training(unit));
+        }
+
+        [Fact]
+        public void ColumnsAreRenamedAndReordered()
+        {
+            Rename rename = new Rename();
+            ReorderGui reorder = new ReorderGui();
+            DataUnit unit = Unit(3, new double[] { 1, 2, 3, 4, 5, 6 }, rename, reorder);
+            FilterInfo info = unit.Info;
+            rename.Renames.Add(new KeyValuePair<ColumnInfo, string>(info[2], "Target"));
+            reorder.Moves.Add(new KeyValuePair<ColumnInfo, int>(info[2], 0));
+            unit.ReCalc(false);
+            Assert.Equal(new[] { "Target", "Column 1", "Column 2" }, unit.Info.GetNames());
+            Assert.Equal(new double[] { 3, 1, 2, 6, 4, 5 }, Training(unit));
+        }
+
+        [Fact]
+        public void SelectKeepsOrRemovesTheRowsOfTheCondition()
+        {
+            SelectFilterGUI f = new SelectFilterGUI();
+            f.Select = "[Column 1] > 2";
+            DataUnit unit = Unit(1, new double[] { 1, 3, 2, 5 }, f);
+            Assert.Equal(new double[] { 3, 5 }, Training(unit));
+
+            f.Mode = SelectFilter.OpMode.Remove;
+            unit.ReCalc(false);
+            Assert.Equal(new double[] { 1, 2 }, Training(unit));
+
+            f.Select = "[No such column] > 2";
+            unit.ReCalc(false);
+            Assert.True(f.HasErrors);
+        }
+
+        [Fact]
+        public void ScriptIsCompiledAndDoublesAColumn()
+        {
+            ScriptFilter f = new ScriptFilter();
+            Assert.Equal("ok.", f.Compile(ScriptFilter.Template.Replace("// Change m here.", "for (int r = 0; r < m.Rows; r++) m[r, 1] *= 2;")));
+            DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4 }, f);
+            Assert.Equal(new double[] { 1, 4, 3, 8 }, Training(unit));
+
+            // Code that does not compile leaves the running script as it was.
+            Assert.Contains("error", f.Compile("class Broken {"));
+            unit.ReCalc(false);
+            Assert.Equal(new double[] { 1, 4, 3, 8 }, Training(unit));
+        }
+    }
+}
