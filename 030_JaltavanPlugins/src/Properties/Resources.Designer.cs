@@ -102,5 +102,47 @@ namespace Jaltavan.Plugins.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+        
+        internal static System.Drawing.Bitmap fir16 {
+            get {
+                object obj = ResourceManager.GetObject("fir16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap fir32 {
+            get {
+                object obj = ResourceManager.GetObject("fir32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap fir64 {
+            get {
+                object obj = ResourceManager.GetObject("fir64", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap somclust16 {
+            get {
+                object obj = ResourceManager.GetObject("somclust16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap somclust32 {
+            get {
+                object obj = ResourceManager.GetObject("somclust32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap somclust64 {
+            get {
+                object obj = ResourceManager.GetObject("somclust64", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
     }
 }
