@@ -35,13 +35,13 @@ namespace Jaltavan.Data {
 		/// property on every call.
 		/// </summary>
 		public System.Drawing.Image GetSmallIcon() {
-			return Jaltavan.Plugins.Resources.somclust16;
+			return Jaltavan.Plugins.Properties.Resources.somclust16;
 		}
 		public System.Drawing.Image GetMediumIcon() {
-			return Jaltavan.Plugins.Resources.somclust32;
+			return Jaltavan.Plugins.Properties.Resources.somclust32;
 		}
 		public System.Drawing.Image GetLargeIcon() {
-			return Jaltavan.Plugins.Resources.somclust64;
+			return Jaltavan.Plugins.Properties.Resources.somclust64;
 		}
 
 		/// <summary>
