@@ -634,6 +634,10 @@ namespace Jaltavan.Plugins.Data
                     Matrix m = new Matrix(1, 1);
                     Expand(m,0, refrences);
                     expression = value;
+                    // A new formula reads the incoming columns by position, "$n" column n, until
+                    // BuildOutgoingInfo binds them to the columns themselves.
+                    if (refPos == null || refPos.Length != maxCol + 1)
+                        refPos = Integer.Array(maxCol + 1);
                     }
                 catch (Exception e)
                     {

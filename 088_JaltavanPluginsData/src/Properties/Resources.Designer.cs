@@ -47,6 +47,27 @@ namespace Jaltavan.Plugins.Data.Properties {
             }
         }
         
+        internal static global::System.Drawing.Bitmap expr16 {
+            get {
+                object obj = ResourceManager.GetObject("expr16", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static global::System.Drawing.Bitmap expr32 {
+            get {
+                object obj = ResourceManager.GetObject("expr32", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+
+        internal static global::System.Drawing.Bitmap expr64 {
+            get {
+                object obj = ResourceManager.GetObject("expr64", resourceCulture);
+                return ((global::System.Drawing.Bitmap)(obj));
+            }
+        }
+
         internal static global::System.Drawing.Bitmap kal16 {
             get {
                 object obj = ResourceManager.GetObject("kal16", resourceCulture);

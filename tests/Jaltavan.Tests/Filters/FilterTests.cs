@@ -98,6 +98,20 @@ namespace Jaltavan.Tests.Filters
         }
 
         [Fact]
+        public void ExpressionAddsAColumnAndRefusesABrokenFormula()
+        {
+            ExpressionFilterGUI f = new ExpressionFilterGUI();
+            DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4 }, f);
+            f.Target = unit.Info[0];
+            f.Add("Sum", "$0+$1*d");
+            unit.ReCalc(false);
+            Assert.Equal(new[] { "Column 1", "Column 2", "Sum" }, unit.Info.GetNames());
+            Assert.Equal(new double[] { 1, 2, 3, 3, 4, 15 }, Training(unit));
+
+            Assert.Throws<ArgumentException>(() => f.Add("Bad", "$0+"));
+        }
+
+        [Fact]
         public void SelectKeepsOrRemovesTheRowsOfTheCondition()
         {
             SelectFilterGUI f = new SelectFilterGUI();
