@@ -51,15 +51,12 @@ namespace Jaltavan.Core
 			ControlSystem = ControlSystemChanged,
 			Location = LayoutChanged,
 			Name = GroupRenamed,
-			// The kinds of change the designer's panes tell apart: a selection, a validation, a
-			// changed dependency, a minor change of a group, an update of an existing unit or
-			// group.
-			Selection = 0x800000,
-			Validation = 0x1000000,
-			Dependency = 0x2000000,
-			MinorGroupChange = 0x4000000,
-			UpdateExistingUnit = 0x8000000,
-			UpdateGroup = 0x10000000
+			Dependency = 0x800000,
+			Selection = 0x1000000,
+			MinorGroupChange = 0x2000000,
+			UpdateExistingUnit = 0x4000000,
+			UpdateGroup = 0x8000000,
+			Validation = 0x10000000
 		}
 
 		private SomeEventHandler<Structure, StructureChangedEventArgs> bf;
