@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using Jaltavan.GLib;
 using Jaltavan.GLib.Gui;
 using Jaltavan.Core;
-using Jaltavan.Core.CommandImpl;
 using System.Reflection;
 
 namespace Jaltavan.Synapse
@@ -86,9 +85,9 @@ namespace Jaltavan.Synapse
         public void Structure_ChangedEvent(Structure sender, StructureChangedEventArgs e)
         {
             List<Structure.Change> skip = new List<Structure.Change>();
-            skip.Add(Structure.Change.Location);
+            skip.Add(Structure.Change.LayoutChanged);
             skip.Add(Structure.Change.Dependency);
-            skip.Add(Structure.Change.Name);
+            skip.Add(Structure.Change.GroupRenamed);
             skip.Add(Structure.Change.Selection);
             HandleQuickUpdate(this, null);
         }
