@@ -33,6 +33,20 @@ namespace Jaltavan.GLib.Gui
             : this(val, desc, category, null, Update, writable)
         { }
 
+        /// <summary>
+        /// A writable entry whose edits go to Update.
+        /// </summary>
+        public FusingPropertySetting(object val, string desc, string category, System.EventHandler Update)
+            : this(val, desc, category, null, Update, true)
+        { }
+
+        /// <summary>
+        /// A writable entry shown through the given type converter, whose edits go to Update.
+        /// </summary>
+        public FusingPropertySetting(object val, string desc, string category, System.Type typeconverter, System.EventHandler Update)
+            : this(val, desc, category, typeconverter, Update, true)
+        { }
+
         public FusingPropertySetting(object val, string desc, string category)
             : this(val, desc, category, null, false)
         { }
