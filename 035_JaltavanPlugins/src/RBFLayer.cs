@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Maths;
 using Jaltavan.Learning;
 

@@ -1,6 +1,6 @@
 using Jaltavan.Maths;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Functions;
 
 namespace Jaltavan.Plugins

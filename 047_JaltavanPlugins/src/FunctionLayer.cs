@@ -1,7 +1,7 @@
 using System;
 using Jaltavan.Maths;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Functions;
 using System.Xml;
 using Jaltavan.Data;

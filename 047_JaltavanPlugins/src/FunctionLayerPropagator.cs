@@ -4,7 +4,7 @@ using Jaltavan;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Functions;
 using System.Xml;
 using Jaltavan.Data;

@@ -10,6 +10,7 @@ namespace Jaltavan.Plugins
 	using Jaltavan.Core;
     using Jaltavan.Maths;
     using Jaltavan.GLib.Plot;
+    using Matrix = Jaltavan.Maths.Matrix;
     
     /// <summary>
 	/// A default GUI for a function layer.

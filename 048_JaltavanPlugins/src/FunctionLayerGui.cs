@@ -10,7 +10,7 @@ namespace Jaltavan.Plugins
 	/// <summary>
 	/// A GUI representing the FunctionLayer with editable settings and visible GUI representation.
 	/// </summary>
-	public class FunctionLayerGui : FunctionLayer, GuiPlug
+	public class FunctionLayerGui : FunctionLayer, GuiPlug, SettingProvider, DescribedItem, Optimizable
 	{
 		private FunctionLayerControl gui;
 		private FunctionLayerSettings settings;

@@ -36,7 +36,7 @@ namespace Jaltavan.Plugins
 						target.Inputs=new int[]{ s.Value };
 					});
 				settings["Layout","Release Inputs"]= new SettingButton("Release","Allows features to adjust fluidly again.",
-					delegate()
+					delegate
 					{
 						// Flipping the mask turns Symetric into Locked, so the next settings table
 						// shows the fixed handlers.
@@ -60,7 +60,7 @@ namespace Jaltavan.Plugins
 						target.Inputs=new int[]{ s.Value };
 					});
 				settings["Layout","Release Outputs"]=new SettingButton("Release","Allows features to adjust fluidly again.",
-					delegate()
+					delegate
 					{
 						target.FeatDyn^=flip;
 					});

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Data;
 using Jaltavan.Functions;
 using Jaltavan.Maths;

@@ -71,7 +71,7 @@ namespace Jaltavan.Plugins.FunctionSource
     }
   }
 
-  public class FunctionSourceGui : FunctionSource, GuiPlug
+  public class FunctionSourceGui : FunctionSource, GuiPlug, SettingProvider, DescribedItem
   {
     private static string defaultf = "Jaltavan.Plugins.Functions.SineGUI"; 
 

@@ -4,8 +4,6 @@ using Jaltavan.Data;
 using Jaltavan.Core;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
-using Jaltavan.Processing.Neurons;
-using Jaltavan.Processing.Connections;
 
 namespace Jaltavan.Plugins {
     /// <summary>

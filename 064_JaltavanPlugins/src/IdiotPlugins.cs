@@ -2,8 +2,6 @@ using System;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 using Jaltavan.Core;
-using Jaltavan.Core.Gui;
-using Jaltavan.GLib.Settings;
 using Jaltavan.GLib.Gui;
 using Jaltavan.Learning;
 using System.Windows.Forms;

@@ -3,7 +3,6 @@ using System.Xml;
 using Jaltavan.Core;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
-using Jaltavan.Networks.Training;
 
 namespace Jaltavan.Plugins {
     public class LimiterPropagator : PassThroughPropagator<Limiter>, IPlugin, NamedItem {

@@ -50,7 +50,7 @@ namespace Jaltavan.Plugins
 			Pen pen = new Pen(Color.Black, 2f);
 			g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;			
 
-			if (target.LimitType == LimitTypes.Hard)
+			if (target.LimitType == LimitTypes.HardMax)
 			{
 				// Hard limiting draws a clipped outline: vertical edges at a quarter of the width
 				// step out to three quarters across the middle. For a 100x100 control the edges

@@ -6,7 +6,7 @@ using Jaltavan.Settings;
 
 namespace Jaltavan.Plugins
 {
-	public class LimiterGui : Limiter, GuiPlug, SettingProvider
+	public class LimiterGui : Limiter, GuiPlug, SettingProvider, DescribedItem
 	{
 		LimiterControl gui;
 		LimiterSettings settings;

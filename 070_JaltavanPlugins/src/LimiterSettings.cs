@@ -30,7 +30,7 @@ namespace Jaltavan.Plugins
 		 	// entries.
 		 	settings["Layout", "Style"] = new SettingEnum<LimitTypes>( target.LimitType, "Hard or Soft Limit.", delegate( string n, Setting<LimitTypes> s ) { target.LimitType = s.Value; target.Gui.Refresh(); } );
 			// Hardmax shows mode and bounds; every other style shows only the slope gain Beta.
-			if(target.LimitType == LimitTypes.Hardmax)
+			if(target.LimitType == LimitTypes.HardMax)
 			{
 				settings["Settings", "LimitMode"] = new SettingEnum<LimitModes>( target.LimitMode, "Maximum or minimum wins.", delegate( string n, Setting<LimitModes> s ) { target.LimitMode = s.Value; } );
 				settings["Settings", "Low"] = new SettingDouble( target.Lowhard, "Low value for hardmax.", delegate( string n, Setting<double> s ) { target.Lowhard = s.Value;} );

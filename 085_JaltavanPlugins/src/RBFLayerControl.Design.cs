@@ -3,6 +3,7 @@ using System.Drawing.Drawing2D;
 using System.ComponentModel;
 using System.Windows.Forms;
 
+using Jaltavan.Core;
 using Jaltavan.GLib;
 using Jaltavan.Maths;
 using Jaltavan.GLib.Plot;

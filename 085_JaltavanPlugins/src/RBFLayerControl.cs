@@ -6,11 +6,12 @@ using System.Drawing.Drawing2D;
 
 using Jaltavan.Maths;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Learning;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 using Jaltavan.GLib.Plot;
+using Matrix = Jaltavan.Maths.Matrix;
 
 namespace Jaltavan.Plugins
 {

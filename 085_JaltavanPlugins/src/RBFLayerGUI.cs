@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Jaltavan.Maths;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Learning;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
@@ -15,7 +15,7 @@ namespace Jaltavan.Plugins
     /// Plug-in wrapper around RBFLayer that adds the editor control, the settings table and the
     /// palette entry.
     /// </summary>
-    public class RBFLayerGUI : RBFLayer, GuiPlug {
+    public class RBFLayerGUI : RBFLayer, GuiPlug, SettingProvider, DescribedItem {
 
         // --------------------------------------------------------
         //                        FIELDS

@@ -1,12 +1,10 @@
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Learning;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 using Jaltavan.GLib;
-using Jaltavan.Editor;
 
-using Jaltavan.Types;
 
 namespace Jaltavan.Plugins
 {

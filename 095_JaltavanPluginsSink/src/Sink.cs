@@ -23,7 +23,7 @@ namespace Jaltavan.Plugins.Sink
 	/// matrix of interest from the input array and presents this matrix only to the lower sink written to format and disk.
 	/// </para>
 	/// </summary>
-	public class Sink : Jaltavan.Core.BufferingReceiver, IPlugin
+	public class Sink : Jaltavan.Plugins.BufferingReceiver, IPlugin
 	{
 		InvertableColumnOperatorInfo[][] infoArray;
 		

@@ -8,7 +8,7 @@ namespace Jaltavan.Plugins.Sink
 
     using Jaltavan.GLib;
     using Jaltavan.GLib.Gui;
-    using Jaltavan.Plugins.BufferingReceiver;
+    using static Jaltavan.Plugins.BufferingReceiver;
     using Jaltavan.Data;
 
 

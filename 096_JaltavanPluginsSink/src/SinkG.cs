@@ -2,7 +2,7 @@ using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.Plugins.BufferingReceiver;
+using static Jaltavan.Plugins.BufferingReceiver;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -179,7 +179,7 @@ namespace Jaltavan.Plugins.Sink
                 ST["Operation", "Automatic"] = new SettingBool(Automatic, "Writes continuesly (be careful)",
                     delegate(bool b) { this.Automatic = b; });
                 ST["Operation", "Write Now"] = new SettingButton("Write Now", "Force a write operation",
-                    delegate() { WriteNow(); });
+                    delegate { WriteNow(); });
 
                 ST["Format", 0.9, "Format"] = new SettingTypeLib<OutputFormat>(Format, SysLib.OutputFormatLib, "Format used", SysLib.OutputFormatLib,
                     delegate(OutputFormat f) { this.Format = f; });
@@ -190,7 +190,7 @@ namespace Jaltavan.Plugins.Sink
 
 
                 // The button only shows the Dirty value; its handler does nothing.
-                ST["Buffering","Dirty"] = new SettingButton(Dirty.ToString() , "Has data that has not been written", gISetBufferButton);
+                ST["Buffering","Dirty"] = new SettingButton(Dirty.ToString() , "Has data that has not been written", delegate { gISetBufferButton(); });
                 // In simple mode only the two lazy modes are offered, and choosing one writes the
                 // masked value back, which clears any other bits of the previous style.
                 if (Simplify)

@@ -5,7 +5,7 @@ using Jaltavan.Maths;
 using Jaltavan.Core;
 
 namespace Jaltavan.Plugins {
-	public class WeightLayerGUI : WeightLayer, GuiPlug {
+	public class WeightLayerGUI : WeightLayer, GuiPlug, Jaltavan.Settings.SettingProvider, DescribedItem {
         private IControl theGui;
         private WeightLayerSettings settings;
 		

@@ -38,7 +38,7 @@ namespace Jaltavan.Plugins {
                 // XOR flips both flags at once; from the editable state this clears Layout and
                 // sets Input.
                 settings["Layout", "Release Inputs"] = new SettingButton("Release","Allows features to adjust fluidly again.",
-                    delegate(){target.FeatDyn ^= inFlip;});
+                    delegate{target.FeatDyn ^= inFlip;});
             }else {
                 // user is not able to fix input dimensions
                 settings["Layout", 2, "Inputs"] = new SettingInt(target.Inputs[0], "Number of inputs.", new SingleEventHandler<int>(FixInp));
@@ -49,7 +49,7 @@ namespace Jaltavan.Plugins {
                 // user is able to fix output dimensions
                 settings["Layout", "Outputs"] = new SettingInt(target.Outputs[0],"Number of outputs",delegate(String n, Setting<int> s){target.Outputs = new int[]{s.Value};});
                 settings["Layout", "Release Outputs"] = new SettingButton("Release","Allows features to adjust fluidly again.",
-                    delegate(){target.FeatDyn ^= otFlip;});
+                    delegate{target.FeatDyn ^= otFlip;});
             }else {
                 // user is not able to fix output dimensions
                 settings["Layout", "Outputs"] = new SettingInt(target.Outputs[0],"Number of outputs.",new SingleEventHandler<int>(FixOut));
