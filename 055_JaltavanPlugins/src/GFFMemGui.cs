@@ -6,7 +6,7 @@ using System.Collections.Generic;
 
 namespace Jaltavan.Plugins
 {
-    public class GFFMemPropagatorGui : GFFMemPropagator, SettingProvider
+    public class GFFMemPropagatorGui : GFFMemPropagator, GPropagator, SettingProvider
     {
         public GFFMemPropagatorGui()
         {

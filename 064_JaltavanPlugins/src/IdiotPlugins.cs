@@ -108,7 +108,7 @@ namespace Jaltavan.Plugins{
     // IdiotRuleGUI
     //######################################################################
 
-    class IdiotRuleGUI:IdiotRule, SettingProvider
+    class IdiotRuleGUI:IdiotRule, GUpdateRule, SettingProvider
     {
         public SettingTable GetSettings()
         {
@@ -141,7 +141,7 @@ namespace Jaltavan.Plugins{
     // IdiotGUI
     //######################################################################
 
-    public class IdiotGUI:IdiotBayes, SettingProvider, GuiPlug
+    public class IdiotGUI:IdiotBayes, SettingProvider, GuiPlug, DescribedItem
     {
         IdiotControl gui;
 

@@ -102,27 +102,28 @@ namespace Jaltavan.Plugins
 			// One restored signal is produced per merger port, in the same order the merger
 			// concatenated them.
 			restored = new Signal[merger.Inputs.Length];
+			int at = 0;
 			for (int i = 0; i < merger.Inputs.Length; i++)
 			{
-				// Each port receives the columns picked by getOrder for its size, taken from the
-				// incoming signal's data.
-				restored[i] = new Signal(s.Data[false,getOrder(merger.Inputs[i])]);
+				// Each port receives the columns picked by getOrder for its size, starting where
+				// the previous port's columns end, taken from the incoming signal's data.
+				restored[i] = new Signal(s.Data[false,getOrder(at, merger.Inputs[i])]);
+				at += merger.Inputs[i];
 			}
 		}
     /// <summary>
-    /// Fills the array up to num with integers.
+    /// The num column indexes from start on, e.g. start 2 and num 3 give {2,3,4}.
     /// </summary>
+    /// <param name="start"></param>
     /// <param name="num"></param>
     /// <returns></returns>
-    private int[] getOrder(int num)
+    private int[] getOrder(int start, int num)
     {
-      // The post-increment runs before the assignment's left side is stored, so result[0] gets 1,
-      // e.g. num 3 gives {1,2,3}, not {0,1,2}.
       int[] result = new int[num];
       int i = 0;
       while (i < num)
       {
-        result[i++] = i;
+        result[i] = start + i++;
       }
       return result;
     }

@@ -4,7 +4,7 @@ using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Plugins
 {
-    public class WdkGui : Wdk, SettingProvider
+    public class WdkGui : Wdk, Jaltavan.Learning.GUpdateRule, SettingProvider
     {
         public override System.Type GetBaseType() { return typeof(Wdk); }
 

@@ -1,0 +1,74 @@
+using Jaltavan.Core;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.Functions;
+using Xunit;
+
+namespace Jaltavan.Tests.Components
+{
+    public class LayerTests
+    {
+        static Matrix M(int rows, int cols, params double[] v)
+        {
+            return new Matrix(rows, cols, v, true);
+        }
+
+        /// <summary>
+        /// y = tanh(x * W + b) through a weight layer and a tanh function layer.
+        /// </summary>
+        static double Forward(WeightLayer wl, FunctionLayer fl, Matrix x)
+        {
+            wl.SetSignal(new Signal(x));
+            fl.SetSignal(wl.GetSignal()[0]);
+            return fl.GetSignal()[0].Data.data[0];
+        }
+
+        [Fact]
+        public void WeightAndTanhLayersPassTheSignalForwardAndTheGradientBack()
+        {
+            WeightLayer wl = new WeightLayer(2, 1);
+            wl.DataMatrix = M(2, 1, 0.5, -0.25);
+            FunctionLayer fl = new FunctionLayer();
+            fl.Function = new Tanh();
+            fl.Inputs = new[] { 1 };
+            fl.DataMatrix = M(1, 1, 0.25);
+            Matrix x = M(1, 2, 2, 1);
+
+            // 2 * 0.5 + 1 * -0.25 + 0.25 = 1
+            Assert.Equal(System.Math.Tanh(1), Forward(wl, fl, x), 12);
+
+            FunctionLayerPropagator fp = new FunctionLayerPropagator();
+            fp.AttachTo(fl);
+            fp.BufferedSignal = wl.GetSignal();
+            fp.SetSignal(new Signal(M(1, 1, 1)));
+            WeightLayerPropagator wp = new WeightLayerPropagator();
+            wp.AttachTo(wl);
+            wp.BufferedSignal = new[] { new Signal(x) };
+            wp.SetSignal(fp.GetSignal()[0]);
+
+            // dy/dW (JacobianTErr), dy/db (Gradient) and dy/dx (the signal passed back) against
+            // central differences.
+            const double h = 1e-6;
+            for (int i = 0; i < 2; i++)
+            {
+                double w = wl.DataMatrix.data[i];
+                wl.DataMatrix.data[i] = w + h;
+                double up = Forward(wl, fl, x);
+                wl.DataMatrix.data[i] = w - h;
+                double down = Forward(wl, fl, x);
+                wl.DataMatrix.data[i] = w;
+                Assert.Equal((up - down) / (2 * h), wp.JacobianTErr.data[i], 6);
+
+                Matrix xu = x.MClone(), xd = x.MClone();
+                xu.data[i] += h;
+                xd.data[i] -= h;
+                Assert.Equal((Forward(wl, fl, xu) - Forward(wl, fl, xd)) / (2 * h), wp.GetSignal()[0].Data.data[i], 6);
+            }
+            fl.DataMatrix = M(1, 1, 0.25 + h);
+            double bu = Forward(wl, fl, x);
+            fl.DataMatrix = M(1, 1, 0.25 - h);
+            double bd = Forward(wl, fl, x);
+            Assert.Equal((bu - bd) / (2 * h), fp.Gradient.Data.data[0], 6);
+        }
+    }
+}
