@@ -8,7 +8,7 @@ using Jaltavan.Maths;
 
 namespace Jaltavan.Plugins.FunctionSource
 {
-	public class FunctionSource:FunctionBase, Source, Ditherer
+	public class FunctionSource:FunctionBase, IPlugin, Source, Ditherer
 	{
 	    protected int samples = 50;
 		protected double min;

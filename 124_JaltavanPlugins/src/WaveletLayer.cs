@@ -365,7 +365,7 @@ namespace Jaltavan.Plugins {
 		}
 	} // Class
 	
-	public class WaveletLayerProp : Atom, Propagator, CompatibleTwo<Atom, ControlSystem>, RequiresBufferedSignal, GradientProvider, FilteredInputBufferProvider, JacobianTErrProvider, WheightArrayProvider, BatchSizeProvider, ErrorSensitivityProvider {
+	public class WaveletLayerProp : Atom, IPlugin, Propagator, CompatibleTwo<Atom, ControlSystem>, RequiresBufferedSignal, GradientProvider, FilteredInputBufferProvider, JacobianTErrProvider, WheightArrayProvider, BatchSizeProvider, ErrorSensitivityProvider {
 		private Signal sIn;
 		private Signal sOut;
 		private Signal[] buffer;
