@@ -13,6 +13,7 @@ namespace Jaltavan.Core
     {
         private GPlugBox from;
         private GPlugBox to;
+        private Vector[] points;
 
         public GLink(GPlugBox from, int fromPort, GPlugBox to, int toPort)
             : base((SignalEmitter)from.Component, fromPort, (SignalReciever)to.Component, toPort)
@@ -46,13 +47,17 @@ namespace Jaltavan.Core
         }
 
         /// <summary>
-        /// The points the drawn link bends through, between its ends; null draws it direct.
+        /// The bend points of the drawn link, along and across the line from its start to its
+        /// end; null for a straight link.
         /// </summary>
-        public Vector[] Points { get; set; }
+        public Vector[] Points
+        {
+            get { return points; }
+        }
 
         /// <summary>
-        /// The settings of a link: whether it is enabled and the order of its memory (0 for
-        /// none).
+        /// The settings of a link, as the settings browser shows a selected link: whether it is
+        /// enabled and the order of its memory (0 for none).
         /// </summary>
         public SettingTable GetSettings()
         {
