@@ -4,13 +4,12 @@ using Jaltavan.Settings.Common;
 using Jaltavan.Core;
 using Jaltavan.Learning;
 using System.Collections.Generic;
-using Jaltavan.Nodes.Neural.NeuralCore;
 
 namespace Jaltavan.Plugins
 {
 
 	// Called GUI, because I want to add Settings(named resuable possibilities), Optimization(changeable properties)
-	public class CompetitiveUpdateGUI : CompetitiveUpdate, SettingProvider, Optimizable
+	public class CompetitiveUpdateGUI : CompetitiveUpdate, GUpdateRule, SettingProvider, Optimizable
 	{
 	
 		private CompetitiveUpdateSettings settings;

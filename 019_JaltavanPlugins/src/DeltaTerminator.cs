@@ -5,7 +5,7 @@ using Jaltavan.Learning;
 using Jaltavan.Maths;
 using Jaltavan;
 using System.Xml;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 
 namespace Jaltavan.Plugins
 {

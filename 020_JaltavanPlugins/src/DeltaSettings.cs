@@ -4,7 +4,7 @@ using Jaltavan.Settings.Common;
 using Jaltavan.Settings.Controls;
 using Jaltavan.Core;
 using Jaltavan.Learning;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 
 namespace Jaltavan.Plugins
 {

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Xml;
 using Jaltavan.Core;
 using Jaltavan.Maths;
-using Jaltavan.Nodes;
 using Jaltavan.Learning;
-using Jaltavan.ConsoleUI;
 using Jaltavan.Settings;
 using Jaltavan.Data;
 

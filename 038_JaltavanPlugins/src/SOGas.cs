@@ -4,7 +4,7 @@ using System.Xml;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 
 namespace Jaltavan.Plugins
 {

@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins {
     /// <summary>
     /// A GAS extension to te generic UpdateRule.
     /// </summary>
-    public class GasUpdateGui : GasUpdateRule, SettingProvider {
+    public class GasUpdateGui : GasUpdateRule, GUpdateRule, SettingProvider {
         /// <summary>
         /// Built in the constructor so every GetSettings call goes through one helper that holds
         /// this object as its target.

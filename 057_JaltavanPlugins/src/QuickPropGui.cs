@@ -3,7 +3,6 @@ using System;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.Signal;
 using Jaltavan.Learning;
 
 namespace Jaltavan.Plugins
@@ -12,7 +11,7 @@ namespace Jaltavan.Plugins
     /// Settings panel for the QuickProp rule; each setting writes its value straight back to this
     /// instance through its handler.
     /// </summary>
-    public class QuickPropGui : QuickProp, SettingProvider
+    public class QuickPropGui : QuickProp, GUpdateRule, SettingProvider
     {
         public override Type GetBaseType()
         {

@@ -3,7 +3,6 @@ using System;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.Signal;
 using Jaltavan.Learning;
 
 namespace Jaltavan.Plugins
@@ -11,7 +10,7 @@ namespace Jaltavan.Plugins
     /// <summary>
     /// Settings and optimization front end for the StepUpdate rule.
     /// </summary>
-    public class StepUpdateGUI : StepUpdate, Optimizable, SettingProvider
+    public class StepUpdateGUI : StepUpdate, GUpdateRule, Optimizable, SettingProvider
     {
         protected StepUpdateSettings settings;
         protected StepUpdateOptim optim;

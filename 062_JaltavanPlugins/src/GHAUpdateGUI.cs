@@ -4,9 +4,7 @@ using System.Xml.Serialization;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.DataSet.Buffer;
 using Jaltavan.Learning;
-using Jaltavan.Learning.ItemLib;
 using VectorDataType = System.Single;
 
 
@@ -14,7 +12,7 @@ namespace Jaltavan.Plugins
 {
 	//==========================================================================
 	///<summary>The GUI version of GHAUpdate.</summary>
-	public class GHAUpdateGUI : GHAUpdate, SettingProvider, Optimizable
+	public class GHAUpdateGUI : GHAUpdate, GUpdateRule, SettingProvider, Optimizable
 	{
 		protected GHASettings settings;
 

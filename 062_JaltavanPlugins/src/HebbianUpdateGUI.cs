@@ -4,9 +4,7 @@ using System.Xml.Serialization;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.DataSet.Buffer;
 using Jaltavan.Learning;
-using Jaltavan.Learning.ItemLib;
 using VectorDataType = System.Single;
 
 
@@ -14,7 +12,7 @@ namespace Jaltavan.Plugins
 {
 	//==========================================================================
 	///<summary>The GUI version of HebbianUpdate.</summary>
-	public class HebbianUpdateGUI : HebbianUpdate, SettingProvider, Optimizable
+	public class HebbianUpdateGUI : HebbianUpdate, GUpdateRule, SettingProvider, Optimizable
 	{
 		protected HebbianUpdateSettings settings;
 

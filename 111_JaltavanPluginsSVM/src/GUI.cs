@@ -6,9 +6,7 @@ using Jaltavan.GLib;
 using Jaltavan.GLib.Gui;
 using Jaltavan.Core;
 using Jaltavan.Settings;
-using Jaltavan.Settings.Ext;
 using Jaltavan.Settings.Common;
-using Jaltavan.Settings.Ext.Common;
 
 namespace Jaltavan.Plugins.SVM
 {

@@ -2,9 +2,7 @@ using System;
 using Jaltavan.GLib;
 using Jaltavan.Learning;
 using Jaltavan.Settings;
-using Jaltavan.Settings.Ext;
 using Jaltavan.Settings.Common;
-using Jaltavan.Settings.Ext.Common;
 
 namespace Jaltavan.Plugins.SVM
 {

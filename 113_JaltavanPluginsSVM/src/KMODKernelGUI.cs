@@ -5,7 +5,7 @@ using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Plugins.SVM
 {
-    public class KMODKernelGUI : KMODKernel, SettingProvider
+    public class KMODKernelGUI : KMODKernel, GSVMKernel, SettingProvider
     {
         #region Changer
 

@@ -5,7 +5,7 @@ using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Plugins.SVM
 {
-    public class PolyKernelGUI : PolyKernel, SettingProvider
+    public class PolyKernelGUI : PolyKernel, GSVMKernel, SettingProvider
     {
         #region Changer
 

@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins.SVM
     /// Adds an editable Sigma setting to the radial basis kernel; GetBaseType reports the plain
     /// RBFKernel so callers can map back to it.
     /// </summary>
-    public class RBFKernelGUI : RBFKernel, SettingProvider
+    public class RBFKernelGUI : RBFKernel, GSVMKernel, SettingProvider
     {
         #region Changer
 

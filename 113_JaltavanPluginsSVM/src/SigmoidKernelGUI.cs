@@ -5,7 +5,7 @@ using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Plugins.SVM
 {
-    public class SigmoidKernelGUI : SigmoidKernel, SettingProvider
+    public class SigmoidKernelGUI : SigmoidKernel, GSVMKernel, SettingProvider
     {
         #region Changer
 

@@ -24,10 +24,10 @@ namespace Jaltavan.Plugins.ErrorM
 			errorSignal.Data.Sign();
 			
 			Signal[] deltaSignal = new Signal[2];
-			// Index 0 gets the sign of s2 - s1 and index 1 its negation. For s1 = 3 and s2 = 5
-			// that is 1 and -1. Equal inputs give the sign of zero.
-			deltaSignal[0] = errorSignal;
-			deltaSignal[1] = -errorSignal;
+			// Index 0 gets the negated sign of s2 - s1 and index 1 the sign. For s1 = 3 and
+			// s2 = 5 that is -1 and 1. Equal inputs give the sign of zero.
+			deltaSignal[0] = -errorSignal;
+			deltaSignal[1] = errorSignal;
 
 			return deltaSignal;
 		}

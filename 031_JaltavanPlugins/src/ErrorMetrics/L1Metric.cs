@@ -27,10 +27,10 @@ namespace Jaltavan.Plugins.ErrorMetrics
 			errorSignal.Data.Sign();
 			
 			Signal[] deltaSignal = new Signal[2];
-			// This keeps the same sign order as LinearMetric, so the two metrics give identical
-			// gradients. Index 0 is sign(s2 - s1), and index 1 is its negation.
-			deltaSignal[0] = errorSignal;
-			deltaSignal[1] = -errorSignal;
+			// This keeps the same sign order as L2Metric and LinearMetric: index 0 is the
+			// negated sign(s2 - s1), and index 1 is sign(s2 - s1).
+			deltaSignal[0] = -errorSignal;
+			deltaSignal[1] = errorSignal;
 
 			return deltaSignal;
 		}

@@ -3,7 +3,6 @@ using System;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.Signal;
 using Jaltavan.Learning;
 
 namespace Jaltavan.Plugins.Learning
@@ -11,7 +10,7 @@ namespace Jaltavan.Plugins.Learning
     /// <summary>
     /// Settings and optimization front end for the LMUpdate rule.
     /// </summary>
-    public class LMUpdateGUI : LMUpdate, Optimizable, SettingProvider
+    public class LMUpdateGUI : LMUpdate, GUpdateRule, Optimizable, SettingProvider
     {
         protected LMUpdateSettings settings;
         protected LMUpdateOptim optim;

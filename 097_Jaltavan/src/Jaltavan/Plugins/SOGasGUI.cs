@@ -157,7 +157,7 @@ namespace Jaltavan.Plugins
         }
     }
 
-    public class SOGasGUI : SOGas, GuiPlug
+    public class SOGasGUI : SOGas, GuiPlug, SettingProvider
     {
         SOGasSettings settings = null;
         SOGasControl control = null;

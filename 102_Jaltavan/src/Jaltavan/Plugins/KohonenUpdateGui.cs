@@ -10,7 +10,7 @@ namespace Jaltavan.Plugins
     /// Exposes the fields of a map learning rule as editable settings while reporting the plain
     /// rule type as its base type.
     /// </summary>
-    public class KohonenUpdateGui : KohonenUpdateRule, SettingProvider
+    public class KohonenUpdateGui : KohonenUpdateRule, GUpdateRule, SettingProvider
     {
         SettingTable settings;
 

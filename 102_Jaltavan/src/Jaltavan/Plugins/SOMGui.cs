@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins
     /// <summary>
     /// A SOM with a GUI interface
     /// </summary>
-    public class SOMGui : SOM, GuiPlug
+    public class SOMGui : SOM, GuiPlug, SettingProvider
     {
         private SOMSettings settings;
         private SOMControl control;
