@@ -441,6 +441,58 @@ namespace Jaltavan.Maths
         }
 
         /// <summary>
+        /// The solution x of this * x = b for a square matrix, by Gaussian elimination with
+        /// partial pivoting; b may hold several columns.
+        /// </summary>
+        public Matrix Solve(Matrix b)
+        {
+            if (rows != cols || b.rows != rows)
+                throw new ArgumentException("Solve needs a square matrix and a right-hand side with as many rows.");
+            int n = rows, m = b.cols;
+            double[] a = (double[])data.Clone();
+            double[] x = (double[])b.data.Clone();
+            for (int k = 0; k < n; k++)
+            {
+                int p = k;
+                for (int r = k + 1; r < n; r++)
+                    if (System.Math.Abs(a[r * n + k]) > System.Math.Abs(a[p * n + k]))
+                        p = r;
+                if (a[p * n + k] == 0)
+                    throw new ArgumentException("The matrix is singular.");
+                if (p != k)
+                {
+                    for (int c = 0; c < n; c++)
+                    {
+                        double t = a[k * n + c]; a[k * n + c] = a[p * n + c]; a[p * n + c] = t;
+                    }
+                    for (int c = 0; c < m; c++)
+                    {
+                        double t = x[k * m + c]; x[k * m + c] = x[p * m + c]; x[p * m + c] = t;
+                    }
+                }
+                for (int r = k + 1; r < n; r++)
+                {
+                    double f = a[r * n + k] / a[k * n + k];
+                    if (f == 0)
+                        continue;
+                    for (int c = k; c < n; c++)
+                        a[r * n + c] -= f * a[k * n + c];
+                    for (int c = 0; c < m; c++)
+                        x[r * m + c] -= f * x[k * m + c];
+                }
+            }
+            for (int k = n - 1; k >= 0; k--)
+                for (int c = 0; c < m; c++)
+                {
+                    double v = x[k * m + c];
+                    for (int j = k + 1; j < n; j++)
+                        v -= a[k * n + j] * x[j * m + c];
+                    x[k * m + c] = v / a[k * n + k];
+                }
+            return new Matrix(n, m, x, false);
+        }
+
+        /// <summary>
         /// The column 0, 1, ..., n-1.
         /// </summary>
         public static Matrix Enumerate(int n)
