@@ -23,6 +23,8 @@ namespace Jaltavan.Core
         NeuroRunning = Design,
         Data = Training,
         Run = Training,
-        NeuroTraining = Training
+        NeuroTraining = Training,
+        Held = Design,
+        Mutable = Training
     }
 }
