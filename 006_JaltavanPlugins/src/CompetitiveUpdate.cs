@@ -7,7 +7,7 @@ namespace Jaltavan.Plugins {
 	/// <summary>
 	/// Updates one competitive map in place, one winning unit per sample.
 	/// </summary>
-	public class CompetitiveUpdate : Atom, UpdateRule {
+	public class CompetitiveUpdate : Atom, UpdateRule, IPlugin {
 		private double				step		= 0.1;
 		private bool				learnon		= true;
 		private int					samples = 100;

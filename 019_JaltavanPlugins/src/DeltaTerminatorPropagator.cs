@@ -8,7 +8,7 @@ namespace Jaltavan.Plugins
     /// Backward companion of DeltaTerminator: it forwards the terminator's gradient and mirrors its
     /// ports in reverse.
     /// </summary>
-    public class DeltaTerminatorPropagator : Atom, Propagator
+    public class DeltaTerminatorPropagator : Atom, Propagator, IPlugin
     {
         DeltaTerminator target;
 

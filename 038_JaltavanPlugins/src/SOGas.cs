@@ -20,7 +20,12 @@ namespace Jaltavan.Plugins
         /// <summary>
         /// Output is the single nearest unit wrt input sample.
         /// </summary>
-        NearestUnit
+        NearestUnit,
+        /// <summary>
+        /// The names the map controls use for Projection, where every input joins every unit.
+        /// </summary>
+        Matrix_SOM = Projection,
+        Cooperative = Projection
     };
 
     /// <summary>

@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.ComponentModel;
 using System.Windows.Forms;
+using Matrix = Jaltavan.Maths.Matrix;
 
 namespace Jaltavan.Plugins
 {
@@ -41,7 +42,7 @@ namespace Jaltavan.Plugins
 				settings["Layout","Release Inputs"]=new Jaltavan.Settings.Common.SettingButton(
 					"Release", 
 					"Allows features to adjust fluidly again.", 
-					delegate() {target.FeatDyn^=inFlip;});
+					delegate {target.FeatDyn^=inFlip;});
 			}
 			else
 			{
@@ -59,7 +60,7 @@ namespace Jaltavan.Plugins
 				settings["Layout","Release Outputs"]=new Jaltavan.Settings.Common.SettingButton(
 					"Release", 
 					"Allows features to adjust fluidly again.", 
-					delegate() {target.FeatDyn^=otFlip;});
+					delegate {target.FeatDyn^=otFlip;});
 			}
 			else
 			{	

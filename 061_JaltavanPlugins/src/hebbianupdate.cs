@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins
 	/// <summary>
 	/// This update rule implements the classic Hebbian update.
 	/// </summary>
-	public class HebbianUpdate : Atom, UpdateRule
+	public class HebbianUpdate : Atom, UpdateRule, IPlugin
 	{
 		/// <summary>
 		/// Just identifies what atom it needs.

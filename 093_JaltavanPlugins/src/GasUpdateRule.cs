@@ -9,7 +9,7 @@ using Jaltavan.Maths;
 namespace Jaltavan.Plugins
 {
 
-	public class GasUpdateRule : Atom, UpdateRule
+	public class GasUpdateRule : Atom, UpdateRule, IPlugin
 	{
 		static System.Random rg = new System.Random();
 
