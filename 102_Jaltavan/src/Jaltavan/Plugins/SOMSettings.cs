@@ -1,4 +1,5 @@
 using Jaltavan.Core;
+using Jaltavan.Data;
 using Jaltavan.Learning;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
