@@ -34,6 +34,7 @@ namespace Jaltavan.Core
         Significant = Elevated,
         SevereWarning = Elevated,
         alert = Elevated,
+        ErrorLevel2 = Elevated,
 
         High = 3,
         Error = High,
