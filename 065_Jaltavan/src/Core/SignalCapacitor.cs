@@ -3,7 +3,7 @@ namespace Jaltavan.Core
     /// <summary>
     /// An atom that holds the signals it took for a later step, such as learning.
     /// </summary>
-    public interface SignalCapacitor
+    public interface SignalCapacitor : SignalReciever, SignalEmitter
     {
         /// <summary>
         /// What it holds, such as the weights of a layer.
