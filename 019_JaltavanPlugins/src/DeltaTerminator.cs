@@ -13,7 +13,7 @@ namespace Jaltavan.Plugins
     /// A DeltaTerminator behaves like a standard Terminator but outputs
     /// a difference signal instead of an error signal.
     /// </summary>
-    public class DeltaTerminator : Atom, IPlugin, Terminator, FeatureAdaptive, FitnessProvider, RequireEpochInfo
+    public class DeltaTerminator : Atom, IPlugin, SignalReciever, SignalEmitter, Terminator, FeatureAdaptive, FitnessProvider, RequireEpochInfo
     {
         /// <summary> The error metric used to compute the error between the output signal(s)
         /// and the desired signal(s). </summary>

@@ -1,0 +1,219 @@
+using System.Collections.Generic;
+using Jaltavan.Core;
+using Jaltavan.Data;
+using Jaltavan.Learning;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.ControlSystems;
+using Jaltavan.Plugins.ErrorM;
+using Jaltavan.Plugins.ErrorMetrics;
+using Jaltavan.Plugins.Learning;
+using Jaltavan.Plugins.SVM;
+using Xunit;
+
+namespace Jaltavan.Tests.Training
+{
+    public class TrainingTests
+    {
+        private class Net : Molecule
+        {
+            public Net() : base(new Context()) { }
+        }
+
+        // Samples x on port 0 and the desired y = 2x on port 1.
+        private class Data : Atom, Source, SignalEmitter
+        {
+            Signal[] all = { new Signal(new Matrix(4, 1, new double[] { 1, 2, 3, 4 }, true)),
+                             new Signal(new Matrix(4, 1, new double[] { 2, 4, 6, 8 }, true)) };
+            Signal[] now;
+            public void SetActiveRange(SetType set, int index, int count)
+            {
+                now = new[] { new Signal(all[0].Data[index, count, 0, 1]), new Signal(all[1].Data[index, count, 0, 1]) };
+            }
+            public int StepToNextEpoch(SetType set) { return 4; }
+            public int GetEpochLength(SetType set) { return 4; }
+            public Signal[] GetSignal() { return now; }
+            public int[] Outputs { get; set; } = { 1, 1 };
+        }
+
+        private static void Put(Net net, Atom a, Propagator prop, UpdateRule back)
+        {
+            net.Add(null, a, new NoUpdateRule());
+            prop.AttachTo(a);
+            net.SetPropagator(null, a, prop);
+            back.AttachTo((Atom)prop);
+            net.SetBackwardRule(null, a, back);
+        }
+
+        // A weight layer x -> xW with its propagator, after a forward input x and a backward error e.
+        private static WeightLayerPropagator Layer(double[,] w, double[,] x, double[,] e)
+        {
+            WeightLayer layer = new WeightLayer(w.GetLength(0), w.GetLength(1));
+            layer.DataMatrix = M(w);
+            WeightLayerPropagator p = new WeightLayerPropagator();
+            p.AttachTo(layer);
+            Pass(p, x, e);
+            return p;
+        }
+
+        private static void Pass(WeightLayerPropagator p, double[,] x, double[,] e)
+        {
+            p.BufferedSignal = new[] { new Signal(M(x)) };
+            p.SetSignal(new Signal(M(e)));
+        }
+
+        private static Matrix M(double[,] v)
+        {
+            Matrix m = new Matrix(v.GetLength(0), v.GetLength(1));
+            for (int r = 0; r < m.Rows; r++)
+                for (int c = 0; c < m.Columns; c++)
+                    m[r, c] = v[r, c];
+            return m;
+        }
+
+        [Fact]
+        public void StepUpdateTrainsALayerThroughStaticXPropAndTheDeltaTerminator()
+        {
+            Net net = new Net();
+            Data data = new Data();
+            WeightLayer layer = new WeightLayer(1, 1);
+            layer.DataMatrix = new Matrix(1, 1, 0.0);
+            DeltaTerminator term = new DeltaTerminator();
+            term.Metric = new L2Metric();
+            Put(net, data, new BlockPropagator(), new NoUpdateRule());
+            Put(net, layer, new WeightLayerPropagator(), new StepUpdate { Step = 0.01 });
+            Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
+            net.AddLink(null, new Link(data, 0, layer, 0));
+            net.AddLink(null, new Link(data, 1, term, 0));
+            net.AddLink(null, new Link(layer, 0, term, 1));
+
+            StaticXProp cs = new StaticXProp();
+            cs.Attach(net);
+            Assert.True(cs.Validate());
+            cs.Mode = ModusOperandi.Training;
+            cs.MaxEpochs = 1;
+            cs.Run();
+            double first = term.Fitness;
+            cs.MaxEpochs = 60;
+            cs.Run();
+
+            // The run stops at its last epoch with the weight at the slope and the error near 0.
+            Assert.Equal(60, cs.CurrentEpoch);
+            Assert.InRange(layer.DataMatrix[0, 0], 1.99, 2.01);
+            Assert.True(term.Fitness < first / 1000);
+        }
+
+        [Fact]
+        public void GradientRulesMoveTheWeightsAsTheirFormulasSay()
+        {
+            // Gradient x'e = [0.5; 1]: a step of 0.1 moves W = [1; 1] to [0.95; 0.9]; the next
+            // move with momentum 0.5 adds half the last one.
+            WeightLayerPropagator p = Layer(new double[,] { { 1 }, { 1 } }, new double[,] { { 1, 2 } }, new double[,] { { 0.5 } });
+            StepUpdate step = new StepUpdate { Step = 0.1, UseMomentum = true, Momentum = 0.5 };
+            Assert.True(step.IsCompatible(p, null));
+            step.AttachTo(p);
+            step.Update(true);
+            Assert.Equal(0.95, p.WheightArray[0, 0], 10);
+            Assert.Equal(0.9, p.WheightArray[1, 0], 10);
+            step.Update(new object[] { step.Update(false), step.Update(false) });
+            Assert.Equal(0.95 - 0.1 - 0.025, p.WheightArray[0, 0], 10);
+
+            // QuickProp on E = (w - 3)²/2: a gradient step first, then the secant step, grown by
+            // at most Limit times the last step, plus the gradient term; then on to the minimum.
+            p = Layer(new double[,] { { 0 } }, new double[,] { { 1 } }, new double[,] { { -3 } });
+            QuickProp qp = new QuickProp { Step = 0.1, Limit = 1.75 };
+            qp.AttachTo(p);
+            qp.Update(true);
+            Assert.Equal(0.3, p.WheightArray[0, 0], 10);
+            Pass(p, new double[,] { { 1 } }, new double[,] { { p.WheightArray[0, 0] - 3 } });
+            qp.Update(true);
+            Assert.Equal(0.3 + 1.75 * 0.3 + 0.27, p.WheightArray[0, 0], 10);
+            for (int i = 0; i < 10; i++)
+            {
+                Pass(p, new double[,] { { 1 } }, new double[,] { { p.WheightArray[0, 0] - 3 } });
+                qp.Update(true);
+            }
+            Assert.Equal(3, p.WheightArray[0, 0], 6);
+        }
+
+        [Fact]
+        public void LevenbergMarquardtSolvesLeastSquaresAndDampsByTheErrorChange()
+        {
+            // y = xW on x = [1 0; 1 1; 1 2] with targets 1, 3, 5: from W = 0 one step with a tiny
+            // lambda lands on the least squares W = [1; 2].
+            double[,] x = { { 1, 0 }, { 1, 1 }, { 1, 2 } };
+            WeightLayerPropagator p = Layer(new double[,] { { 0 }, { 0 } }, x, new double[,] { { -1 }, { -3 }, { -5 } });
+            LMUpdate lm = new LMUpdate { Lambda = 1e-9, Correction = 10 };
+            Assert.True(lm.IsCompatible(p, null) && LMUpdate.CanAccelerate(p));
+            lm.AttachTo(p);
+            lm.Fitness = 5;
+            lm.Update(true);
+            Assert.Equal(1, p.WheightArray[0, 0], 6);
+            Assert.Equal(2, p.WheightArray[1, 0], 6);
+
+            // An error that did not fall takes the step back and damps harder; one that fell eases
+            // the damping.
+            lm.Fitness = 6;
+            lm.Update(true);
+            Assert.Equal(0, p.WheightArray[1, 0], 10);
+            Assert.Equal(1e-8, lm.Lambda, 15);
+            lm.Update(true);
+            lm.Fitness = 0;
+            Pass(p, x, new double[,] { { 0 }, { 0 }, { 0 } });
+            lm.Update(true);
+            Assert.Equal(1e-9, lm.Lambda, 15);
+        }
+
+        [Fact]
+        public void CompetitiveRulesMoveUnitsTowardsTheSamples()
+        {
+            // A 3 by 1 map; the sample is nearest unit 0. With a neighbourhood of 1, unit 0 moves
+            // half way, unit 1 by e^-2 of that, unit 2 not at all.
+            SOM som = new SOM { Metric = new L2Metric(), NeighborFunction = new GaussianNeighborhood { NeighborhoodSize = 1 } };
+            som.Inputs = new[] { 1 };
+            som.Width = 3;
+            som.Height = 1;
+            som.DataMatrix = new Matrix(1, 3, new double[] { 1, 2, 3 }, true);
+            som.InputBuffer = new Signal(new Matrix(1, 1, 0.0));
+            KohonenUpdateRule kohonen = new KohonenUpdateRule { Step = 0.5 };
+            Assert.True(kohonen.IsCompatible(som, null));
+            kohonen.AttachTo(som);
+            kohonen.Update(true);
+            Assert.Equal(0.5, som.DataMatrix[0, 0], 10);
+            Assert.Equal(2 - 0.5 * System.Math.Exp(-2) * 2, som.DataMatrix[0, 1], 10);
+            Assert.Equal(3, som.DataMatrix[0, 2], 10);
+
+            // The kernel adatron separates two classes on a line.
+            SVMKA svm = new SVMKA { Kernel = new PolyKernel() };
+            svm.Inputs = new[] { 1, 1 };
+            Signal xs = new Signal(new Matrix(4, 1, new double[] { -2, -1, 1, 2 }, true));
+            svm.SetSignal(xs, new Signal(new Matrix(4, 1, new double[] { -1, -1, 1, 1 }, true)));
+            KAUpdateRule ka = new KAUpdateRule();
+            ka.AttachTo(svm);
+            for (int i = 0; i < 20; i++) ka.Update(true);
+            Matrix c = svm.Classify(xs.Data);
+            Assert.Equal(new double[] { 1, -1, 1, -1, -1, 1, -1, 1 }, c.data);
+        }
+
+        [Fact]
+        public void ErrorMetricsAgreeOnTheGradientsSignAndTheTerminatorAveragesThem()
+        {
+            Signal desired = new Signal(new Matrix(1, 2, new double[] { 3, 3 }, true));
+            Signal actual = new Signal(new Matrix(1, 2, new double[] { 5, 1 }, true));
+            foreach (ErrorMetric m in new ErrorMetric[] { new L2Metric(), new L1Metric(), new LinearMetric() })
+            {
+                Signal[] d = m.GetDeltaError(desired, actual);
+                Assert.True(d[1].Data[0, 0] > 0 && d[1].Data[0, 1] < 0, m.Name);
+                Assert.True(d[0].Data[0, 0] < 0 && d[0].Data[0, 1] > 0, m.Name);
+            }
+
+            // The L2 error per element is (a - d)²/2, and the fitness is its mean over the window.
+            DeltaTerminator term = new DeltaTerminator();
+            term.Metric = new L2Metric();
+            term.SetSignal(desired, actual);
+            Assert.Equal(2, term.Fitness, 10);
+            Assert.Equal(new double[] { 2, -2 }, term.ErrorDifferential[1].Data.data);
+            Assert.Throws<System.ArgumentException>(() => term.SetSignal(desired));
+        }
+    }
+}
