@@ -47,6 +47,7 @@ namespace Jaltavan.Core
         DecomposedOperation = High,
         AsException = High,
         ReportToUser = High,
+        error = High,
 
         Severe = 4,
         Critical = Severe,
