@@ -49,11 +49,13 @@ namespace Jaltavan.Synapse
 		}
 
 		/// <summary>
-		/// Adds a new box for the plug centred on p and selects it.
+		/// Adds a new box for the plug, with the default rules and propagator, centred on p and
+		/// selects it.
 		/// </summary>
 		public void AddPlug(GuiPlug plug, Vector p)
 		{
 			GPlugBox box = new GPlugBox(plug, structure);
+			box.Defaultify();
 			box.Location = p - box.Size / 2;
 			Invoke(new AddGroupCommand(structure, box));
 			Select(false, box);
