@@ -1,14 +1,14 @@
 using System;
 using System.Xml;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 using Jaltavan.Data;
 using Jaltavan.Functions;
 using Jaltavan.Maths;
 
 namespace Jaltavan.Plugins.FunctionSource
 {
-	public class FunctionSource:FunctionBase, Source, Ditherer
+	public class FunctionSource:FunctionBase, IPlugin, Source, Ditherer
 	{
 	    protected int samples = 50;
 		protected double min;

@@ -138,10 +138,17 @@ namespace Jaltavan.Core
 		}
 
 		/// <summary>
-		/// Reports with the default style.
+		/// Reports an error of the given level, shown in the error list.
 		/// </summary>
 		public void OnErrorDetected(string errortype, string description, ErrorAlert errorLevel) {
-			OnErrorDetected(errortype, description, errorLevel, ErrorReportStyle.Default);
+			OnErrorDetected(new ReportErrorEventArgs(errortype, description, errorLevel));
+		}
+
+		/// <summary>
+		/// Reports a notice, shown in the error list.
+		/// </summary>
+		public void OnErrorDetected(string errortype, string description) {
+			OnErrorDetected(new ReportErrorEventArgs(errortype, description));
 		}
 
 		public virtual void OnErrorDetected(ReportErrorEventArgs arg) {

@@ -35,6 +35,7 @@ namespace Jaltavan.Core
         MildError = Elevated,
         Significant = Elevated,
         SevereWarning = Elevated,
+        alert = Elevated,
         ErrorLevel2 = Elevated,
 
         High = 3,
@@ -48,6 +49,7 @@ namespace Jaltavan.Core
         DecomposedOperation = High,
         AsException = High,
         ReportToUser = High,
+        error = High,
 
         Severe = 4,
         Critical = Severe,
@@ -59,6 +61,8 @@ namespace Jaltavan.Core
         Fatal = Severe,
         FatalError = Severe,
         Panic = Severe,
-        STOP = Severe
+        STOP = Severe,
+        severe = Severe,
+        blocker = Severe
     }
 }

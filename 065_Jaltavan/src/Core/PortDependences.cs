@@ -12,6 +12,7 @@ namespace Jaltavan.Core
     {
         AllIndependent = 0,
         None = AllIndependent,
+        independent = AllIndependent,
         /// <summary>All input ports have one width: setting one sets them all.</summary>
         InportsLinked = 1,
         Value = InportsLinked,
@@ -27,8 +28,10 @@ namespace Jaltavan.Core
         InportsDefineOutports = 8,
         OneXone = InportsDefineOutports,
         Feedforward = InportsDefineOutports,
+        direct_forward = InportsDefineOutports,
         /// <summary>The input widths follow from the output widths.</summary>
         OutportsDefineInports = 16,
+        direct_backward = OutportsDefineInports,
         InputsCanNotBeSet = 32,
         OutputsCanNotbeSet = 64
     }
