@@ -13,7 +13,7 @@ namespace Jaltavan.Plugins
     /// by adding appropriate data units to this data source which
     /// transform real data to maps of bytes or floats.</summary>
     public class DataSource : Atom, DataUnitCollection, OutputStage, Ditherer,
-        Source, InputOverride, ColumnRemover, FeatureManager
+        Source, InputOverride, ColumnRemover, FeatureManager, IPlugin
     {
         #region DataMembers
         protected DU finalUnit;
@@ -56,7 +56,7 @@ namespace Jaltavan.Plugins
             extra = new ExtractFilter();
             scalen = new ScNrFilterII();
             scalen.GUID = guid;
-            extra.Mode = ExtractMode.ForceEnable;
+            extra.Mode = ExtractMode.Remove;
             finalUnit.AddFilter(extra);
             finalUnit.AddFilter(scalen);
             finalUnit.NewDataPending += new SingleEventHandler<DataUnit>(NewDataPending);
@@ -416,6 +416,13 @@ namespace Jaltavan.Plugins
 
         public bool IsReadOnly { get { return false; } }
 
+        /// <summary>
+        /// The units the source draws on.
+        /// </summary>
+        IEnumerable<DataUnit> DataUnitCollection.Dependencies {
+            get { return finalUnit.InputFormat == aggForm ? aggForm : null; }
+        }
+
         public virtual bool Remove(DataUnit item) {
             return finalUnit.InputFormat == aggForm && aggForm.Remove(item);
         }
@@ -547,7 +554,7 @@ namespace Jaltavan.Plugins
             // the same order, extract before scale.
             extra = XMLProducer.GetLoadedPlugin<ExtractFilter>(root.SelectSingleNode("Extract"), Context, OnErrorDetected);
             //Let the extractFilter do whatever it wants
-            extra.Mode = Data.ExtractMode.ForceEnable;
+            extra.Mode = Data.ExtractMode.Remove;
             scalen = XMLProducer.GetLoadedPlugin<ScNrFilterII>(root.SelectSingleNode("Scale"), Context, OnErrorDetected);
 
 

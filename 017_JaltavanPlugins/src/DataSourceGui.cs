@@ -95,7 +95,7 @@ namespace Jaltavan.Plugins
                 // When DeployAsFixed is true, FIXED is what gets stored, whatever the live mode
                 // is. The live mode is written separately as TrueMode in ToXml so it can be
                 // restored on load.
-                return deployAsFixed ? scf2.AdaptationMode.FIXED : base.ScNrAdaptation2Store;
+                return deployAsFixed ? scf2.AdaptationMode.Fixed : base.ScNrAdaptation2Store;
             }
         }
 
@@ -115,7 +115,7 @@ namespace Jaltavan.Plugins
             ScaleInfo general = null;
             foreach (ColumnInfo info in scalen.IncommingInfo)
             {
-                if (scalen.GetAction(info) == scf2.Action.SCALE)
+                if (scalen.GetAction(info) == scf2.Action.Scale)
                 {
                     if (general == null) general = scalen.GetScale(info);
                     else
@@ -143,7 +143,7 @@ namespace Jaltavan.Plugins
             NormalizeInfo general = null;
             foreach (ColumnInfo info in scalen.IncommingInfo)
             {
-                if (scalen.GetAction(info) == scf2.Action.NORMALIZE)
+                if (scalen.GetAction(info) == scf2.Action.Normalize)
                 {
                     if (general == null) general = scalen.GetNormal(info);
                     else
@@ -169,7 +169,7 @@ namespace Jaltavan.Plugins
             // An empty input set returns false, so "all scaled" never holds for no features.
             if (scalen.IncommingInfo.Count == 0) return false;
             foreach (ColumnInfo info in scalen.IncommingInfo)
-                if (scalen.GetAction(info) != scf2.Action.SCALE) return false;
+                if (scalen.GetAction(info) != scf2.Action.Scale) return false;
             return true;
         }
 
@@ -182,7 +182,7 @@ namespace Jaltavan.Plugins
             // An empty input set returns false, just as in AreAllScaled.
             if (scalen.IncommingInfo.Count == 0) return false;
             foreach (ColumnInfo info in scalen.IncommingInfo)
-                if (scalen.GetAction(info) != scf2.Action.NORMALIZE) return false;
+                if (scalen.GetAction(info) != scf2.Action.Normalize) return false;
             return true;
         }
 
@@ -533,7 +533,7 @@ namespace Jaltavan.Plugins
             get
             {
                 SettingTable t = new SettingTable();
-                t["Operators", "Apply"] = new SettingButton("", "Apply pending changes.", Apply);
+                t["Operators", "Apply"] = new SettingButton("", "Apply pending changes.", delegate { Apply(); });
                 t["Operators", "Select all"] = new SettingButton("", "Clear the feature selection. "+
                     "This will remove all output features.",
                     delegate
@@ -652,14 +652,14 @@ namespace Jaltavan.Plugins
                 {
                     switch (target.GetAction(info))
                     {
-                        case DataSource.Action.PRESERVE:
+                        case DataSource.Action.Preserve:
                             allScaled = allNormalized = false;
                             break;
-                        case DataSource.Action.SCALE:
+                        case DataSource.Action.Scale:
                             allNormalized = false;
                             anyScaled = true;
                             break;
-                        case DataSource.Action.NORMALIZE:
+                        case DataSource.Action.Normalize:
                             allScaled = false;
                             anyNormalized = true;
                             break;
@@ -724,15 +724,15 @@ namespace Jaltavan.Plugins
             {
                 case WhatII.Preserve:
                     foreach (ColumnInfo info in target.KeeptFeatures)
-                        target.SetAction(info, DataSource.Action.PRESERVE);
+                        target.SetAction(info, DataSource.Action.Preserve);
                     break;
                 case WhatII.Scale:
                     foreach (ColumnInfo info in target.KeeptFeatures)
-                        target.SetAction(info, DataSource.Action.SCALE);
+                        target.SetAction(info, DataSource.Action.Scale);
                     break;
                 case WhatII.Normalize:
                     foreach (ColumnInfo info in target.KeeptFeatures)
-                        target.SetAction(info, DataSource.Action.NORMALIZE);
+                        target.SetAction(info, DataSource.Action.Normalize);
                     break;
                 case WhatII.LeaveAsIs:
                     return;

@@ -180,7 +180,7 @@ namespace Jaltavan.Plugins
                 {
                     switch(this.target.GetAction(info))
                     {
-                        case DataSource.Action.Nothing:                            
+                        case DataSource.Action.Preserve:                            
                             onlyScale=onlyNorm=false;
                             break;
                         case DataSource.Action.Scale:
@@ -389,7 +389,7 @@ namespace Jaltavan.Plugins
                                 {
                                     this.target.SetAction(
                                         info, 
-                                        DataSource.Action.Nothing);
+                                        DataSource.Action.Preserve);
                                 }
                                 break;
 

@@ -205,6 +205,27 @@ namespace Jaltavan.Tests.Data
             Assert.False(join.Acceptable(new[] { a, unit }));
         }
 
+        [Fact]
+        public void DataSourceFeedsItsUnitsAsSignals()
+        {
+            DataSourceGui ds = new DataSourceGui();
+            ds.Add(Unit("a", 3, 2, 0));
+            ds.Add(Unit("b", 2, 2, 10));
+            ds.RemoveColumn("a1");
+            ds.SetAction(ds.IncommingFeatures[0], DataSource.Action.Preserve);
+
+            // One unit an epoch, the removed column left out.
+            Assert.Equal(3, ds.StepToNextEpoch(SetType.Training));
+            ds.SetActiveRange(SetType.Training, 0, 3);
+            Assert.Equal(new double[] { 0, 2, 4 }, ds.GetSignal()[0].Data.data);
+            Assert.Equal(2, ds.StepToNextEpoch(SetType.Training));
+            ds.SetActiveRange(SetType.Training, 1, 1);
+            Assert.Equal(new double[] { 12 }, ds.GetSignal()[0].Data.data);
+
+            Assert.Throws<IndexOutOfRangeException>(() => ds.RemoveColumn("nope"));
+            Assert.Throws<IndexOutOfRangeException>(() => ds.SetActiveRange(SetType.Training, 0, 3));
+        }
+
         static string Png(string dir, string name, int w, int h, System.Drawing.Color c)
         {
             string file = Path.Combine(dir, name);
