@@ -5,15 +5,10 @@ using System.IO;
 using System.Text;
 
 using Jaltavan.GLib;
-using Jaltavan.GLib.Design;
 using Jaltavan.GLib.Gui;
-using Jaltavan.Artificial;
-using Jaltavan.Stateless;
 using Jaltavan.Data;
-using Jaltavan.Value;
 using Jaltavan.Settings;
 using Jaltavan.Synapse;
-using Jaltavan.Core.Components.Math;
 using Jaltavan.Util;
 
 namespace Jaltavan.Core
@@ -395,7 +390,7 @@ namespace Jaltavan.Core
                         }
                         catch
                         {
-                            OnErrorDetected(this, new ReportErrorEventArgs("Unit Calculation", "Recalculation of DataUnit '" + ctx.DataUnits[i].Name + "' resulted in error.",Jaltavan.Util.ErrorAlert.Error));
+                            OnErrorDetected(this, new ReportErrorEventArgs("Unit Calculation", "Recalculation of DataUnit '" + ctx.DataUnits[i].Name + "' resulted in error.",ErrorAlert.Error));
                         }
                     }
                 }
@@ -646,6 +641,21 @@ namespace Jaltavan.Core
             }
         }
 
+        /// <summary>
+        /// Sets up what the solution reports through and works on: the error handler of the
+        /// Nexus, which keeps the reports and writes them to the log file, receives every error
+        /// reported to the solution, and a new, empty context, which reports to the solution,
+        /// becomes the context of the GUI.
+        /// </summary>
+        private void ResetStuff()
+        {
+            nexus.ErrorHandler = new ErrorHandler(lfw);
+            ErrorDetected += new ReportErrorEventHandler(nexus.ErrorHandler.HandleReceivedError);
+            ctx = new GContext();
+            ctx.ErrorDetected += new ReportErrorEventHandler(OnErrorDetected);
+            GSysLib.Context = ctx;
+        }
+
         private class GContext : Context
         {
 
@@ -696,7 +706,7 @@ namespace Jaltavan.Core
 		/// <param name="args">property info</param>
 		public void Update(object sender, EventArgs args)
 		{
-			PropertyValueChangedEventArgs pv= (PropertyValueChangedEventArgs)args;
+			System.Windows.Forms.PropertyValueChangedEventArgs pv= (System.Windows.Forms.PropertyValueChangedEventArgs)args;
 			switch(pv.ChangedItem.Label)
 			{
 				case "Name":
@@ -763,7 +773,7 @@ namespace Jaltavan.Core
             bool ERNIE = true;
             foreach (ChangeInfo CI in e.Info)
             {
-                ERNIE &= (CI.Change == StructureChange.Validation);
+                ERNIE &= (CI.Change == Structure.Change.Validation);
             }
             if (!ERNIE)
             {
