@@ -15,6 +15,14 @@ namespace Jaltavan.Core
         Existing = Design,
         Train = Training,
         Instantiated = Training,
-        Deploy = PostProcess
+        Deploy = PostProcess,
+        // The names the component controls use: drawing their function or structure while the
+        // network is designed, and their data while it trains.
+        Edit = Design,
+        Function = Design,
+        NeuroRunning = Design,
+        Data = Training,
+        Run = Training,
+        NeuroTraining = Training
     }
 }

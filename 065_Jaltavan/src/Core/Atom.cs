@@ -137,6 +137,20 @@ namespace Jaltavan.Core
 			}
 		}
 
+		/// <summary>
+		/// Reports an error of the given level, shown in the error list.
+		/// </summary>
+		public void OnErrorDetected(string errortype, string description, ErrorAlert errorLevel) {
+			OnErrorDetected(new ReportErrorEventArgs(errortype, description, errorLevel));
+		}
+
+		/// <summary>
+		/// Reports a notice, shown in the error list.
+		/// </summary>
+		public void OnErrorDetected(string errortype, string description) {
+			OnErrorDetected(new ReportErrorEventArgs(errortype, description));
+		}
+
 		public virtual void OnErrorDetected(ReportErrorEventArgs arg) {
 			if(ErrorDetected!=null) {
 				try {

@@ -33,6 +33,7 @@ namespace Jaltavan.Core
         MildError = Elevated,
         Significant = Elevated,
         SevereWarning = Elevated,
+        alert = Elevated,
 
         High = 3,
         Error = High,
@@ -56,6 +57,8 @@ namespace Jaltavan.Core
         Fatal = Severe,
         FatalError = Severe,
         Panic = Severe,
-        STOP = Severe
+        STOP = Severe,
+        severe = Severe,
+        blocker = Severe
     }
 }

@@ -59,6 +59,8 @@ namespace Jaltavan.Core
         SIMPLE = Message,
         FirstInQueue = Message,
         OutOfBand = Message,
+        dialog = Message,
+        warning = Message,
 
         NewMessage = 4,
         OneTime = NewMessage,

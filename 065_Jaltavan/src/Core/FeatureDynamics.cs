@@ -50,6 +50,7 @@ namespace Jaltavan.Core
         Adapts = Adaptive,
         Plastic = Adaptive,
         Dynamic = Adaptive,
+        dynonly = Adaptive,
 
         /// <summary>Inputs follow any link.</summary>
         FluidIn = 0x100,

@@ -12,6 +12,7 @@ namespace Jaltavan.Core
     {
         AllIndependent = 0,
         None = AllIndependent,
+        independent = AllIndependent,
         /// <summary>All input ports have one width: setting one sets them all.</summary>
         InportsLinked = 1,
         Value = InportsLinked,

@@ -13,6 +13,8 @@ namespace Jaltavan.GLib.Plot
 		// The names the plotter uses for the first, third and fourth styles.
 		Lines = Line,
 		LinesAndScatter = ScatterLine,
-		Lines_Spline = Spline
+		Lines_Spline = Spline,
+		// A polyline through the points.
+		Poly = Line
 	}
 }
