@@ -47,6 +47,8 @@ namespace Jaltavan.Core
 			GLinkSwapPorts = 0x100000,
 			PlugBoxCloned = 0x200000,
 			PlugBoxColorSet = 0x400000,
+			// A property of a component was changed (the batch optimizer's view reloads on it).
+			GenericComponentPropertyChanged = 0x20000000,
 			// The names the designer's views use for these changes, and kinds only they tell.
 			ControlSystem = ControlSystemChanged,
 			Location = LayoutChanged,
