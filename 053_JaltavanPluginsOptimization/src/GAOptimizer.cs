@@ -193,7 +193,7 @@ namespace Jaltavan.Plugins.Optimization
 			// same individual.
 			current[indIndex++] = Double2Chromosome(genome);
             // The incoming fitness is inverted so that larger is better, matching the
-            // GlobalMaximum objective below.
+            // Maximize objective below.
             fitness = FitnessInverter.Invert(fitness);
             // bestfit starts at 0, so a genome is only recorded as best once its inverted fitness
             // exceeds 0.
@@ -262,7 +262,7 @@ namespace Jaltavan.Plugins.Optimization
 
         public FitnessObjective Objective
         {
-            get { return FitnessObjective.GlobalMaximum; }
+            get { return FitnessObjective.Maximize; }
             set { }
         }
 	}

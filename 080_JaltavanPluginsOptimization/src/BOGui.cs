@@ -73,7 +73,7 @@ namespace Jaltavan.Plugins.Optimization {
                 return;
             }
             else {
-                if (StructureProcessor.PermanentChange(e) || e.Info[0].Change == StructureChange.GenericComponentPropertyChanged) {
+                if (StructureProcessor.PermanentChange(e) || e.Info[0].Change == Structure.Change.GenericComponentPropertyChanged) {
                     try {
                         this.pauseButton_Click(this, new EventArgs());
                         if (op is Control) {

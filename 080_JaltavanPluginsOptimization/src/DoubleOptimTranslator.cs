@@ -1,4 +1,5 @@
 using System;
+using Jaltavan.Core;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
 
@@ -7,7 +8,7 @@ namespace Jaltavan.Plugins.Optimization {
     /// Maps a setting's value into [-1, 1] using the minimum and maximum of its allowed set;
     /// ToSetting maps a value back.
     /// </summary>
-    public class DoubleOptimTranslator : Translator, CompatibleTwo<OptimizationSetting, Type> {
+    public class DoubleOptimTranslator : Translator, CompatibleTwo<OptimizationSetting, Type>, IPlugin {
         const double max = 1.0;
         const double min = -1.0;
 

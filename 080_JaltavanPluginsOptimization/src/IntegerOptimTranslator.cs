@@ -1,4 +1,5 @@
 using System;
+using Jaltavan.Core;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
 
@@ -6,7 +7,7 @@ namespace Jaltavan.Plugins.Optimization {
     /// <summary>
     /// Same mapping as the double translator, for integer settings optimized as doubles.
     /// </summary>
-    public class IntegerOptimTranslator : Translator, CompatibleTwo<OptimizationSetting, Type> {
+    public class IntegerOptimTranslator : Translator, CompatibleTwo<OptimizationSetting, Type>, IPlugin {
         const double max = 1.0;
         const double min = -1.0;
 

@@ -1,6 +1,5 @@
 using Jaltavan.Core;
 using Jaltavan.Learning;
-using Jaltavan.Core.Synchronization;
 using System.Windows.Forms;
 using Jaltavan.Settings;
 

@@ -156,7 +156,7 @@ namespace Jaltavan.Plugins.Optimization
       {
         try
         {
-          SettingsShot(this);
+          SettingsShot(new SettingProvider[] { this });
         }
         catch(Exception)
         {

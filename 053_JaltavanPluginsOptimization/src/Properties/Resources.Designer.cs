@@ -47,6 +47,27 @@ namespace Jaltavan.Plugins.Optimization.Properties {
             }
         }
         
+        public static System.Drawing.Bitmap best {
+            get {
+                object obj = ResourceManager.GetObject("best", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        public static System.Drawing.Bitmap byset {
+            get {
+                object obj = ResourceManager.GetObject("byset", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        public static System.Drawing.Bitmap bystruct {
+            get {
+                object obj = ResourceManager.GetObject("bystruct", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         public static System.Drawing.Bitmap genetic16 {
             get {
                 object obj = ResourceManager.GetObject("genetic16", resourceCulture);
