@@ -177,7 +177,7 @@ namespace Jaltavan.Plugins.Optimization
 
         public static Chromosome Double2Chromosome(double[] d)
 		{
-			Chromosome c = new Chromosome(new GeneDouble(), d.Length);
+			Chromosome c = new Chromosome(new GeneDouble(-1, 1), d.Length);
 
 			for(int i = 0; i < d.Length; i++)
 			{

@@ -185,6 +185,9 @@ namespace Jaltavan.Training
             active.Control.Dock = DockStyle.Fill;
             this.mainContainer.ContentPanel.Controls.Add(active.Control);
             active.Control.Visible = true;
+            // The processor's view lists the structure's settings to optimize.
+            if (active.Control is Activatable<Structure>)
+                (active.Control as Activatable<Structure>).Activate(s);
             OnBPActivationChanged(true);
             enableButton.Text = "Disable";
         }
