@@ -70,7 +70,7 @@ namespace Jaltavan.Plugins.Darwin
                     first.Genes[i] = mother.Genes[i];
                 }
 
-                for(int i=mid; i<second.Length; i++)
+                for(int i=0; i<mid; i++)
                 {
                     second.Genes[i] = father.Genes[i];
                 }
@@ -221,13 +221,11 @@ namespace Jaltavan.Plugins.Darwin
                 Chromosome first = new Chromosome(father);
                 Chromosome second = new Chromosome(mother);
                 
-                // First child takes the mother's middle [mid1, mid2); the second child takes the
-                // father's outer parts, so both children are the same mix of gene objects.
+                // First child takes the mother's middle [mid1, mid2), the second child the
+                // father's.
                 for(int i=mid1; i<mid2; i++)
                     first.Genes[i] = mother.Genes[i];
-                for(int i=0; i<mid1; i++)
-                    second.Genes[i] = father.Genes[i];
-                for(int i=mid2; i<father.Length; i++)
+                for(int i=mid1; i<mid2; i++)
                     second.Genes[i] = father.Genes[i];
                 children[0] = first;
                 children[1] = second;
@@ -278,16 +276,13 @@ namespace Jaltavan.Plugins.Darwin
             {
                 children[0] = new Chromosome(father);
                 children[1] = new Chromosome(mother);
-                // Even positions of child 0 come from the mother and odd positions of child 1 from
-                // the father; the other positions keep the child's own copy.
+                // Even positions of child 0 come from the mother and even positions of child 1
+                // from the father; the odd positions keep the child's own copy.
                 for(int i=0; i<father.Length; i++)
                 {
                     if(i%2==0)
                     {
                         children[0].Genes[i] = mother[i];
-                    }
-                    else
-                    {
                         children[1].Genes[i] = father[i];
                     }
                 }

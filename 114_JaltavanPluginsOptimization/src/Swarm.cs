@@ -30,6 +30,11 @@ namespace Jaltavan.Plugins.Optimization
         }
         public void StepPopulation()
         {
+            foreach (Particle p in swarm)
+            {
+                p.Fitness = fitop(p.Position.Data);
+            }
+
             // Sorting ascending by fitness and then reversing puts the highest fitness at index 0.
             // Indexing below throws when the list is empty.
             swarm.Sort();
@@ -42,10 +47,6 @@ namespace Jaltavan.Plugins.Optimization
             if (best.Fitness > globalBest.Fitness)
             {
                 globalBest = best.GClone();
-            }
-            foreach (Particle p in swarm)
-            {
-                p.Fitness = fitop(p.Position.Data);
             }
 
             foreach (Particle p in swarm)

@@ -1,0 +1,156 @@
+using System;
+using System.Collections.Generic;
+using Jaltavan.Learning;
+using Jaltavan.Plugins.Darwin;
+using Jaltavan.Plugins.Optimization;
+using Xunit;
+
+namespace Jaltavan.Tests.Optimization
+{
+    public class OptimizerTests
+    {
+        static readonly double[] Minimum = { 0.6, -0.8, 0.3 };
+
+        /// <summary>
+        /// A positive error with its minimum 0.001 at (0.6, -0.8, 0.3).
+        /// </summary>
+        static double Error(double[] x)
+        {
+            double e = 0.001;
+            for (int i = 0; i < x.Length; i++)
+                e += (x[i] - Minimum[i]) * (x[i] - Minimum[i]);
+            return e;
+        }
+
+        /// <summary>
+        /// Steps an optimizer as the optimization core does: the settings (each in -2 to 2) are read
+        /// through the translators (the first exemplar seeds the best with them), the optimizer's
+        /// proposal is written back, the error is measured and reported with the values read
+        /// again. Returns every proposal; values gets the best settings found.
+        /// </summary>
+        static List<double[]> Optimize(BasicOptimizer<double> opt, int exemplars, out double[] values)
+        {
+            OptSetting<double>[] settings = new OptSetting<double>[3];
+            DoubleOptimTranslator[] trans = new DoubleOptimTranslator[3];
+            for (int i = 0; i < 3; i++)
+            {
+                settings[i] = new OptSetting<double>("x" + i, 2, new double[] { -2, 2 }, false, true, null);
+                trans[i] = new DoubleOptimTranslator();
+            }
+            List<double[]> proposals = new List<double[]>();
+            values = new double[3];
+            for (int n = 0; n < exemplars; n++)
+            {
+                double[] pop = new double[3];
+                for (int i = 0; i < 3; i++)
+                    pop[i] = (double)trans[i].FromSetting(settings[i]);
+                if (n == 0)
+                {
+                    opt.BestPopulation = pop;
+                    opt.BestFitness = double.MinValue;
+                }
+                double[] next = opt.GetPopulation(pop);
+                proposals.Add((double[])next.Clone());
+                for (int i = 0; i < 3; i++)
+                    trans[i].ToSetting(next[i]);
+                for (int i = 0; i < 3; i++)
+                {
+                    values[i] = settings[i].Value;
+                    pop[i] = (double)trans[i].FromSetting(settings[i]);
+                }
+                opt.SetResult(Error(values), pop);
+            }
+            for (int i = 0; i < 3; i++)
+            {
+                trans[i].FromSetting(settings[i]);
+                trans[i].ToSetting(opt.BestPopulation[i]);
+                values[i] = settings[i].Value;
+            }
+            return proposals;
+        }
+
+        /// <summary>
+        /// The median error of the 20 proposals from the given one on.
+        /// </summary>
+        static double MedianError(List<double[]> proposals, int from)
+        {
+            List<double> errors = new List<double>();
+            for (int n = from; n < from + 20; n++)
+                errors.Add(Error(Array.ConvertAll(proposals[n], v => -2 * v)));
+            errors.Sort();
+            return errors[10];
+        }
+
+        [Fact]
+        public void GeneticOptimizerFindsTheMinimumOfAKnownError()
+        {
+            Genetica genetica = new Genetica();
+            genetica.InitOptimizer();
+            GAOptimizer ga = genetica.GOptimizer;
+            ga.PopSize = 20;
+            ga.GenSize = 40;
+            Assert.Equal(800, genetica.Core.Exemplars);
+
+            double[] best;
+            List<double[]> proposals = Optimize(ga, 800, out best);
+
+            // Mutated and crossed genes stay in the translators' range.
+            Assert.All(proposals, p => Assert.All(p, v => Assert.InRange(v, -1.0, 1.0)));
+            // The last generation is far better than the first.
+            Assert.True(MedianError(proposals, 0) > 2 * MedianError(proposals, 780));
+            // The best kept is the best seen, on the inverted scale, and lies near the minimum.
+            Assert.Equal(FitnessInverter.Invert(Error(best)), ga.BestFitness, 6);
+            Assert.True(Error(best) < 0.5, "best error " + Error(best));
+        }
+
+        [Fact]
+        public void SwarmFindsTheMinimumOfAKnownError()
+        {
+            SwarmBP swarm = new SwarmBP();
+            swarm.InitOptimizer();
+            Assert.Equal(200, swarm.Core.Exemplars);
+
+            double[] best;
+            Optimize(swarm.SOptimizer, 200, out best);
+
+            Assert.Equal(FitnessInverter.Invert(Error(best)), swarm.SOptimizer.BestFitness, 6);
+            Assert.True(Error(best) < 5, "best error " + Error(best));
+        }
+
+        /// <summary>
+        /// Higher is better: the negative distance to the minimum.
+        /// </summary>
+        class Closeness : FitnessOperator
+        {
+            public double GetFitness(Chromosome c)
+            {
+                double[] x = new double[c.Length];
+                for (int i = 0; i < x.Length; i++)
+                    x[i] = (double)c[i].Value;
+                return -Error(x);
+            }
+
+            public FitnessObjective Objective
+            {
+                get { return FitnessObjective.Maximize; }
+                set { }
+            }
+        }
+
+        [Fact]
+        public void DarwinEvolvesUntilItsTerminatorStops()
+        {
+            Closeness fit = new Closeness();
+            TerminatorEpoch term = new TerminatorEpoch(30);
+            Darwin darwin = new Darwin(new GeneDouble(-5, 5), 3, 20, new CrossoverSinglePoint(),
+                new MutatorUniform(0.2), new SelectorTournament(fit), fit, term);
+
+            darwin.Evolve();
+
+            Assert.True(term.Terminated);
+            Assert.Equal(30, term.CurrentEpoch);
+            // A random population averages an error of about 30.
+            Assert.True(darwin.GetBestPopulation().GetFitness(fit) > -15);
+        }
+    }
+}
