@@ -127,15 +127,15 @@ namespace Jaltavan.Core {
 			  .Plus(s1.Data));
       }
       else if(s1.Rows>s2.Rows && s1.Columns>s2.Columns)
-	return new Signal(s1.data[0, s2.data.Rows-1, 0, s2.data.Columns-1] + s2.Data);
+	return new Signal(s1.data[0, s2.data.Rows, 0, s2.data.Columns] + s2.Data);
       else if(s2.Rows>s1.Rows && s2.Columns>s1.Columns)
-	return new Signal(s2.data[0, s1.data.Rows-1, 0, s1.data.Columns-1] + s1.Data);
+	return new Signal(s2.data[0, s1.data.Rows, 0, s1.data.Columns] + s1.Data);
       else
-	return new Signal(s2.data[0, System.Math.Min(s1.data.Rows, s2.data.Rows)-1,
-				  0, System.Math.Min(s1.data.Columns, s2.data.Columns)-1] 
+	return new Signal(s2.data[0, System.Math.Min(s1.data.Rows, s2.data.Rows),
+				  0, System.Math.Min(s1.data.Columns, s2.data.Columns)] 
 			  +
-			  s1.data[0, System.Math.Min(s1.data.Rows, s2.data.Rows)-1, 
-				  0, System.Math.Min(s1.data.Columns, s2.data.Columns)-1]);
+			  s1.data[0, System.Math.Min(s1.data.Rows, s2.data.Rows), 
+				  0, System.Math.Min(s1.data.Columns, s2.data.Columns)]);
     }
 
     public static Signal operator -(Signal s) {

@@ -1,0 +1,21 @@
+using Jaltavan.Core;
+using Jaltavan.Maths;
+using Xunit;
+
+namespace Jaltavan.Tests.Core
+{
+    public class SignalTests
+    {
+        [Fact]
+        public void SumOfSignalsOfOtherShapesAddsTheSharedTopLeftBlock()
+        {
+            Signal big = new Signal(new Matrix(3, 3, 1.0));
+            Signal small = new Signal(new Matrix(2, 2, 2.0));
+            Assert.Equal(new double[] { 3, 3, 3, 3 }, (big + small).Data.data);
+
+            Signal wide = new Signal(new Matrix(2, 3, 1.0));
+            Signal tall = new Signal(new Matrix(3, 2, 1.0));
+            Assert.Equal(new double[] { 2, 2, 2, 2 }, (wide + tall).Data.data);
+        }
+    }
+}
