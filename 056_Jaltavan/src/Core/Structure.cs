@@ -55,7 +55,8 @@ namespace Jaltavan.Core
 			Selection = 0x1000000,
 			MinorGroupChange = 0x2000000,
 			UpdateExistingUnit = 0x4000000,
-			UpdateGroup = 0x8000000
+			UpdateGroup = 0x8000000,
+			Validation = 0x10000000
 		}
 
 		private SomeEventHandler<Structure, StructureChangedEventArgs> bf;
