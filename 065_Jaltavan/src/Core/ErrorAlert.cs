@@ -45,6 +45,7 @@ namespace Jaltavan.Core
         DecomposedOperation = High,
         AsException = High,
         ReportToUser = High,
+        error = High,
 
         Severe = 4,
         Critical = Severe,

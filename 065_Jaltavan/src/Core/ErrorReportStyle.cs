@@ -22,6 +22,7 @@ namespace Jaltavan.Core
         ToDebugFile = Log,
         Console = Log,
         Developer = Log,
+        developer = Log,
         Software = Log,
         Api = Log,
         Verbose = Log,

@@ -24,6 +24,7 @@ namespace Jaltavan.Core
         NoInternalMemory = Fixed,
         Eventdriven = Fixed,
         Export = Fixed,
+        pluggable = Fixed,
 
         /// <summary>The input widths can not be changed.</summary>
         LockedI = 0x001,
@@ -50,6 +51,7 @@ namespace Jaltavan.Core
         Adapts = Adaptive,
         Plastic = Adaptive,
         Dynamic = Adaptive,
+        dynamic = Adaptive,
 
         /// <summary>Inputs follow any link.</summary>
         FluidIn = 0x100,

@@ -27,8 +27,10 @@ namespace Jaltavan.Core
         InportsDefineOutports = 8,
         OneXone = InportsDefineOutports,
         Feedforward = InportsDefineOutports,
+        direct_forward = InportsDefineOutports,
         /// <summary>The input widths follow from the output widths.</summary>
         OutportsDefineInports = 16,
+        direct_backward = OutportsDefineInports,
         InputsCanNotBeSet = 32,
         OutputsCanNotbeSet = 64
     }

@@ -49,6 +49,20 @@ namespace Jaltavan.Maths
         }
 
         /// <summary>
+        /// Operates the Matrix column by column, info[i] on column i.
+        /// </summary>
+        public static void Operate(Matrix m, InvertableColumnOperatorInfo[] info)
+        {
+            Matrix mm;
+            for (int i = 0; i < info.Length; i++)
+                if (info[i] != null)
+                {
+                    info[i].Operate(mm = m[0, -1, i, 1]);
+                    m[0, -1, i, 1] = mm;
+                }
+        }
+
+        /// <summary>
         /// Uses the method InvertOperation to return matrix to former state.
         /// </summary>
         public static void InvertOperation(Matrix m, InvertableColumnOperatorInfo[] info)
