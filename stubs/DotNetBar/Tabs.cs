@@ -104,7 +104,14 @@ namespace DevComponents.DotNetBar
             strip.Invalidate();
         }
 
-        internal int IndexOf(TabItem tab)
+        public void Clear()
+        {
+            list.Clear();
+            strip.SelectedTab = null;
+            strip.Invalidate();
+        }
+
+        public int IndexOf(TabItem tab)
         {
             return list.IndexOf(tab);
         }
