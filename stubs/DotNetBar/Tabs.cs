@@ -111,7 +111,7 @@ namespace DevComponents.DotNetBar
             strip.Invalidate();
         }
 
-        public int IndexOf(TabItem tab)
+        internal int IndexOf(TabItem tab)
         {
             return list.IndexOf(tab);
         }

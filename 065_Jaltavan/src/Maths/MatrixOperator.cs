@@ -49,10 +49,13 @@ namespace Jaltavan.Maths
         }
 
         /// <summary>
-        /// Operates the Matrix column by column, info[i] on column i.
+        /// Operates the Matrix column by column, info[i] on column i; a null entry leaves its
+        /// column untouched.
         /// </summary>
         public static void Operate(Matrix m, InvertableColumnOperatorInfo[] info)
         {
+            if (info.Length > m.Columns)
+                throw new ArgumentException("Matrix has too few columns");
             Matrix mm;
             for (int i = 0; i < info.Length; i++)
                 if (info[i] != null)
