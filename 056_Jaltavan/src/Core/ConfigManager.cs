@@ -259,6 +259,16 @@ namespace Jaltavan.Core
 		}
 		public static void SetParam(string key, ColorMap value) { SetParam(key, value.ToString()); }
 		#endregion
+		/// <summary>Gets the value for the key through the getter above that takes a T (an enum
+		/// through the one for Enum)</summary>
+		/// <param name="key">Settingskey</param>
+		/// <param name="defaultvalue">The default value to return</param>
+		public static T GetParam<T>(string key, T defaultvalue)
+		{
+			Type t = typeof(T).IsEnum ? typeof(Enum) : typeof(T);
+			System.Reflection.MethodInfo m = typeof(ConfigManager).GetMethod("GetParam", new Type[] { typeof(string), t });
+			return (T)m.Invoke(null, new object[] { key, defaultvalue });
+		}
 		#endregion
 		#region xml management
 		/// <summary>parses 'doc' and restores the config-hash</summary>

@@ -47,6 +47,14 @@ namespace Jaltavan.Core
         }
 
         /// <summary>
+        /// The box and port the link comes from.
+        /// </summary>
+        public new End<GPlugBox> FromEnd
+        {
+            get { return new End<GPlugBox>(from, FromPort); }
+        }
+
+        /// <summary>
         /// The bend points of the drawn link, along and across the line from its start to its
         /// end; null for a straight link.
         /// </summary>
