@@ -54,5 +54,38 @@ namespace Jaltavan.Extras
 				}
 			}
 		}
+
+		/// <summary>
+		/// The matrices as tab separated text, one after another, under a line of the column
+		/// names (none when headers is null), as the plots copy their data to the clipboard.
+		/// </summary>
+		public static string ToCSVString(string[] headers, params Matrix[] data)
+		{
+			StringWriter w = new StringWriter();
+			if (headers != null)
+				w.WriteLine(string.Join("\t", headers));
+			foreach (Matrix m in data)
+			{
+				for (int r = 0; r < m.Rows; r++)
+				{
+					for (int c = 0; c < m.Columns; c++)
+					{
+						if (c > 0)
+							w.Write("\t");
+						w.Write(m[r, c].ToString("R", CultureInfo.InvariantCulture));
+					}
+					w.WriteLine();
+				}
+			}
+			return w.ToString();
+		}
+
+		/// <summary>
+		/// The signal as tab separated text under its column names.
+		/// </summary>
+		public static string ToCSVString(NamedSignal signal)
+		{
+			return ToCSVString(signal.ColumnDescriptors, signal.Data);
+		}
 	}
 }
