@@ -10,6 +10,7 @@ using Jaltavan.Core;
 using Jaltavan.Extras;
 using NPlot.Windows;
 using System.Drawing.Drawing2D;
+using Matrix = Jaltavan.Maths.Matrix;
 
 namespace Jaltavan.Plugins
 {
@@ -524,7 +525,7 @@ namespace Jaltavan.Plugins
                     buffer.Rows.Add(row);
                 }
 
-                Matrix sortedBuffer = null;
+                Matrix sortedBuffer = default(Matrix);
                 
                 if (sortMode == SortMode.Error)
                 {

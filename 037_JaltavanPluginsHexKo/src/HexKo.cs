@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Jaltavan.Maths;
 using Jaltavan.Plugins;
 using Jaltavan.Core;
-using Jaltavan.IO;
 
 namespace Jaltavan.Plugins.HexKo
 {

@@ -8,11 +8,11 @@ using System.Security.Permissions;
 using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.Maths;
-using Jaltavan.Plugins.Extras;
 using Jaltavan.Plugins.VisualizerFilters;
 using Jaltavan.Extras;
 using Jaltavan.Visualizers;
 using Jaltavan.GLib;
+using ColorMap = Jaltavan.GLib.ColorMap;
 using NPlot;
 using NPlotExtensions;
 using InteractionHandler = NPlot.Windows.PlotSurface2D.InteractionHandler;
@@ -954,6 +954,22 @@ namespace Jaltavan.Plugins.HistoVisualizer
 
 			this.set = (SetType)(setCache = setTool.SelectedItem);
 			this.dirtyData = true;
+		}
+
+		/// <summary>
+		/// Lists the features of the incoming data in the feature box. The feature shown before
+		/// stays chosen while the data still has it; otherwise the first one is.
+		/// </summary>
+		private void UpdateFetureDrop()
+		{
+			object old = featCache;
+			Feature.Items.Clear();
+			foreach (ColumnInfo ci in this.Info)
+				Feature.Items.Add(ci);
+			if (Feature.Items.Count == 0)
+				return;
+			int i = old == null ? -1 : Feature.Items.IndexOf(old);
+			Feature.SelectedIndex = i < 0 ? 0 : i;
 		}
 
 		private void Feat_SelectedIndexChanged(object sender, EventArgs e)

@@ -3,6 +3,7 @@ using System;
 using System.Windows.Forms;
 using Jaltavan.Core;
 using Jaltavan.Learning;
+using Jaltavan.Maths;
 
 namespace Jaltavan.Plugins.Plots
 {

@@ -17,9 +17,9 @@ using NPlot.Windows;
 
 namespace Jaltavan.Plugins.Plots
 {
-    class BuffSett
+    static class BuffSett
     {
-        public static void FillSettings<T>( SettingTable s, T target ) where T : BufferingReceiver, Limitized, SignalReciever
+        public static void FillSettings<T>( this SettingTable s, T target ) where T : BufferingReceiver, Limitized, SignalReciever
         {
             s["General", "Inputs", 10]=new SettingInt( target.Inputs[0], "Number of features", 
                                                     delegate(int n) { target.Inputs=new int[] { n }; } );

@@ -7,9 +7,7 @@ using System.Collections.Generic;
 
 using Jaltavan.Core;
 using Jaltavan.GLib.Gui;
-using Jaltavan.GLib.Common;
 using Jaltavan.Maths;
-using Jaltavan.JaltavanFile;
 
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;

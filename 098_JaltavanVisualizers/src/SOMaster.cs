@@ -9,10 +9,9 @@ using Jaltavan.Core;
 using Jaltavan.Plugins.HexKo;
 using System.Threading;
 using Jaltavan.Plugins.SOMaster;
-using Jaltavan.ANNP;
-using Jaltavan.Core.Loggers;
 using Jaltavan.Data;
 using Jaltavan.GLib;
+using Matrix = Jaltavan.Maths.Matrix;
 
 namespace Jaltavan.Visualizers
 {
@@ -415,9 +414,9 @@ namespace Jaltavan.Visualizers
             if (eh is EmptyEventHandler)
             {
                 var ev = eh as EmptyEventHandler;
-                // Training receives a copy of the data. scale comes back by ref, and the following
+                // Training receives a copy of the data. scale comes back as out, and the following
                 // lines apply that same scale to the display data so both sets share one space.
-                weights = koh.Train(w, h, dataSignal.MClone(), this.epochs, featureWeights.Data, ref scale);
+                weights = koh.Train(w, h, dataSignal.MClone(), this.epochs, featureWeights.Data, out scale);
                 var mappable = displaySignal.MClone();
                 MatrixOperator.Operate(mappable, scale);
                 // Must follow the scaling above; mapping unscaled rows would compare them to
@@ -611,7 +610,7 @@ namespace Jaltavan.Visualizers
                 {
                     // Progress from auto-clustering is shown only for this run.
                     c.TrainingIntervalDone += new SomeEventHandler<int, int>(koh_TrainingIntervalDone);
-                    clusters = c.AutoFindClustersGas(weights, histogram, ref gas, somSettings);
+                    clusters = c.AutoFindClustersGas(weights, histogram, out gas, somSettings);
                 }
                 finally
                 {
@@ -623,9 +622,9 @@ namespace Jaltavan.Visualizers
             else
             {
 
-                // gas comes back by ref, and DrawClusters reads its column count as the cluster
+                // gas comes back as out, and DrawClusters reads its column count as the cluster
                 // count.
-                clusters = Clustering.FindClustersGas(weights, Int32.Parse(clustersBox.Text), ref gas, somSettings);
+                clusters = Clustering.FindClustersGas(weights, Int32.Parse(clustersBox.Text), out gas, somSettings);
             }
         }
 

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using System.Drawing;
 using Jaltavan.Core;
-using Jaltavan.Parameters;
 using Hexagonal;
 
 namespace Jaltavan.Plugins.SOMaster

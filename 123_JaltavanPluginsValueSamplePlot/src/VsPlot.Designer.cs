@@ -77,7 +77,7 @@ namespace Jaltavan.Plugins.ValueSamplePlot
 		Jaltavan.Data.SetType set;
 		bool dirtyData = false;
 		bool dirtySelection = false;
-		Matrix dataCache = null;
+		Matrix dataCache = default(Matrix);
 		Matrix[] delivery = new Matrix[0];
 		System.Collections.Generic.List<Jaltavan.Visualizers.Info> displayed = new System.Collections.Generic.List<Jaltavan.Visualizers.Info>();
 		System.Collections.Generic.List<PointPlot> selectionPlots = new System.Collections.Generic.List<PointPlot>();

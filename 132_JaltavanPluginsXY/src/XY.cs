@@ -984,6 +984,27 @@ namespace Jaltavan.Plugins.XY
             this.dirtyData = true;
         }
 
+        /// <summary>
+        /// Lists the features of the incoming data in the X, Y, U and V boxes. Each keeps the
+        /// feature it showed while the data still has it; otherwise X and U take the first
+        /// feature and Y and V the second (the first when there is only one).
+        /// </summary>
+        private void UpdateFetureDrop()
+        {
+            ToolStripComboBox[] boxes = { XFeat, YFeat, UFeat, VFeat };
+            object[] old = (object[])featCache.Clone();
+            for (int b = 0; b < boxes.Length; b++)
+            {
+                boxes[b].Items.Clear();
+                foreach (ColumnInfo ci in Info)
+                    boxes[b].Items.Add(ci);
+                if (boxes[b].Items.Count == 0)
+                    continue;
+                int i = old[b] == null ? -1 : boxes[b].Items.IndexOf(old[b]);
+                boxes[b].SelectedIndex = i >= 0 ? i : Math.Min(b % 2, boxes[b].Items.Count - 1);
+            }
+        }
+
         private void XFeat_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Each featCache slot remembers the last item for X, Y, U and V in that order, so
