@@ -113,8 +113,9 @@ namespace Jaltavan.Visualizers
 			{
 				if (colInfo == null)
 				{
-					// when caching, insert attributes in the datatype here.
-					Array tmp = Enum.GetValues(typeof(SetType));
+					// when caching, insert attributes in the datatype here. The three sets a unit
+					// holds: SetType's other names repeat them, and None is no set.
+					Array tmp = new SetType[] { SetType.Training, SetType.Validation, SetType.Testing };
 					// The cache is indexed by (int)SetType, so the enum values must run from 0 to
 					// Length - 1.
 					colInfo = new Info[tmp.Length][];
