@@ -308,7 +308,8 @@ namespace Jaltavan.Plugins.GridVisualizer {
         prefered = unit.PreferedSet;
       }
       setTool.Items.Clear();
-      foreach (SetType set in Enum.GetValues(typeof(SetType))) {
+      // The three sets a unit holds: SetType's other names repeat them, and None is no set.
+      foreach (SetType set in new SetType[] { SetType.Training, SetType.Validation, SetType.Testing }) {
         if (unit[set] != null) {
           setTool.Items.Add(set);
         }
