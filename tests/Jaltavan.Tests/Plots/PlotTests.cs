@@ -1,0 +1,87 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using Jaltavan.Core;
+using Jaltavan.Data;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.HistoVisualizer;
+using Jaltavan.Plugins.SOMaster;
+using Xunit;
+
+namespace Jaltavan.Tests.Plots
+{
+    public class PlotTests
+    {
+        [Fact]
+        public void HistogramBinsTheFirstFeatureOfTheTrainingSet()
+        {
+            MatrixInputFormat format = new MatrixInputFormat();
+            // Column 0 holds 0 once, 1 twice, 2 three times and 3 four times; column 1 is other.
+            format.SetSignal(new Matrix(10, 2, new double[] { 0, 9, 1, 9, 1, 9, 2, 9, 2, 9, 2, 9, 3, 9, 3, 9, 3, 9, 3, 9 }, true));
+            DataUnit unit = new DataUnit(format);
+            unit.ReCalc(true);
+
+            Histogram h = new Histogram();
+            h.Bins = 4;
+            h.AttachTo(unit);
+            h.SyncGui();
+
+            SingleHistogram bins = (SingleHistogram)typeof(Histogram)
+                .GetField("histogramCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h);
+            Assert.Equal(new[] { 1, 2, 3, 4 }, bins.Counts);
+            Assert.Equal(new[] { 0, 0.75, 1.5, 2.25, 3 }, bins.BinBoundaries);
+        }
+
+        [Fact]
+        public void SomMapSelectsTheNodesOfAColourAndBroadcastsTheirRowsAndColumns()
+        {
+            // A 3 x 2 map, colours[column, row]: red on the left column of each row and on the
+            // right of the second.
+            Color[,] colours = {
+                { Color.Red, Color.Red },
+                { Color.Blue, Color.Blue },
+                { Color.Blue, Color.Red } };
+            Maplet m = new Maplet(3, 2);
+            m.Size = new Size(200, 200);
+            m.PlotData(colours, new Matrix(1, 6, 1.0), 3, 2);
+            List<Point> sent = new List<Point>();
+            m.SelectionBroadcasted += delegate(Maplet sender, Point[] p) { sent.AddRange(p); };
+
+            DrawArea area = (DrawArea)m.Controls[0];
+            area.SelectByColor(new List<Color> { Color.Red }, false);
+            Assert.Equal(new[] { new Point(0, 0), new Point(1, 0), new Point(1, 2) }, sent.ToArray());
+
+            // Unselecting the colour leaves none; a selection from another map is not sent on.
+            sent.Clear();
+            area.SelectByColor(new List<Color> { Color.Red }, true);
+            Assert.Empty(sent);
+            m.ExternalSelect(new[] { new Point(0, 1) });
+            Assert.Empty(sent);
+        }
+
+        [Fact]
+        public void ErrorAnalyzerBringsScaledAndNormalizedOutputsBackToTheUnitsOfTheData()
+        {
+            ErrorAnalyzer ea = new ErrorAnalyzer();
+            Normalizer scaled = new Normalizer();
+            scaled.IsScaling = true;
+            scaled.TargetMin = -1;
+            scaled.TargetMax = 1;
+            // Column 0 came from 0..10; column 1 was constant 4.
+            scaled.SourceMin = new double[] { 0, 4 };
+            scaled.SourceMax = new double[] { 10, 4 };
+            Signal s = ea.DeNormalize(scaled, new Signal(new Matrix(2, 2, new double[] { 0, 0.3, 1, -1 }, true)));
+            Assert.Equal(new double[] { 5, 4, 10, 4 }, s.Data.data);
+
+            // Normalized: value * stdv^exponent + mean, per column.
+            Normalizer normal = new Normalizer();
+            normal.IsNormalizing = true;
+            normal.Mean = new Matrix(new double[] { 3, 0 });
+            normal.Stdv = new Matrix(new double[] { 2, 3 });
+            normal.Exponent = 2;
+            s = ea.DeNormalize(normal, new Signal(new Matrix(1, 2, new double[] { 0.5, 1 }, true)));
+            Assert.Equal(new double[] { 5, 9 }, s.Data.data);
+        }
+    }
+}
