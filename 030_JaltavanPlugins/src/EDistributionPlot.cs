@@ -104,7 +104,7 @@ namespace Jaltavan.Plugins
             }
             // The signals go in training first, then validation. sendDUBut_Click builds its export
             // in the same order.
-            du.InputFormat = new SignalArrayFormat(new NamedSignal[] { res, val });
+            du.InputFormat = new SignalArrayFormat(new NamedSignal[] { res, val, null });
             du.ByRef = true;
             du.Dirty = true;
             du.ReCalc(true);
@@ -187,7 +187,7 @@ namespace Jaltavan.Plugins
             NamedSignal res = new NamedSignal(CalcMetric(dad.TrainingData).Data, nns.ToArray());
             NamedSignal val = new NamedSignal(CalcMetric(dad.ValidationData).Data, nns.ToArray());
             GDataUnit du = new GDataUnit();
-            du.InputFormat = new SignalArrayFormat(new NamedSignal[] { res, val });
+            du.InputFormat = new SignalArrayFormat(new NamedSignal[] { res, val, null });
             du.ByRef = true;
             du.Dirty = true;
             du.ReCalc(true);
