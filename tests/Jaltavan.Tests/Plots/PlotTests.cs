@@ -34,6 +34,30 @@ namespace Jaltavan.Tests.Plots
         }
 
         [Fact]
+        public void ValueSamplePlotSpansItsBufferWithAFiveInHundredMargin()
+        {
+            Jaltavan.Plugins.Plots.VsPlot plot = new Jaltavan.Plugins.Plots.VsPlot();
+            plot.BufferMode = BufferingReceiver.BufferStyle.EagerEpoch;
+            plot.SetType = SetType.Training;
+            plot.EpochLength = 3;
+            double[] values = { 1, 3, 2 };
+            for (int i = 0; i < values.Length; i++)
+            {
+                plot.SampleNumber = i;
+                plot.SetSignal(new Signal(new Matrix(1, 1, new double[] { values[i] }, true)));
+            }
+            plot.EpochTerminated();
+
+            Jaltavan.Plugins.Plots.VSPGui gui = (Jaltavan.Plugins.Plots.VSPGui)plot.Control;
+            gui.ReDraw();
+            NPlot.Windows.PlotSurface2D surface = (NPlot.Windows.PlotSurface2D)typeof(Jaltavan.Plugins.Plots.PlotGui<Jaltavan.Plugins.Plots.VsPlot>)
+                .GetField("plotSurface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(gui);
+            Assert.Equal(0.9, surface.YAxis1.WorldMin, 12);
+            Assert.Equal(3.1, surface.YAxis1.WorldMax, 12);
+            Assert.Equal(2, surface.XAxis1.WorldMax);
+        }
+
+        [Fact]
         public void SomMapSelectsTheNodesOfAColourAndBroadcastsTheirRowsAndColumns()
         {
             // A 3 x 2 map, colours[column, row]: red on the left column of each row and on the
