@@ -144,26 +144,5 @@ namespace Jaltavan.Plugins.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
-        
-        internal static System.Drawing.Bitmap saveIcon {
-            get {
-                object obj = ResourceManager.GetObject("saveIcon", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap printIcon {
-            get {
-                object obj = ResourceManager.GetObject("printIcon", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
-        
-        internal static System.Drawing.Bitmap helpIcon {
-            get {
-                object obj = ResourceManager.GetObject("helpIcon", resourceCulture);
-                return ((System.Drawing.Bitmap)(obj));
-            }
-        }
     }
 }
