@@ -23,10 +23,12 @@ namespace Jaltavan.Core
         Guarded = 1,
         Message = Guarded,
         Notice = Guarded,
+        notice = Guarded,
         Minor = Guarded,
 
         Elevated = 2,
         Warning = Elevated,
+        warning = Elevated,
         Yellow = Elevated,
         Alert = Elevated,
         PopUp = Elevated,
@@ -45,6 +47,7 @@ namespace Jaltavan.Core
         DecomposedOperation = High,
         AsException = High,
         ReportToUser = High,
+        error = High,
 
         Severe = 4,
         Critical = Severe,
