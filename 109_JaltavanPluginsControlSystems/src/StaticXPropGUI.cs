@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins.ControlSystems{
 	/// <summary>
 	/// XProp Static control system implementation.
 	/// </summary>
-	public class StaticXPropGUI : StaticXProp, GControlSystem{
+	public class StaticXPropGUI : StaticXProp, GControlSystem, IPlugin{
 		private Gui gui;
 		
 		///<exclude />

@@ -8,7 +8,7 @@ using Jaltavan.Data;
 namespace Jaltavan.Plugins
 {
 	/// <summary> Implements the propagator model for a WeightLayer </summary>
-	public class WeightLayerPropagator: Atom, Propagator,
+	public class WeightLayerPropagator: Atom, Propagator, IPlugin,
 		CompatibleTwo<Atom, ControlSystem>, GradientProvider,
 		RequiresForwardInputBuffer, FilteredInputBufferProvider,
 		JacobianProvider, JacobianTJacobianProvider, JacobianTErrProvider, 
