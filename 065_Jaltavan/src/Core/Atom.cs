@@ -144,6 +144,13 @@ namespace Jaltavan.Core
 			OnErrorDetected(errortype, description, errorLevel, ErrorReportStyle.Default);
 		}
 
+		/// <summary>
+		/// Reports a notice, shown in the error list.
+		/// </summary>
+		public void OnErrorDetected(string errortype, string description) {
+			OnErrorDetected(new ReportErrorEventArgs(errortype, description));
+		}
+
 		public virtual void OnErrorDetected(ReportErrorEventArgs arg) {
 			if(ErrorDetected!=null) {
 				try {

@@ -35,6 +35,8 @@ namespace Jaltavan.Core
         MildError = Elevated,
         Significant = Elevated,
         SevereWarning = Elevated,
+        alert = Elevated,
+        ErrorLevel2 = Elevated,
 
         High = 3,
         Error = High,
@@ -59,6 +61,8 @@ namespace Jaltavan.Core
         Fatal = Severe,
         FatalError = Severe,
         Panic = Severe,
-        STOP = Severe
+        STOP = Severe,
+        severe = Severe,
+        blocker = Severe
     }
 }

@@ -49,13 +49,10 @@ namespace Jaltavan.Maths
         }
 
         /// <summary>
-        /// Operates the Matrix column by column, info[i] on column i; a null entry leaves its
-        /// column untouched.
+        /// Operates the Matrix column by column, info[i] on column i.
         /// </summary>
         public static void Operate(Matrix m, InvertableColumnOperatorInfo[] info)
         {
-            if (info.Length > m.Columns)
-                throw new ArgumentException("Matrix has too few columns");
             Matrix mm;
             for (int i = 0; i < info.Length; i++)
                 if (info[i] != null)
