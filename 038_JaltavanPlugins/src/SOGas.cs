@@ -4,7 +4,7 @@ using System.Xml;
 using Jaltavan.Learning;
 using Jaltavan.Maths;
 using Jaltavan.Core;
-using Jaltavan.Core.SysLib;
+using static Jaltavan.Core.SysLib;
 
 namespace Jaltavan.Plugins
 {
@@ -20,7 +20,12 @@ namespace Jaltavan.Plugins
         /// <summary>
         /// Output is the single nearest unit wrt input sample.
         /// </summary>
-        NearestUnit
+        NearestUnit,
+        /// <summary>
+        /// The names the map controls use for Projection, where every input joins every unit.
+        /// </summary>
+        Matrix_SOM = Projection,
+        Cooperative = Projection
     };
 
     /// <summary>

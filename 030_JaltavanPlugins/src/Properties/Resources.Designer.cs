@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    internal partial class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -99,6 +99,48 @@ namespace Jaltavan.Plugins.Properties {
         internal static System.Drawing.Bitmap refresh {
             get {
                 object obj = ResourceManager.GetObject("refresh", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap fir16 {
+            get {
+                object obj = ResourceManager.GetObject("fir16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap fir32 {
+            get {
+                object obj = ResourceManager.GetObject("fir32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap fir64 {
+            get {
+                object obj = ResourceManager.GetObject("fir64", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap somclust16 {
+            get {
+                object obj = ResourceManager.GetObject("somclust16", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap somclust32 {
+            get {
+                object obj = ResourceManager.GetObject("somclust32", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap somclust64 {
+            get {
+                object obj = ResourceManager.GetObject("somclust64", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }

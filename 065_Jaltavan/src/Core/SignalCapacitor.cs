@@ -1,13 +1,15 @@
+using Jaltavan.Maths;
+
 namespace Jaltavan.Core
 {
     /// <summary>
     /// An atom that holds the signals it took for a later step, such as learning.
     /// </summary>
-    public interface SignalCapacitor
+    public interface SignalCapacitor : SignalReciever, SignalEmitter
     {
         /// <summary>
-        /// What it holds, such as the weights of a layer.
+        /// The matrix the atom holds, such as its weights.
         /// </summary>
-        Jaltavan.Maths.Matrix DataMatrix { get; set; }
+        Matrix DataMatrix { get; set; }
     }
 }

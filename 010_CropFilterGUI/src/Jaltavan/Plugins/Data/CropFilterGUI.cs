@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 
 using Jaltavan.Data;
-using Jaltavan.Document;
 using Jaltavan.Core;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
@@ -12,7 +11,7 @@ namespace Jaltavan.Plugins.Data
     /// Adds icons, a category, a description and an editable setting table on top of the crop
     /// filter.
     /// </summary>
-    public class CropFilterGUI : CropFilter, IconProvider, SettingProvider, DescribedItem
+    public class CropFilterGUI : CropFilter, GUnitFilter, IconProvider, SettingProvider, DescribedItem
     {
         public CropFilterGUI()
             : base()
@@ -78,7 +77,7 @@ namespace Jaltavan.Plugins.Data
 
             // Only one amount is editable at a time: a percentage between 0 and 100, or a sample
             // count.
-            if (Style == CropStyle.Percent)
+            if (Style == CropStyle.Percentage)
             {
                 settings["Amount", "Percent"] = new SettingDouble(Percent, "Percentage of the data to be cropped (kept). Must be between 0 and 100", p => Percent = p);
             }
