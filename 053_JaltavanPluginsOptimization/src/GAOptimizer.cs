@@ -115,7 +115,10 @@ namespace Jaltavan.Plugins.Optimization
 
                 current.Mutate(mut);
 
-                current.Cross(co);
+                // A genome of one gene has no cut point to cross at (the crossovers would draw
+                // one for ever).
+                if (current[0].Length > 1)
+                    current.Cross(co);
 
                 gui.Populations = popSize;
                 gui.SetPopulation(indIndex);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Jaltavan.Learning;
 using Jaltavan.Plugins.Darwin;
 using Jaltavan.Plugins.Optimization;
@@ -168,6 +169,21 @@ namespace Jaltavan.Tests.Optimization
             man.AddFitness(new double[] { 0.5, -0.25 }, 2);
             Assert.Equal(2, man.GetFitness(Make(0.5, -0.25)));
             Assert.Throws<KeyNotFoundException>(() => man.GetFitness(Make(0.5, 0.25)));
+
+            // A GA over one setting breeds generations though a single gene has no cut point.
+            Genetica genetica = new Genetica();
+            genetica.InitOptimizer();
+            GAOptimizer ga = genetica.GOptimizer;
+            ga.PopSize = 4;
+            Task run = Task.Run(() =>
+            {
+                for (int n = 0; n < 12; n++)
+                {
+                    double[] p = ga.GetPopulation(new[] { 0.0 });
+                    ga.SetResult(0.5 + p[0] * p[0], p);
+                }
+            });
+            Assert.True(run.Wait(10000));
 
             // A gene copies only a gene of its own kind.
             Assert.Throws<InvalidCastException>(() => new GeneDouble().Clone(new GeneInteger()));
