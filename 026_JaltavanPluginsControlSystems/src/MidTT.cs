@@ -41,9 +41,10 @@ namespace Jaltavan.Plugins.ControlSystems
 
         }
         /// <summary>
-        /// Runs the kernel on the signals of the capsules before it. Inputs and outputs are kept
-        /// in Buffer and OutBuffer for a twin that needs them, and a kernel that needs the
-        /// buffered signals or outputs of its twin gets them first.
+        /// Runs the kernel on the signals of the capsules before it. The backward pass runs back
+        /// in time: inputs and outputs are kept time reversed in Buffer and OutBuffer for a twin
+        /// that needs them, a terminator's twin reverses its output (StoreOut), and a kernel that
+        /// needs the buffered signals or outputs of its twin gets them first.
         /// </summary>
         public override void Feed(int sample)
         {
@@ -59,7 +60,7 @@ namespace Jaltavan.Plugins.ControlSystems
                 return;
             }
             if (HeedTwinRequirements && Buffer != null && twin != null && twin.AsRequiresBufferedSignal != null)
-                Buffer.Push(signals);
+                Buffer.Push(Signal.ReverseOf(signals));
             if (twin != null)
             {
                 if (AsRequiresBufferedSignal != null && twin.Buffer != null)
@@ -69,7 +70,9 @@ namespace Jaltavan.Plugins.ControlSystems
             }
             SetKernelSignal(signals);
             if (HeedTwinRequirements && OutBuffer != null && AsEmitter != null)
-                OutBuffer.Push(AsEmitter.GetSignal());
+                OutBuffer.Push(Signal.ReverseOf(AsEmitter.GetSignal()));
+            if (Store != null && AsEmitter != null)
+                StoreOut();
             Executed = true;
         }
         private void Cap_KernelSet()

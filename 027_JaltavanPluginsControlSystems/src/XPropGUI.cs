@@ -9,7 +9,7 @@ using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Plugins.ControlSystems
 {
-	public class DynamicXPropGUI : DynamicXProp, SettingProvider
+	public class DynamicXPropGUI : DynamicXProp, GControlSystem, SettingProvider, XPropPanelHost
 	{
 		Gui gui;
 
@@ -37,7 +37,7 @@ namespace Jaltavan.Plugins.ControlSystems
 		///		Help function to the Gui to make the training react at once
 		///		when the configuration is changed.
 		/// </summary>
-		internal void ReCalc()
+		public void ReCalc()
 		{
 			// Lengths are recalculated only while paused and once a chain exists; during a run the
 			// new settings take effect through the normal training loop.
@@ -48,6 +48,24 @@ namespace Jaltavan.Plugins.ControlSystems
 				try{ calcLengths( false ); }
 				catch{}
 			}
+		}
+
+		/// <summary>
+		/// Bootstrap sampling of the sources, as the panel sets it.
+		/// </summary>
+		public bool BootStrap
+		{
+			get { return bootStrap; }
+			set { bootStrap = value; }
+		}
+
+		/// <summary>
+		/// Writes the execution chain to the error output (the panel's debug button).
+		/// </summary>
+		public void debchain()
+		{
+			Console.Error.WriteLine( chain.Count > 0 ? "-= Chain =-" : "-= Empty Chain =-" );
+			for( int i = 0; i < chain.Count; i++ ) Console.Error.WriteLine( "" + i + ": " + chain[i] );
 		}
 
 		public SettingTable GetSettings()

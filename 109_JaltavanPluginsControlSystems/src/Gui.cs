@@ -3,8 +3,26 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using Jaltavan.Core;
+using Jaltavan.Learning;
 
 namespace Jaltavan.Plugins.ControlSystems{
+	/// <summary>
+	/// What the panel shows and sets of the control system it belongs to, StaticXPropGUI or
+	/// DynamicXPropGUI.
+	/// </summary>
+	public interface XPropPanelHost : ControlSystem{
+		int BatchLength{get; set;}
+		int MinBatchLength{get;}
+		ModusOperandi Mode{get; set;}
+		int CrossValidationIntervall{get; set;}
+		bool DisableBackPassOnNoLearing{get; set;}
+		bool DisableBackPass{get; set;}
+		bool BootStrap{get; set;}
+		bool ResetMemories{get; set;}
+		void ReCalc();
+		void debchain();
+	}
+
 	public partial class Gui : UserControl, DeSynced{
 		int rep;
 		/// <summary>
@@ -12,9 +30,9 @@ namespace Jaltavan.Plugins.ControlSystems{
 		/// </summary>
 		int oldBatch = -100, oldEpoch = -100, oldXvl = -100;
 		ModusOperandi oldMode;
-		StaticXPropGUI host;
+		XPropPanelHost host;
 
-		public Gui(StaticXPropGUI host){
+		public Gui(XPropPanelHost host){
 			this.host = host;
 			this.InitializeComponent();
 			modeBox.Items.AddRange(Enum.GetNames(host.Mode.GetType()));

@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins.ControlSystems{
 	/// <summary>
 	/// XProp Static control system implementation.
 	/// </summary>
-	public class StaticXPropGUI : StaticXProp, GControlSystem{
+	public class StaticXPropGUI : StaticXProp, GControlSystem, XPropPanelHost{
 		private Gui gui;
 		
 		///<exclude />
@@ -36,12 +36,12 @@ namespace Jaltavan.Plugins.ControlSystems{
 			}
 		}
 
-		internal void debchain(){
+		public void debchain(){
 			Console.Error.WriteLine(chain.Count > 0 ? "-= Chain =-" : "-= Empty Chain =-");
 			for(int i = 0;i < chain.Count;i++) Console.Error.WriteLine("" + i + ": " + chain[i]);
 		}
 
-		internal void ReCalc(){
+		public void ReCalc(){
 			// Lengths are recalculated only while paused with a chain present. Any failure is
 			// swallowed, so opening the panel never throws.
 			if(paused && chain != null){

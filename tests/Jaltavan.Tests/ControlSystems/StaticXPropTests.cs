@@ -17,11 +17,11 @@ namespace Jaltavan.Tests.ControlSystems
             public Net() : base(new Context()) { }
         }
 
-        // Samples x on port 0 and the desired y = 2x on port 1.
+        // Samples x on port 0 and the desired y on port 1; the least squares slope is 64/30.
         private class Data : Atom, Source, SignalEmitter
         {
             Signal[] all = { new Signal(new Matrix(4, 1, new double[] { 1, 2, 3, 4 }, true)),
-                             new Signal(new Matrix(4, 1, new double[] { 2, 4, 6, 8 }, true)) };
+                             new Signal(new Matrix(4, 1, new double[] { 2, 4, 6, 9 }, true)) };
             Signal[] now;
             public void SetActiveRange(SetType set, int index, int count)
             {
@@ -126,7 +126,7 @@ namespace Jaltavan.Tests.ControlSystems
             // W from 0 to the slope of the data.
             Assert.Equal(40, cs.CurrentEpoch);
             Assert.Equal(4, cs.SamplesInEpoch);
-            Assert.InRange(gain.W, 1.99, 2.01);
+            Assert.InRange(gain.W, 2.13, 2.14);
             Assert.NotEmpty(reports);
         }
     
@@ -186,6 +186,35 @@ namespace Jaltavan.Tests.ControlSystems
             Assert.False(cs.Validate());
             Assert.Contains(reports, e => e.ErrorType == "Feature mismatched" && e.AlertLevel == ErrorAlert.Error);
             Assert.Throws<ControlSystemRuntimeException>(() => cs.Run());
+        }
+    
+        [Fact]
+        public void DynamicXPropTrainsBackInTimeWithAndWithoutAMemory()
+        {
+            foreach (bool cycle in new[] { false, true })
+            {
+                Data data; Gain gain, loop, alone; Term term;
+                Net net = Build(cycle, 1, out data, out gain, out term, out loop, out alone);
+                net.Remove(null, alone);
+                if (cycle) ((Back)net.GetPropagator(loop)).Run = s => new[] { new Signal(s[0].Data * loop.W) };
+                else net.Remove(null, loop);
+                Back gainBack = (Back)net.GetPropagator(gain);
+                gainBack.Run = s => new[] { new Signal(s[0].Data * gain.W) };
+                net.SetBackwardRule(null, gain, new Descent { Gain = gain, Prop = gainBack });
+
+                // The backward pass runs the batch back in time; the forward inputs the rule reads
+                // must be paired with the errors of the same samples, in one batch (no cycle) or
+                // row by row in the loop's block (the loop's gain is 0, so the slope is the same).
+                DynamicXPropGUI cs = new DynamicXPropGUI();
+                cs.Attach(net);
+                Assert.True(cs.Validate());
+                cs.Mode = ModusOperandi.Training;
+                cs.MaxEpochs = 40;
+                cs.Run();
+                Assert.InRange(gain.W, 2.13, 2.14);
+                if (cycle) Assert.NotNull(net.GetLink(loop, 0, gain, 0).Z);
+                Assert.IsType<Gui>(cs.Gui);
+            }
         }
     }
 }
