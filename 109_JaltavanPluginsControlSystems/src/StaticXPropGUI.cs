@@ -9,7 +9,7 @@ namespace Jaltavan.Plugins.ControlSystems{
 	/// <summary>
 	/// XProp Static control system implementation.
 	/// </summary>
-	public class StaticXPropGUI : StaticXProp, GControlSystem, XPropPanelHost{
+	public class StaticXPropGUI : StaticXProp, GControlSystem, IPlugin, XPropPanelHost{
 		private Gui gui;
 		
 		///<exclude />

@@ -22,6 +22,7 @@ namespace Jaltavan.Core
         ToDebugFile = Log,
         Console = Log,
         Developer = Log,
+        developer = Log,
         Software = Log,
         Api = Log,
         Verbose = Log,
@@ -59,6 +60,8 @@ namespace Jaltavan.Core
         SIMPLE = Message,
         FirstInQueue = Message,
         OutOfBand = Message,
+        dialog = Message,
+        warning = Message,
 
         NewMessage = 4,
         OneTime = NewMessage,
