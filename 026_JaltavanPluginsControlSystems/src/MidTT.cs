@@ -150,7 +150,7 @@ namespace Jaltavan.Plugins.ControlSystems
             for (int i = 0; i < epl; i += size)
             {
                 src.SetActiveRange(Jaltavan.Data.SetType.Learn, i, size);
-                emt.Row = i;
+                emt.Row = i / size;
                 for (int j = 1; j < caps.Length; j++)
                 {
                     caps[j].Feed(sampleBse + i);

@@ -116,7 +116,7 @@ namespace Jaltavan.Plugins.ControlSystems
       for (int i = 0; i < li; i += size)
       {
         src.SetActiveRange(Jaltavan.Data.SetType.Training, i, size);
-        emt.Row = i;
+        emt.Row = i / size;
         for (int o = 1; o < caps.Length; o++)
         {
           caps[o].Feed(sampleBse + i);
