@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Jaltavan.Tests.ControlSystems
 {
-    public class StaticXPropTests
+    public class ControlSystemTests
     {
         private class Net : Molecule
         {
