@@ -192,10 +192,9 @@ namespace Jaltavan.Maths.Filters
 
             if (powof2 == 1)
             {
-                // Exact powers of two and values up to 2 reach here; the square root only equals
-                // the exponent for some of them, e.g. 16 gives 4 and 2^4 = 16, but 8 gives 2 and a
-                // length of 4, shorter than the data.
-                powof2 = (int)Math.Sqrt(minPad);
+                // Exact powers of two and values up to 2 reach here; the exponent is their
+                // logarithm, e.g. 8 gives 3 and a length of 8.
+                powof2 = (int)Math.Round(Math.Log(minPad, 2));
             }
 
             if (!inscomplex)

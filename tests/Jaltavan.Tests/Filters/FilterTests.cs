@@ -74,6 +74,17 @@ namespace Jaltavan.Tests.Filters
         }
 
         [Fact]
+        public void DwtAddsApproximationAndDetailsThatSumToTheSignal()
+        {
+            DWTFilterGUI f = new DWTFilterGUI();
+            DataUnit unit = Unit(1, new double[] { 1, 2, 3, 4, 5, 6, 7, 8 }, f);
+            Assert.Equal(new[] { "Column 1", "Column 1_A2", "Column 1_D2", "Column 1_D1" }, unit.Info.GetNames());
+            Matrix m = unit[SetType.Training].Data;
+            for (int r = 0; r < 8; r++)
+                Assert.Equal(m[r, 0], m[r, 1] + m[r, 2] + m[r, 3], 9);
+        }
+
+        [Fact]
         public void OutlierOfTheSelectedColumnIsRemoved()
         {
             OutlierFilterGUI f = new OutlierFilterGUI();
