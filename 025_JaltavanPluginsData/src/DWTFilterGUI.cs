@@ -10,7 +10,7 @@ using Jaltavan.Settings.Common;
 
 namespace Jaltavan.Plugins.Data
 {
-    public class DWTFilterGUI : DWTFilter, GUnitFilter
+    public class DWTFilterGUI : DWTFilter, GUnitFilter, SettingProvider
     {
         private int wavfam;
         private int wav;

@@ -12,7 +12,7 @@ namespace Jaltavan.Plugins.Data
     /// <summary>
     /// Gui wrapper of the ExtractFilter.
     /// </summary>
-    public class ExtractFilterGui : ExtractFilter, GUnitFilter
+    public class ExtractFilterGui : ExtractFilter, GUnitFilter, SettingProvider
     {
         private ExtractSettings set;
 

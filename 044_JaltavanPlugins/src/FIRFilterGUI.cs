@@ -8,7 +8,7 @@ using Jaltavan.Plugins.Properties;
 
 namespace Jaltavan.Plugins
 {
-    public class FIRFilterGUI : FIR, GUnitFilter
+    public class FIRFilterGUI : FIR, GUnitFilter, SettingProvider
     {
         public FIRFilterGUI()
         {

@@ -12,7 +12,7 @@ namespace Jaltavan.Plugins.Data {
 		using Jaltavan.Settings.Common;
 		
 			/// <summary> Class MixerGui </summary>
-			public class MixerGui : Mixer, GUnitFilter {
+			public class MixerGui : Mixer, GUnitFilter, SettingProvider {
 				public string Category { get { return "Basic"; } }
 				
 				public string Description { get { 

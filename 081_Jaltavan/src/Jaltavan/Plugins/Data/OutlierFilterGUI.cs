@@ -12,7 +12,7 @@ namespace Jaltavan.Plugins.Data {
     /// Settings-and-icon face of OutlierFilter; GetBaseType reports the plain filter type rather
     /// than this GUI subclass.
     /// </summary>
-    public class OutlierFilterGUI : OutlierFilter, GUnitFilter {
+    public class OutlierFilterGUI : OutlierFilter, GUnitFilter, SettingProvider {
 
 	private OutlierSettings set;
 
