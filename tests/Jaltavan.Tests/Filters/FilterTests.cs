@@ -151,6 +151,15 @@ namespace Jaltavan.Tests.Filters
             Assert.Contains("error", f.Compile("class Broken {"));
             unit.ReCalc(false);
             Assert.Equal(new double[] { 1, 4, 3, 8 }, Training(unit));
+
+            // A saved unit gets the script back, compiled again.
+            TypeHolder.LoadedTypes.Add(typeof(ScriptFilter));
+            TypeHolder.LoadedTypes.Add(typeof(MatrixInputFormat));
+            unit.ByRef = false;
+            DataUnit back = new DataUnit();
+            back.FromXml(unit.ToXml());
+            back.ReCalc(false);
+            Assert.Equal(new double[] { 1, 4, 3, 8 }, Training(back));
         }
     }
 }
