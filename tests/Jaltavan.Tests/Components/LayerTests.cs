@@ -70,5 +70,43 @@ namespace Jaltavan.Tests.Components
             double bd = Forward(wl, fl, x);
             Assert.Equal((bu - bd) / (2 * h), fp.Gradient.Data.data[0], 6);
         }
+
+        [Fact]
+        public void SavedLayersLoadWithTheirFunctionAndWeights()
+        {
+            foreach (System.Type t in new[] { typeof(Tanh), typeof(Sine) })
+                if (!TypeHolder.LoadedTypes.Contains(t))
+                    TypeHolder.LoadedTypes.Add(t);
+            FunctionLayer fl = new FunctionLayer();
+            Tanh tanh = new Tanh();
+            tanh.Slope = 3;
+            fl.Function = tanh;
+            fl.Inputs = new[] { 2 };
+            fl.DataMatrix = M(1, 2, 0.5, -0.5);
+            WeightLayer wl = new WeightLayer(2, 1);
+            wl.DataMatrix = M(2, 1, 1.5, -2);
+
+            FunctionLayer fl2 = new FunctionLayer();
+            fl2.FromXml(fl.ToXml());
+            WeightLayer wl2 = new WeightLayer();
+            wl2.FromXml(wl.ToXml());
+            Jaltavan.Plugins.FunctionSource.FunctionSource source = new Jaltavan.Plugins.FunctionSource.FunctionSource();
+            Sine sine = new Sine();
+            sine.Period = 4;
+            source.Function = sine;
+            source.Samples = 20;
+            source.Max = 2;
+            Jaltavan.Plugins.FunctionSource.FunctionSource source2 = new Jaltavan.Plugins.FunctionSource.FunctionSource();
+            source2.FromXml(source.ToXml());
+
+            Assert.Equal(System.Math.Tanh(3 * 0.2), fl2.Function.Evaluate(M(1, 1, 0.2)).data[0], 12);
+            Assert.Equal(new double[] { 0.5, -0.5 }, fl2.DataMatrix.data);
+            Assert.Equal(new double[] { 1.5, -2 }, wl2.DataMatrix.data);
+            Assert.Equal(new[] { 2 }, wl2.Inputs);
+            // A sine's default range is one period.
+            Assert.Equal(4, source2.Function.DefaultMax, 12);
+            Assert.Equal(20, source2.Samples);
+            Assert.Equal(2, source2.Max);
+        }
     }
 }
