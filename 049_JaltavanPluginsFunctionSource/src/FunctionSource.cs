@@ -8,7 +8,7 @@ using Jaltavan.Maths;
 
 namespace Jaltavan.Plugins.FunctionSource
 {
-	public class FunctionSource:FunctionBase, Source, Ditherer
+	public class FunctionSource:FunctionBase, IPlugin, Source, Ditherer
 	{
 	    protected int samples = 50;
 		protected double min;
@@ -138,6 +138,17 @@ namespace Jaltavan.Plugins.FunctionSource
 			xw.WriteEndElement();
 
 			return xw.Close();
+		}
+
+		public override void FromXml(XmlDocument xml)
+		{
+			// Reads back what ToXml writes.
+			XmlNode parentnode = XMLProducer.RootNode(xml);
+			f = XMLProducer.GetLoadedPlugin<Function>(parentnode.SelectSingleNode("Function"), new ReportErrorEventHandler(this.OnErrorDetected));
+			min = XmlConvert.ToDouble(parentnode.SelectSingleNode("Min").InnerText);
+			max = XmlConvert.ToDouble(parentnode.SelectSingleNode("Max").InnerText);
+			samples = XmlConvert.ToInt32(parentnode.SelectSingleNode("Samples").InnerText);
+			chn = XmlConvert.ToInt32(parentnode.SelectSingleNode("Channels").InnerText);
 		}
 
 		public void Dither(double level, int feature)
