@@ -74,6 +74,17 @@ namespace Jaltavan.Tests.Filters
         }
 
         [Fact]
+        public void DwtAddsApproximationAndDetailsThatSumToTheSignal()
+        {
+            DWTFilterGUI f = new DWTFilterGUI();
+            DataUnit unit = Unit(1, new double[] { 1, 2, 3, 4, 5, 6, 7, 8 }, f);
+            Assert.Equal(new[] { "Column 1", "Column 1_A2", "Column 1_D2", "Column 1_D1" }, unit.Info.GetNames());
+            Matrix m = unit[SetType.Training].Data;
+            for (int r = 0; r < 8; r++)
+                Assert.Equal(m[r, 0], m[r, 1] + m[r, 2] + m[r, 3], 9);
+        }
+
+        [Fact]
         public void OutlierOfTheSelectedColumnIsRemoved()
         {
             OutlierFilterGUI f = new OutlierFilterGUI();
@@ -95,6 +106,20 @@ namespace Jaltavan.Tests.Filters
             unit.ReCalc(false);
             Assert.Equal(new[] { "Target", "Column 1", "Column 2" }, unit.Info.GetNames());
             Assert.Equal(new double[] { 3, 1, 2, 6, 4, 5 }, Training(unit));
+        }
+
+        [Fact]
+        public void ExpressionAddsAColumnAndRefusesABrokenFormula()
+        {
+            ExpressionFilterGUI f = new ExpressionFilterGUI();
+            DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4 }, f);
+            f.Target = unit.Info[0];
+            f.Add("Sum", "$0+$1*d");
+            unit.ReCalc(false);
+            Assert.Equal(new[] { "Column 1", "Column 2", "Sum" }, unit.Info.GetNames());
+            Assert.Equal(new double[] { 1, 2, 3, 3, 4, 15 }, Training(unit));
+
+            Assert.Throws<ArgumentException>(() => f.Add("Bad", "$0+"));
         }
 
         [Fact]
@@ -126,6 +151,15 @@ namespace Jaltavan.Tests.Filters
             Assert.Contains("error", f.Compile("class Broken {"));
             unit.ReCalc(false);
             Assert.Equal(new double[] { 1, 4, 3, 8 }, Training(unit));
+
+            // A saved unit gets the script back, compiled again.
+            TypeHolder.LoadedTypes.Add(typeof(ScriptFilter));
+            TypeHolder.LoadedTypes.Add(typeof(MatrixInputFormat));
+            unit.ByRef = false;
+            DataUnit back = new DataUnit();
+            back.FromXml(unit.ToXml());
+            back.ReCalc(false);
+            Assert.Equal(new double[] { 1, 4, 3, 8 }, Training(back));
         }
     }
 }
