@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Jaltavan.Tests.Optimization
 {
-    public class DarwinRulesTests
+    public class RulesTests
     {
         static Chromosome Make(params double[] values)
         {
