@@ -6,5 +6,5 @@ namespace Jaltavan.Learning
     /// Autocomplete repairs as their settings allow (Void, the default), Always repairs (Force).
     /// </summary>
     public enum RepairPolicy : int { Preserve = -1, Void = 0, Force = 1,
-        Suggest = Preserve, Autocomplete = Void, Always = Force }
+        Suggest = Preserve, Autocomplete = Void, Always = Force, CopyBest = 2 }
 }
