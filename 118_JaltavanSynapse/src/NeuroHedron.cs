@@ -112,7 +112,7 @@ namespace Jaltavan.Synapse
 				System.CodeDom.Compiler.CompilerParameters cp = new CompilerParameters();
 
 				cp.ReferencedAssemblies.Add("System.dll");
-				cp.ReferencedAssemblies.Add("System.XML.dll");
+				cp.ReferencedAssemblies.Add("System.Xml.dll");
 				cp.ReferencedAssemblies.Add("System.Data.dll");
 
 				cp.GenerateInMemory = false;

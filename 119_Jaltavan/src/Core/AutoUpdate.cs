@@ -381,7 +381,15 @@ namespace Jaltavan.Core
 		public static bool IsConnectedToInternet() 
 		{      
 			int Desc;      
-			return InternetGetConnectedState(out Desc,0); 
+			try
+			{
+				return InternetGetConnectedState(out Desc,0); 
+			}
+			catch (DllNotFoundException)
+			{
+				// No wininet (Mono on Linux): the ping of the update server decides.
+				return true;
+			}
 		} 
 	}
 }

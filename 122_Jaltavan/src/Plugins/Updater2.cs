@@ -634,7 +634,7 @@ namespace Jaltavan.Plugins
                 FormResourceCollection frc = new FormResourceCollection("StateOfSynapse", op, "Olla");
                 //UpLoading using the upload class;
                 wl("   State Upload Start");
-                Stream s = HttpUpLoad.UpLoad(frc, "http://update.example/check.php");
+                Stream s = HttpUpLoad.UpLoad(frc, ConfigManager.GetParam("Synapse_UpdateServer", "http://update.example") + "/check.php");
                 wl("   State Upload End");
                 MemoryStream s1 = new MemoryStream();
                 byte[] b = new byte[4096];
@@ -772,7 +772,7 @@ namespace Jaltavan.Plugins
                     string query64escaped = System.Web.HttpUtility.UrlEncode(query64);
                     string retQuery = "?id="+query64escaped;
                     wl("Send Query");
-                    System.Net.HttpWebRequest req = (System.Net.HttpWebRequest) System.Net.WebRequest.Create("http://update.example/endUpdate.php" + retQuery);
+                    System.Net.HttpWebRequest req = (System.Net.HttpWebRequest) System.Net.WebRequest.Create(ConfigManager.GetParam("Synapse_UpdateServer", "http://update.example") + "/endUpdate.php" + retQuery);
                     req.Timeout = 5000;
                     wl("Get Response");
                     System.Net.WebResponse resp = req.GetResponse();
@@ -802,7 +802,15 @@ namespace Jaltavan.Plugins
         public static bool IsConnectedToInternet()
         {
             int Desc;
-            return InternetGetConnectedState(out Desc, 0);
+            try
+            {
+                return InternetGetConnectedState(out Desc, 0);
+            }
+            catch (DllNotFoundException)
+            {
+                // No wininet (Mono on Linux): reaching the update server decides.
+                return true;
+            }
         }
     }
 }
