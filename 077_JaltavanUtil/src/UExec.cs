@@ -64,7 +64,7 @@ namespace Jaltavan.Util
 
         private void StartSynapse()
         {
-            string path = synapsePath + "\\Synapse.exe";
+            string path = Path.Combine(synapsePath, "Synapse.exe");
             ProcessStartInfo procInfo = new ProcessStartInfo();
             procInfo.WorkingDirectory = synapsePath;
             procInfo.FileName = path;

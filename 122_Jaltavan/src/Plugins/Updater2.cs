@@ -415,7 +415,7 @@ namespace Jaltavan.Plugins
         {
             try
             {
-                string root = Path.GetFullPath(dlpath).TrimEnd('\\', '/') + "\\";
+                string root = Path.GetFullPath(dlpath.TrimEnd('\\', '/') + "\\");
                 string full = Path.GetFullPath(path);
                 return full.Length > root.Length && full.StartsWith(root, StringComparison.OrdinalIgnoreCase);
             }

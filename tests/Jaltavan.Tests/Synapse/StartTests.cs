@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Jaltavan.Tests.Synapse
 {
+    [Collection("AppData")]
     public class StartTests
     {
         // A plug-in with the one thing a new work area needs: a control system.
@@ -47,6 +48,9 @@ namespace TestPlugins { public class StillControl : GControlSystem, IPlugin {
             CompilerResults res = new CSharpCodeProvider().CompileAssemblyFromSource(cp, PluginSource);
             Assert.False(res.Errors.HasErrors);
 
+            // No update check at this start: no test reaches the default update server.
+            new ConfigManager(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
+            ConfigManager.SetParam("Synapse_AutoUpdate", false);
             string cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = bin;
             try

@@ -8,6 +8,7 @@ namespace Jaltavan.Tests.Util
 {
     // The update run reads update.xml under the application-data folder (XDG_CONFIG_HOME under
     // Mono) and copies the downloads of the temp folder next to the program folder.
+    [Collection("AppData")]
     public class UExecTests : IDisposable
     {
         readonly string home = Path.Combine(Path.GetTempPath(), "uexec-" + Guid.NewGuid().ToString("N"));
