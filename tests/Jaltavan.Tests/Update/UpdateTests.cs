@@ -87,15 +87,8 @@ namespace Jaltavan.Tests.Update
         }
 
         [Fact]
-        public void AStoppedServerOrAFailedDownloadChangesNothing()
+        public void AFailedDownloadOrAStoppedServerChangesNothing()
         {
-            // No server listens: the engine check fails and Updater2 writes no instructions.
-            ConfigManager.SetParam("Synapse_UpdateServer", "http://127.0.0.1:1");
-            ConfigManager.SetParam("Synapse_UpdateEngineDefs", "http://127.0.0.1:1/updateEngine.xml");
-            Assert.False(new AutoUpdate(new Version(1, 2)).UpdateUpdateEngine());
-            new Updater2().PreTypeLoad();
-            Assert.False(File.Exists(Path.Combine(appData, "Update", "update.xml")));
-
             // A file the server does not have: the download hands back fewer bytes than announced.
             StartServer();
             byte[] got = null;
@@ -104,6 +97,14 @@ namespace Jaltavan.Tests.Update
             download.CompleteCallback += (dt, data) => got = data;
             download.Download();
             Assert.Empty(got);
+
+            // The server stopped: the engine check fails and Updater2 writes no instructions.
+            server.Kill();
+            server.WaitForExit();
+            server = null;
+            Assert.False(new AutoUpdate(new Version(1, 2)).UpdateUpdateEngine());
+            new Updater2().PreTypeLoad();
+            Assert.False(File.Exists(Path.Combine(appData, "Update", "update.xml")));
         }
 
         [Fact]
