@@ -115,7 +115,10 @@ namespace Jaltavan.Plugins.Optimization
 
                 current.Mutate(mut);
 
-                current.Cross(co);
+                // A genome of one gene has no cut point to cross at (the crossovers would draw
+                // one for ever).
+                if (current[0].Length > 1)
+                    current.Cross(co);
 
                 gui.Populations = popSize;
                 gui.SetPopulation(indIndex);
@@ -177,7 +180,7 @@ namespace Jaltavan.Plugins.Optimization
 
         public static Chromosome Double2Chromosome(double[] d)
 		{
-			Chromosome c = new Chromosome(new GeneDouble(), d.Length);
+			Chromosome c = new Chromosome(new GeneDouble(-1, 1), d.Length);
 
 			for(int i = 0; i < d.Length; i++)
 			{
@@ -193,7 +196,7 @@ namespace Jaltavan.Plugins.Optimization
 			// same individual.
 			current[indIndex++] = Double2Chromosome(genome);
             // The incoming fitness is inverted so that larger is better, matching the
-            // GlobalMaximum objective below.
+            // Maximize objective below.
             fitness = FitnessInverter.Invert(fitness);
             // bestfit starts at 0, so a genome is only recorded as best once its inverted fitness
             // exceeds 0.
@@ -262,7 +265,7 @@ namespace Jaltavan.Plugins.Optimization
 
         public FitnessObjective Objective
         {
-            get { return FitnessObjective.GlobalMaximum; }
+            get { return FitnessObjective.Maximize; }
             set { }
         }
 	}
