@@ -79,7 +79,7 @@ namespace Jaltavan.Plugins
     internal bool swaped = false;
     private bool dirty;
     private string[] names;
-    private string[] bufferedNames;
+    private string[] bufferedNames = { "Feature 0" };
     private SetType set;
     private Bucket lastShiped;
     #endregion

@@ -104,6 +104,15 @@ namespace Jaltavan.Tests.Training
         }
 
         [Fact]
+        public void TheDeltaTerminatorTakesSignalsWithoutColumnNames()
+        {
+            // As a Function Source sends them: one column, no names. L2 per row: (1² + 3²)/2/2.
+            DeltaTermGUI term = new DeltaTermGUI { Metric = new L2Metric() };
+            term.SetSignal(new Signal(new Matrix(2, 1, 0.0)), new Signal(new Matrix(2, 1, new double[] { 1, 3 }, true)));
+            Assert.Equal(2.5, term.Fitness, 10);
+        }
+
+        [Fact]
         public void GradientRulesMoveTheWeightsAsTheirFormulasSay()
         {
             // Gradient x'e = [0.5; 1]: a step of 0.1 moves W = [1; 1] to [0.95; 0.9]; the next
