@@ -237,7 +237,8 @@ namespace Jaltavan.Plugins.ControlSystems
 		/// The signals for the input ports, read from the outputs that Prev names; the signals of
 		/// several links on one port are added. A port without links stays null, or gets zeros
 		/// when the capsule is grounded. Null when a linked port got no signal, as when its
-		/// emitter did not run or is disabled.
+		/// emitter did not run or is disabled, or when no port got one, as at the end of a
+		/// backward pass with no terminator: the capsule is then not triggered.
 		/// </summary>
 		protected Signal[] GatherSignal()
 		{
@@ -262,6 +263,8 @@ namespace Jaltavan.Plugins.ControlSystems
 					return null;
 				rows = signals[p].Rows;
 			}
+			if (rows == 0 && n > 0)
+				return null;
 			if (Ground && rows > 0)
 				for (int p = 0; p < n; ++p)
 					if (signals[p] == null)

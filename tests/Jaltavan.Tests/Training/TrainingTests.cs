@@ -7,6 +7,7 @@ using Jaltavan.Plugins;
 using Jaltavan.Plugins.ControlSystems;
 using Jaltavan.Plugins.ErrorM;
 using Jaltavan.Plugins.ErrorMetrics;
+using Jaltavan.Plugins.Functions;
 using Jaltavan.Plugins.Learning;
 using Jaltavan.Plugins.SVM;
 using Xunit;
@@ -101,6 +102,26 @@ namespace Jaltavan.Tests.Training
             Assert.Equal(60, cs.CurrentEpoch);
             Assert.InRange(layer.DataMatrix[0, 0], 1.99, 2.01);
             Assert.True(term.Fitness < first / 1000);
+        }
+
+        [Fact]
+        public void WithoutATerminatorTheBackwardPassIsNotTriggered()
+        {
+            Net net = new Net();
+            Data data = new Data();
+            FunctionLayer f = new FunctionLayer { Function = new Tanh() };
+            Put(net, data, new BlockPropagator(), new NoUpdateRule());
+            Put(net, f, new FunctionLayerPropagator(), new StepUpdate { Step = 0.1 });
+            net.AddLink(null, new Link(data, 0, f, 0));
+            double bias = f.DataMatrix[0, 0];
+
+            StaticXProp cs = new StaticXProp();
+            cs.Attach(net);
+            cs.Mode = ModusOperandi.Training;
+            cs.MaxEpochs = 2;
+            cs.Run();
+            Assert.Equal(2, cs.CurrentEpoch);
+            Assert.Equal(bias, f.DataMatrix[0, 0]);
         }
 
         [Fact]
