@@ -9,14 +9,13 @@ using System.Runtime.CompilerServices;
 using Jaltavan.Core;
 using Jaltavan.Data;
 
-using Jaltavan.Plugins.Data.CSVFile;
 
 namespace Jaltavan.Plugins.Data
 {
 	/// <summary>
 	/// A reader for input to Fabric from CVS files.
 	/// </summary>
-	public class CVSFileGUI : CVSFile, GInputFormat{
+	public class CVSFileGUI : CVSFile, GInputFormat, IPlugin{
 		
 		private AnyEventHandler FinishedLoadingEvent;
 		public event AnyEventHandler FinishedLoading{
