@@ -52,6 +52,7 @@ namespace Jaltavan.Core
         Plastic = Adaptive,
         Dynamic = Adaptive,
         dynamic = Adaptive,
+        dynonly = Adaptive,
 
         /// <summary>Inputs follow any link.</summary>
         FluidIn = 0x100,
