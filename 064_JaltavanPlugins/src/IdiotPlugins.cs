@@ -2,8 +2,6 @@ using System;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 using Jaltavan.Core;
-using Jaltavan.Core.Gui;
-using Jaltavan.GLib.Settings;
 using Jaltavan.GLib.Gui;
 using Jaltavan.Learning;
 using System.Windows.Forms;
@@ -110,7 +108,7 @@ namespace Jaltavan.Plugins{
     // IdiotRuleGUI
     //######################################################################
 
-    class IdiotRuleGUI:IdiotRule, SettingProvider
+    class IdiotRuleGUI:IdiotRule, GUpdateRule, SettingProvider
     {
         public SettingTable GetSettings()
         {
@@ -143,7 +141,7 @@ namespace Jaltavan.Plugins{
     // IdiotGUI
     //######################################################################
 
-    public class IdiotGUI:IdiotBayes, SettingProvider, GuiPlug
+    public class IdiotGUI:IdiotBayes, SettingProvider, GuiPlug, DescribedItem
     {
         IdiotControl gui;
 

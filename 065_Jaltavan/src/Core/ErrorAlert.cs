@@ -33,6 +33,8 @@ namespace Jaltavan.Core
         MildError = Elevated,
         Significant = Elevated,
         SevereWarning = Elevated,
+        alert = Elevated,
+        ErrorLevel2 = Elevated,
 
         High = 3,
         Error = High,
@@ -45,6 +47,7 @@ namespace Jaltavan.Core
         DecomposedOperation = High,
         AsException = High,
         ReportToUser = High,
+        error = High,
 
         Severe = 4,
         Critical = Severe,
@@ -56,6 +59,8 @@ namespace Jaltavan.Core
         Fatal = Severe,
         FatalError = Severe,
         Panic = Severe,
-        STOP = Severe
+        STOP = Severe,
+        severe = Severe,
+        blocker = Severe
     }
 }
