@@ -6,14 +6,13 @@ using System.Text.RegularExpressions;
 using Jaltavan.Core;
 using Jaltavan.Data;
 using Jaltavan.GLib.Gui;
-using Jaltavan.GLib.Gui.Tools;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 using System.Windows.Forms;
 
 namespace Jaltavan.Plugins.Data
 {
-    internal class CSVOutGui : CSVOut, GOutputFormat, SettingProvider
+    internal class CSVOutGui : CSVOut, GOutputFormat, SettingProvider, IPlugin
     {
         /// <summary>
         /// This has the same members as CSVSettings.Enc. The settings page uses this enum, while
@@ -157,7 +156,7 @@ namespace Jaltavan.Plugins.Data
 
                 res["Location", "Path (abs)"] = new SettingString(p, "Path Rendered to absolute.");
 
-                res["Location", "Browse"] = new SettingButton("", "Path to the output file. (Excluding file name.)", AsBClick);
+                res["Location", "Browse"] = new SettingButton("", "Path to the output file. (Excluding file name.)", delegate { AsBClick(); });
 
                 res["Location", "File Name"] = new SettingString(FileName, "Name of the file. (Excluding extension.)", delegate(string s) { FileName = s; });
 

@@ -72,7 +72,7 @@ namespace Jaltavan.Plugins.Data
 
 			st["Connection", "   Test"] = new SettingButton("Test",
 									 "Server address.",
-									 AsTest
+									 delegate { AsTest(); }
 								 );
 
 			st["Connection", "Database"] =  new SettingString(
@@ -82,7 +82,7 @@ namespace Jaltavan.Plugins.Data
 								 );
 			st["Connection", "   Create DB"] = new SettingButton("Create",
 					 "Name of the target database.",
-					 AsCreateDB
+					 delegate { AsCreateDB(); }
 				 );
 
 			st["Connection", "Destination"] =  new SettingString(
@@ -92,7 +92,7 @@ namespace Jaltavan.Plugins.Data
 								);
 			st["Connection", "   Create T"] = new SettingButton("Create",
 					 "Destination table in the target database. Se 'Mapping' for table size requirements. This parameter is used in bulk store mode only.",
-					 AsCreateT
+					 delegate { AsCreateT(); }
 				 );
 
 			st["Connection", "Win Auth."] =  new SettingBool(
@@ -129,19 +129,19 @@ namespace Jaltavan.Plugins.Data
 			st["Tool", "Store defaults"] = new SettingButton(
 									"Set",
 									"Set current settings as default.",
-									SetDefaults
+									delegate { SetDefaults(); }
 								);
 
 			st["Tool", "Recall defaults"] = new SettingButton(
 														"Recall",
 														"Recall default settings.",
-														GetDefaults
+														delegate { GetDefaults(); }
 								);
 
 			st["Tool", "Reset defaults"] = new SettingButton(
 												 "Reset",
 												 "Clear default settings",
-												 ResetDefaults
+												 delegate { ResetDefaults(); }
 								);
 
 			return st;

@@ -421,7 +421,7 @@ namespace Jaltavan.Plugins.SVM
 			double[] dAlphas = new double[alphas.Length];
 			Array.Copy(alphas, dAlphas, alphas.Length);
 	        
-			if( (alphaN = Data.MatrixSerializer.ToXml(new Matrix(dAlphas.Length, 1, dAlphas, false), true).SelectSingleNode("/*")) != null)
+			if( (alphaN = Jaltavan.Data.MatrixSerializer.ToXml(new Matrix(dAlphas.Length, 1, dAlphas, false), true).SelectSingleNode("/*")) != null)
 				xprod.WriteRaw(alphaN.OuterXml);
 	        
 			xprod.WriteEndElement();
@@ -477,7 +477,7 @@ namespace Jaltavan.Plugins.SVM
 			{
 				XmlNode aNode = root.SelectSingleNode("Alphas");
 				XmlDocument aDoc = new XmlDocument(); aDoc.LoadXml(aNode.OuterXml);
-				double[] dAlphas = Data.MatrixSerializer.FromXml(aDoc).Data;
+				double[] dAlphas = Jaltavan.Data.MatrixSerializer.FromXml(aDoc).Data;
 
 				Alphas = new float[dAlphas.Length];
 				for(int i=0; i<dAlphas.Length; i++)

@@ -160,7 +160,7 @@ namespace Jaltavan.Plugins
             if (source == null || terminator == null)
 				return;
 
-            Component sourceComp = ((Box)source).Component;
+            Atom sourceComp = ((Box)source).Component;
             InputBufferContaier buffCont = ((Box)terminator).Component as InputBufferContaier;
 
             
