@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Diagnostics;
 using Jaltavan.Core;
-using Jaltavan.Core.GSysLib;
+using static Jaltavan.Core.GSysLib;
 using Jaltavan.Data;
 using Jaltavan.Learning;
 using Jaltavan.GLib;
@@ -179,8 +179,8 @@ namespace Jaltavan.Plugins.Wizards
 
 
 		/// <summary>
-		/// Every path returns the default control system; the configured instance is only looked
-		/// up, and a null lookup also removes a config entry.
+		/// The configured control system, or the default one when it is not installed; a null
+		/// lookup also removes a config entry.
 		/// </summary>
 		protected virtual GControlSystem GetControlSystem()
 		{
@@ -195,6 +195,7 @@ namespace Jaltavan.Plugins.Wizards
 					ConfigManager.Remove("StaticWizard_ControlSystem");
 					return GControlSystemLib.GetDefault();
 				}
+				return ctrlSys;
 			}
 			catch
 			{
@@ -504,6 +505,7 @@ namespace Jaltavan.Plugins.Wizards
 					ConfigManager.Remove("TimeWizard_ControlSystem");
 					return GControlSystemLib.GetDefault();
 				}
+				return result;
 			}
 			catch {}
 			return GControlSystemLib.GetDefault();
