@@ -218,6 +218,9 @@ namespace Jaltavan.Plugins.Wizards
 			try
 			{
 				structure.ControlSystem = GetControlSystem();
+				// The widths of the template's links follow the chosen data, so the control system
+				// matches them when it validates.
+				structure.ControlSystem.RepairPolicy = RepairPolicy.Always;
 				structure.Add(snippet.Groups);
 				structure.Add(snippet.Links);
 			}

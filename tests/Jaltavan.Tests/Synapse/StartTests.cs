@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Jaltavan.Tests.Synapse
 {
+    [Collection("Program start")]
     public class StartTests
     {
         // A plug-in with the one thing a new work area needs: a control system.
