@@ -16,6 +16,18 @@ namespace Jaltavan.Synapse
 			InitializeComponent();
 		}
 
+		/// <summary>
+		/// The frame and the wizards end the window by hiding it. It is closed then, so that the
+		/// windows kept disabled while it was shown as a dialog are enabled again (Mono leaves them
+		/// disabled after a dialog that was only hidden).
+		/// </summary>
+		protected override void OnVisibleChanged(EventArgs e)
+		{
+			base.OnVisibleChanged(e);
+			if (!Visible && Modal)
+				Close();
+		}
+
 		private void InitializeComponent()
 		{
 			this.SuspendLayout();
