@@ -55,6 +55,7 @@ namespace Jaltavan.ProtoWizard
 			this.cancelButton.Location = new System.Drawing.Point(236, 8);
 			this.cancelButton.Size = new System.Drawing.Size(75, 23);
 			this.cancelButton.Text = "Cancel";
+			this.cancelButton.DialogResult = System.Windows.Forms.DialogResult.Cancel;
 			this.previousButton.Location = new System.Drawing.Point(317, 8);
 			this.previousButton.Size = new System.Drawing.Size(75, 23);
 			this.previousButton.Text = "< &Back";
