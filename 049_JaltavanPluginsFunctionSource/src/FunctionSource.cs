@@ -140,6 +140,19 @@ namespace Jaltavan.Plugins.FunctionSource
 			return xw.Close();
 		}
 
+		/// <summary>
+		/// Reads back what ToXml wrote: the function first, then its range, samples and channels.
+		/// </summary>
+		public override void FromXml(XmlDocument xml)
+		{
+			XmlNode parentnode = XMLProducer.RootNode(xml);
+			f = XMLProducer.GetLoadedPlugin<Function>(parentnode.SelectSingleNode("Function"), new ReportErrorEventHandler(this.OnErrorDetected));
+			min = XmlConvert.ToDouble(parentnode.SelectSingleNode("Min").InnerText);
+			max = XmlConvert.ToDouble(parentnode.SelectSingleNode("Max").InnerText);
+			samples = XmlConvert.ToInt32(parentnode.SelectSingleNode("Samples").InnerText);
+			chn = XmlConvert.ToInt32(parentnode.SelectSingleNode("Channels").InnerText);
+		}
+
 		public void Dither(double level, int feature)
 		{
 			// Save level and feature to use when SetActiveRange is called.
