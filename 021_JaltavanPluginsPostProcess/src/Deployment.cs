@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Jaltavan.Core;
-using Jaltavan.Library;
 using System.Drawing.Imaging;
 using Jaltavan.Util.FulHack;
-using Jaltavan.Core.Connections;
 
 
 

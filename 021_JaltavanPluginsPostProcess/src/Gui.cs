@@ -119,9 +119,9 @@ namespace Jaltavan.Plugins.PostProcess
 			this.stage.ValueType = typeof(string);
 
 			// load some options
-			this.create.Checked = ConfigManager.GetParam<bool>("Deployment_CreateTargetFolderOnNotExists", this.create.Checked);
-			this.toSubD.Checked = ConfigManager.GetParam<bool>("Deployment_CreateTargetSubFolder", this.toSubD.Checked);
-			this.clearD.Checked = ConfigManager.GetParam<bool>("Deployment_ClearTargetFolderPriorToDeployment", this.clearD.Checked);
+			this.create.Checked = ConfigManager.GetParam("Deployment_CreateTargetFolderOnNotExists", this.create.Checked);
+			this.toSubD.Checked = ConfigManager.GetParam("Deployment_CreateTargetSubFolder", this.toSubD.Checked);
+			this.clearD.Checked = ConfigManager.GetParam("Deployment_ClearTargetFolderPriorToDeployment", this.clearD.Checked);
 			this.silent = ConfigManager.GetParam("Deployment_dontAsk", false);
 
 			this.id = Guid.NewGuid();
@@ -135,7 +135,7 @@ namespace Jaltavan.Plugins.PostProcess
 
 		/// <summary>
 		/// Collects a and everything it references, keyed by simple assembly name. loaded must
-		/// already hold every assembly in the AppDomain, or the lookup throws.
+		/// already hold every assembly in the AppDomain; a reference not loaded yet is loaded.
 		/// </summary>
 		private void GatherDependances(Assembly a, ref Dictionary<string, Assembly> refs)
 		{
@@ -146,7 +146,9 @@ namespace Jaltavan.Plugins.PostProcess
 			{
 				if (!refs.ContainsKey(name.Name))
 				{
-					Assembly ass = loaded[name.Name];
+					Assembly ass;
+					if (!loaded.TryGetValue(name.Name, out ass))
+						loaded[name.Name] = ass = Assembly.Load(name);
 					// GAC assemblies are recorded but not walked. Their references are never
 					// gathered and they are never copied.
 					if (ass.GlobalAssemblyCache)
@@ -468,9 +470,10 @@ namespace Jaltavan.Plugins.PostProcess
 				// ensure that we do not try to deploy glib!
 				bool okhCancel = false;
 				// base_ID is the name of the assembly that declares GLink. If any dependency chain
-				// reaches it, deployment stops before any code is generated.
+				// reaches it, deployment stops before any code is generated, unless that assembly
+				// also holds the core (Molecule), which every deployed system needs.
 				foreach (string key in dependancyAss.Keys)
-					if (key == base_ID)
+					if (key == base_ID && base_ID != typeof(Molecule).Assembly.GetName().Name)
 						okhCancel = true;
 				
 				if (okhCancel)
@@ -534,14 +537,14 @@ namespace Jaltavan.Plugins.PostProcess
                 List<string> ids = new List<string>(dependancyAss.Count);
                 List<KeyValuePair<string, string>> assemblies = new List<KeyValuePair<string, string>>();
 				foreach (Assembly ass in dependancyAss.Values)
-					if (ass.GlobalAssemblyCache)
+					if (ass.GlobalAssemblyCache || ass == typeof(object).Assembly)
                         ids.Add(ass.GetName().Name + ".dll");
 					else
 					{
-						ids.Add(ass.CodeBase.Substring(8));
+						ids.Add(new Uri(ass.CodeBase).LocalPath);
 						assemblies.Add(new KeyValuePair<string,string>(
-							ass.CodeBase.Substring(8),
-							dir.FullName + Path.DirectorySeparatorChar + Path.GetFileName(ass.CodeBase.Substring(8))));
+							new Uri(ass.CodeBase).LocalPath,
+							dir.FullName + Path.DirectorySeparatorChar + Path.GetFileName(new Uri(ass.CodeBase).LocalPath)));
 					}
 
 				string[] refds = ids.ToArray();

@@ -4,7 +4,7 @@ namespace Jaltavan.Plugins.PostProcess.Deployment
     /// MarshalByRefObject makes calls from another domain run here, so the list reflects this
     /// domain's assemblies, not the caller's.
     /// </summary>
-    public class Mole : System.MarshalByRefObject
+    public class Mole : System.MarshalByRefObject, Jaltavan.Util.FulHack.Weasel
     {
         public System.Reflection.AssemblyName[] LoadedAssemblies()
         {
