@@ -1,6 +1,8 @@
 // A stand-in for ILMerge written for this build: the members 021's Merger calls, merging the input
 // assemblies into one with ILRepack.
 using System;
+using System.Collections.Generic;
+using System.IO;
 using ILRepacking;
 
 namespace ILMerging
@@ -57,6 +59,12 @@ namespace ILMerging
             RepackOptions options = new RepackOptions();
             options.OutputFile = OutputFile;
             options.InputAssemblies = inputs;
+            // References are looked for beside the inputs.
+            List<string> dirs = new List<string>();
+            foreach (string input in inputs)
+                if (!dirs.Contains(Path.GetDirectoryName(Path.GetFullPath(input))))
+                    dirs.Add(Path.GetDirectoryName(Path.GetFullPath(input)));
+            options.SearchDirectories = dirs;
             options.DebugInfo = DebugInfo;
             options.CopyAttributes = CopyAttributes;
             // Several inputs carry the same assembly attributes (title, version, ...).

@@ -105,7 +105,7 @@ namespace Jaltavan.Tests.PostProcess
                 gui.AttachTo(s);
                 XmlDocument settings = gui.ToXml();
                 settings.SelectSingleNode("//Path").InnerText = dir;
-                settings.SelectSingleNode("//Single").InnerText = "False";
+                settings.SelectSingleNode("//Single").InnerText = "True";
                 XmlElement shortcut = (XmlElement)settings.SelectSingleNode("//ShortCuts/Component[@Id='" + layer.GUID + "']");
                 shortcut.SetAttribute("On", "True");
                 shortcut.SetAttribute("Name", "Out");
@@ -117,7 +117,7 @@ namespace Jaltavan.Tests.PostProcess
 
                 // A program that runs the deployed system sample by sample.
                 string program = Path.Combine(dir, "Passer", "Run.exe");
-                CompilerParameters cp = new CompilerParameters(new[] { "System.dll", lib, typeof(Molecule).Assembly.Location }, program);
+                CompilerParameters cp = new CompilerParameters(new[] { "System.dll", lib }, program);
                 cp.GenerateExecutable = true;
                 CompilerResults res = new CSharpCodeProvider().CompileAssemblyFromSource(cp,
                     "class Run { static void Main() { Jaltavan.Deployed.Passer p = new Jaltavan.Deployed.Passer();" +
