@@ -35,7 +35,8 @@ namespace Jaltavan.PostProcess
 				btn.Text = p.Name;
 				btn.Tag = p.GetType();
 				btn.Tooltip = p.Description;
-				btn.Image = p.GetSmallIcon();
+				// The deployment gives no small icon (it throws); every post-processor gives a medium one.
+				btn.Image = p.GetMediumIcon();
 				btn.ButtonStyle = eButtonStyle.ImageAndText;
 				btn.Click += new EventHandler(btn_Click);
 				panel.SubItems.Add(btn);

@@ -1,0 +1,97 @@
+using Jaltavan.Core;
+using Jaltavan.Learning;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.ControlSystems;
+using Jaltavan.Plugins.FunctionSource;
+using Jaltavan.Plugins.Functions;
+using Xunit;
+
+namespace Jaltavan.Tests.PostProcess
+{
+    public class SensitivityTests
+    {
+        // The end of the network: keeps what each port got in the last epoch while buffering.
+        private class Tail : Atom, SignalReciever, InputBufferContaier
+        {
+            Matrix[] got;
+            bool buffering;
+            public int[] Inputs { get; set; } = { 2, 2 };
+            public string Name { get { return "Tail"; } }
+            public int PortCount { get { return 2; } }
+            public bool InputBufferingEnabled
+            {
+                get { return buffering; }
+                set { buffering = value; got = null; }
+            }
+            public void SetSignal(params Signal[] signal)
+            {
+                if (!buffering)
+                    return;
+                for (int i = 0; got != null && i < got.Length; i++)
+                    got[i] = Matrix.Concat(false, got[i], signal[i].Data);
+                if (got == null)
+                    got = Signal.ToMatrixArray(signal);
+            }
+            public Signal[] GetBufferedInputs() { return new[] { new Signal(got[0]), new Signal(got[1]) }; }
+            public Signal[] Flush() { return GetBufferedInputs(); }
+            public void Clear() { got = null; }
+        }
+
+        private static void Put(Molecule net, Atom a, Propagator prop)
+        {
+            net.Add(null, a, new NoUpdateRule());
+            prop.AttachTo(a);
+            net.SetPropagator(null, a, prop);
+            net.SetBackwardRule(null, a, new NoUpdateRule());
+        }
+
+        /// <summary>
+        /// Two inputs passed on to two outputs: dithering an input moves its own output; the
+        /// analysis leaves the network and its terminator as they were.
+        /// </summary>
+        [Fact]
+        public void SensitivityShowsWhichInputMovesTheOutput()
+        {
+            if (GSysLib.GControlSystemLib.GetDefault() == null)
+                GSysLib.GControlSystemLib.Add(typeof(StaticXPropGUI));
+            Structure s = new Structure(new Context());
+            Molecule net = (Molecule)s;
+            FunctionSource x = new FunctionSource(), y = new FunctionSource();
+            x.Function = new Sine();
+            y.Function = new Sine();
+            x.Samples = y.Samples = 8;
+            x.Outputs = y.Outputs = new[] { 2 };
+            WeightLayer layer = new WeightLayer(2, 2);
+            layer.DataMatrix = new Matrix(2, 2, new double[] { 1, 0, 0, 1 }, true);
+            Tail term = new Tail();
+            Put(net, x, new BlockPropagator());
+            Put(net, y, new BlockPropagator());
+            Put(net, layer, new WeightLayerPropagator());
+            Put(net, term, new BlockPropagator());
+            net.AddLink(null, new Link(x, 0, layer, 0));
+            net.AddLink(null, new Link(y, 0, term, 0));
+            net.AddLink(null, new Link(layer, 0, term, 1));
+            StaticXPropGUI cs = new StaticXPropGUI();
+            s.ControlSystem = cs;
+
+            SensibleAnalyzer sa = new SensibleAnalyzer();
+            sa.AttachTo(s);
+            Assert.True(sa.PerformAnalysis(x, term, 0.1));
+            Assert.Equal(2, sa.result.Count);
+            // The first input moves the first output and never the second; the second input
+            // moves the second output.
+            Assert.True(sa.result[0][0, 0] > 0.01);
+            Assert.Equal(0, sa.result[0][0, 1], 12);
+            Assert.True(sa.result[1][0, 1] > 0.01);
+            Assert.False(term.InputBufferingEnabled);
+            Assert.False(cs.NoUpdate);
+
+            // A terminator that buffers nothing is refused, as is a source with more inputs than
+            // the plot may take.
+            Assert.False(sa.PerformAnalysis(x, null, 0.1));
+            x.Outputs = new[] { 201 };
+            Assert.False(sa.PerformAnalysis(x, term, 0.1));
+        }
+    }
+}
