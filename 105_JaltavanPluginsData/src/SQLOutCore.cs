@@ -525,7 +525,7 @@ namespace Jaltavan.Plugins.Data
                     server = node.InnerText;
 
                     dbase = root.SelectSingleNode("Database").InnerText;
-                    destination = root.SelectSingleNode("Destination").InnerText;
+                    Destination = root.SelectSingleNode("Destination").InnerText;
                     sqlstring = root.SelectSingleNode("SQL").InnerText;
                 }
                 catch {}
