@@ -1,17 +1,16 @@
 using System.Collections.Generic;
 using System.Drawing;
 using DWTProp;
-using DWTProp.Common;
 using Jaltavan.Core;
 using Jaltavan.Data;
-using Jaltavan.Maths.Filters.DWTSys;
+using static Jaltavan.Maths.Filters.DWTSys;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 
 
 namespace Jaltavan.Plugins.Data
 {
-    public class DWTFilterGUI : DWTFilter, GUnitFilter
+    public class DWTFilterGUI : DWTFilter, GUnitFilter, SettingProvider
     {
         private int wavfam;
         private int wav;

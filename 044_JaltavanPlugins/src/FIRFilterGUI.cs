@@ -3,13 +3,12 @@ using Jaltavan.Data;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
 using Jaltavan.Core;
-using Jaltavan.Data.Features;
 using System.Drawing;
 using Jaltavan.Plugins.Properties;
 
 namespace Jaltavan.Plugins
 {
-    public class FIRFilterGUI : FIR, GUnitFilter
+    public class FIRFilterGUI : FIR, GUnitFilter, SettingProvider
     {
         public FIRFilterGUI()
         {

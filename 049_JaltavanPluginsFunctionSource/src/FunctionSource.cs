@@ -140,11 +140,9 @@ namespace Jaltavan.Plugins.FunctionSource
 			return xw.Close();
 		}
 
-		/// <summary>
-		/// Reads back what ToXml wrote: the function first, then its range, samples and channels.
-		/// </summary>
 		public override void FromXml(XmlDocument xml)
 		{
+			// Reads back what ToXml writes.
 			XmlNode parentnode = XMLProducer.RootNode(xml);
 			f = XMLProducer.GetLoadedPlugin<Function>(parentnode.SelectSingleNode("Function"), new ReportErrorEventHandler(this.OnErrorDetected));
 			min = XmlConvert.ToDouble(parentnode.SelectSingleNode("Min").InnerText);

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Jaltavan.Core;
 
-using gl = Jaltavan.gLibrary;
-using Jaltavan.iLibrary;
 
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
@@ -11,7 +9,6 @@ using Jaltavan.Settings.Common;
 using Jaltavan.Data;
 using Pd = Jaltavan.Data;
 
-using Jaltavan.ExternalCode;
 
 using System.Xml;
 
@@ -23,7 +20,7 @@ namespace Jaltavan.Plugins.Data {
     /// on a simple substitution basis. 
     /// (i.e. Column[idx] = name)
     ///</summary>
-    public class Rename: Pd.CoreUnitFilter, IconProvider, SettingProvider, DescribedItem {
+    public class Rename: Pd.CoreUnitFilter, Pd.GUnitFilter, IconProvider, SettingProvider, DescribedItem {
         // Storage during setup
         private List<KeyValuePair<Pd.ColumnInfo, string>> swap = null;
         // Storage during persistance

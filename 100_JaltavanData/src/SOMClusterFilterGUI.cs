@@ -1,11 +1,7 @@
 using Jaltavan.Core;
-using Jaltavan.Core.Common;
-using Jaltavan.Data.Utility;
 using Jaltavan.Maths;
-using Jaltavan.Modules;
 using Jaltavan.Settings;
 using Jaltavan.Settings.Common;
-using Jaltavan.Utility;
 
 namespace Jaltavan.Data {
 	/// <summary>
@@ -39,13 +35,13 @@ namespace Jaltavan.Data {
 		/// property on every call.
 		/// </summary>
 		public System.Drawing.Image GetSmallIcon() {
-			return Jaltavan.Plugins.Resources.somclust16;
+			return Jaltavan.Plugins.Properties.Resources.somclust16;
 		}
 		public System.Drawing.Image GetMediumIcon() {
-			return Jaltavan.Plugins.Resources.somclust32;
+			return Jaltavan.Plugins.Properties.Resources.somclust32;
 		}
 		public System.Drawing.Image GetLargeIcon() {
-			return Jaltavan.Plugins.Resources.somclust64;
+			return Jaltavan.Plugins.Properties.Resources.somclust64;
 		}
 
 		/// <summary>

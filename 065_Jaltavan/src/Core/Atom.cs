@@ -138,10 +138,10 @@ namespace Jaltavan.Core
 		}
 
 		/// <summary>
-		/// Reports an error of the given level, shown in the error list.
+		/// Reports with the default style.
 		/// </summary>
 		public void OnErrorDetected(string errortype, string description, ErrorAlert errorLevel) {
-			OnErrorDetected(new ReportErrorEventArgs(errortype, description, errorLevel));
+			OnErrorDetected(errortype, description, errorLevel, ErrorReportStyle.Default);
 		}
 
 		/// <summary>
