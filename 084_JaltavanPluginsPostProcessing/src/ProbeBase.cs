@@ -36,8 +36,8 @@ namespace Jaltavan.Plugins.PostProcessing
         /// </summary>
         private void InfuseData(DataSource d, NamedSignal data, Structure st)
         {
-            bool tmpDynamicFrozen = ((Helmsman)st.ControlSystem).NoUpdate;
-            ((Helmsman)st.ControlSystem).NoUpdate = true;
+            bool tmpDynamicFrozen = ((ControlSystem)st.ControlSystem).NoUpdate;
+            ((ControlSystem)st.ControlSystem).NoUpdate = true;
             if (!((ControlSystem)st.ControlSystem).Paused)
             {
                 st.Pause();
