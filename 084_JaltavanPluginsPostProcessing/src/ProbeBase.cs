@@ -13,7 +13,7 @@ namespace Jaltavan.Plugins.PostProcessing
     /// Post-processor that feeds chosen input values into one data source, runs a single validation
     /// epoch and reads one component's output.
     /// </summary>
-    public class ProbeBase : Atom, PostProcessor, IconProvider
+    public class ProbeBase : Atom, PostProcessor, IconProvider, IPlugin
     {
         private ProbeGUI gui;
         private Structure host;
