@@ -71,10 +71,11 @@ namespace Jaltavan.Tests.PostProcess
         [Fact]
         public void DeployedLibraryGivesTheOutputsOfTheTrainedNetwork()
         {
-            // A work area starts with the default control system.
-            if (GSysLib.GControlSystemLib.GetDefault() == null)
-                GSysLib.GControlSystemLib.Add(typeof(StaticXPropGUI));
+            // A work area starts with the default control system; the library is put back.
+            BasicLibrary<GControlSystem> systems = GSysLib.GControlSystemLib;
+            GSysLib.GControlSystemLib = new BasicLibrary<GControlSystem>(new[] { typeof(StaticXPropGUI) });
             Structure s = new Structure(new Context());
+            GSysLib.GControlSystemLib = systems;
             s.Name = "Passer";
             Molecule net = (Molecule)s;
             FunctionSource x = Sine(), y = Sine();

@@ -53,9 +53,11 @@ namespace Jaltavan.Tests.PostProcess
         [Fact]
         public void SensitivityShowsWhichInputMovesTheOutput()
         {
-            if (GSysLib.GControlSystemLib.GetDefault() == null)
-                GSysLib.GControlSystemLib.Add(typeof(StaticXPropGUI));
+            // A work area starts with the default control system; the library is put back.
+            BasicLibrary<GControlSystem> systems = GSysLib.GControlSystemLib;
+            GSysLib.GControlSystemLib = new BasicLibrary<GControlSystem>(new[] { typeof(StaticXPropGUI) });
             Structure s = new Structure(new Context());
+            GSysLib.GControlSystemLib = systems;
             Molecule net = (Molecule)s;
             FunctionSource x = new FunctionSource(), y = new FunctionSource();
             x.Function = new Sine();
