@@ -13,7 +13,7 @@ namespace Jaltavan.Plugins.PostProcessing
     /// Post-processor that feeds chosen input values into one data source, runs a single validation
     /// epoch and reads one component's output.
     /// </summary>
-    public class ProbeBase : Atom, PostProcessor, IconProvider
+    public class ProbeBase : Atom, PostProcessor, IconProvider, IPlugin
     {
         private ProbeGUI gui;
         private Structure host;
@@ -36,8 +36,8 @@ namespace Jaltavan.Plugins.PostProcessing
         /// </summary>
         private void InfuseData(DataSource d, NamedSignal data, Structure st)
         {
-            bool tmpDynamicFrozen = ((Helmsman)st.ControlSystem).NoUpdate;
-            ((Helmsman)st.ControlSystem).NoUpdate = true;
+            bool tmpDynamicFrozen = ((ControlSystem)st.ControlSystem).NoUpdate;
+            ((ControlSystem)st.ControlSystem).NoUpdate = true;
             if (!((ControlSystem)st.ControlSystem).Paused)
             {
                 st.Pause();
