@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Jaltavan.Learning;
 using Jaltavan.Plugins.Darwin;
 using Jaltavan.Plugins.Optimization;
@@ -84,6 +85,14 @@ namespace Jaltavan.Tests.Optimization
         [Fact]
         public void GeneticOptimizerFindsTheMinimumOfAKnownError()
         {
+            // The operators draw from static generators that other tests have drawn from before:
+            // from fresh streams the last generation misses the factor 2 below in about 1 run of
+            // 400 (a mutation of a chromosome that fills many slots changes them all). Fixed seeds
+            // make this the same known case in every run.
+            Type[] drawers = { typeof(GeneDouble), typeof(Chromosome), typeof(MutatorUniform), typeof(SelectorTournament), typeof(CrossoverDoublePoint) };
+            for (int i = 0; i < drawers.Length; i++)
+                drawers[i].GetField("rg", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Random(i + 1));
+
             Genetica genetica = new Genetica();
             genetica.InitOptimizer();
             GAOptimizer ga = genetica.GOptimizer;
