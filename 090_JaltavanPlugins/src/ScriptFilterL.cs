@@ -80,7 +80,6 @@ namespace Jaltavan.Plugins
 			CompilerParameters compileParams = new CompilerParameters(referencedAssemblies);
 			compileParams.GenerateExecutable = false;
 			compileParams.GenerateInMemory = true;
-			compileParams.OutputAssembly = "Scripted.dll";
 			compileParams.IncludeDebugInformation = false;
 			//Compile into InMemory assembly
 			Microsoft.CSharp.CSharpCodeProvider compileProvider = new Microsoft.CSharp.CSharpCodeProvider();
