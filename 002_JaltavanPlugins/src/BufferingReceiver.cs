@@ -568,7 +568,7 @@ namespace Jaltavan.Plugins
 									this.Outlet=this.Store;
 								}
 								i=e.Samples-this.BufferLength;//excess of frames. if any
-								if(err=i>=0)							
+								if(err=i>0||(i==0&&(bufferMode&BufferStyle.EagerEpoch)!=BufferStyle.EagerEpoch))							
 								{
 									if((bufferMode&BufferStyle.EagerEpoch)==BufferStyle.EagerEpoch)
 									{

@@ -58,6 +58,25 @@ namespace Jaltavan.Tests.Plots
         }
 
         [Fact]
+        public void DeltaTerminatorConfusionMatrixCountsTheSampleItBuffers()
+        {
+            // The terminator buffers one sample: the last of the block, class b, output b. Rows
+            // are the target's class, columns the output's; rows with no samples are 0/0.
+            DeltaTermGUI term = new DeltaTermGUI { Metric = new Jaltavan.Plugins.ErrorMetrics.L2Metric() };
+            term.Inputs = new[] { 2, 2 };
+            term.SetType = SetType.Training;
+            term.SetSignal(new NamedSignal(new Matrix(2, 2, new double[] { 1, 0, 0, 1 }, true), new[] { "a", "b" }),
+                new Signal(new Matrix(2, 2, new double[] { 0.9, 0.1, 0.2, 0.8 }, true)));
+            term.Disply = DeltaTermGUI.DiplayType.Confusion_Matrix;
+            DeltaControl control = (DeltaControl)term.Control;
+            control.ReDraw();
+
+            object plot = typeof(DeltaControl).GetField("confusPlot", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+            Matrix m = (Matrix)typeof(ConfusionPlot).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plot);
+            Assert.Equal(new[] { double.NaN, double.NaN, 0, 1 }, m.data);
+        }
+
+        [Fact]
         public void SomMapSelectsTheNodesOfAColourAndBroadcastsTheirRowsAndColumns()
         {
             // A 3 x 2 map, colours[column, row]: red on the left column of each row and on the
