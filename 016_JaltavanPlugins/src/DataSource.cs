@@ -608,15 +608,17 @@ namespace Jaltavan.Plugins
             if (!inOverride) {
                 // Save original data and set up provisory data.
                 origmode = scalen.Mode;
-                // Fluid mode lets the scaler adapt to the injected input. The previous mode is
-                // restored when the override is turned off.
-                scalen.Mode = ScNrFilterII.AdaptationMode.Fluid;
+                // Fixed mode scales the injected input with the bounds learned from the data. The
+                // previous mode is restored when the override is turned off.
+                scalen.Mode = ScNrFilterII.AdaptationMode.Fixed;
                 originalBuffy = finalUnit.InputBuffer;
                 originalInfo = finalUnit.InInfo;
                 inOverride = true;
             }
-            // Inject the provisory data in our DataUnit
+            // Inject the provisory data in our DataUnit, under the columns it stands for, so that
+            // the scaler finds what it learned for them.
             finalUnit.InputBuffer = new Signal[] { s, null, null };
+            finalUnit.InInfo = noExtractOnOverride ? new FilterInfo(scalen.IncommingInfo) : originalInfo;
         }
         /// <summary>
         /// Turn off Override and set DataSource back to normal.

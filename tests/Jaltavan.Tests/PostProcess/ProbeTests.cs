@@ -44,8 +44,8 @@ namespace Jaltavan.Tests.PostProcess
                 FeatureCapsule a = new FeatureCapsule(), b = new FeatureCapsule();
                 a.Name = "x0";
                 b.Name = "x1";
-                a.Min = b.Min = -1;
-                a.Max = b.Max = 1;
+                a.Min = b.Min = 0;
+                a.Max = b.Max = 10;
                 a.RandomMode = b.RandomMode = RandomMode.flat_distribution;
                 gen.FeatureCapsules = new[] { a, b };
                 DataUnit unit = new DataUnit(gen);
@@ -69,11 +69,19 @@ namespace Jaltavan.Tests.PostProcess
                 probe.InitSystem(source.Name, probed.Name);
                 string[] names = probe.InputFeatures;
                 Assert.Equal(new[] { "x0", "x1" }, names);
+                // The typed values are scaled as the source learned from its data, then weighed.
+                double want = 0;
+                for (int i = 0; i < 2; i++)
+                {
+                    ScaleInfo si = ds.GetScale(ds.KeeptFeatures[i]);
+                    want += (i + 1) * ((i + 3 - si.MinIn) * si.Scale + si.MinOut);
+                }
                 // One row of typed inputs gives one row of the layer's output.
                 Signal[] got = probe.Probe(source.Name, probed.Name, new NamedSignal(new Matrix(1, 2, new double[] { 3, 4 }, true), names));
                 Assert.Single(got);
                 Assert.Equal(1, got[0].Rows);
                 Assert.Equal(1, got[0].Columns);
+                Assert.Equal(want, got[0].Data[0, 0], 9);
             }
             finally
             {
