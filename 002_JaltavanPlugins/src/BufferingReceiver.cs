@@ -559,7 +559,7 @@ namespace Jaltavan.Plugins
 								}
 								// The full store is handed to Outlet and a fresh store is started
 								// with the overflow. The loop repeats while the overflow alone
-								// still fills the buffer.
+								// still overfills the buffer, or just fills it when lazy, as on entry.
 								this.Store=new List<EpStore>();
 								this.Store.Add(e);
 								this.current=0;
@@ -568,7 +568,7 @@ namespace Jaltavan.Plugins
 									this.Outlet=this.Store;
 								}
 								i=e.Samples-this.BufferLength;//excess of frames. if any
-								if(err=i>=0)							
+								if(err=i>0||(i==0&&(bufferMode&BufferStyle.EagerEpoch)!=BufferStyle.EagerEpoch))
 								{
 									if((bufferMode&BufferStyle.EagerEpoch)==BufferStyle.EagerEpoch)
 									{

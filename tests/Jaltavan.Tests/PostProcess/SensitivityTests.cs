@@ -3,6 +3,7 @@ using Jaltavan.Learning;
 using Jaltavan.Maths;
 using Jaltavan.Plugins;
 using Jaltavan.Plugins.ControlSystems;
+using Jaltavan.Plugins.ErrorMetrics;
 using Jaltavan.Plugins.FunctionSource;
 using Jaltavan.Plugins.Functions;
 using Xunit;
@@ -11,33 +12,6 @@ namespace Jaltavan.Tests.PostProcess
 {
     public class SensitivityTests
     {
-        // The end of the network: keeps what each port got in the last epoch while buffering.
-        private class Tail : Atom, SignalReciever, InputBufferContaier
-        {
-            Matrix[] got;
-            bool buffering;
-            public int[] Inputs { get; set; } = { 2, 2 };
-            public string Name { get { return "Tail"; } }
-            public int PortCount { get { return 2; } }
-            public bool InputBufferingEnabled
-            {
-                get { return buffering; }
-                set { buffering = value; got = null; }
-            }
-            public void SetSignal(params Signal[] signal)
-            {
-                if (!buffering)
-                    return;
-                for (int i = 0; got != null && i < got.Length; i++)
-                    got[i] = Matrix.Concat(false, got[i], signal[i].Data);
-                if (got == null)
-                    got = Signal.ToMatrixArray(signal);
-            }
-            public Signal[] GetBufferedInputs() { return new[] { new Signal(got[0]), new Signal(got[1]) }; }
-            public Signal[] Flush() { return GetBufferedInputs(); }
-            public void Clear() { got = null; }
-        }
-
         private static void Put(Molecule net, Atom a, Propagator prop)
         {
             net.Add(null, a, new NoUpdateRule());
@@ -66,11 +40,12 @@ namespace Jaltavan.Tests.PostProcess
             x.Outputs = y.Outputs = new[] { 2 };
             WeightLayer layer = new WeightLayer(2, 2);
             layer.DataMatrix = new Matrix(2, 2, new double[] { 1, 0, 0, 1 }, true);
-            Tail term = new Tail();
+            DeltaTermGUI term = new DeltaTermGUI { Metric = new L2Metric() };
+            term.Inputs = new[] { 2, 2 };
             Put(net, x, new BlockPropagator());
             Put(net, y, new BlockPropagator());
             Put(net, layer, new WeightLayerPropagator());
-            Put(net, term, new BlockPropagator());
+            Put(net, term, new DeltaTerminatorPropagator());
             net.AddLink(null, new Link(x, 0, layer, 0));
             net.AddLink(null, new Link(y, 0, term, 0));
             net.AddLink(null, new Link(layer, 0, term, 1));
