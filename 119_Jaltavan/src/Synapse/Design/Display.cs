@@ -223,6 +223,17 @@ namespace Jaltavan.Synapse.Design
 		}
 
 		protected override void OnMouseUp(MouseEventArgs ea) {
+			// Mono gives the release of a link drag to the display it started from, though that is
+			// disabled by now; it is passed on to the display it was let go over.
+			if(!Enabled && Parent != null) {
+				Point p = Parent.PointToClient(MousePosition);
+				Display d = Parent.GetChildAtPoint(p) as Display;
+				if(d != null && d != this && d.CanAcceptLink) {
+					d.EnablePortTrap(false);
+					d.OnMouseUp(new MouseEventArgs(ea.Button, ea.Clicks, p.X - d.Left, p.Y - d.Top, ea.Delta));
+				}
+				return;
+			}
 			if(ctrl != null && ctrl.Enabled) return;
 
 			if(!seekOutPorts) {
