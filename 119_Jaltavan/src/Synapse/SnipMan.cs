@@ -193,6 +193,7 @@ namespace Jaltavan.Synapse
 				SaveProject();
 			}
 			Visible = false;
+			Close();
 			Dispose();
 		}
 		public NetSnippet Snippet
