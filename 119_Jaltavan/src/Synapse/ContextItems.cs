@@ -9,7 +9,8 @@ namespace Jaltavan.Synapse
 	{
 		Component,
 		Desk,
-		WorkArea
+		/// <summary>The canvas's empty area: the desk.</summary>
+		WorkArea = Desk
 	}
 
 	/// <summary>
