@@ -603,8 +603,20 @@ namespace Jaltavan.Synapse.Design
 				OnMouseMove(new MouseEventArgs(MouseButtons.None, 0, p.X, p.Y, 0));
 			}
 		}
+		/// <summary>
+		/// The event at the pointer's place on this canvas. Mono hands the canvas the presses and
+		/// moves over a disabled display (a box's display is disabled outside a port trap) in the
+		/// display's own coordinates.
+		/// </summary>
+		private MouseEventArgs AtPointer(MouseEventArgs e)
+		{
+			Point p = PointToClient(MousePosition);
+			return new MouseEventArgs(e.Button, e.Clicks, p.X, p.Y, e.Delta);
+		}
+
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
+			e = AtPointer(e);
 			base.OnMouseDown (e);
 			if (e.Button == pref.CTXButton)
 			{
@@ -614,7 +626,7 @@ namespace Jaltavan.Synapse.Design
 				ContextItems enabled = ContextItems.Delete | ContextItems.SelectAll | ContextItems.Paste;
 
 				if (selGroups.Count > 0)
-					enabled |= ContextItems.Group | ContextItems.Copy | ContextItems.Link;
+					enabled |= ContextItems.Cut | ContextItems.Copy | ContextItems.Link;
 				if (selGroups.Count > 1)
 					enabled |= ContextItems.Group;
 
@@ -862,6 +874,7 @@ namespace Jaltavan.Synapse.Design
 
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
+			e = AtPointer(e);
 			try
 			{
 
@@ -1144,6 +1157,7 @@ namespace Jaltavan.Synapse.Design
 
 		protected override void OnMouseUp(MouseEventArgs e)
 		{
+			e = AtPointer(e);
 			base.OnMouseUp (e);
 			if (e.Button == pref.PanButton)
 			{
