@@ -11,10 +11,11 @@ using Xunit;
 namespace Jaltavan.Tests.Design
 {
     /// <summary>The designer window with the real plug-ins, as the program lays them out.</summary>
-    public class DesignWindow : IDisposable
+    public sealed class DesignWindow : IDisposable
     {
         public readonly string Root = Path.Combine(Path.GetTempPath(), "SynapseDesign" + Guid.NewGuid().ToString("N"));
         public readonly Jaltavan.Synapse.Synapse Main;
+        readonly System.Collections.Generic.List<Type> before = new System.Collections.Generic.List<Type>(TypeHolder.LoadedTypes);
 
         public DesignWindow()
         {
@@ -63,12 +64,19 @@ namespace Jaltavan.Tests.Design
 
         public void Dispose()
         {
+            TypeHolder.LoadedTypes.Clear();
+            TypeHolder.LoadedTypes.AddRange(before);
             Main.Dispose();
             Directory.Delete(Root, true);
         }
     }
 
-    public class DesignTests : IClassFixture<DesignWindow>
+    /// <summary>The window's tests run alone: the window changes the working folder and the loaded types.</summary>
+    [CollectionDefinition("Window", DisableParallelization = true)]
+    public class WindowCollection : ICollectionFixture<DesignWindow> { }
+
+    [Collection("Window")]
+    public class DesignTests
     {
         readonly DesignWindow w;
 
@@ -129,7 +137,7 @@ namespace Jaltavan.Tests.Design
             c.Undo();
             Assert.Equal(4, s.Groups.Length);
 
-            c.Select(false, tops[3]);
+            c.Select(false, tops[0]);
             c.CutSelected();
             Assert.Equal(2, s.GLinks.Length);
             c.Paste(PasteStyle.Relative);
