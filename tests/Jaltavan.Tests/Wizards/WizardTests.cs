@@ -30,7 +30,7 @@ namespace Jaltavan.Tests.Wizards
 
         // The layout the program runs in, with the built plug-ins: the start page takes its
         // wizards from there.
-        static Jaltavan.Synapse.Synapse Start(out string root)
+        internal static Jaltavan.Synapse.Synapse Start(out string root)
         {
             root = Path.Combine(Path.GetTempPath(), "SynapseWizard" + Guid.NewGuid().ToString("N"));
             string bin = Path.Combine(root, "bin"), plugins = Path.Combine(root, "plugins");

@@ -1,0 +1,146 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Jaltavan.Core;
+using Jaltavan.Data;
+using Jaltavan.Maths;
+using Jaltavan.Settings;
+using Jaltavan.Synapse;
+using Xunit;
+
+namespace Jaltavan.Tests.Design
+{
+    /// <summary>The designer window with the real plug-ins, started as the wizards' tests start it.</summary>
+    [Collection("Program start")]
+    public class DesignTests : IDisposable
+    {
+        readonly System.Collections.Generic.List<Type> loaded = new System.Collections.Generic.List<Type>(TypeHolder.LoadedTypes);
+        readonly string root;
+        readonly Jaltavan.Synapse.Synapse main;
+
+        public DesignTests()
+        {
+            main = Jaltavan.Tests.Wizards.WizardTests.Start(out root);
+        }
+
+        public void Dispose()
+        {
+            main.Dispose();
+            TypeHolder.LoadedTypes.Clear();
+            TypeHolder.LoadedTypes.AddRange(loaded);
+            SysLib.IsLoaded = false;
+            Directory.Delete(root, true);
+        }
+
+        WorkArea Area { get { return main.nexus.Solution.GetWorkAreas()[0]; } }
+
+        /// <summary>What a drop from the component sidebar does: a new box for the plug-in at x.</summary>
+        GPlugBox Drop(string type, double x)
+        {
+            Area.Commander.AddPlug(GSysLib.GuiPlugLib.GetInstance(type), new Vector(x, 100));
+            return Area.Structure.Groups.Last().GetLowestLevel()[0];
+        }
+
+        /// <summary>A function source, two layers and a sink, linked in a row.</summary>
+        GPlugBox[] Network()
+        {
+            GPlugBox[] b =
+            {
+                Drop("Jaltavan.Plugins.FunctionSource.FunctionSourceGui", 60), Drop("Jaltavan.Plugins.WeightLayerGUI", 200),
+                Drop("Jaltavan.Plugins.FunctionLayerGui", 340), Drop("Jaltavan.Plugins.Sink.SinkG", 480),
+            };
+            for (int i = 0; i < 3; i++)
+                Area.Commander.GLink(b[i], 0, b[i + 1], 0);
+            return b;
+        }
+
+        private static string Ends(Structure s)
+        {
+            return string.Join(" ", s.GLinks.Select(l => l.From.Name + ">" + l.To.Name).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void NetworkSavedAsSolutionOpensAgainWithItsComponentsLinksAndSettings()
+        {
+            GPlugBox[] b = Network();
+            b[1].Name = "Hidden";
+            Setting<int> samples = (Setting<int>)b[0].GetSettings().First(s => s.Name == "Samples");
+            samples.Value = 13;
+            samples.OnValueChanged();
+            string names = string.Join(",", Area.Structure.Groups.Select(g => g.Name)), ends = Ends(Area.Structure);
+            string file = Path.Combine(root, "net.synx");
+            main.nexus.Solution.FileName = file;
+            typeof(Jaltavan.Synapse.Synapse).GetMethod("SaveProject", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(main, new object[] { false });
+
+            main.NewProject();
+            Assert.Empty(Area.Structure.Groups);
+            main.LoadProject(file);
+
+            Structure s2 = Area.Structure;
+            Assert.Equal(names, string.Join(",", s2.Groups.Select(g => g.Name)));
+            Assert.Equal("FunctionLayer>Sink FunctionSource>Hidden Hidden>FunctionLayer", Ends(s2));
+            Assert.Equal(ends, Ends(s2));
+            Assert.Equal(13, ((Jaltavan.Plugins.FunctionSource.FunctionSource)s2.GetPlugBox("FunctionSource").GuiPlug).Samples);
+            Assert.Contains(main.RecentFiles.ToArray(), r => r.Path == file);
+        }
+
+        [Fact]
+        public void EditsUndoAndRedoAndTheClipboardAndSnippetsCopyTheSelection()
+        {
+            GPlugBox[] b = Network();
+            Commander c = Area.Commander;
+            Structure s = Area.Structure;
+            c.Undo();
+            Assert.Equal(2, s.GLinks.Length);
+            c.Redo();
+            c.Undo();
+            c.Redo();
+            Assert.Equal(3, s.GLinks.Length);
+
+            Group[] tops = s.Groups;
+            c.Select(false, tops[1], tops[2]);
+            c.GroupSelected();
+            Assert.Equal(3, s.Groups.Length);
+            c.Undo();
+            Assert.Equal(4, s.Groups.Length);
+
+            c.Select(false, tops[0]);
+            c.CutSelected();
+            Assert.Equal(2, s.GLinks.Length);
+            c.Paste(PasteStyle.Relative);
+            Assert.Equal(4, s.Groups.Length);
+            c.Undo();
+            c.Undo();
+            Assert.Equal("FunctionLayer>Sink FunctionSource>WeightLayer WeightLayer>FunctionLayer", Ends(s));
+
+            // A snippet of the two layers, saved to its file and dropped back: two boxes and their link.
+            c.Select(false, tops[1], tops[2]);
+            string file = Path.Combine(root, "layers.synsnip");
+            new NetSnippet(s.FormSnippet(s.Selected.Groups)).ToXml().Save(file);
+            XmlDocument doc = new XmlDocument();
+            doc.Load(file);
+            c.AddCopy(new NetSnippet(doc, s), new Vector(200, 300));
+            Assert.Equal(6, s.Groups.Length);
+            Assert.Equal(4, s.GLinks.Length);
+        }
+
+        [Fact]
+        public void ALinkFromAPortThatEmitsNothingIsRefusedAndADamagedSolutionIsReported()
+        {
+            GPlugBox[] b = Network();
+            Assert.False(b[3].CanLinkOn(0));
+            Assert.Throws<InvalidCastException>(() => Area.Commander.GLink(b[3], 0, b[0], 0));
+            Assert.Equal(3, Area.Structure.GLinks.Length);
+
+            string reported = null;
+            ReportErrorEventHandler h = (o, e) => reported = e.Description;
+            main.nexus.Solution.ErrorDetected += h;
+            XmlDocument damaged = new XmlDocument();
+            damaged.LoadXml("<Solution Name=\"x\" Date=\"y\"><WorkArea /></Solution>");
+            main.nexus.Solution.FromXml(damaged);
+            main.nexus.Solution.ErrorDetected -= h;
+            Assert.Equal("Context not found in project file.", reported);
+        }
+    }
+}
