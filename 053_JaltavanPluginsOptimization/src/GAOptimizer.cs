@@ -134,7 +134,7 @@ namespace Jaltavan.Plugins.Optimization
             current = new Population(one, size);
             InitOperators();
             bestpop = null;
-            bestfit = 0;
+            bestfit = double.MinValue;
         }
 
         public void InitOperators()
@@ -198,8 +198,7 @@ namespace Jaltavan.Plugins.Optimization
             // The incoming fitness is inverted so that larger is better, matching the
             // Maximize objective below.
             fitness = FitnessInverter.Invert(fitness);
-            // bestfit starts at 0, so a genome is only recorded as best once its inverted fitness
-            // exceeds 0.
+            // bestfit starts at double.MinValue, so the first genome scored is recorded as best.
             if (fitness > bestfit)
             {
                 bestpop = genome;

@@ -113,6 +113,24 @@ namespace Jaltavan.Tests.Optimization
         }
 
         [Fact]
+        public void GeneticOptimizerKeepsABestWhenEveryErrorIsAboveOne()
+        {
+            Genetica genetica = new Genetica();
+            genetica.InitOptimizer();
+            GAOptimizer ga = genetica.GOptimizer;
+            // Seeded as the core seeds it at exemplar zero.
+            ga.BestPopulation = new double[3];
+            ga.BestFitness = double.MinValue;
+
+            double[] first = ga.GetPopulation(new double[3]);
+            ga.SetResult(2, first);
+            ga.SetResult(3, ga.GetPopulation(new double[3]));
+
+            Assert.Same(first, ga.BestPopulation);
+            Assert.Equal(FitnessInverter.Invert(2), ga.BestFitness);
+        }
+
+        [Fact]
         public void SwarmFindsTheMinimumOfAKnownError()
         {
             SwarmBP swarm = new SwarmBP();
