@@ -442,10 +442,10 @@ namespace Jaltavan.Plugins {
 					if(sum.data == null) {
 						sum = diffData.MClone();
 					} else {
-						sum.Minus(diffData);
+						sum.Plus(diffData);
 					}
-					// The scale gradient is taken as diffData .* z.
-					Matrix grad2 = diffData.Pointprod(z);
+					// dz/dd = -z/d and diffData already holds the 1/d, so this is the scale gradient.
+					Matrix grad2 = -diffData.Pointprod(z);
 					// Gradients are summed over the batch rows, leaving one row per translation or
 					// scale row. A batch of one row is used as it is.
 					dm[i] = grad1.Rows==1?grad1:grad1.Sum(true);
@@ -459,7 +459,7 @@ namespace Jaltavan.Plugins {
 				// (dz/dx = 1/d).
 				sOut = new Signal(diff.DivideBy(new Matrix(d[0])));
 				Matrix grad1 = -diff;
-				Matrix grad2 = diff.MClone().Pointprod(z);
+				Matrix grad2 = -diff.MClone().Pointprod(z);
 				dm[0] = grad1.Rows==1?grad1:grad1.Sum(true);
 				dd[0] = grad2.Rows==1?grad2:grad2.Sum(true);
 			}

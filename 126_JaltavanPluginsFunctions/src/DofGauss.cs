@@ -28,9 +28,9 @@ namespace Jaltavan.Plugins.Functions {
 		public Matrix Differ (Matrix x) {
 			Matrix y = x.MClone();
 			for (int i = 0, n = y.data.Length; i < n; ++i) {
-				// Only x squared is needed, so d is computed once. At x = 0 the result is -1.
+				// Only x squared is needed, so d is computed once. At x = 0 the result is 1.
 				double d = y.data[i] * y.data[i];
-				y.data[i] = (d - 1) * Math.Exp (d / -2);
+				y.data[i] = (1 - d) * Math.Exp (d / -2);
 			}
 			return y;
 		}

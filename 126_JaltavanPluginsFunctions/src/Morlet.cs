@@ -21,7 +21,7 @@ namespace Jaltavan.Plugins.Functions {
 				double t = dm.data[i];
 				// The Gaussian factor is computed once and shared by both terms.
 				double v = Math.Exp (t * t / -2);
-				dm.data[i] = Math.Sin (t) * v + t * Math.Cos (t) * v;
+				dm.data[i] = -Math.Sin (t) * v - t * Math.Cos (t) * v;
 			}
 			return dm;
 		}

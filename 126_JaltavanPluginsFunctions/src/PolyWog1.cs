@@ -39,7 +39,7 @@ namespace Jaltavan.Plugins.Functions
 				// Squaring here reuses t, so the original sign of x is lost. That does not matter
 				// because the formula below is even.
 				t *= t;
-				y.data[i] = (t - 1) * Math.Exp (t / -2);
+				y.data[i] = (1 - t) * Math.Exp (t / -2);
 			}
 			return y;
 		}

@@ -38,8 +38,8 @@ namespace Jaltavan.Plugins.Functions {
 				// After squaring, t no longer holds the input value. Only even powers of x are
 				// used below.
 				t *= t;
-				// At x = 0 this gives 3.
-				y.data[i] = (t * t - 6 * t + 3) * Math.Exp (t / -2);
+				// At x = 0 this gives -3.
+				y.data[i] = (6 * t - t * t - 3) * Math.Exp (t / -2);
 			}
 			return y;
 		}

@@ -38,7 +38,7 @@ namespace Jaltavan.Plugins.Functions {
 				double t = y.data[i];
 				// Here a is x squared while t stays x, so this result is odd in x.
 				double a = t * t;
-				y.data[i] = (a * a * t - 10 * a * t + 15 * t) * Math.Exp (a / -2);
+				y.data[i] = (10 * a * t - a * a * t - 15 * t) * Math.Exp (a / -2);
 			}
 			return y;
 		}

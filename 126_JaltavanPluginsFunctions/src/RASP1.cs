@@ -37,9 +37,9 @@ namespace Jaltavan.Plugins.Functions {
 			for (int i = 0, n = y.data.Length; i < n; ++i) {
 				double d = y.data[i];
 				// Squaring in place means the formula below sees x^2 only. At x = 0 the result is
-				// -1.
+				// 1.
 				d *= d;
-				y.data[i] = (3 * d - 1) / qb (d + 1);
+				y.data[i] = (1 - 3 * d) / qb (d + 1);
 			}
 			return y;
 		}

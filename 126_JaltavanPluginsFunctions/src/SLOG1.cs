@@ -50,7 +50,7 @@ namespace Jaltavan.Plugins.Functions {
 				val -= a / sqr (1 + a);
 				a = Math.Exp (-1 - t);
 				val -= a / sqr (1 + a);
-				y.data[i] = val;
+				y.data[i] = -val;
 			}
 			return y;
 		}

@@ -53,7 +53,7 @@ namespace Jaltavan.Plugins.Functions {
 				val += 3 * a / sqr (1 + a);
 				a = Math.Exp (-1 - t);
 				val -= 3 * a / sqr (1 + a);
-				y.data[i] = val;
+				y.data[i] = -val;
 			}
 			return y;
 		}

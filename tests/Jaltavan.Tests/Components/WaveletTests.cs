@@ -1,0 +1,82 @@
+using Jaltavan.Core;
+using Jaltavan.Functions;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.Functions;
+using Xunit;
+
+namespace Jaltavan.Tests.Components
+{
+    public class WaveletTests
+    {
+        static Matrix M(int rows, int cols, params double[] v)
+        {
+            return new Matrix(rows, cols, v, true);
+        }
+
+        /// <summary>
+        /// The outputs of the layer for x, weighted by the error e and summed.
+        /// </summary>
+        static double Weighted(WaveletLayer wl, Matrix x, Matrix e)
+        {
+            wl.SetSignal(new Signal(x));
+            double s = 0;
+            for (int i = 0; i < e.data.Length; i++)
+                s += wl.GetSignal()[0].Data.data[i] * e.data[i];
+            return s;
+        }
+
+        [Fact]
+        public void WaveletLayerPassesBackTheGradientOfItsOutput()
+        {
+            const double h = 1e-6;
+            foreach (Wavelet f in new Wavelet[] { new DofGauss(), new Morlet(), new PolyWog1(), new PolyWog2(),
+                new PolyWog3(), new RASP1(), new SLOG1(), new SLOG2() })
+                Assert.Equal((f.Evaluate(M(1, 1, 0.7 + h)).data[0] - f.Evaluate(M(1, 1, 0.7 - h)).data[0]) / (2 * h),
+                    f.Differ(M(1, 1, 0.7)).data[0], 6);
+
+            // A layer of two inputs, and an exploded one of one input and two outputs; the data
+            // matrix holds the translations, then the scales.
+            WaveletLayer plain = new WaveletLayer();
+            plain.MotherWavelet = new PolyWog1();
+            plain.Inputs = new[] { 2 };
+            plain.DataMatrix = M(2, 2, 0.3, -0.2, 1.2, 0.9);
+            WaveletLayer exploded = new WaveletLayer();
+            exploded.MotherWavelet = new Morlet();
+            exploded.SimulateMultiDimentional = true;
+            exploded.Inputs = new[] { 1 };
+            exploded.Outputs = new[] { 2 };
+            exploded.DataMatrix = M(4, 1, 0.3, -0.4, 1.2, 1.1);
+            Matrix e = M(1, 2, 0.8, -0.6);
+            foreach (Matrix x in new[] { M(1, 2, 0.5, 1.1), M(1, 1, 0.5) })
+            {
+                WaveletLayer wl = x.Columns == 2 ? plain : exploded;
+                WaveletLayerProp wp = new WaveletLayerProp();
+                wp.AttachTo(wl);
+                wp.BufferedSignal = new[] { new Signal(x) };
+                wp.SetSignal(new Signal(e.MClone()));
+
+                // The signal passed back and JacobianTErr (translations, then scales) against
+                // central differences of the weighted output.
+                for (int i = 0; i < x.data.Length; i++)
+                {
+                    Matrix xu = x.MClone(), xd = x.MClone();
+                    xu.data[i] += h;
+                    xd.data[i] -= h;
+                    Assert.Equal((Weighted(wl, xu, e) - Weighted(wl, xd, e)) / (2 * h), wp.GetSignal()[0].Data.data[i], 6);
+                }
+                Matrix w = wl.DataMatrix;
+                for (int i = 0; i < w.data.Length; i++)
+                {
+                    Matrix wu = w.MClone(), wd = w.MClone();
+                    wu.data[i] += h;
+                    wd.data[i] -= h;
+                    wl.DataMatrix = wu;
+                    double up = Weighted(wl, x, e);
+                    wl.DataMatrix = wd;
+                    Assert.Equal((up - Weighted(wl, x, e)) / (2 * h), wp.JacobianTErr.data[i], 6);
+                }
+            }
+        }
+    }
+}
