@@ -634,7 +634,7 @@ namespace Jaltavan.Maths
 
         public Matrix Plus(Matrix m)
         {
-            SameSize(m);
+            m = Spread(m);
             for (int i = 0; i < data.Length; i++)
                 data[i] += m.data[i];
             return this;
@@ -649,7 +649,7 @@ namespace Jaltavan.Maths
 
         public Matrix Minus(Matrix m)
         {
-            SameSize(m);
+            m = Spread(m);
             for (int i = 0; i < data.Length; i++)
                 data[i] -= m.data[i];
             return this;
@@ -683,7 +683,7 @@ namespace Jaltavan.Maths
         /// </summary>
         public Matrix Pointprod(Matrix m)
         {
-            SameSize(m);
+            m = Spread(m);
             for (int i = 0; i < data.Length; i++)
                 data[i] *= m.data[i];
             return this;
@@ -695,14 +695,11 @@ namespace Jaltavan.Maths
         }
 
         /// <summary>
-        /// Divides element by element; a column with one value for each row divides every element
-        /// of that row.
+        /// Divides element by element.
         /// </summary>
         public Matrix DivideBy(Matrix m)
         {
-            if (m.cols == 1 && m.rows == rows && cols != 1)
-                m = Tile(m, 1, cols);
-            SameSize(m);
+            m = Spread(m);
             for (int i = 0; i < data.Length; i++)
                 data[i] /= m.data[i];
             return this;
@@ -725,6 +722,21 @@ namespace Jaltavan.Maths
         public Matrix Scale(double toMin, double toMax)
         {
             return Scale(this, Min(), Max(), toMin, toMax);
+        }
+
+        /// <summary>
+        /// The element-wise operations take a row for every row (one value a column, as a layer's
+        /// parameters against a batch of samples) and a column for every column; m must then
+        /// have this size.
+        /// </summary>
+        Matrix Spread(Matrix m)
+        {
+            if (m.rows == 1 && m.cols == cols && rows != 1)
+                m = Tile(m, rows, 1);
+            else if (m.cols == 1 && m.rows == rows && cols != 1)
+                m = Tile(m, 1, cols);
+            SameSize(m);
+            return m;
         }
 
         void SameSize(Matrix m)

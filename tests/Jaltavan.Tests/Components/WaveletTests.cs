@@ -35,8 +35,8 @@ namespace Jaltavan.Tests.Components
                 Assert.Equal((f.Evaluate(M(1, 1, 0.7 + h)).data[0] - f.Evaluate(M(1, 1, 0.7 - h)).data[0]) / (2 * h),
                     f.Differ(M(1, 1, 0.7)).data[0], 6);
 
-            // A layer of two inputs, and an exploded one of one input and two outputs; the data
-            // matrix holds the translations, then the scales.
+            // A layer of two inputs on a batch of two samples, and exploded ones of one and of two
+            // inputs, two outputs each; the data matrix holds the translations, then the scales.
             WaveletLayer plain = new WaveletLayer();
             plain.MotherWavelet = new PolyWog1();
             plain.Inputs = new[] { 2 };
@@ -47,10 +47,16 @@ namespace Jaltavan.Tests.Components
             exploded.Inputs = new[] { 1 };
             exploded.Outputs = new[] { 2 };
             exploded.DataMatrix = M(4, 1, 0.3, -0.4, 1.2, 1.1);
-            Matrix e = M(1, 2, 0.8, -0.6);
-            foreach (Matrix x in new[] { M(1, 2, 0.5, 1.1), M(1, 1, 0.5) })
+            WaveletLayer exploded2 = new WaveletLayer();
+            exploded2.MotherWavelet = new PolyWog2();
+            exploded2.SimulateMultiDimentional = true;
+            exploded2.Inputs = new[] { 2 };
+            exploded2.Outputs = new[] { 2 };
+            exploded2.DataMatrix = M(4, 2, 0.3, -0.4, 0.1, 0.2, 1.2, 1.1, 0.9, 1.3);
+            foreach (WaveletLayer wl in new[] { plain, exploded, exploded2 })
             {
-                WaveletLayer wl = x.Columns == 2 ? plain : exploded;
+                Matrix x = wl == plain ? M(2, 2, 0.5, 1.1, -0.3, 0.2) : wl == exploded ? M(1, 1, 0.5) : M(1, 2, 0.5, -0.1);
+                Matrix e = wl == plain ? M(2, 2, 0.8, -0.6, 0.1, 0.4) : M(1, 2, 0.8, -0.6);
                 WaveletLayerProp wp = new WaveletLayerProp();
                 wp.AttachTo(wl);
                 wp.BufferedSignal = new[] { new Signal(x) };
