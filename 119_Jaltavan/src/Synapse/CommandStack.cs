@@ -61,6 +61,7 @@ namespace Jaltavan.Synapse
 			// Add the new command
 			list.Add(com);
 			pos++;
+			LimitCurrentStack();
 		}
 
 				/// <summary>

@@ -126,6 +126,35 @@ namespace Jaltavan.Tests.Design
         }
 
         [Fact]
+        public void TheUndoStepsSetInTheOptionsAreAllThatCanBeUndone()
+        {
+            // The options of this start are kept in its own folder.
+            new ConfigManager(Path.Combine(root, "config"));
+            using (OptionsDialog options = new OptionsDialog(main.nexus))
+            {
+                options.Show();
+                System.Windows.Forms.Control[] c = options.Controls.Cast<System.Windows.Forms.Control>().ToArray();
+                c.OfType<System.Windows.Forms.CheckBox>().First(b => b.Text == "Limit the number of undo steps").Checked = true;
+                c.OfType<System.Windows.Forms.NumericUpDown>().Single().Value = 2;
+                c.OfType<System.Windows.Forms.Button>().First(b => b.Text == "OK").PerformClick();
+            }
+            try
+            {
+                Network();
+                for (int i = 0; i < 3; i++)
+                    Area.Commander.Undo();
+                Assert.Single(Area.Structure.GLinks);
+                Assert.Equal(4, Area.Structure.Groups.Length);
+            }
+            finally
+            {
+                // The settings are the process's: the other windows' stacks stay unlimited.
+                ConfigManager.SetParam("Synapse_LimitUndoStack", false);
+                ConfigManager.OnGlobalConfigChanged();
+            }
+        }
+
+        [Fact]
         public void ALinkFromAPortThatEmitsNothingIsRefusedAndADamagedSolutionIsReported()
         {
             GPlugBox[] b = Network();
