@@ -109,9 +109,9 @@ namespace Jaltavan.Plugins.Fuzzy
 			{
 				int counter = 0;
 				// Walks from the highest index down, so removing an entry never shifts the index
-				// of one still to be checked. The scan covers only the first oldinputs entries and
-				// skips any marked Output.
-				for(int i = oldinputs; i > 0; i--)
+				// of one still to be checked, and the last inputs added go first; entries marked
+				// Output are skipped.
+				for(int i = sys.Variables.Count; i > 0; i--)
 				{
 					if(!sys.Variables[i-1].Output)
 					{
@@ -149,8 +149,8 @@ namespace Jaltavan.Plugins.Fuzzy
 			if(outputs < oldoutputs)
 			{
 				int counter = 0;
-				// Removal scans from index oldoutputs down and takes only entries marked Output.
-				for(int i = oldoutputs; i > 0; i--)
+				// Removal scans from the last entry down and takes only entries marked Output.
+				for(int i = sys.Variables.Count; i > 0; i--)
 				{
 					if(sys.Variables[i-1].Output)
 					{	

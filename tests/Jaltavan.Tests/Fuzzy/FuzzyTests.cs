@@ -44,6 +44,18 @@ namespace Jaltavan.Tests.Fuzzy
         }
 
         [Fact]
+        public void FuComGuiFewerPortsDropTheLastAddedVariables()
+        {
+            FuComGUI fc = new FuComGUI();
+            fc.Inputs = new[] { 3 };
+            fc.Outputs = new[] { 2 };
+            fc.Inputs = new[] { 2 };
+            fc.Outputs = new[] { 1 };
+            Assert.Equal(new[] { "Inp0", "Out0", "Inp1" },
+                fc.FuzzySystem.Variables.ConvertAll(v => v.Name).ToArray());
+        }
+
+        [Fact]
         public void RulesFollowTheGrammarAndBadRulesRaiseItsError()
         {
             FuzzySystem sys = Build(new FuzzySystem());
