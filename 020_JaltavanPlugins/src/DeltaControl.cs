@@ -548,8 +548,8 @@ namespace Jaltavan.Plugins {
 				if (f > trainOut.Columns) {
 					feature.SelectedIndex = f = 0;
 				}
-				trainOut = trainOut[1, -1, f, 1];
-				trainTarget = trainTarget[1, -1, f, 1];
+				trainOut = trainOut[0, -1, f, 1];
+				trainTarget = trainTarget[0, -1, f, 1];
 				PointPlot p = new PointPlot(new Marker(Marker.MarkerType.FilledCircle, 3, ColorMap.Default[0]));
 				p.AbscissaData = trainOut.data;
 				p.OrdinateData = trainTarget.data;
@@ -569,8 +569,8 @@ namespace Jaltavan.Plugins {
 				if (f > valOut.Columns) {
 					feature.SelectedIndex = f = 0;
 				}
-				valOut = valOut[1, -1, f, 1];
-				valTarget = valTarget[1, -1, f, 1];
+				valOut = valOut[0, -1, f, 1];
+				valTarget = valTarget[0, -1, f, 1];
 				PointPlot p = new PointPlot(new Marker(Marker.MarkerType.FilledCircle, 3, ColorMap.Invert(ColorMap.Default[0])));
 				p.AbscissaData = valOut.data;
 				p.OrdinateData = valTarget.data;

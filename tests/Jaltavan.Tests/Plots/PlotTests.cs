@@ -74,6 +74,16 @@ namespace Jaltavan.Tests.Plots
             object plot = typeof(DeltaControl).GetField("confusPlot", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
             Matrix m = (Matrix)typeof(ConfusionPlot).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plot);
             Assert.Equal(new[] { double.NaN, double.NaN, 0, 1 }, m.data);
+
+            // Output vs target plots that sample: the data's 0 on the target axis, the output's 0.2.
+            term.Disply = DeltaTermGUI.DiplayType.Output_vs_Target;
+            control.ReDraw();
+            NPlot.Windows.PlotSurface2D surface = (NPlot.Windows.PlotSurface2D)typeof(DeltaControl)
+                .GetField("surface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+            NPlot.PointPlot point = (NPlot.PointPlot)((List<NPlot.IDrawable>)typeof(NPlot.Windows.PlotSurface2D)
+                .GetField("drawables", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(surface))[1];
+            Assert.Equal(new[] { 0.0 }, point.AbscissaData);
+            Assert.Equal(new[] { 0.2 }, point.OrdinateData);
         }
 
         [Fact]
