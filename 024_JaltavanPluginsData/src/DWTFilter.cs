@@ -230,7 +230,7 @@ namespace Jaltavan.Plugins.Data
                 for (int i = 0; i < 3; i++)
                 {
                     if (buffer[i] != null)
-                        buffer[i] = buffer[i].Rows > 0 ? new Signal(Matrix.Concat(true, buffer[i].Data, ms[true, (i == 0 ? Integer.Array(rowSizes[i]) : Integer.Array(rowSizes[i - 1], rowSizes[i]))])) : new Signal(new Matrix(0, ms.Columns));
+                        buffer[i] = buffer[i].Rows > 0 ? new Signal(Matrix.Concat(true, buffer[i].Data, ms[true, Integer.Array(rowSizes.Take(i).Sum(), rowSizes[i])])) : new Signal(new Matrix(0, ms.Columns));
                 }
             }
             else

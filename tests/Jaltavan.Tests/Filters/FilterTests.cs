@@ -82,6 +82,15 @@ namespace Jaltavan.Tests.Filters
             Matrix m = unit[SetType.Training].Data;
             for (int r = 0; r < 8; r++)
                 Assert.Equal(m[r, 0], m[r, 1] + m[r, 2] + m[r, 3], 9);
+
+            // The sets are transformed together and each gets back the rows of its own samples,
+            // the test set those after training and validation.
+            unit.InputBuffer = new Signal[] { new Signal(new Matrix(2, 1, new double[] { 1, 2 }, true)),
+                new Signal(new Matrix(2, 1, new double[] { 3, 4 }, true)), new Signal(new Matrix(2, 1, new double[] { 5, 6 }, true)) };
+            unit.ReCalc(false);
+            m = unit[SetType.Testing].Data;
+            for (int r = 0; r < 2; r++)
+                Assert.Equal(m[r, 0], m[r, 1] + m[r, 2] + m[r, 3], 9);
         }
 
         [Fact]
