@@ -40,7 +40,7 @@ namespace Jaltavan.Plugins {
 				Array.Copy(signals[1].Data[false, selectedFeature].Data, 0, temp, rows[0], rows[1]);
 			//  Validation only
 			if (rows[2] > 0)
-				Array.Copy(signals[2].Data[false, selectedFeature].Data, 0, temp, rows[1], rows[2]);
+				Array.Copy(signals[2].Data[false, selectedFeature].Data, 0, temp, rows[0] + rows[1], rows[2]);
 			double[] filtered;
 			Matrix filteredSignal;
 			if (rowsTotal > 0) {
@@ -60,7 +60,7 @@ namespace Jaltavan.Plugins {
 				if ((signals[i] != null) && (signals[i].Rows > 0)) {
 					Matrix data = signals[i].Data;
 					data[false, selectedFeature] = filteredSignal[true, i == 0 
-						? Integer.Array(rows[i]) : Integer.Array(rows[i - 1], rows[i])];
+						? Integer.Array(rows[i]) : Integer.Array(i == 2 ? rows[0] + rows[1] : rows[0], rows[i])];
 					signals[i].Data = data;
 				}
 			}

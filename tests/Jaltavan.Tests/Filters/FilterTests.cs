@@ -93,6 +93,20 @@ namespace Jaltavan.Tests.Filters
                 Assert.Equal(m[r, 0], m[r, 1] + m[r, 2] + m[r, 3], 9);
         }
 
+        // The three sets are filtered as one sequence and each gets its own part of it back.
+        [Fact]
+        public void FirFiltersTheSetsAsOneSequence()
+        {
+            FIRFilterGUI f = new FIRFilterGUI();
+            DataUnit unit = Unit(1, new double[] { 1 }, f);
+            unit.InputBuffer = new Signal[] { new Signal(new Matrix(2, 1, new double[] { 1, 2 }, true)),
+                new Signal(new Matrix(2, 1, new double[] { 3, 4 }, true)), new Signal(new Matrix(2, 1, new double[] { 5, 6 }, true)) };
+            unit.ReCalc(false);
+            double[] expected = { 0.5, 1.5, 2.5, 3.5, 4.5, 5.5 };
+            for (int i = 0; i < expected.Length; i++)
+                Assert.Equal(expected[i], unit[(SetType)(i / 2)].Data[i % 2, 0], 9);
+        }
+
         [Fact]
         public void OutlierOfTheSelectedColumnIsRemoved()
         {
