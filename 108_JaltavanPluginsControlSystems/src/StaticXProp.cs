@@ -157,9 +157,9 @@ namespace Jaltavan.Plugins.ControlSystems
       foreach(CAPSULE cap in chain) cap.HeedTwinRequirements = backleadv;
 
       try {
-        // Bootstrap picks a random batch start in [0, samplesInEpoch - batchLength), so a full
-        // batch fits; e.g. 100 samples and batch 10 give a start from 0 to 89.
-        int rs = bootStrap ? rand.Next(0, samplesInEpoch - batchLength) : sample;
+        // Bootstrap picks a random batch start in [0, samplesInEpoch - batchLength], so a full
+        // batch fits; e.g. 100 samples and batch 10 give a start from 0 to 90.
+        int rs = bootStrap ? rand.Next(0, samplesInEpoch - batchLength + 1) : sample;
         try { ReadyTheSources(rs); } 
         catch (ThreadAbortException) { throw; }
         catch(Exception) { 

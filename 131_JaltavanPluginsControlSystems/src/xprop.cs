@@ -292,10 +292,10 @@ namespace Jaltavan.Plugins.ControlSystems {
 					}
 					break;
 				case ModusOperandi.Testing:
-					if(nextIsPinned && nextSet!=SetType.Validation)
+					if(nextIsPinned && nextSet!=SetType.Testing)
 						set=	nextSet;
 					else{
-						set=SetType.Validation;
+						set=SetType.Testing;
 						epoch++;
 					}
 					break;
@@ -647,9 +647,9 @@ namespace Jaltavan.Plugins.ControlSystems {
 					int curEp = epoch;
 					try{
 						// A maxEpochs of 0 or -1 runs without limit. Otherwise the loop stops at
-						// the next multiple of maxEpochs, and the epoch == curEp test lets a run
-						// that starts on such a multiple still proceed.
-						while((maxEpochs<=0 || epoch % maxEpochs !=0 || epoch==curEp)&& !criterianReached && !pause){
+						// the end of the next epoch that is a multiple of maxEpochs, and the
+						// epoch == curEp test lets a run that starts on such a multiple still proceed.
+						while((maxEpochs<=0 || epoch % maxEpochs !=0 || epoch==curEp || sample!=-1)&& !criterianReached && !pause){
 							try{
 								RunSample();
 							}catch(ThreadAbortException){

@@ -23,8 +23,10 @@ namespace Jaltavan.Tests.ControlSystems
             Signal[] all = { new Signal(new Matrix(4, 1, new double[] { 1, 2, 3, 4 }, true)),
                              new Signal(new Matrix(4, 1, new double[] { 2, 4, 6, 9 }, true)) };
             Signal[] now;
+            public List<KeyValuePair<SetType, int>> Ranges = new List<KeyValuePair<SetType, int>>();
             public void SetActiveRange(SetType set, int index, int count)
             {
+                Ranges.Add(new KeyValuePair<SetType, int>(set, index));
                 now = new[] { new Signal(all[0].Data[index, count, 0, 1]), new Signal(all[1].Data[index, count, 0, 1]) };
             }
             public int StepToNextEpoch(SetType set) { return 4; }
@@ -128,6 +130,23 @@ namespace Jaltavan.Tests.ControlSystems
             Assert.Equal(4, cs.SamplesInEpoch);
             Assert.InRange(gain.W, 2.13, 2.14);
             Assert.NotEmpty(reports);
+
+            // Batch 1 of 4: a run ends with its last epoch whole, Testing mode reads the testing
+            // set, and bootstrap batch starts reach the last sample.
+            data.Ranges.Clear();
+            cs.BatchLength = 1;
+            cs.MaxEpochs = 2;
+            cs.Run();
+            Assert.Equal(new[] { 42, -1, 8 }, new[] { cs.CurrentEpoch, cs.CurrentSample, data.Ranges.Count });
+            data.Ranges.Clear();
+            cs.Mode = ModusOperandi.Testing;
+            cs.StepEpoch();
+            Assert.All(data.Ranges, r => Assert.Equal(SetType.Testing, r.Key));
+            data.Ranges.Clear();
+            cs.Mode = ModusOperandi.Training;
+            cs.BootStrap = true;
+            for (int i = 0; i < 20; i++) cs.StepEpoch();
+            Assert.Contains(data.Ranges, r => r.Value == 3);
         }
     
         // data -> gain -> term, data -> term; with a cycle gain -> loop -> gain, and an atom no link reaches.
