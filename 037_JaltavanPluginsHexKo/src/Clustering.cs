@@ -174,7 +174,7 @@ namespace Jaltavan.Plugins.HexKo
                 Matrix sample = weights[false, new int[] { rg.Next(weights.Columns) }];
                 // The units are ranked before any of them moves, so all ranks in this step come
                 // from the positions before the step.
-                int[] index = SortUnits(sample, gas);
+                int[] index = SortUnits(sample.Transpose(), gas);
                 for (int j = 0; j < index.Length; j++)
                 {
                     int minIndex = index[j];

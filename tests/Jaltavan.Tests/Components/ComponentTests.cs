@@ -170,5 +170,26 @@ namespace Jaltavan.Tests.Components
             sink.SetSignal(new Signal(M(1, 1, 99)));
             Assert.Equal(new double[] { 10, 11, 12 }, sink.GetBuffer()[0].data);
         }
+
+        [Fact]
+        public void SomShadesItsUMatrixFromBlackAtTheNearestToGreenAtTheFarthestUnit()
+        {
+            // A 3 by 1 map at 0, 1 and 3 with neighbourhood 1: the U-values are e^-2 times 1, 3
+            // and 2, so the left cell is black, the middle full green, the right half way.
+            Jaltavan.Plugins.SOMGui som = new Jaltavan.Plugins.SOMGui();
+            som.NeighborFunction = new GaussianNeighborhood { NeighborhoodSize = 1 };
+            som.Inputs = new[] { 1 };
+            som.Width = 3;
+            som.Height = 1;
+            som.DataMatrix = M(1, 3, 0, 1, 3);
+            IControl c = som.Control;
+            c.WorkMode = WorkModes.Train;
+            c.Size = new System.Drawing.Size(90, 30);
+            System.Drawing.Bitmap b = new System.Drawing.Bitmap(90, 30);
+            c.DrawToBitmap(b, new System.Drawing.Rectangle(0, 0, 90, 30));
+            Assert.Equal(0, b.GetPixel(15, 15).G);
+            Assert.Equal(255, b.GetPixel(45, 15).G);
+            Assert.InRange(b.GetPixel(75, 15).G, 100, 160);
+        }
     }
 }

@@ -87,6 +87,18 @@ namespace Jaltavan.Tests.Plots
         }
 
         [Fact]
+        public void NeuralGasClusteringPutsAUnitOnEachGroupOfMapNodes()
+        {
+            // Four nodes in two groups that differ only in the second feature; each gas unit
+            // ends on one group.
+            Matrix gas;
+            Jaltavan.Plugins.HexKo.Clustering.FindClustersGas(new Matrix(2, 4, new double[] { 0, 0, 0, 0, -5, -5, 5, 5 }, true),
+                2, out gas, new Jaltavan.Plugins.HexKo.SomSettings { GTMax = 2000 });
+            Assert.Equal(5, System.Math.Abs(gas[1, 0]), 1);
+            Assert.Equal(0, gas[1, 0] + gas[1, 1], 1);
+        }
+
+        [Fact]
         public void SomMapSelectsTheNodesOfAColourAndBroadcastsTheirRowsAndColumns()
         {
             // A 3 x 2 map, colours[column, row]: red on the left column of each row and on the

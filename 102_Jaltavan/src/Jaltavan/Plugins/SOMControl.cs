@@ -203,8 +203,8 @@ namespace Jaltavan.Plugins
                 umatrix.Fill(0.0);
 
                 // Prototype columns are laid out row by row, so with width 4 prototype 6 lands at
-                // x 2, y 1; the last column is never given a value.
-                for (int prot = 0; prot < dad.DataMatrix.Columns - 1; prot++)
+                // x 2, y 1.
+                for (int prot = 0; prot < dad.DataMatrix.Columns; prot++)
                 {
                     int currX = prot % width;
                     int currY = prot / width;
@@ -226,7 +226,7 @@ namespace Jaltavan.Plugins
                 }
 
                 double max = 0.0, min = 0.0;
-                umatrix.Bounds(out max, out min);
+                umatrix.Bounds(out min, out max);
 
                 // Calculate the size of the rectangles
                 int rWidth = (int)((double)Width / dad.Width);
