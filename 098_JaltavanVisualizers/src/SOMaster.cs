@@ -237,7 +237,7 @@ namespace Jaltavan.Visualizers
             settings.ClusterColormap = GetCm(Core.ConfigManager.GetParam("SOMVIEW_CCM", settings.ClusterColormap.Name));
             settings.InvertUC = Core.ConfigManager.GetParam("SOMVIEW_UINVERT", settings.InvertUC);
             settings.InvertMC = Core.ConfigManager.GetParam("SOMVIEW_MINVERT", settings.InvertMC);
-            settings.InvertMC = Core.ConfigManager.GetParam("SOMVIEW_MINVERT", settings.InvertMC);
+            settings.InvertCC = Core.ConfigManager.GetParam("SOMVIEW_CINVERT", settings.InvertCC);
             settings.MapletWidth = Core.ConfigManager.GetParam("SOMVIEW_MAPLETWIDTH", settings.MapletWidth);
             settings.ComponentLimit = Core.ConfigManager.GetParam("SOMVIEW_MAPLETLIMIT", settings.ComponentLimit);
             settings.ShowClusters = Core.ConfigManager.GetParam("SOMVIEW_SHOWCL", settings.ShowClusters);
@@ -645,7 +645,7 @@ namespace Jaltavan.Visualizers
             if (somSettings.ShowClusters)
             {
                 ColorMap cm = somSettings.ClusterColormap;
-                if (somSettings.InvertMC)
+                if (somSettings.InvertCC)
                 {
                     List<Color> cls = new List<Color>(cm.Colors);
                     cls.Reverse();

@@ -99,6 +99,27 @@ namespace Jaltavan.Tests.Plots
         }
 
         [Fact]
+        public void SomViewTurnsTheClusterPaletteRoundByItsOwnReverseSetting()
+        {
+            // The cluster map's Reverse is saved as SOMVIEW_CINVERT; a new view reads it back and
+            // draws the clusters with the palette turned round.
+            ConfigManager.SetParam("SOMVIEW_CINVERT", true);
+            Jaltavan.Visualizers.SOMaster view = new Jaltavan.Visualizers.SOMaster();
+            ConfigManager.Remove("SOMVIEW_CINVERT");
+            BindingFlags f = BindingFlags.NonPublic | BindingFlags.Instance;
+            System.Type t = view.GetType();
+            t.GetField("w", f).SetValue(view, 2);
+            t.GetField("h", f).SetValue(view, 1);
+            t.GetField("clusters", f).SetValue(view, new Matrix(1, 2, new double[] { 0, 1 }, true));
+            t.GetField("gas", f).SetValue(view, new Matrix(1, 2));
+            t.GetMethod("InitDisplay", f).Invoke(view, new object[] { new Matrix(1, 1) });
+            t.GetMethod("DrawClusters", f).Invoke(view, new object[] { new Matrix(1, 2), new Matrix(1, 2), new Matrix(1, 2, 1.0) });
+            Jaltavan.GLib.ColorMap shown = (Jaltavan.GLib.ColorMap)typeof(Maplet).GetField("colorMap", f).GetValue(t.GetField("clusterPlot", f).GetValue(view));
+            Jaltavan.GLib.ColorMap set = ((Jaltavan.Visualizers.SomSettingsGui)t.GetField("somSettings", f).GetValue(view)).ClusterColormap;
+            Assert.Equal(set.Colors[set.Count - 1], shown.Colors[0]);
+        }
+
+        [Fact]
         public void SomMapSelectsTheNodesOfAColourAndBroadcastsTheirRowsAndColumns()
         {
             // A 3 x 2 map, colours[column, row]: red on the left column of each row and on the
