@@ -345,6 +345,9 @@ namespace Jaltavan.Plugins
 					.GetNamedItem("noiselevel").Value);}
 			catch
 			{Console.WriteLine("Older version without saved noise level loaded");}
+			// A file from before "locked" was saved loads unlocked.
+			XmlNode lockedAttribute = wheights.Attributes.GetNamedItem("locked");
+			locked = lockedAttribute != null && XmlConvert.ToBoolean(lockedAttribute.Value);
 			
 			// The noise level is set on the loaded matrix, so it must come after DataMatrix is
 			// assigned. A missing attribute leaves 0.5.

@@ -85,6 +85,7 @@ namespace Jaltavan.Tests.Components
             fl.DataMatrix = M(1, 2, 0.5, -0.5);
             WeightLayer wl = new WeightLayer(2, 1);
             wl.DataMatrix = M(2, 1, 1.5, -2);
+            wl.Locked = true;
 
             FunctionLayer fl2 = new FunctionLayer();
             fl2.FromXml(fl.ToXml());
@@ -103,6 +104,7 @@ namespace Jaltavan.Tests.Components
             Assert.Equal(new double[] { 0.5, -0.5 }, fl2.DataMatrix.data);
             Assert.Equal(new double[] { 1.5, -2 }, wl2.DataMatrix.data);
             Assert.Equal(new[] { 2 }, wl2.Inputs);
+            Assert.True(wl2.Locked);
             // A sine's default range is one period.
             Assert.Equal(4, source2.Function.DefaultMax, 12);
             Assert.Equal(20, source2.Samples);
