@@ -14,9 +14,9 @@ namespace Jaltavan.Plugins.Data
 
         public SQLFormatGUI()
         {
-			// Validation share comes from the "Formats_ValidationPercent" setting, falling back to
-			// 0.15 when it is absent.
-			ValPercent = ConfigManager.GetParam("Formats_ValidationPercent", 0.15);
+			// Validation share comes from the "Formats_ValidationPercent" setting, a fraction as
+			// for CSV files (0.15 when it is absent); SQLFormat counts it in percent.
+			ValPercent = 100 * ConfigManager.GetParam("Formats_ValidationPercent", 0.15);
 		}
 
 		public void OnFinishedLoading(bool success)

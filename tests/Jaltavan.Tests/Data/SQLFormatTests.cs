@@ -24,7 +24,8 @@ namespace Jaltavan.Tests.Data
 
         SQLFormat Format(string query, StringHandle strings)
         {
-            SQLFormat f = new SQLFormat();
+            // The format the designer lists.
+            SQLFormat f = new SQLFormatGUI();
             f.Server = sql.Server;
             f.UserID = "sa";
             f.Password = "any";
@@ -49,6 +50,15 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(new double[] { 2, 1.5, 2000, 1 }, Row(s, 1));
             Assert.Equal(new double[] { 3, 2.5, 3000, 0 }, Row(s, 2));
             Assert.Null(unit.ValidationSet);
+
+            // The shared validation share, 15 percent: of 7 rows the last is for validation.
+            for (int i = 4; i <= 7; i++)
+                sql.Execute(db, "INSERT INTO readings (id, name, x, taken) VALUES (@p0, @p1, @p2, @p3)",
+                    i, "red", 0.5, new DateTime(1970, 1, 1));
+            unit.InputFormat = Format("SELECT id FROM readings", StringHandle.Remove);
+            unit.ReCalc(true);
+            Assert.Equal(6, unit.TrainingSet.Rows);
+            Assert.Equal(new double[] { 7 }, unit.ValidationSet.Data.data);
         }
 
         [Fact]
