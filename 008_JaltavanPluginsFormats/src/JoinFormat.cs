@@ -80,7 +80,7 @@ namespace Jaltavan.Plugins.Formats
                 for (int j = 0; j < 3; ++j)
                     if (size[j] > 0)
                     {
-                        matrixes[j].Add(this[i][(SetType)j].Data);
+                        matrixes[j].Add(this[i][(SetType)j].Data[0, size[j], 0]);
                         if (counter++ == 0)
                             newinfo.AddRange(this[i].Info);
                     }

@@ -192,6 +192,11 @@ namespace Jaltavan.Tests.Data
             unit.ReCalc(true);
             Assert.Equal(new[] { "a0", "b0", "b1" }, ((NamedSignal)unit.TrainingSet).ColumnDescriptors);
             Assert.Equal(new double[] { 0, 10, 11, 1, 12, 13 }, unit.TrainingSet.Data.data);
+            // The shortest unit first: the longer one is cut too.
+            join.Remove(a);
+            join.Add(a);
+            unit.ReCalc(true);
+            Assert.Equal(new double[] { 10, 11, 0, 12, 13, 1 }, unit.TrainingSet.Data.data);
 
             // Stacked, the feature counts must agree.
             join.JoinMode = JoinFormat.Mode.Samples;
