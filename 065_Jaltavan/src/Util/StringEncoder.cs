@@ -9,10 +9,14 @@ namespace Jaltavan.Util
     /// </summary>
     public static class StringEncoder<T>
     {
+        /// <summary>
+        /// No array (the data source's playlist when every unit is played) is written as an empty
+        /// one.
+        /// </summary>
         public static string Encode(T[] values, string open, string close, string separator)
         {
-            string[] parts = new string[values.Length];
-            for (int i = 0; i < values.Length; i++)
+            string[] parts = new string[values == null ? 0 : values.Length];
+            for (int i = 0; i < parts.Length; i++)
                 parts[i] = Convert.ToString(values[i], System.Globalization.CultureInfo.InvariantCulture);
             return open + string.Join(separator, parts) + close;
         }

@@ -227,6 +227,11 @@ namespace Jaltavan.Tests.Data
             ds.SetActiveRange(SetType.Training, 1, 1);
             Assert.Equal(new double[] { 12 }, ds.GetSignal()[0].Data.data);
 
+            // Saved with no playlist (every unit played) and read back.
+            DataSourceGui back = new DataSourceGui();
+            back.FromXml(ds.ToXml());
+            Assert.Null(back.PlayList);
+
             Assert.Throws<IndexOutOfRangeException>(() => ds.RemoveColumn("nope"));
             Assert.Throws<IndexOutOfRangeException>(() => ds.SetActiveRange(SetType.Training, 0, 3));
         }
