@@ -616,8 +616,9 @@ namespace Jaltavan.Plugins.Data
 		{
 			get
 			{
-				// The share is truncated to a whole percent. Example: 0.157 reads as 15.
-				return (int)(valPercent * 100);
+				// The share is truncated to a whole percent. Example: 0.157 reads as 15, while 0.29
+				// (29 set below; 28.999... in doubles) reads as 29.
+				return (int)Math.Round(valPercent * 100, 9);
 			}
 			set
 			{

@@ -200,8 +200,8 @@ namespace Jaltavan.Plugins
         this.target = target;
         this.previous = previous;
         // ValPart is a fraction, shown as a whole percent with the remainder dropped: 0.257
-        // becomes "25".
-        vPercent.Text = "" + (int)(100 * target.ValPart);
+        // becomes "25", and 0.29 (28.999... in doubles) "29".
+        vPercent.Text = "" + (int)Math.Round(100 * target.ValPart, 9);
         
         FillListView();
     }

@@ -76,6 +76,8 @@ namespace Jaltavan.Tests.Data
             File.Delete(csv.Filename);
 
             Assert.Throws<ArgumentException>(() => csv.PercentAsValidation = 101);
+            csv.PercentAsValidation = 29;
+            Assert.Equal(29, csv.PercentAsValidation);
             // A file with no rows gives an empty signal.
             Assert.Equal(0, csv.ParseToSignal("", new System.Text.RegularExpressions.Regex(csv.RegxRow),
                 new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 0).Rows);
@@ -287,6 +289,11 @@ namespace Jaltavan.Tests.Data
             back.FromXml(img.ToXml());
             Assert.Equal("dark", back.ImageClass[img.FilePaths[1]]);
             Assert.Equal(rows.data, back.Buffer.data);
+
+            // The wizard's last page shows the share in whole percent and keeps it.
+            img.ValPart = 0.29;
+            new ImageInputEndStage(img, null).Dispose();
+            Assert.Equal(0.29, img.ValPart);
             Directory.Delete(dir, true);
         }
 
