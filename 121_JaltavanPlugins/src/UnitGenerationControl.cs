@@ -80,8 +80,9 @@ namespace Jaltavan.Plugins
 			
 			featureTB.Text = "" + cols;
 			sampleTB.Text = "" + rows;
-			// Truncates toward zero, so 0.285 shows as 28 and is read back as 0.28.
-			vPercent.Text = "" + (int)(100 * valperc);
+			// Truncates toward zero, so 0.285 shows as 28 and is read back as 0.28; 0.29
+			// (28.999... in doubles) shows as 29.
+			vPercent.Text = "" + (int)Math.Round(100 * valperc, 9);
 			customGrp.Enabled = custom;
             seedUseBox.Checked = target.UseSeed;
             seedText.Text = "" + target.Seed;

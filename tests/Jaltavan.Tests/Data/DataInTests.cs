@@ -111,6 +111,12 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(2, all[false, 0].Min(), 9);
             Assert.Equal(4, all[false, 0].Max(), 9);
             Assert.Equal(0, all[false, 1].Max());
+
+            // The wizard shows the share in whole percent.
+            UnitGenerationFormatGUI shown = new UnitGenerationFormatGUI();
+            shown.ValPerc = 0.29;
+            using (System.Windows.Forms.Control w = shown.Wizard)
+                Assert.Equal("29", w.Controls.Find("vPercent", true)[0].Text);
         }
 
         [Fact]
