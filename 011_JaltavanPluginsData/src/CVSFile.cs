@@ -133,7 +133,7 @@ namespace Jaltavan.Plugins.Data
 			{
 				// The column count is taken from the middle data row rather than the first, so a
 				// header or preamble line with a different field count does not set the width.
-				columns = bycolumn.Matches(rows[nrows / 2].Value);
+				columns = bycolumn.Matches(rows[skiprows + nrows / 2].Value);
 				colcount = columns.Count > 0 ? columns.Count : -1;
 			}
 			catch

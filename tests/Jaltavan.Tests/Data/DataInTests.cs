@@ -78,6 +78,9 @@ namespace Jaltavan.Tests.Data
             Assert.Throws<ArgumentException>(() => csv.PercentAsValidation = 101);
             csv.PercentAsValidation = 29;
             Assert.Equal(29, csv.PercentAsValidation);
+            // The width is taken from the rows after the skipped ones.
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, csv.ParseToSignal("title\nby\nnote\n1,2\n3,4\n",
+                new System.Text.RegularExpressions.Regex(csv.RegxRow), new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 3).Data.data);
             // A file with no rows gives an empty signal.
             Assert.Equal(0, csv.ParseToSignal("", new System.Text.RegularExpressions.Regex(csv.RegxRow),
                 new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 0).Rows);
