@@ -76,7 +76,8 @@ namespace Jaltavan.Plugins
 				{
 					if (useSeed)
 					{
-						val.Randomize(seed);
+						// A stream of its own, so the rows are not the first training rows again.
+						val.Randomize(seed + 1);
 					}
 					else
 					{

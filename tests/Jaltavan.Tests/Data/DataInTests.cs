@@ -115,6 +115,11 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(4, all[false, 0].Max(), 9);
             Assert.Equal(0, all[false, 1].Max());
 
+            // Without custom features, too, validation takes rows of its own.
+            gen.Custom = false;
+            unit.ReCalc(true);
+            Assert.NotEqual(unit.TrainingSet.Data[0, 0], unit.ValidationSet.Data[0, 0]);
+
             // The wizard shows the share in whole percent.
             UnitGenerationFormatGUI shown = new UnitGenerationFormatGUI();
             shown.ValPerc = 0.29;
