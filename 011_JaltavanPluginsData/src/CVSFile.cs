@@ -203,7 +203,7 @@ namespace Jaltavan.Plugins.Data
 						{
 							if (IsNumeric(columns[c].Value))
 							{
-								data[currow, c] = double.Parse(columns[c].Value);
+								data[currow, c] = double.Parse(columns[c].Value, System.Globalization.CultureInfo.InvariantCulture);
 							}
 							else
 							{
@@ -467,7 +467,7 @@ namespace Jaltavan.Plugins.Data
 			}
 			try
 			{
-				valPercent = double.Parse(root.SelectSingleNode("valpercent").InnerText);
+				valPercent = XmlConvert.ToDouble(root.SelectSingleNode("valpercent").InnerText);
 			}
 			catch
 			{

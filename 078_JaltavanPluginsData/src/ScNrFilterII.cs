@@ -751,7 +751,7 @@ namespace Jaltavan.Plugins.Data
       {
         lastCount = int.Parse(dataNode.Attributes["n"].Value);
         // get n values..
-        try { nxs = double.Parse(root.SelectSingleNode("N").InnerText); }
+        try { nxs = XmlConvert.ToDouble(root.SelectSingleNode("N").InnerText); }
         catch { nxs = 2.5; }
         // get range limit values and action.
         if (!Integer.TryParse(root.SelectSingleNode("RangeThreshold").InnerText, out rangeThreshold))

@@ -28,6 +28,20 @@ namespace Jaltavan.Tests.Data
             return row;
         }
 
+        static void InCulture(string name, Action a)
+        {
+            System.Globalization.CultureInfo was = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try
+            {
+                a();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = was;
+            }
+        }
+
         static CVSFileGUI Csv(string path)
         {
             // The patterns the wizard builds with the comma box ticked.
@@ -78,6 +92,15 @@ namespace Jaltavan.Tests.Data
             Assert.Throws<ArgumentException>(() => csv.PercentAsValidation = 101);
             csv.PercentAsValidation = 29;
             Assert.Equal(29, csv.PercentAsValidation);
+            // Where the decimal mark is a comma, points in the file and the saved share still read.
+            InCulture("de-DE", () =>
+            {
+                Assert.Equal(2.5, csv.ParseToSignal("2.5\n", new System.Text.RegularExpressions.Regex(csv.RegxRow),
+                    new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 0).Data[0, 0]);
+                CVSFileGUI back = new CVSFileGUI();
+                back.FromXml(csv.ToXml());
+                Assert.Equal(29, back.PercentAsValidation);
+            });
             // The width is taken from the rows after the skipped ones.
             Assert.Equal(new double[] { 1, 2, 3, 4 }, csv.ParseToSignal("title\nby\nnote\n1,2\n3,4\n",
                 new System.Text.RegularExpressions.Regex(csv.RegxRow), new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 3).Data.data);
@@ -244,9 +267,12 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(new double[] { 12 }, ds.GetSignal()[0].Data.data);
 
             // Saved with no playlist (every unit played) and read back.
+            TypeHolder.LoadedTypes.Add(typeof(ExtractFilter));
+            TypeHolder.LoadedTypes.Add(typeof(ScNrFilterII));
             DataSourceGui back = new DataSourceGui();
-            back.FromXml(ds.ToXml());
+            InCulture("de-DE", () => back.FromXml(ds.ToXml()));
             Assert.Null(back.PlayList);
+            Assert.Equal(ds.DefaultX, back.DefaultX);
 
             Assert.Throws<IndexOutOfRangeException>(() => ds.RemoveColumn("nope"));
             Assert.Throws<IndexOutOfRangeException>(() => ds.SetActiveRange(SetType.Training, 0, 3));
