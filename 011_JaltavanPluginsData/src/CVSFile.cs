@@ -133,7 +133,7 @@ namespace Jaltavan.Plugins.Data
 			{
 				// The column count is taken from the middle data row rather than the first, so a
 				// header or preamble line with a different field count does not set the width.
-				columns = bycolumn.Matches(rows[nrows / 2].Value);
+				columns = bycolumn.Matches(rows[skiprows + nrows / 2].Value);
 				colcount = columns.Count > 0 ? columns.Count : -1;
 			}
 			catch
@@ -203,7 +203,7 @@ namespace Jaltavan.Plugins.Data
 						{
 							if (IsNumeric(columns[c].Value))
 							{
-								data[currow, c] = double.Parse(columns[c].Value);
+								data[currow, c] = double.Parse(columns[c].Value, System.Globalization.CultureInfo.InvariantCulture);
 							}
 							else
 							{
@@ -467,7 +467,7 @@ namespace Jaltavan.Plugins.Data
 			}
 			try
 			{
-				valPercent = double.Parse(root.SelectSingleNode("valpercent").InnerText);
+				valPercent = XmlConvert.ToDouble(root.SelectSingleNode("valpercent").InnerText);
 			}
 			catch
 			{
@@ -616,8 +616,9 @@ namespace Jaltavan.Plugins.Data
 		{
 			get
 			{
-				// The share is truncated to a whole percent. Example: 0.157 reads as 15.
-				return (int)(valPercent * 100);
+				// The share is truncated to a whole percent. Example: 0.157 reads as 15, while 0.29
+				// (29 set below; 28.999... in doubles) reads as 29.
+				return (int)Math.Round(valPercent * 100, 9);
 			}
 			set
 			{

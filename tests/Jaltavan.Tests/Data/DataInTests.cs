@@ -28,6 +28,20 @@ namespace Jaltavan.Tests.Data
             return row;
         }
 
+        static void InCulture(string name, Action a)
+        {
+            System.Globalization.CultureInfo was = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try
+            {
+                a();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = was;
+            }
+        }
+
         static CVSFileGUI Csv(string path)
         {
             // The patterns the wizard builds with the comma box ticked.
@@ -76,6 +90,20 @@ namespace Jaltavan.Tests.Data
             File.Delete(csv.Filename);
 
             Assert.Throws<ArgumentException>(() => csv.PercentAsValidation = 101);
+            csv.PercentAsValidation = 29;
+            Assert.Equal(29, csv.PercentAsValidation);
+            // Where the decimal mark is a comma, points in the file and the saved share still read.
+            InCulture("de-DE", () =>
+            {
+                Assert.Equal(2.5, csv.ParseToSignal("2.5\n", new System.Text.RegularExpressions.Regex(csv.RegxRow),
+                    new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 0).Data[0, 0]);
+                CVSFileGUI back = new CVSFileGUI();
+                back.FromXml(csv.ToXml());
+                Assert.Equal(29, back.PercentAsValidation);
+            });
+            // The width is taken from the rows after the skipped ones.
+            Assert.Equal(new double[] { 1, 2, 3, 4 }, csv.ParseToSignal("title\nby\nnote\n1,2\n3,4\n",
+                new System.Text.RegularExpressions.Regex(csv.RegxRow), new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 3).Data.data);
             // A file with no rows gives an empty signal.
             Assert.Equal(0, csv.ParseToSignal("", new System.Text.RegularExpressions.Regex(csv.RegxRow),
                 new System.Text.RegularExpressions.Regex(csv.RegxCol), 0, 0).Rows);
@@ -109,6 +137,17 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(2, all[false, 0].Min(), 9);
             Assert.Equal(4, all[false, 0].Max(), 9);
             Assert.Equal(0, all[false, 1].Max());
+
+            // Without custom features, too, validation takes rows of its own.
+            gen.Custom = false;
+            unit.ReCalc(true);
+            Assert.NotEqual(unit.TrainingSet.Data[0, 0], unit.ValidationSet.Data[0, 0]);
+
+            // The wizard shows the share in whole percent.
+            UnitGenerationFormatGUI shown = new UnitGenerationFormatGUI();
+            shown.ValPerc = 0.29;
+            using (System.Windows.Forms.Control w = shown.Wizard)
+                Assert.Equal("29", w.Controls.Find("vPercent", true)[0].Text);
         }
 
         [Fact]
@@ -192,6 +231,11 @@ namespace Jaltavan.Tests.Data
             unit.ReCalc(true);
             Assert.Equal(new[] { "a0", "b0", "b1" }, ((NamedSignal)unit.TrainingSet).ColumnDescriptors);
             Assert.Equal(new double[] { 0, 10, 11, 1, 12, 13 }, unit.TrainingSet.Data.data);
+            // The shortest unit first: the longer one is cut too.
+            join.Remove(a);
+            join.Add(a);
+            unit.ReCalc(true);
+            Assert.Equal(new double[] { 10, 11, 0, 12, 13, 1 }, unit.TrainingSet.Data.data);
 
             // Stacked, the feature counts must agree.
             join.JoinMode = JoinFormat.Mode.Samples;
@@ -221,6 +265,14 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(2, ds.StepToNextEpoch(SetType.Training));
             ds.SetActiveRange(SetType.Training, 1, 1);
             Assert.Equal(new double[] { 12 }, ds.GetSignal()[0].Data.data);
+
+            // Saved with no playlist (every unit played) and read back.
+            TypeHolder.LoadedTypes.Add(typeof(ExtractFilter));
+            TypeHolder.LoadedTypes.Add(typeof(ScNrFilterII));
+            DataSourceGui back = new DataSourceGui();
+            InCulture("de-DE", () => back.FromXml(ds.ToXml()));
+            Assert.Null(back.PlayList);
+            Assert.Equal(ds.DefaultX, back.DefaultX);
 
             Assert.Throws<IndexOutOfRangeException>(() => ds.RemoveColumn("nope"));
             Assert.Throws<IndexOutOfRangeException>(() => ds.SetActiveRange(SetType.Training, 0, 3));
@@ -277,6 +329,11 @@ namespace Jaltavan.Tests.Data
             back.FromXml(img.ToXml());
             Assert.Equal("dark", back.ImageClass[img.FilePaths[1]]);
             Assert.Equal(rows.data, back.Buffer.data);
+
+            // The wizard's last page shows the share in whole percent and keeps it.
+            img.ValPart = 0.29;
+            new ImageInputEndStage(img, null).Dispose();
+            Assert.Equal(0.29, img.ValPart);
             Directory.Delete(dir, true);
         }
 
