@@ -104,7 +104,7 @@ namespace Jaltavan.Plugins
                     cc[0,1] = mean[0,0];
                     cc[0,2] = min;
 
-                    Matrix.Tile(cc,input.Rows,1);
+                    cc = Matrix.Tile(cc,input.Rows,1);
 
                     Plotter plts = new Plotter(new ColorSet(new Color[]{Color.SteelBlue,Color.Red,Color.Green,Color.Blue}));
                     // Data mode always has a single channel, so the range and mean overlay goes in

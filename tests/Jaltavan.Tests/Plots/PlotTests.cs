@@ -169,5 +169,39 @@ namespace Jaltavan.Tests.Plots
             s = ea.DeNormalize(normal, new Signal(new Matrix(1, 2, new double[] { 0.5, 1 }, true)));
             Assert.Equal(new double[] { 5, 9 }, s.Data.data);
         }
+
+        [Fact]
+        public void FunctionLayerPreviewInDataModeDrawsTheOutputsMaximumAcrossTheSamples()
+        {
+            FunctionLayerGui layer = new FunctionLayerGui();
+            layer.Function = new Jaltavan.Plugins.Functions.Tanh();
+            layer.DataMatrix = new Matrix(1, 1);
+            layer.SetSignal(new Signal(new Matrix(3, 1, new double[] { -1, 0, 1 }, true)));
+            IControl control = layer.Control;
+            control.WorkMode = WorkModes.Data;
+            control.Size = new Size(120, 120);
+            Bitmap b = new Bitmap(120, 120);
+            // libgdiplus ignores the plotter's mapping of values onto its box, so points land at
+            // (sample, -value); the shift brings them into view. The second paint has 116 samples.
+            for (int k = 0; k < 2; k++)
+                using (Graphics g = Graphics.FromImage(b))
+                {
+                    g.TranslateTransform(0, 60);
+                    typeof(System.Windows.Forms.Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(control, new object[] { new System.Windows.Forms.PaintEventArgs(g, new Rectangle(0, 0, 120, 120)) });
+                }
+            int redColumns = 0;
+            for (int x = 0; x < b.Width; x++)
+                for (int y = 0; y < b.Height; y++)
+                {
+                    Color c = b.GetPixel(x, y);
+                    if (c.R > 200 && c.G < 80 && c.B < 80)
+                    {
+                        redColumns++;
+                        break;
+                    }
+                }
+            Assert.True(redColumns > 40, "red columns: " + redColumns);
+        }
     }
 }
