@@ -367,6 +367,11 @@ namespace Jaltavan.Data {
             // before the fill.
             InitialInfo = null;
             inFormat.FillData(this); // this is the method for minimizing reads from the input format
+            // The new data comes with new columns: the filters the next ReEval passes it through
+            // turn their per-column settings into positions, to be bound to the new columns.
+            foreach (CoreUnitFilter f in filters)
+                if (f.Active)
+                    f.LockDown();
             CreateInitialInfo();
             // Freshly filled input is also the output until the filter chain produces copies.
             outputBuffer = inputBuffer;

@@ -278,6 +278,31 @@ namespace Jaltavan.Tests.Data
             Assert.Throws<IndexOutOfRangeException>(() => ds.SetActiveRange(SetType.Training, 0, 3));
         }
 
+        [Fact]
+        public void DataSourceKeepsItsColumnChoicesWhenItsUnitIsReloaded()
+        {
+            string path = TempFile("x,y,z\n0,1,1\n10,3,1\n");
+            CVSFileGUI csv = Csv(path);
+            csv.ValPercent = 0;
+            DataUnit unit = new DataUnit(csv);
+            unit.ReCalc(true);
+            DataSource ds = new DataSource();
+            ds.Add(unit);
+            ds.Apply();
+            ds.RemoveColumn("z");
+            ds.SetAction(ds.IncommingFeatures[1], DataSource.Action.Preserve);
+            // x is scaled over 0..10, then the learned bounds are kept.
+            ds.StepToNextEpoch(SetType.Training);
+            ds.ScNrAdaptation = ScNrFilterII.AdaptationMode.Fixed;
+
+            File.WriteAllText(path, "x,y,z\n20,7,1\n10,5,2\n");
+            unit.ReCalc(true);
+            ds.StepToNextEpoch(SetType.Training);
+            ds.SetActiveRange(SetType.Training, 0, 2);
+            Assert.Equal(new double[] { 3, 7, 1, 5 }, ds.GetSignal()[0].Data.data);
+            File.Delete(path);
+        }
+
         static string Png(string dir, string name, int w, int h, System.Drawing.Color c)
         {
             string file = Path.Combine(dir, name);
