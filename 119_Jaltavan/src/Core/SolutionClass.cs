@@ -482,7 +482,7 @@ namespace Jaltavan.Core
 				FromXml(doc);
 				return;
 			}
-			string res= Cryptic.DecryptString(n.InnerText, key);
+			string res= Cryptic.DecryptString(n.InnerText, "INTEGRATED_KEY_PLACEHOLDER");
 			if(res==EncryptionMode.IntegratedKey.ToString())
 			{
 				key="INTEGRATED_KEY_PLACEHOLDER";

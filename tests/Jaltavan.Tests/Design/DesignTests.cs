@@ -83,6 +83,13 @@ namespace Jaltavan.Tests.Design
             Assert.Equal(ends, Ends(s2));
             Assert.Equal(13, ((Jaltavan.Plugins.FunctionSource.FunctionSource)s2.GetPlugBox("FunctionSource").GuiPlug).Samples);
             Assert.Contains(main.RecentFiles.ToArray(), r => r.Path == file);
+
+            // Saved with a user key: it opens with that key and not with another.
+            main.nexus.Solution.EncryptionKeyMode = EncryptionMode.UserKey;
+            XmlDocument locked = main.nexus.Solution.ToEncryptedXml("key");
+            Assert.ThrowsAny<Exception>(() => main.nexus.Solution.FromEncryptedXml(locked, "other"));
+            main.nexus.Solution.FromEncryptedXml(locked, "key");
+            Assert.Equal(ends, Ends(Area.Structure));
         }
 
         [Fact]
