@@ -284,7 +284,7 @@ namespace Jaltavan.Synapse
                 }
                 foreach (String d in dirs)
                 {
-                    Jaltavan.GLib.PlantNode<NetSnippet> subnode = new Jaltavan.GLib.PlantNode<NetSnippet>(d.Substring(d.LastIndexOf("\\") + 1));
+                    Jaltavan.GLib.PlantNode<NetSnippet> subnode = new Jaltavan.GLib.PlantNode<NetSnippet>(Path.GetFileName(d));
                     // Added before filling, so an empty subfolder still appears in the tree.
                     root.Nodes.Add(subnode);
                     subnode.SelectedImageIndex = 1;

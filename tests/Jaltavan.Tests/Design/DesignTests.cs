@@ -130,6 +130,16 @@ namespace Jaltavan.Tests.Design
             c.AddCopy(new NetSnippet(doc, s), new Vector(200, 300));
             Assert.Equal(6, s.Groups.Length);
             Assert.Equal(4, s.GLinks.Length);
+
+            // The library lists a snippet in a subfolder of the user's Snippets folder by their names.
+            new ConfigManager(Path.Combine(root, "config"));
+            ConfigManager.SetParam("Synapse_UserDir", root);
+            Directory.CreateDirectory(Path.Combine(root, "Snippets", "Layers"));
+            File.Copy(file, Path.Combine(root, "Snippets", "Layers", "layers.synsnip"));
+            SnippetContaier library = new SnippetContaier { Master = c };
+            library.ReloadTree();
+            Assert.Equal("Layers", library.SnippetRoot.Nodes[0].Text);
+            Assert.Equal("layers", library.SnippetRoot.Nodes[0].Nodes[0].Text);
         }
 
         [Fact]
