@@ -34,8 +34,8 @@ namespace Jaltavan.Util
         }
 
         /// <summary>
-        /// Throws a CryptographicException when the key is not the one the text was encrypted
-        /// with.
+        /// Gives null when the key is not the one the text was encrypted with: the callers compare
+        /// the result with what they expect (a solution's challenge text) and report a wrong key.
         /// </summary>
         public static string DecryptString(string text, string key)
         {
@@ -45,8 +45,15 @@ namespace Jaltavan.Util
             using (Aes aes = CreateAes(key, salt))
             using (MemoryStream ms = new MemoryStream())
             {
-                using (CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Write))
-                    cs.Write(data, SaltSize, data.Length - SaltSize);
+                try
+                {
+                    using (CryptoStream cs = new CryptoStream(ms, aes.CreateDecryptor(), CryptoStreamMode.Write))
+                        cs.Write(data, SaltSize, data.Length - SaltSize);
+                }
+                catch (CryptographicException)
+                {
+                    return null;
+                }
                 return Encoding.UTF8.GetString(ms.ToArray());
             }
         }

@@ -482,7 +482,7 @@ namespace Jaltavan.Core
 				FromXml(doc);
 				return;
 			}
-			string res= Cryptic.DecryptString(n.InnerText, "INTEGRATED_KEY_PLACEHOLDER");
+			string res= Cryptic.DecryptString(n.InnerText, key);
 			if(res==EncryptionMode.IntegratedKey.ToString())
 			{
 				key="INTEGRATED_KEY_PLACEHOLDER";

@@ -87,7 +87,7 @@ namespace Jaltavan.Tests.Design
             // Saved with a user key: it opens with that key and not with another.
             main.nexus.Solution.EncryptionKeyMode = EncryptionMode.UserKey;
             XmlDocument locked = main.nexus.Solution.ToEncryptedXml("key");
-            Assert.ThrowsAny<Exception>(() => main.nexus.Solution.FromEncryptedXml(locked, "other"));
+            Assert.Equal("Invalid key", Assert.Throws<ArgumentException>(() => main.nexus.Solution.FromEncryptedXml(locked, "other")).Message);
             main.nexus.Solution.FromEncryptedXml(locked, "key");
             Assert.Equal(ends, Ends(Area.Structure));
         }
@@ -140,6 +140,7 @@ namespace Jaltavan.Tests.Design
             library.ReloadTree();
             Assert.Equal("Layers", library.SnippetRoot.Nodes[0].Text);
             Assert.Equal("layers", library.SnippetRoot.Nodes[0].Nodes[0].Text);
+            ConfigManager.Remove("Synapse_UserDir");
         }
 
         [Fact]
