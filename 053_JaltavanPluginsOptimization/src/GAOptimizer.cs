@@ -133,7 +133,6 @@ namespace Jaltavan.Plugins.Optimization
             Chromosome one = new Chromosome(new GeneDouble(-1, 1), length);
             current = new Population(one, size);
             InitOperators();
-            bestpop = null;
             bestfit = double.MinValue;
         }
 

@@ -100,11 +100,11 @@ namespace Jaltavan.Plugins.Optimization {
             
             // Extract the new fitness
             double f = fp.Fitness;
-            // A non-finite fitness is replaced by the stored best pair, so SetResult only receives
-            // finite numbers.
+            // A non-finite fitness is replaced by the stored best pair; the best fitness is kept
+            // inverted (-ln f), so it is turned back into the error SetResult takes.
             if (double.IsNaN(f) || double.IsInfinity(f)) {
                 fromStruct = bo.BestPopulation;
-                f = bo.BestFitness;
+                f = Math.Exp(-bo.BestFitness);
             }
 
             // Report the result to the optimizer

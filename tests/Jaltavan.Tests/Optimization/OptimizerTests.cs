@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Jaltavan.Core;
 using Jaltavan.Learning;
+using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.ControlSystems;
+using Jaltavan.Plugins.FunctionSource;
 using Jaltavan.Plugins.Darwin;
 using Jaltavan.Plugins.Optimization;
 using Xunit;
@@ -178,6 +183,89 @@ namespace Jaltavan.Tests.Optimization
             Assert.Equal(30, term.CurrentEpoch);
             // A random population averages an error of about 30.
             Assert.True(darwin.GetBestPopulation().GetFitness(fit) > -15);
+        }
+
+        /// <summary>
+        /// Gives the errors in turn.
+        /// </summary>
+        class Errors : FitnessProvider
+        {
+            public Queue<double> Next = new Queue<double>(new[] { double.NaN, 0.1, double.NaN });
+            public double Fitness { get { return Next.Dequeue(); } }
+        }
+
+        static GPlugBox Box(Structure s, GuiPlug plug)
+        {
+            GPlugBox box = new GPlugBox(plug, s);
+            box.Defaultify();
+            s.Add(box);
+            return box;
+        }
+
+        [Fact]
+        public void GeneticCoreGivesAFailedExemplarTheBestsError()
+        {
+            // A weight layer passing a sine on, its step and momentum optimized; the libraries
+            // the designer fills from the plug-ins at its start, put back after.
+            List<Type> loaded = new List<Type>(TypeHolder.LoadedTypes);
+            bool wasLoaded = SysLib.IsLoaded;
+            Structure s;
+            StepUpdateGUI rule = new StepUpdateGUI();
+            try
+            {
+                foreach (Type t in typeof(StepUpdateGUI).Assembly.GetTypes())
+                    if (typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !TypeHolder.LoadedTypes.Contains(t))
+                        TypeHolder.LoadedTypes.Add(t);
+                SysLib.InitLib();
+                GSysLib.InitSys();
+                s = new Structure(new Context());
+                GPlugBox x = Box(s, new FunctionSourceGui()), y = Box(s, new FunctionSourceGui());
+                WeightLayerGUI weights = new WeightLayerGUI();
+                weights.DataMatrix = new Matrix(1, 1, 0.2);
+                GPlugBox layer = Box(s, weights), term = Box(s, new DeltaTermGUI());
+                layer.BackUpdate = rule;
+                s.Add(new GLink(x, 0, layer, 0));
+                s.Add(new GLink(y, 0, term, 0));
+                s.Add(new GLink(layer, 0, term, 1));
+                s.ControlSystem = new StaticXPropGUI();
+            }
+            finally
+            {
+                TypeHolder.LoadedTypes.Clear();
+                TypeHolder.LoadedTypes.AddRange(loaded);
+                SysLib.InitLib();
+                GSysLib.InitSys();
+                SysLib.IsLoaded = wasLoaded;
+            }
+
+            BasicLibrary<Translator> translators = GSysLib.TranslatiorLib;
+            GSysLib.TranslatiorLib = new BasicLibrary<Translator>(new[] { typeof(DoubleOptimTranslator) });
+            Genetica genetica = new Genetica();
+            genetica.InitOptimizer();
+            OptimaCore<double> core = genetica.Core;
+            // A round of one generation of two: exemplars 0 to 2.
+            genetica.GOptimizer.PopSize = 2;
+            genetica.GOptimizer.GenSize = 1;
+            core.EpochsPerExemplar = 1;
+            List<double> reported = new List<double>();
+            core.exemplarDone += delegate(int n, double f) { reported.Add(f); };
+            Errors errors = new Errors();
+            double step = 0;
+            for (int n = 0; n < 3; n++)
+            {
+                core.StepExemplar(s, errors);
+                if (n == 1)
+                    step = rule.Step;
+            }
+            GSysLib.TranslatiorLib = translators;
+
+            // A failed exemplar counts as the worst at first, later as the best so far; the
+            // round's end loads the best.
+            Assert.Equal(3, reported.Count);
+            Assert.Equal(double.PositiveInfinity, reported[0]);
+            Assert.Equal(0.1, reported[2], 10);
+            Assert.Equal(FitnessInverter.Invert(0.1), genetica.GOptimizer.BestFitness, 10);
+            Assert.Equal(step, rule.Step, 10);
         }
     }
 }
