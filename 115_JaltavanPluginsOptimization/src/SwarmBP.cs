@@ -90,9 +90,9 @@ namespace Jaltavan.Plugins.Optimization
         {
             settings = new SettingTable();
             settings["Core", "Passes"] = new SettingInt(target.SOptimizer.Passes, "Number of particle movement passes to perform",
-                delegate(int a) { target.SOptimizer.Passes = a; });
+                delegate(int a) { target.SOptimizer.Passes = a; target.Core.Exemplars = a * target.SOptimizer.Particles; });
             settings["Core", "Particles"] = new SettingInt(target.SOptimizer.Particles, "Number of particles in swarm",
-                    delegate(int a) { target.SOptimizer.Particles = a; });
+                    delegate(int a) { target.SOptimizer.Particles = a; target.Core.Exemplars = target.SOptimizer.Passes * a; });
             settings["Core", "Epochs"] = new SettingInt(target.Core.EpochsPerExemplar, "Number of epochs per pass.",
                     delegate(int a) { target.Core.EpochsPerExemplar = a; });
 

@@ -147,6 +147,12 @@ namespace Jaltavan.Tests.Optimization
 
             Assert.Equal(FitnessInverter.Invert(Error(best)), swarm.SOptimizer.BestFitness, 6);
             Assert.True(Error(best) < 5, "best error " + Error(best));
+
+            // The passes set in the swarm's settings make the run's length.
+            Jaltavan.Settings.Setting<int> passes = (Jaltavan.Settings.Setting<int>)swarm.GetSettings().Find(s => s.Name == "Passes");
+            passes.Value = 3;
+            passes.OnValueChanged();
+            Assert.Equal(30, swarm.Core.Exemplars);
         }
 
         /// <summary>
