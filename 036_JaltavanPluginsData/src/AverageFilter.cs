@@ -46,7 +46,7 @@ namespace Jaltavan.Plugins.Data
 			{				
 				// The first time through, the selection is built from the indices loaded by
 				// FromXml (empty by default), and its changes are forwarded as filter changes.
-				selected = new ColumnSelection(false, outInfo, selectedIndexArray, true); 
+				selected = new ColumnSelection(false, outInfo, selectedIndexArray, false); 
 				selected.SelectionChanged += new SingleEventHandler<ColumnSelection>(SelectionChangedListener);
 			}
 			else

@@ -489,15 +489,18 @@ namespace Jaltavan.Preprocess
 
                 adu.Filters.Remove(mover);
 
-                // Count is already one lower after the removal. With 3 filters, dragging row 0 to
-                // drop index 3 leaves a count of 2, so the filter is appended.
-                if (e.DropIndex >= adu.Filters.Count)
+                // The list counts a move down past the row still in place, so once it is removed
+                // the drop index is one lower. With 3 filters, dragging row 0 onto row 1 (drop
+                // index 2) inserts at 1; onto row 2 (drop index 3) leaves index 2 = count, so the
+                // filter is appended.
+                int to = e.DropIndex > e.DragIndex ? e.DropIndex - 1 : e.DropIndex;
+                if (to >= adu.Filters.Count)
                 {
                     adu.Filters.Add(mover);
                 }
                 else
                 {
-                    adu.Filters.Insert(e.DropIndex, mover);
+                    adu.Filters.Insert(to, mover);
                 }
 
 

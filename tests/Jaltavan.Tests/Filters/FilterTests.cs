@@ -38,6 +38,29 @@ namespace Jaltavan.Tests.Filters
             f.Selected = new ColumnSelection(true);
             DataUnit unit = Unit(1, new double[] { 1, 2, 3, 4, 5, 6 }, f);
             Assert.Equal(new double[] { 1, 1.5, 2, 3, 4, 5 }, Training(unit));
+
+            // Saved with its data and opened again, the unit smooths the same column.
+            TypeHolder.LoadedTypes.Add(typeof(AverageFilterGUI));
+            unit.ByRef = false;
+            DataUnit back = new DataUnit();
+            back.FromXml(unit.ToXml());
+            back.ReCalc(true);
+            Assert.Equal(Training(unit), Training(back));
+        }
+
+        [Fact]
+        public void FilterDraggedOntoTheNextRowTakesItsPlace()
+        {
+            AverageFilterGUI a = new AverageFilterGUI(), b = new AverageFilterGUI(), c = new AverageFilterGUI();
+            DataUnit unit = Unit(1, new double[] { 1, 2 }, a, b, c);
+            using (Jaltavan.Preprocess.FilterStackManager stack = new Jaltavan.Preprocess.FilterStackManager())
+            {
+                stack.ActiveDataUnit = unit;
+                // What the list hands on when row 0 is dropped onto row 1.
+                typeof(Jaltavan.Preprocess.FilterStackManager).GetMethod("filterStackList_ItemNotReallyInsertedEvent", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(stack, new object[] { null, new Jaltavan.GLib.Gui.ItemNotReallyInsertedEventArgs(0, 2, new System.Windows.Forms.ListViewItem(), typeof(System.Windows.Forms.ListViewItem)) });
+            }
+            Assert.Equal(new UnitFilter[] { b, a, c }, unit.Filters);
         }
 
         [Fact]
