@@ -742,11 +742,11 @@ namespace Jaltavan.Data {
                 xml.WriteStartElement("Enbeded_Data");
                 // The input slots are written, which is the data before filtering. The filters are
                 // saved below and reapplied after loading.
-                if (TrainingSet != null)
+                if (inputBuffer[0] != null)
                     RawSerialize(xml, SetType.Training, inputBuffer[0]);
-                if (ValidationSet != null)
+                if (inputBuffer[1] != null)
                     RawSerialize(xml, SetType.Validation, inputBuffer[1]);
-                if (TestSet != null)
+                if (inputBuffer[2] != null)
                     RawSerialize(xml, SetType.Testing, inputBuffer[2]);
                 xml.WriteEndElement();
             }

@@ -28,6 +28,18 @@ namespace Jaltavan.Tests.Core
             Assert.Equal(unit.GUID, back.GUID);
             Assert.Equal(new double[] { 1, 2, 3, 4, 5, 6.5 }, back[SetType.Training].Data.data);
             Assert.Null(back[SetType.Testing]);
+
+            // The data before filtering is what is saved, also when a filter splits off a
+            // validation set the input had not.
+            Jaltavan.Plugins.Data.Mixer mixer = new Jaltavan.Plugins.Data.Mixer();
+            mixer.ValidationShare = 0.5;
+            TypeHolder.LoadedTypes.Add(typeof(Jaltavan.Plugins.Data.Mixer));
+            unit.AddFilter(mixer);
+            unit.ReCalc(false);
+            back = new DataUnit();
+            back.FromXml(unit.ToXml());
+            back.ReCalc(false);
+            Assert.Equal(unit[SetType.Validation].Data.data, back[SetType.Validation].Data.data);
         }
 
         [Fact]
