@@ -38,6 +38,7 @@ namespace Jaltavan.Tests.Core
             unit.ReCalc(false);
             back = new DataUnit();
             back.FromXml(unit.ToXml());
+            TypeHolder.LoadedTypes.Remove(typeof(Jaltavan.Plugins.Data.Mixer));
             back.ReCalc(false);
             Assert.Equal(unit[SetType.Validation].Data.data, back[SetType.Validation].Data.data);
         }

@@ -44,6 +44,7 @@ namespace Jaltavan.Tests.Filters
             unit.ByRef = false;
             DataUnit back = new DataUnit();
             back.FromXml(unit.ToXml());
+            TypeHolder.LoadedTypes.Remove(typeof(AverageFilterGUI));
             back.ReCalc(true);
             Assert.Equal(Training(unit), Training(back));
         }
