@@ -219,12 +219,16 @@ namespace Jaltavan.Tests.Optimization
             StepUpdateGUI rule = new StepUpdateGUI();
             try
             {
+                // Only the plug-ins, in their own order, whatever other tests left loaded.
+                TypeHolder.LoadedTypes.Clear();
                 foreach (Type t in typeof(StepUpdateGUI).Assembly.GetTypes())
                     if (typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !TypeHolder.LoadedTypes.Contains(t))
                         TypeHolder.LoadedTypes.Add(t);
                 SysLib.InitLib();
                 GSysLib.InitSys();
                 s = new Structure(new Context());
+                // The rules are chosen for this control system, whatever the library's default.
+                s.ControlSystem = new StaticXPropGUI();
                 GPlugBox x = Box(s, new FunctionSourceGui()), y = Box(s, new FunctionSourceGui());
                 WeightLayerGUI weights = new WeightLayerGUI();
                 weights.DataMatrix = new Matrix(1, 1, 0.2);
@@ -233,7 +237,6 @@ namespace Jaltavan.Tests.Optimization
                 s.Add(new GLink(x, 0, layer, 0));
                 s.Add(new GLink(y, 0, term, 0));
                 s.Add(new GLink(layer, 0, term, 1));
-                s.ControlSystem = new StaticXPropGUI();
             }
             finally
             {
