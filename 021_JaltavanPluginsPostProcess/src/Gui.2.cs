@@ -92,11 +92,7 @@ namespace Jaltavan.Plugins.PostProcess
 			foreach (XmlNode typed in doc.SelectNodes("//*[@" + XMLProducer.GETTYPE + "]"))
 			{
 				string name = typed.Attributes.GetNamedItem(XMLProducer.GETTYPE).Value;
-				Type type = TypeHolder.LoadedTypes.Find(delegate(Type t) { return t.FullName == name; });
-				if (type == null)
-					foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-						if ((type = a.GetType(name)) != null)
-							break;
+				Type type = StandardTemplate.Find(name);
 				if (type == null)
 					continue;
 				AssemblyName an = null;

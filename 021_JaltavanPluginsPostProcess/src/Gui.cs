@@ -541,10 +541,11 @@ namespace Jaltavan.Plugins.PostProcess
                         ids.Add(ass.GetName().Name + ".dll");
 					else
 					{
-						ids.Add(new Uri(ass.CodeBase).LocalPath);
+						string file = new Uri(ass.CodeBase).LocalPath;
+						ids.Add(file);
 						assemblies.Add(new KeyValuePair<string,string>(
-							new Uri(ass.CodeBase).LocalPath,
-							dir.FullName + Path.DirectorySeparatorChar + Path.GetFileName(new Uri(ass.CodeBase).LocalPath)));
+							file,
+							dir.FullName + Path.DirectorySeparatorChar + Path.GetFileName(file)));
 					}
 
 				string[] refds = ids.ToArray();

@@ -62,8 +62,7 @@ namespace Jaltavan.Plugins.PostProcess {
 			code.AppendLine( "\t\tprivate Molecule molecule;" );
 			code.AppendLine();
 
-			string summary = "Builds the system: its components, links, control system and data units.";
-			code.AppendLine( "\t\t/// <summary>" + summary + "</summary>" );
+			Document( code, doc, MemberType.Method, full + ".#ctor", "Builds the system: its components, links, control system and data units." );
 			code.AppendLine( "\t\tpublic " + systemName + "()" );
 			code.AppendLine( "\t\t{" );
 			code.AppendLine( "\t\t\tTypeHolder holder = new TypeHolder();" );
@@ -91,34 +90,27 @@ namespace Jaltavan.Plugins.PostProcess {
 			code.AppendLine( "\t\t\tmolecule = new Molecule(context, network, null);" );
 			code.AppendLine( "\t\t}" );
 			code.AppendLine();
-			doc.WriteMember( MemberType.Method, full + ".#ctor", summary, null, null );
 
-			summary = "The network: its components by ID, its links and its control system.";
-			code.AppendLine( "\t\t/// <summary>" + summary + "</summary>" );
+			Document( code, doc, MemberType.Property, full + ".Molecule", "The network: its components by ID, its links and its control system." );
 			code.AppendLine( "\t\tpublic Molecule Molecule" );
 			code.AppendLine( "\t\t{" );
 			code.AppendLine( "\t\t\tget { return molecule; }" );
 			code.AppendLine( "\t\t}" );
 			code.AppendLine();
-			doc.WriteMember( MemberType.Property, full + ".Molecule", summary, null, null );
 
-			summary = "Runs one epoch: every sample of the data once.";
-			code.AppendLine( "\t\t/// <summary>" + summary + "</summary>" );
+			Document( code, doc, MemberType.Method, full + ".Run", "Runs one epoch: every sample of the data once." );
 			code.AppendLine( "\t\tpublic void Run()" );
 			code.AppendLine( "\t\t{" );
 			code.AppendLine( "\t\t\tmolecule.ControlSystem.StepEpoch();" );
 			code.AppendLine( "\t\t}" );
 			code.AppendLine();
-			doc.WriteMember( MemberType.Method, full + ".Run", summary, null, null );
 
-			summary = "Runs one sample.";
-			code.AppendLine( "\t\t/// <summary>" + summary + "</summary>" );
+			Document( code, doc, MemberType.Method, full + ".Step", "Runs one sample." );
 			code.AppendLine( "\t\tpublic void Step()" );
 			code.AppendLine( "\t\t{" );
 			code.AppendLine( "\t\t\tmolecule.ControlSystem.StepSample();" );
 			code.AppendLine( "\t\t}" );
 			code.AppendLine();
-			doc.WriteMember( MemberType.Method, full + ".Step", summary, null, null );
 
 			List<string> names = new List<string>( new string[] { systemName, "Molecule", "Run", "Step", "Output" } );
 			foreach ( KeyValuePair<string, OutputShortcut> shortcut in shortcuts ) {
@@ -133,14 +125,13 @@ namespace Jaltavan.Plugins.PostProcess {
 						continue;
 					}
 					names.Add( name );
-					summary = "Output " + port.Key + " of " + shortcut.Value.Name + ( port.Value.Key == null ? "." : ", unstaged." );
-					code.AppendLine( "\t\t/// <summary>" + summary + "</summary>" );
+					Document( code, doc, MemberType.Property, full + "." + name,
+						"Output " + port.Key + " of " + shortcut.Value.Name + ( port.Value.Key == null ? "." : ", unstaged." ) );
 					code.AppendLine( "\t\tpublic Signal " + name );
 					code.AppendLine( "\t\t{" );
 					code.AppendLine( "\t\t\tget { return Output(\"" + shortcut.Key + "\", " + port.Key + ", " + ( port.Value.Key == null ? "null" : "\"" + port.Value.Key + "\"" ) + ", " + port.Value.Value + "); }" );
 					code.AppendLine( "\t\t}" );
 					code.AppendLine();
-					doc.WriteMember( MemberType.Property, full + "." + name, summary, null, null );
 				}
 			}
 
@@ -162,16 +153,35 @@ namespace Jaltavan.Plugins.PostProcess {
 		}
 
 		/// <summary>
+		/// The summary of a member, in the source before the member and in doc.
+		/// </summary>
+		private static void Document( StringBuilder code, DocXmlWriter doc, MemberType type, string member, string summary ) {
+			code.AppendLine( "\t\t/// <summary>" + summary + "</summary>" );
+			doc.WriteMember( type, member, summary, null, null );
+		}
+
+		/// <summary>
 		/// The simple name of the assembly of a loaded type.
 		/// </summary>
 		private static string AssemblyOf( string type ) {
+			Type t = Find( type );
+			return t == null ? "" : t.Assembly.GetName().Name;
+		}
+
+		/// <summary>
+		/// The type of that full name among the loaded types, else in the assemblies of the
+		/// application domain; null when there is none.
+		/// </summary>
+		internal static Type Find( string type ) {
 			foreach ( Type t in TypeHolder.LoadedTypes )
 				if ( t.FullName == type )
-					return t.Assembly.GetName().Name;
-			foreach ( System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies() )
-				if ( a.GetType( type ) != null )
-					return a.GetName().Name;
-			return "";
+					return t;
+			foreach ( System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies() ) {
+				Type t = a.GetType( type );
+				if ( t != null )
+					return t;
+			}
+			return null;
 		}
 	}
 }

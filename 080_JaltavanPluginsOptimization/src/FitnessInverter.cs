@@ -9,5 +9,12 @@ namespace Jaltavan.Plugins.Optimization {
         public static double Invert(double fitness) {
             return (-1.0) * Math.Log(fitness);
         }
+
+        /// <summary>
+        /// The fitness that Invert turned into inverted.
+        /// </summary>
+        public static double Revert(double inverted) {
+            return Math.Exp(-inverted);
+        }
     }
 }

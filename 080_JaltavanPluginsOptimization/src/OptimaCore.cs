@@ -101,10 +101,10 @@ namespace Jaltavan.Plugins.Optimization {
             // Extract the new fitness
             double f = fp.Fitness;
             // A non-finite fitness is replaced by the stored best pair; the best fitness is kept
-            // inverted (-ln f), so it is turned back into the error SetResult takes.
+            // inverted, so it is turned back into the error SetResult takes.
             if (double.IsNaN(f) || double.IsInfinity(f)) {
                 fromStruct = bo.BestPopulation;
-                f = Math.Exp(-bo.BestFitness);
+                f = FitnessInverter.Revert(bo.BestFitness);
             }
 
             // Report the result to the optimizer
