@@ -47,15 +47,6 @@ namespace Jaltavan.Tests.PostProcess
             }
         }
 
-        private static void Put(Molecule net, Atom a, Propagator prop, UpdateRule back)
-        {
-            net.Add(null, a, new NoUpdateRule());
-            prop.AttachTo(a);
-            net.SetPropagator(null, a, prop);
-            back.AttachTo((Atom)prop);
-            net.SetBackwardRule(null, a, back);
-        }
-
         private static FunctionSource Sine()
         {
             FunctionSource source = new FunctionSource();
@@ -83,10 +74,10 @@ namespace Jaltavan.Tests.PostProcess
             layer.DataMatrix = new Matrix(1, 1, 0.2);
             DeltaTerminator term = new DeltaTerminator();
             term.Metric = new L2Metric();
-            Put(net, x, new BlockPropagator(), new NoUpdateRule());
-            Put(net, y, new BlockPropagator(), new NoUpdateRule());
-            Put(net, layer, new WeightLayerPropagator(), new StepUpdate { Step = 0.05 });
-            Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
+            Training.TrainingTests.Put(net, x, new BlockPropagator(), new NoUpdateRule());
+            Training.TrainingTests.Put(net, y, new BlockPropagator(), new NoUpdateRule());
+            Training.TrainingTests.Put(net, layer, new WeightLayerPropagator(), new StepUpdate { Step = 0.05 });
+            Training.TrainingTests.Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
             net.AddLink(null, new Link(x, 0, layer, 0));
             net.AddLink(null, new Link(y, 0, term, 0));
             net.AddLink(null, new Link(layer, 0, term, 1));

@@ -12,14 +12,6 @@ namespace Jaltavan.Tests.PostProcess
 {
     public class SensitivityTests
     {
-        private static void Put(Molecule net, Atom a, Propagator prop)
-        {
-            net.Add(null, a, new NoUpdateRule());
-            prop.AttachTo(a);
-            net.SetPropagator(null, a, prop);
-            net.SetBackwardRule(null, a, new NoUpdateRule());
-        }
-
         /// <summary>
         /// Two inputs passed on to two outputs: dithering an input moves its own output; the
         /// analysis leaves the network and its terminator as they were.
@@ -42,10 +34,10 @@ namespace Jaltavan.Tests.PostProcess
             layer.DataMatrix = new Matrix(2, 2, new double[] { 1, 0, 0, 1 }, true);
             DeltaTermGUI term = new DeltaTermGUI { Metric = new L2Metric() };
             term.Inputs = new[] { 2, 2 };
-            Put(net, x, new BlockPropagator());
-            Put(net, y, new BlockPropagator());
-            Put(net, layer, new WeightLayerPropagator());
-            Put(net, term, new DeltaTerminatorPropagator());
+            Training.TrainingTests.Put(net, x, new BlockPropagator(), new NoUpdateRule());
+            Training.TrainingTests.Put(net, y, new BlockPropagator(), new NoUpdateRule());
+            Training.TrainingTests.Put(net, layer, new WeightLayerPropagator(), new NoUpdateRule());
+            Training.TrainingTests.Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
             net.AddLink(null, new Link(x, 0, layer, 0));
             net.AddLink(null, new Link(y, 0, term, 0));
             net.AddLink(null, new Link(layer, 0, term, 1));

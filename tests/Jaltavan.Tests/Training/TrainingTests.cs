@@ -37,7 +37,11 @@ namespace Jaltavan.Tests.Training
             public int[] Outputs { get; set; } = { 1, 1 };
         }
 
-        private static void Put(Net net, Atom a, Propagator prop, UpdateRule back)
+        /// <summary>
+        /// Adds a to the network with its propagator and backward rule, attached as the control
+        /// systems attach them; the post-process tests build their networks with it too.
+        /// </summary>
+        internal static void Put(Molecule net, Atom a, Propagator prop, UpdateRule back)
         {
             net.Add(null, a, new NoUpdateRule());
             prop.AttachTo(a);
