@@ -62,8 +62,11 @@ namespace ILMerging
             // References are looked for beside the inputs.
             List<string> dirs = new List<string>();
             foreach (string input in inputs)
-                if (!dirs.Contains(Path.GetDirectoryName(Path.GetFullPath(input))))
-                    dirs.Add(Path.GetDirectoryName(Path.GetFullPath(input)));
+            {
+                string dir = Path.GetDirectoryName(Path.GetFullPath(input));
+                if (!dirs.Contains(dir))
+                    dirs.Add(dir);
+            }
             options.SearchDirectories = dirs;
             options.DebugInfo = DebugInfo;
             options.CopyAttributes = CopyAttributes;
