@@ -183,7 +183,6 @@ namespace Jaltavan.Synapse
             // 
             // Synapse
             // 
-            this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
             this.BackColor = System.Drawing.Color.White;
             this.ClientSize = new System.Drawing.Size(952, 593);
             this.Controls.Add(this.mdiStrip);

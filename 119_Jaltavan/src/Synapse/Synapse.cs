@@ -259,7 +259,8 @@ namespace Jaltavan.Synapse
 
 		/// <summary>
 		/// RapeDNB must run before the first SwitchMode, because that call loads the layouts it
-		/// registers. If no maximized state was stored, the current state is kept.
+		/// registers. A saved place is kept instead of the centred start position. If no maximized
+		/// state was stored, the current state is kept.
 		/// </summary>
 		void Synapse_Load(object sender, EventArgs e)
 		{
@@ -271,6 +272,8 @@ namespace Jaltavan.Synapse
 			if (str != null)
 			{
 				int[] pos = Jaltavan.Maths.Integer.Decode(str);
+				StartPosition = FormStartPosition.Manual;
+				DesktopLocation = new Point(pos[0], pos[1]);
 			}
 
 			if (ConfigManager.GetParam("SynapseLayout_WindowMaximized", WindowState == FormWindowState.Maximized))
