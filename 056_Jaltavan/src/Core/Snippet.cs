@@ -79,6 +79,11 @@ namespace Jaltavan.Core
             }
             groups = gs.ToArray();
             links = ls.ToArray();
+            // A group read from XML has its banned ports but not yet the links between them, which
+            // it hides.
+            foreach (Group g in groups)
+                if (g is Container)
+                    ((Container)g).investigate(links);
         }
 
         /// <summary>

@@ -382,8 +382,10 @@ namespace Jaltavan.Core
 					}
 				}
 
-				// Climbs parent groups level by level. Each level is sorted and de-duplicated, so
-				// a parent shared by many boxes is renamed and added to tops once.
+				// Climbs parent groups level by level. Each level is sorted and de-duplicated, and a
+				// group met again on a higher level (its members sit at different depths) is passed
+				// over, so a parent shared by many boxes is renamed and added to tops once.
+				List<Group> climbed = new List<Group>();
 				while (par.Count > 0)
 				{
 					Group[] set = par.ToArray();
@@ -391,6 +393,8 @@ namespace Jaltavan.Core
 					par.Clear();
 					foreach (Group aG in DuplicateFilter(set))
 					{
+						if (climbed.Contains(aG)) continue;
+						climbed.Add(aG);
 						if (!aG.IsBaseLevel) aG.Name = this.GetNextName(aG.Name);
 						if (aG.IsSubGroup) par.Add(aG.ParentGroup);
 						else if (!tops.Contains(aG))
@@ -1146,6 +1150,8 @@ namespace Jaltavan.Core
 			OnErrorDetected("Reload", "Reloading from XML started.", ErrorAlert.Information, ErrorReportStyle.AllowCaption);
 			try { this.Name = xml.SelectSingleNode("//Structure/Name").InnerText; }
 			catch { OnErrorDetected("XML extraction", "Cannot extract Name from XML", ErrorAlert.Information, ErrorReportStyle.None); }
+			try { this.GUID = xml.SelectSingleNode("//Structure/Base/" + XMLProducer.HEADER).Attributes.GetNamedItem(XMLProducer.ID).Value; }
+			catch { OnErrorDetected("XML extraction", "Cannot extract GUID from XML", ErrorAlert.Information, ErrorReportStyle.None); }
 
 			GControlSystem gcs = null;
 			// Each nesting level reports its own failure. Missing XML, an unknown type and bad

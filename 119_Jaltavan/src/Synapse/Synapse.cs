@@ -1511,15 +1511,17 @@ namespace Jaltavan.Synapse
 			return true;
 		}
 		/// <summary>
-		/// Toolbar and menu check states are kept in step. Nothing is checked when no work area is
-		/// active, but MouseModeChanged is still raised.
+		/// Every work area takes the mode, also before one is active (at the start), so each canvas
+		/// follows the toolbar. Toolbar and menu check states are kept in step. Nothing is checked
+		/// when no work area is active, but MouseModeChanged is still raised.
 		/// </summary>
 		private void SetMouseMode(MouseModes mode)
 		{
+			foreach (WorkArea wa in nexus.Solution.GetWorkAreas())
+				wa.MouseMode = mode;
 			if (mode == MouseModes.MoveSelect)
 				if (ActiveWorkArea != null)
 				{
-					ActiveWorkArea.MouseMode = MouseModes.MoveSelect;
 					((ButtonItem)mouseModeBar.Items["tbNormal"]).Checked = true;
 					((ButtonItem)mouseModeBar.Items["tbInternal"]).Checked = false;
 					((ButtonItem)mouseModeBar.Items["tbLink"]).Checked = false;
@@ -1534,7 +1536,6 @@ namespace Jaltavan.Synapse
 			if (mode == MouseModes.Edit)
 				if (ActiveWorkArea != null)
 				{
-					ActiveWorkArea.MouseMode = MouseModes.Edit;
 					((ButtonItem)mouseModeBar.Items["tbNormal"]).Checked = false;
 					((ButtonItem)mouseModeBar.Items["tbInternal"]).Checked = true;
 					((ButtonItem)mouseModeBar.Items["tbLink"]).Checked = false;
@@ -1549,7 +1550,6 @@ namespace Jaltavan.Synapse
 			if (mode == MouseModes.Link)
 				if (ActiveWorkArea != null)
 				{
-					ActiveWorkArea.MouseMode = MouseModes.Link;
 					((ButtonItem)mouseModeBar.Items["tbNormal"]).Checked = false;
 					((ButtonItem)mouseModeBar.Items["tbInternal"]).Checked = false;
 					((ButtonItem)mouseModeBar.Items["tbLink"]).Checked = true;
@@ -1564,7 +1564,6 @@ namespace Jaltavan.Synapse
             if (mode == MouseModes.Zoom)
                 if (ActiveWorkArea != null)
                 {
-                    ActiveWorkArea.MouseMode = MouseModes.Zoom;
                     ((ButtonItem)mouseModeBar.Items["tbNormal"]).Checked = false;
                     ((ButtonItem)mouseModeBar.Items["tbInternal"]).Checked = false;
                     ((ButtonItem)mouseModeBar.Items["tbLink"]).Checked = false;

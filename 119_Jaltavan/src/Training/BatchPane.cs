@@ -70,11 +70,14 @@ namespace Jaltavan.Training
 
 
         /// <summary>
-        /// Valid only after AttachTo, since host must be non-null. A new delegate removes the
-        /// earlier one because delegates compare equal by target and method.
+        /// Does nothing when not attached: a closing solution detaches each of its work areas, and
+        /// the pane is attached to the last one only. A new delegate removes the earlier one
+        /// because delegates compare equal by target and method.
         /// </summary>
         public void Detach()
         {
+            if (host == null)
+                return;
             host.ChangedEvent -= new SomeEventHandler<Structure, StructureChangedEventArgs>(host_ChangedEvent);
             host = null;
             return;

@@ -60,6 +60,14 @@ namespace Jaltavan.Tests.Design
             return string.Join(" ", s.GLinks.Select(l => l.From.Name + ">" + l.To.Name).OrderBy(x => x));
         }
 
+        /// <summary>Each work area's id, mouse mode, top groups (names, ids, boxes) and the links its canvas draws.</summary>
+        private static string Ids(Solution s)
+        {
+            return string.Join(" ", s.GetWorkAreas().Select(w => w.GUID + " " + w.MouseMode + ": " + string.Join(",",
+                w.Structure.Groups.Select(g => g.Name + "=" + g.GUID + "(" + string.Join(",", g.GetLowestLevel().Select(x => x.GUID)) + ")"))
+                + " drawn: " + string.Join(",", w.Structure.GLinks.Where(l => new DLink(l).Visible).Select(l => l.From.Name + ">" + l.To.Name))));
+        }
+
         [Fact]
         public void NetworkSavedAsSolutionOpensAgainWithItsComponentsLinksAndSettings()
         {
@@ -68,6 +76,13 @@ namespace Jaltavan.Tests.Design
             Setting<int> samples = (Setting<int>)b[0].GetSettings().First(s => s.Name == "Samples");
             samples.Value = 13;
             samples.OnValueChanged();
+            // The source and the first layer grouped and renamed, and a second work area.
+            Area.Commander.Select(false, Area.Structure.Groups[0], Area.Structure.Groups[1]);
+            Area.Commander.GroupSelected();
+            Area.Structure.Groups.Last().Name = "SrcGroup";
+            main.CreateNewDocument(null);
+            string ids = Ids(main.nexus.Solution);
+            Assert.All(main.nexus.Solution.GetWorkAreas(), w => Assert.Equal(MouseModes.MoveSelect, w.MouseMode));
             string names = string.Join(",", Area.Structure.Groups.Select(g => g.Name)), ends = Ends(Area.Structure);
             string file = Path.Combine(root, "net.synx");
             main.nexus.Solution.FileName = file;
@@ -78,6 +93,7 @@ namespace Jaltavan.Tests.Design
             main.LoadProject(file);
 
             Structure s2 = Area.Structure;
+            Assert.Equal(ids, Ids(main.nexus.Solution));
             Assert.Equal(names, string.Join(",", s2.Groups.Select(g => g.Name)));
             Assert.Equal("FunctionLayer>Sink FunctionSource>Hidden Hidden>FunctionLayer", Ends(s2));
             Assert.Equal(ends, Ends(s2));
