@@ -97,9 +97,9 @@ namespace Jaltavan.Plugins {
                 for (int col = 0; col < DataMatrix.Columns; col++) {
                     // Column col of the distance matrix holds the per-feature error of this sample
                     // against unit col, so summing it gives one value per unit.
-                    Matrix dist = distance[true, col];
-                    Matrix summer = dist.Sum(false);
-                    // Sum(false) collapses the column to a 1x1 matrix, and this reads that single
+                    Matrix dist = distance[false, col];
+                    Matrix summer = dist.Sum(true);
+                    // Sum(true) collapses the column to a 1x1 matrix, and this reads that single
                     // value.
                     double squareAvr = summer[0, 0];
                     // Each response is exp(-d / (2 s^2)), where d is the mean distance from

@@ -289,7 +289,7 @@ namespace Jaltavan.Plugins {
 		}
 
 		private void ResetInputs() {
-			// Scales are meant to start near c = 1.2 plus noise of level 0.1.
+			// Scales start near c = 1.2 plus noise of level 0.1.
 			double c = 1.2;
 			for (int i = 0; i < d.Length; i++){
 				Matrix dm = new Matrix( d[i]);

@@ -54,10 +54,10 @@ namespace Jaltavan.Maths
         }
 
         /// <summary>
-        /// A 1-by-n row holding a copy of the values.
+        /// A 1-by-n row on the array itself, so filling the matrix fills the array.
         /// </summary>
         public Matrix(double[] row)
-            : this(1, row.Length, row, true)
+            : this(1, row.Length, row, false)
         {
         }
 

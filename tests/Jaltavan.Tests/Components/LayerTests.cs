@@ -1,6 +1,7 @@
 using Jaltavan.Core;
 using Jaltavan.Maths;
 using Jaltavan.Plugins;
+using Jaltavan.Plugins.ErrorMetrics;
 using Jaltavan.Plugins.Functions;
 using Xunit;
 
@@ -69,6 +70,32 @@ namespace Jaltavan.Tests.Components
             fl.DataMatrix = M(1, 1, 0.25 - h);
             double bd = Forward(wl, fl, x);
             Assert.Equal((bu - bd) / (2 * h), fp.Gradient.Data.data[0], 6);
+        }
+
+        [Fact]
+        public void RbfLayerOfMoreUnitsThanInputsAnswersForEachUnitAndTrainsItsCentresOntoTheClusters()
+        {
+            // Three units on two inputs, the weight columns at (0, 0), (3, 1) and (5, 5).
+            RBFLayer rbf = new RBFLayer { Metric = new L2Metric() };
+            rbf.Inputs = new[] { 2 };
+            rbf.Outputs = new[] { 3 };
+            rbf.DataMatrix = M(2, 3, 0, 3, 5, 0, 1, 5);
+            rbf.SetSignal(new Signal(M(1, 2, 1, 1)));
+            // Unit j's L2 errors to (1, 1) sum to s = 1, 2 and 16 and average s / 2: exp(-(s / 2) / (2 s²)).
+            double[] s = { 1, 2, 16 };
+            for (int j = 0; j < 3; j++)
+                Assert.Equal(System.Math.Exp(-1 / (4 * s[j])), rbf.GetSignal()[0].Data.data[j], 12);
+
+            // The competitive rule, after the layer took the samples, moves each centre to a cluster.
+            rbf.DataMatrix = M(2, 3, 1, 3, 1, 1, 1, 3);
+            rbf.SetSignal(new Signal(M(6, 2, -0.2, 0, 0.2, 0, 3.8, 0, 4.2, 0, 0, 3.8, 0, 4.2)));
+            CompetitiveUpdate rule = new CompetitiveUpdate();
+            rule.AttachTo(rbf);
+            for (int i = 0; i < 100; i++)
+                rule.Update(true);
+            double[] centres = { 0, 4, 0, 0, 0, 4 };
+            for (int i = 0; i < 6; i++)
+                Assert.Equal(centres[i], rbf.DataMatrix.data[i], 1);
         }
 
         [Fact]

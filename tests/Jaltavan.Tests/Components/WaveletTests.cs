@@ -2,6 +2,7 @@ using Jaltavan.Core;
 using Jaltavan.Functions;
 using Jaltavan.Maths;
 using Jaltavan.Plugins;
+using Jaltavan.Plugins.ErrorMetrics;
 using Jaltavan.Plugins.Functions;
 using Xunit;
 
@@ -83,6 +84,38 @@ namespace Jaltavan.Tests.Components
                     Assert.Equal((up - Weighted(wl, x, e)) / (2 * h), wp.JacobianTErr.data[i], 6);
                 }
             }
+        }
+
+        [Fact]
+        public void AResetWaveletLayerStartsFromTranslationsAndScalesAndAStepLowersItsError()
+        {
+            WaveletLayer wl = new WaveletLayer();
+            wl.MotherWavelet = new SLOG2();
+            wl.SimulateMultiDimentional = true;
+            wl.Inputs = new[] { 2 };
+            wl.Outputs = new[] { 1 };
+            wl.Reset();
+            // Scales 1.2 give or take 0.1, translations random.
+            foreach (double v in wl.Scale[0])
+                Assert.InRange(v, 1.1, 1.3);
+            Assert.DoesNotContain(0.0, wl.Translatation[0]);
+
+            // The terminator's error on a batch, then once more after a step against the
+            // propagator's gradient of the translations and scales.
+            Matrix x = M(3, 2, 0.5, -0.2, -0.4, 0.3, 0.1, 0.8);
+            Signal target = new Signal(M(3, 1, 0.2, -0.1, 0.4));
+            DeltaTerminator term = new DeltaTerminator { Metric = new L2Metric() };
+            wl.SetSignal(new Signal(x));
+            term.SetSignal(target, wl.GetSignal()[0]);
+            double before = term.Fitness;
+            WaveletLayerProp wp = new WaveletLayerProp();
+            wp.AttachTo(wl);
+            wp.BufferedSignal = new[] { new Signal(x) };
+            wp.SetSignal(term.ErrorDifferential[1]);
+            wl.DataMatrix = wl.DataMatrix - 0.1 * wp.JacobianTErr;
+            wl.SetSignal(new Signal(x));
+            term.SetSignal(target, wl.GetSignal()[0]);
+            Assert.True(term.Fitness < before);
         }
     }
 }

@@ -44,6 +44,24 @@ namespace Jaltavan.Tests.Maths
         }
 
         [Fact]
+        public void SelectorsTakeRowsOrColumnsAndARowMadeOfAnArrayIsThatArray()
+        {
+            Matrix a = M(3, 1, 2, 3, 4, 5, 6);
+            // true takes rows, false columns, in the order listed: a layer's samples are rows, its
+            // units weight columns.
+            Assert.Equal(new double[] { 3, 4 }, a[true, 1].data);
+            Assert.Equal(new double[] { 5, 6, 1, 2 }, a[true, new[] { 2, 0 }].data);
+            Assert.Equal(new double[] { 2, 1, 4, 3, 6, 5 }, a[false, new[] { 1, 0 }].data);
+            a[false, 0] = M(3, 7, 8, 9);
+            Assert.Equal(new double[] { 7, 2, 8, 4, 9, 6 }, a.data);
+
+            // The wavelet layer fills its translations and scales through such a row.
+            double[] d = new double[2];
+            new Matrix(d).Fill(1.2);
+            Assert.Equal(new[] { 1.2, 1.2 }, d);
+        }
+
+        [Fact]
         public void MismatchedSizesThrow()
         {
             Matrix a = M(2, 1, 2, 3, 4, 5, 6);
