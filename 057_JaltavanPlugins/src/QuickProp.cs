@@ -95,6 +95,12 @@ namespace Jaltavan.Plugins
             host = null;
         }
 
+        public override void Reset()
+        {
+            base.Reset();
+            lastGradient = lastChange = new Matrix();
+        }
+
         /// <summary>
         /// Returns the gradient; with update the step is taken at once.
         /// </summary>

@@ -79,6 +79,12 @@ namespace Jaltavan.Plugins
             host = null;
         }
 
+        public override void Reset()
+        {
+            base.Reset();
+            lastChange = new Matrix();
+        }
+
         /// <summary>
         /// Returns the move Step times the gradient; with update it is applied at once.
         /// </summary>

@@ -76,17 +76,17 @@ namespace Jaltavan.Tests.Training
             return m;
         }
 
-        [Fact]
-        public void StepUpdateTrainsALayerThroughStaticXPropAndTheDeltaTerminator()
+        // Data -> weight layer (weight 0, trained by rule) -> delta terminator, under StaticXProp.
+        private static StaticXProp Train(UpdateRule rule, out WeightLayer layer, out DeltaTerminator term)
         {
             Net net = new Net();
             Data data = new Data();
-            WeightLayer layer = new WeightLayer(1, 1);
+            layer = new WeightLayer(1, 1);
             layer.DataMatrix = new Matrix(1, 1, 0.0);
-            DeltaTerminator term = new DeltaTerminator();
+            term = new DeltaTerminator();
             term.Metric = new L2Metric();
             Put(net, data, new BlockPropagator(), new NoUpdateRule());
-            Put(net, layer, new WeightLayerPropagator(), new StepUpdate { Step = 0.01 });
+            Put(net, layer, new WeightLayerPropagator(), rule);
             Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
             net.AddLink(null, new Link(data, 0, layer, 0));
             net.AddLink(null, new Link(data, 1, term, 0));
@@ -96,6 +96,15 @@ namespace Jaltavan.Tests.Training
             cs.Attach(net);
             Assert.True(cs.Validate());
             cs.Mode = ModusOperandi.Training;
+            return cs;
+        }
+
+        [Fact]
+        public void StepUpdateTrainsALayerThroughStaticXPropAndTheDeltaTerminator()
+        {
+            WeightLayer layer;
+            DeltaTerminator term;
+            StaticXProp cs = Train(new StepUpdate { Step = 0.01 }, out layer, out term);
             cs.MaxEpochs = 1;
             cs.Run();
             double first = term.Fitness;
@@ -106,6 +115,27 @@ namespace Jaltavan.Tests.Training
             Assert.Equal(60, cs.CurrentEpoch);
             Assert.InRange(layer.DataMatrix[0, 0], 1.99, 2.01);
             Assert.True(term.Fitness < first / 1000);
+        }
+
+        [Fact]
+        public void AfterResetARunFromTheSameWeightsMatchesTheFirstRun()
+        {
+            // Momentum and QuickProp build on their last step; Reset must forget it. After three
+            // epochs QuickProp still holds a last step (its fourth, on the minimum, is 0).
+            foreach (UpdateRule rule in new UpdateRule[] { new StepUpdate { Step = 0.01, UseMomentum = true, Momentum = 0.5 }, new QuickProp { Step = 0.01 } })
+            {
+                WeightLayer layer;
+                DeltaTerminator term;
+                StaticXProp cs = Train(rule, out layer, out term);
+                cs.MaxEpochs = 3;
+                cs.Run();
+                double weight = layer.DataMatrix[0, 0], fitness = term.Fitness;
+                cs.Reset();
+                layer.DataMatrix = new Matrix(1, 1, 0.0);
+                cs.Run();
+                Assert.Equal(weight, layer.DataMatrix[0, 0], 12);
+                Assert.Equal(fitness, term.Fitness, 12);
+            }
         }
 
         [Fact]
