@@ -5,9 +5,9 @@ namespace Jaltavan.Core
     /// <summary>
     /// How a reported error is to be shown. <see cref="ErrorHandler"/> keeps Log reports in its event
     /// list without telling listeners, lists every Message report, and lists a NewMessage report only
-    /// the first time; the validation list takes ValidationWindow reports and shows ShowBalloon
-    /// reports in a balloon. The other names are the words the components use for these five ways;
-    /// styles may be combined.
+    /// the first time (until the next validation clears the list); the validation list takes these
+    /// as ValidationWindow reports and shows ShowBalloon reports in a balloon. The other names are
+    /// the words the components use for these ways; styles may be combined.
     /// </summary>
     [Flags]
     public enum ErrorReportStyle : int
@@ -27,7 +27,6 @@ namespace Jaltavan.Core
         Api = Log,
         Verbose = Log,
         UserUnfriendly = Log,
-        UseStackTrace = Log,
         Comprehensive = Log,
         Minimal = Log,
         Low = Log,
@@ -73,10 +72,11 @@ namespace Jaltavan.Core
         Solo = NewMessage,
         Timeout = NewMessage,
 
-        ValidationWindow = 8,
+        ValidationWindow = NewMessage,
         Validation = ValidationWindow,
         StaticAnalysis = ValidationWindow,
         ActivateErrorTab = ValidationWindow,
+        UseStackTrace = ValidationWindow,
 
         ShowBalloon = 16,
         StatusBar = ShowBalloon,

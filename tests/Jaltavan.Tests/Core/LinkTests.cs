@@ -36,7 +36,7 @@ namespace Jaltavan.Tests.Core
             Assert.Throws<InvalidOperationException>(() => loop.AddMemory(2));
         }
 
-        private class Log : LogSerializer
+        internal class Log : LogSerializer
         {
             public List<ReportErrorEventArgs> Written = new List<ReportErrorEventArgs>();
 

@@ -139,6 +139,35 @@ namespace Jaltavan.Tests.Training
         }
 
         [Fact]
+        public void WhyASystemIsNotValidShowsInTheValidationList()
+        {
+            // A work area's structure under StaticXProp, its reports wired to the error handler
+            // and the validation list as the solution wires them; the library is put back.
+            BasicLibrary<GControlSystem> systems = GSysLib.GControlSystemLib;
+            GSysLib.GControlSystemLib = new BasicLibrary<GControlSystem>(new[] { typeof(StaticXPropGUI) });
+            Context ctx = new Context();
+            Structure s = new Structure(ctx);
+            GSysLib.GControlSystemLib = systems;
+            Nexus nexus = new Nexus(null) { ErrorHandler = new ErrorHandler(new Core.LinkTests.Log()) };
+            Jaltavan.Synapse.ValidationList list = new Jaltavan.Synapse.ValidationList(nexus);
+            ctx.ErrorDetected += nexus.ErrorHandler.HandleReceivedError;
+
+            // The target is one feature wide, the output two: the terminator's ports can not agree.
+            Data data = new Data { Outputs = new[] { 1, 2 } };
+            DeltaTerminator term = new DeltaTerminator { Metric = new L2Metric() };
+            Molecule net = (Molecule)s;
+            Put(net, data, new BlockPropagator(), new NoUpdateRule());
+            Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
+            net.AddLink(null, new Link(data, 0, term, 0));
+            net.AddLink(null, new Link(data, 1, term, 1));
+            Assert.False(s.Validate());
+            list.SyncGui();
+            List<ReportErrorEventArgs> shown = (List<ReportErrorEventArgs>)typeof(Jaltavan.Synapse.ValidationList)
+                .GetField("valItems", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(list);
+            Assert.Contains(shown, e => e.ErrorType == "Feature mismatched");
+        }
+
+        [Fact]
         public void WithoutATerminatorTheBackwardPassIsNotTriggered()
         {
             Net net = new Net();
