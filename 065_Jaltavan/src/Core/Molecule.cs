@@ -1241,7 +1241,7 @@ namespace Jaltavan.Core
         {
             // The back rule is checked after the propagator may have been replaced, so it is
             // tested against the new propagator.
-            foreach (Attrib at in construct.Values)
+            foreach (Attrib at in new List<Attrib>(construct.Values))
             {
                 Attrib a = at;
                 if (!a.fRule.IsCompatible(a.atom, consys))

@@ -1,4 +1,6 @@
 using Jaltavan.Core;
+using Jaltavan.Learning;
+using Jaltavan.Plugins;
 using Xunit;
 
 namespace Jaltavan.Tests.Core
@@ -27,6 +29,33 @@ namespace Jaltavan.Tests.Core
             Assert.True(net.TryRepairLinks(Molecule.Match.Resistant, null));
             Assert.Equal(new[] { 3 }, end.Inputs);
             Assert.Equal(new[] { 3 }, source.Outputs);
+        }
+
+        [Fact]
+        public void IncompatibleRulesAreReplacedFromTheLibrary()
+        {
+            // A gradient step can not train a block propagator; the library's first compatible
+            // rule takes its place on each component. The library is put back.
+            Net net = new Net(new Context());
+            ZeroEmitter source = new ZeroEmitter();
+            source.Outputs = new[] { 1 };
+            EndCoupling end = new EndCoupling();
+            end.Inputs = new[] { 1 };
+            Training.TrainingTests.Put(net, source, new BlockPropagator(), new StepUpdate());
+            Training.TrainingTests.Put(net, end, new BlockPropagator(), new StepUpdate());
+            CompatiblesqueLibrary<UpdateRule> rules = SysLib.UpdateRuleLib;
+            SysLib.UpdateRuleLib = new CompatiblesqueLibrary<UpdateRule>(new[] { typeof(StepUpdate), typeof(NoUpdateRule) }, typeof(NoUpdateRule));
+            try
+            {
+                Assert.True(net.HasNonCompatibles());
+                Assert.True(net.ReplaceWithCompatible(null));
+                Assert.IsType<NoUpdateRule>(net.GetBackwardRule(source));
+                Assert.IsType<NoUpdateRule>(net.GetBackwardRule(end));
+            }
+            finally
+            {
+                SysLib.UpdateRuleLib = rules;
+            }
         }
     }
 }
