@@ -17,7 +17,7 @@ namespace Jaltavan.Extras
 		private Keys mods = Keys.None;
 		
 		public void KeyDownEventListener(object sender, KeyEventArgs a) {
-			Press(a.KeyValue, a.Modifiers);
+			Press(a.KeyValue & (int)Keys.KeyCode, a.Modifiers);
 		}
 		
 		public void KeyUpEventListener(object sender, KeyEventArgs a) {

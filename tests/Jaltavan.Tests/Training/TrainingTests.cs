@@ -168,6 +168,18 @@ namespace Jaltavan.Tests.Training
         }
 
         [Fact]
+        public void TheCanvasKeyboardTracksAKeyTypedWithControl()
+        {
+            // Mono's key value carries the modifiers; the canvases' keyboard takes the key's code.
+            Jaltavan.Extras.KeyBoard keys = new Jaltavan.Extras.KeyBoard();
+            System.Windows.Forms.Keys ctrlA = System.Windows.Forms.Keys.Control | System.Windows.Forms.Keys.A;
+            keys.KeyDownEventListener(null, new System.Windows.Forms.KeyEventArgs(ctrlA));
+            Assert.True(keys[ctrlA]);
+            keys.KeyUpEventListener(null, new System.Windows.Forms.KeyEventArgs(ctrlA));
+            Assert.False(keys[System.Windows.Forms.Keys.A]);
+        }
+
+        [Fact]
         public void WithoutATerminatorTheBackwardPassIsNotTriggered()
         {
             Net net = new Net();
