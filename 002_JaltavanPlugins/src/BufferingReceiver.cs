@@ -28,6 +28,10 @@ namespace Jaltavan.Plugins
 			/// </summary>
 			EagerEpoch=1,
 			/// <summary>
+			/// Keeps every sample of the last finished epoch of the set, as LazyEpoch does.
+			/// </summary>
+			EveryXsample=LazyEpoch,
+			/// <summary>
 			/// same as LazyEpoch, but buffers a window of epochs at a time.
 			/// </summary>
 			LazyEpochWindow=byte.MinValue|WindowMask,

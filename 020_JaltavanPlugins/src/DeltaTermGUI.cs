@@ -39,14 +39,14 @@ namespace Jaltavan.Plugins
       trainBuffer.Inputs = Inputs;
       trainBuffer.SelectedSet = Jaltavan.Data.SetType.Train;
 		  trainBuffer.SetType = Jaltavan.Data.SetType.Train;
-	  	trainBuffer.BufferMode = BufferingReceiver.BufferStyle.EagerSample;
+	  	trainBuffer.BufferMode = BufferingReceiver.BufferStyle.EveryXsample;
 		  trainBuffer.BufferLength = 1;
 
 	  	validBuffer = new BufferModule();
 		  validBuffer.Inputs = Inputs;
 		  validBuffer.SelectedSet = Jaltavan.Data.SetType.Validation;
 		  validBuffer.SetType = Jaltavan.Data.SetType.Validation;
-		  validBuffer.BufferMode = BufferingReceiver.BufferStyle.EagerSample;
+		  validBuffer.BufferMode = BufferingReceiver.BufferStyle.EveryXsample;
 		  validBuffer.BufferLength = 1;
     }
     private static string defaultm = "Jaltavan.Plugins.ErrorMetrics.L2Metric";
@@ -426,7 +426,7 @@ namespace Jaltavan.Plugins
             // The new buffer follows the currently selected set, while the fixed buffers each keep
             // their own set.
             bufferModule.SelectedSet = set;
-            bufferModule.BufferMode = BufferingReceiver.BufferStyle.EagerSample;
+            bufferModule.BufferMode = BufferingReceiver.BufferStyle.EveryXsample;
             bufferModule.BufferLength = 1;
           }
 				}

@@ -58,32 +58,35 @@ namespace Jaltavan.Tests.Plots
         }
 
         [Fact]
-        public void DeltaTerminatorConfusionMatrixCountsTheSampleItBuffers()
+        public void DeltaTerminatorConfusionMatrixCountsTheSamplesOfTheEpoch()
         {
-            // The terminator buffers one sample: the last of the block, class b, output b. Rows
-            // are the target's class, columns the output's; rows with no samples are 0/0.
+            // The terminator buffers the set's last epoch: class a with output a, class b with
+            // output b. Rows are the target's class, columns the output's.
             DeltaTermGUI term = new DeltaTermGUI { Metric = new Jaltavan.Plugins.ErrorMetrics.L2Metric() };
             term.Inputs = new[] { 2, 2 };
             term.SetType = SetType.Training;
+            term.EpochLength = 2;
             term.SetSignal(new NamedSignal(new Matrix(2, 2, new double[] { 1, 0, 0, 1 }, true), new[] { "a", "b" }),
                 new Signal(new Matrix(2, 2, new double[] { 0.9, 0.1, 0.2, 0.8 }, true)));
+            term.EpochTerminated();
             term.Disply = DeltaTermGUI.DiplayType.Confusion_Matrix;
             DeltaControl control = (DeltaControl)term.Control;
             control.ReDraw();
 
             object plot = typeof(DeltaControl).GetField("confusPlot", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
             Matrix m = (Matrix)typeof(ConfusionPlot).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plot);
-            Assert.Equal(new[] { double.NaN, double.NaN, 0, 1 }, m.data);
+            Assert.Equal(new[] { 1.0, 0, 0, 1 }, m.data);
 
-            // Output vs target plots that sample: the data's 0 on the target axis, the output's 0.2.
+            // Output vs target plots each sample: the data's first feature on the target axis,
+            // the output's on the other.
             term.Disply = DeltaTermGUI.DiplayType.Output_vs_Target;
             control.ReDraw();
             NPlot.Windows.PlotSurface2D surface = (NPlot.Windows.PlotSurface2D)typeof(DeltaControl)
                 .GetField("surface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
             NPlot.PointPlot point = (NPlot.PointPlot)((List<NPlot.IDrawable>)typeof(NPlot.Windows.PlotSurface2D)
                 .GetField("drawables", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(surface))[1];
-            Assert.Equal(new[] { 0.0 }, point.AbscissaData);
-            Assert.Equal(new[] { 0.2 }, point.OrdinateData);
+            Assert.Equal(new[] { 1.0, 0 }, point.AbscissaData);
+            Assert.Equal(new[] { 0.9, 0.2 }, point.OrdinateData);
         }
 
         [Fact]
