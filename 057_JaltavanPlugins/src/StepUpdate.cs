@@ -129,6 +129,9 @@ namespace Jaltavan.Plugins
         /// </summary>
         internal static Matrix GradientOf(Atom host)
         {
+            // The wavelet layer's propagator keeps no filtered input buffer: it gives the gradient
+            // of its translations and scales whole.
+            if (host is WaveletLayerProp) return ((WaveletLayerProp)host).JacobianTErr;
             return Matrix.TransposeOf(((FilteredInputBufferProvider)host).FilteredInputBuffer.Data)
                 * ((GradientProvider)host).Gradient.Data;
         }

@@ -100,8 +100,8 @@ namespace Jaltavan.Tests.Components
                 Assert.InRange(v, 1.1, 1.3);
             Assert.DoesNotContain(0.0, wl.Translatation[0]);
 
-            // The terminator's error on a batch, then once more after a step against the
-            // propagator's gradient of the translations and scales.
+            // The terminator's error on a batch, then once more after a Step update of the
+            // propagator's translations and scales.
             Matrix x = M(3, 2, 0.5, -0.2, -0.4, 0.3, 0.1, 0.8);
             Signal target = new Signal(M(3, 1, 0.2, -0.1, 0.4));
             DeltaTerminator term = new DeltaTerminator { Metric = new L2Metric() };
@@ -112,7 +112,10 @@ namespace Jaltavan.Tests.Components
             wp.AttachTo(wl);
             wp.BufferedSignal = new[] { new Signal(x) };
             wp.SetSignal(term.ErrorDifferential[1]);
-            wl.DataMatrix = wl.DataMatrix - 0.1 * wp.JacobianTErr;
+            StepUpdate step = new StepUpdate();
+            Assert.True(step.IsCompatible(wp, null));
+            step.AttachTo(wp);
+            step.Update(true);
             wl.SetSignal(new Signal(x));
             term.SetSignal(target, wl.GetSignal()[0]);
             Assert.True(term.Fitness < before);
