@@ -76,10 +76,12 @@ namespace Jaltavan.Plugins.Data
                             {
                             // Once per lifetime (or after LockDown), referenced positions are
                             // turned into column descriptors so later layouts can be re-resolved
-                            // by identity through locate.
-                            e.Map = new ColumnInfo[e.RefPos.Length];
-                            for (int i = 0; i < e.Map.Length; i++)
-                                e.Map[i] = outInfo[e.RefPos[i]];
+                            // by identity through locate. The map is kept only when every
+                            // position is found, so a formula corrected later is bound afresh.
+                            ColumnInfo[] map = new ColumnInfo[e.RefPos.Length];
+                            for (int i = 0; i < map.Length; i++)
+                                map[i] = outInfo[e.RefPos[i]];
+                            e.Map = map;
                             }
                         // locate throws when any referenced column is absent; this is caught below
                         // and reported as a missing referenced feature.

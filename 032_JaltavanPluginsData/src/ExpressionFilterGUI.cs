@@ -46,6 +46,20 @@ namespace Jaltavan.Plugins.Data
             return t;
         }
 
+        private string refused;
+
+        /// <summary>
+        /// The error of a refused formula outlasts the re-evaluations that follow, until the next
+        /// formula is taken.
+        /// </summary>
+        protected override FilterInfo BuildOutgoingInfo(FilterInfo incommingInfo)
+        {
+            FilterInfo info = base.BuildOutgoingInfo(incommingInfo);
+            if (refused != null)
+                SetError(refused);
+            return info;
+        }
+
         /// <summary>
         /// Adds or changes the column's formula; a formula the filter refuses becomes its error.
         /// </summary>
@@ -53,6 +67,7 @@ namespace Jaltavan.Plugins.Data
         {
             if (Target.Name == null)
                 Target = IncommingInfo[0];
+            refused = null;
             try
             {
                 this[name] = formula;
@@ -60,7 +75,7 @@ namespace Jaltavan.Plugins.Data
             }
             catch (ArgumentException e)
             {
-                SetError(e.Message);
+                SetError(refused = e.Message);
             }
         }
     }

@@ -61,6 +61,8 @@ namespace Jaltavan.Data
             {
                 if (du.HasData(SetType.Training) == true)
                     du[SetType.Training] = SetClusters(du[SetType.Training], count);
+                if (du.HasData(SetType.Validation) == true)
+                    du[SetType.Validation] = SetClusters(du[SetType.Validation], count);
                 if (du.HasData(SetType.Test) == true)
                     du[SetType.Test] = SetClusters(du[SetType.Test], count);
             }

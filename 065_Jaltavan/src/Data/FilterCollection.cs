@@ -70,6 +70,8 @@ namespace Jaltavan.Data
 
         private void Hook(UnitFilter f)
         {
+            if (f is Atomic && unit != null)
+                ((Atomic)f).Context = unit.Context;
             if (unit != null)
                 f.AttachTo(unit);
             CoreUnitFilter cf = f as CoreUnitFilter;

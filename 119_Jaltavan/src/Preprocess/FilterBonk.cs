@@ -24,7 +24,9 @@ namespace Jaltavan.Preprocess
 
         protected override string[] GetCategories(NamedItem item)
         {
-            return new string[] { ((Jaltavan.Data.GUnitFilter)item).Category };
+            // "Hidden" holds the filters the program makes itself: the stack's frames, SOM clusters.
+            string category = ((Jaltavan.Data.GUnitFilter)item).Category;
+            return category == "Hidden" ? null : new string[] { category };
         }
     }
 }

@@ -169,6 +169,66 @@ namespace Jaltavan.Tests.Filters
             Assert.Throws<ArgumentException>(() => f.Add("Bad", "$0+"));
         }
 
+        // Through the settings as the filter stack edits them: the Add box, then the column's own.
+        [Fact]
+        public void ExpressionCorrectedAfterAnErrorAddsItsColumn()
+        {
+            ExpressionFilterGUI f = new ExpressionFilterGUI();
+            DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4 }, f);
+            Jaltavan.Settings.Setting<string> add = (Jaltavan.Settings.Setting<string>)f.GetSettings().Find(x => x.Name == "Add");
+            add.Value = "Bad: $9*2";
+            add.OnValueChanged();
+            unit.ReCalc(false);
+            Assert.True(f.HasErrors);
+
+            Jaltavan.Settings.Setting<string> bad = (Jaltavan.Settings.Setting<string>)f.GetSettings().Find(x => x.Name == "Bad");
+            bad.Value = "$1-1";
+            bad.OnValueChanged();
+            unit.ReCalc(false);
+            Assert.False(f.HasErrors);
+            Assert.Equal(new double[] { 1, 2, 1, 3, 4, 3 }, Training(unit));
+
+            // A refused formula adds no column and stays the filter's error through the recalculation.
+            add.Value = "Worse: $0+foo";
+            add.OnValueChanged();
+            unit.ReCalc(false);
+            Assert.True(f.HasErrors);
+            Assert.Equal(3, unit.Info.Count);
+        }
+
+        [Fact]
+        public void ExtractSplitMovesTheSelectedColumnToAChildUnit()
+        {
+            Context context = new Context();
+            DataUnit unit = Unit(3, new double[] { 1, 2, 3, 4, 5, 6 });
+            context.DataUnits.Add(unit);
+            ExtractFilterGui f = new ExtractFilterGui();
+            f.Mode = ExtractMode.Split;
+            unit.AddFilter(f);
+            unit.ReEval();
+            f.Selected[f.IncommingInfo[1]] = true;
+            unit.ReCalc(false);
+            Assert.Equal(new double[] { 1, 3, 4, 6 }, Training(unit));
+            DataUnit child = context.DataUnits[1];
+            Assert.Equal(new[] { "Column 2" }, child.Info.GetNames());
+            Assert.Equal(new double[] { 2, 5 }, Training(child));
+        }
+
+        // Deployed as SOM View does it; each set is clustered by the map of two units at 0 and 10.
+        [Fact]
+        public void SomClustersAreAddedToTheValidationSetToo()
+        {
+            DataUnit unit = Unit(1, new double[] { 1 });
+            unit.InputBuffer = new Signal[] { new Signal(new Matrix(2, 1, new double[] { 1, 9 }, true)),
+                new Signal(new Matrix(2, 1, new double[] { 8, 2 }, true)), new Signal(new Matrix(1, 1, new double[] { 7 }, true)) };
+            unit.ReCalc(false);
+            IndexedDataUnit view = new IndexedDataUnit(unit);
+            view.AddFilter(new SOMClusterFilterGUI(new Matrix(1, 2, new double[] { 0, 10 }, true), new Matrix(1, 2, new double[] { 0, 1 }, true), new ScaleInfo[0]));
+            view.FlattenAndDeployFilters();
+            Assert.Equal(new double[] { 1, 1, 0, 9, 0, 1 }, Training(unit));
+            Assert.Equal(new double[] { 8, 0, 1, 2, 1, 0 }, unit[SetType.Validation].Data.data);
+        }
+
         [Fact]
         public void SelectKeepsOrRemovesTheRowsOfTheCondition()
         {
