@@ -706,6 +706,7 @@ namespace Jaltavan.Plugins
 			
 			int index = featureList.Items.IndexOf(fNameBox.Tag);
 			featureList.Items[index] = fNameBox.Text;
+			fNameBox.Tag = fNameBox.Text;
 		}
 		
 		/// <summary>
