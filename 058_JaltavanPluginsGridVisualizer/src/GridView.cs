@@ -572,7 +572,7 @@ The Constant Row is reserved for row index. ""Row < 5"" will give the first 4 ro
             this.toolStripSeparator2,
             this.apply,
             this.reset});
-      this.toolStrip1.Location = new System.Drawing.Point(0, 0);
+      this.toolStrip1.Location = new System.Drawing.Point(this.defaultToolStrip.Right, 0);
       this.toolStrip1.Name = "toolStrip1";
       this.toolStrip1.Size = new System.Drawing.Size(287, 25);
       this.toolStrip1.TabIndex = 2;
@@ -723,6 +723,7 @@ The Constant Row is reserved for row index. ""Row < 5"" will give the first 4 ro
       // 
       this.toolStripTextBox1.Name = "toolStripTextBox1";
       this.toolStripTextBox1.Size = new System.Drawing.Size(250, 25);
+      this.toolStripTextBox1.TextBox.MinimumSize = new System.Drawing.Size(250, 0);
       this.toolStripTextBox1.TextChanged +=
         new System.EventHandler(this.toolStripTextBox1_TextChanged);
       // 

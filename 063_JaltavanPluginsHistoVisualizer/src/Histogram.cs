@@ -569,7 +569,7 @@ namespace Jaltavan.Plugins.HistoVisualizer
             this.Feature,
             this.binLabel,
             this.binBox});
-			this.hedStrip.Location = new System.Drawing.Point(0, 0);
+			this.hedStrip.Location = new System.Drawing.Point(this.defaultToolStrip.Right, 0);
 			this.hedStrip.Name = "hedStrip";
 			this.hedStrip.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
 			this.hedStrip.Size = new System.Drawing.Size(373, 25);

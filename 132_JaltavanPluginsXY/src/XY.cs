@@ -760,7 +760,7 @@ namespace Jaltavan.Plugins.XY
             this.toolStripLabel5,
             this.VFeat,
             this.toolStripSeparator2});
-            this.hedStrip.Location = new System.Drawing.Point(0, 0);
+            this.hedStrip.Location = new System.Drawing.Point(this.defaultToolStrip.Right, 0);
             this.hedStrip.Name = "hedStrip";
             this.hedStrip.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
             this.hedStrip.Size = new System.Drawing.Size(549, 25);

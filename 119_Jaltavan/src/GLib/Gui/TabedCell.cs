@@ -104,6 +104,8 @@ namespace Jaltavan.GLib.Gui
         /// <param name="e"></param>
         protected override void OnMouseDown(MouseEventArgs e)
         {
+            // The base selects the tab under the pointer.
+            base.OnMouseDown(e);
             /// set down stats for dragdrop
             this.drag.Down = e.Location;
             /// find tab below pointer
