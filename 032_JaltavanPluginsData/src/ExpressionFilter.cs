@@ -639,7 +639,10 @@ namespace Jaltavan.Plugins.Data
                     // A new formula reads the incoming columns by position, "$n" column n, until
                     // BuildOutgoingInfo binds them to the columns themselves.
                     if (refPos == null || refPos.Length != maxCol + 1)
+                        {
                         refPos = Integer.Array(maxCol + 1);
+                        map = null;
+                        }
                     }
                 catch (Exception e)
                     {

@@ -194,6 +194,17 @@ namespace Jaltavan.Tests.Filters
             unit.ReCalc(false);
             Assert.True(f.HasErrors);
             Assert.Equal(3, unit.Info.Count);
+
+            // A formula changed to read more columns is bound to them afresh.
+            add.Value = "Two: $0*2";
+            add.OnValueChanged();
+            unit.ReCalc(false);
+            Jaltavan.Settings.Setting<string> two = (Jaltavan.Settings.Setting<string>)f.GetSettings().Find(x => x.Name == "Two");
+            two.Value = "$0+$1";
+            two.OnValueChanged();
+            unit.ReCalc(false);
+            Assert.False(f.HasErrors);
+            Assert.Equal(new double[] { 1, 2, 1, 3, 3, 4, 3, 7 }, Training(unit));
         }
 
         [Fact]
