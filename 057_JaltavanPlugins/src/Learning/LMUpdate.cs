@@ -90,6 +90,13 @@ namespace Jaltavan.Plugins.Learning
             host = null;
         }
 
+        public override void Reset()
+        {
+            base.Reset();
+            lastStep = new Matrix();
+            lastError = double.NaN;
+        }
+
         /// <summary>
         /// Returns JᵀJ and Jᵀe (as a column) of this pass; with update the step is taken at once.
         /// </summary>

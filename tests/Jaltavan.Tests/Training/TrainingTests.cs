@@ -120,9 +120,10 @@ namespace Jaltavan.Tests.Training
         [Fact]
         public void AfterResetARunFromTheSameWeightsMatchesTheFirstRun()
         {
-            // Momentum and QuickProp build on their last step; Reset must forget it. After three
-            // epochs QuickProp still holds a last step (its fourth, on the minimum, is 0).
-            foreach (UpdateRule rule in new UpdateRule[] { new StepUpdate { Step = 0.01, UseMomentum = true, Momentum = 0.5 }, new QuickProp { Step = 0.01 } })
+            // Momentum, QuickProp and LM build on their last step; Reset must forget it. After three
+            // epochs QuickProp still holds a last step (its fourth, on the minimum, is 0); LM keeps
+            // its damping with a correction of 1.
+            foreach (UpdateRule rule in new UpdateRule[] { new StepUpdate { Step = 0.01, UseMomentum = true, Momentum = 0.5 }, new QuickProp { Step = 0.01 }, new LMUpdate { Correction = 1 } })
             {
                 WeightLayer layer;
                 DeltaTerminator term;
