@@ -99,7 +99,7 @@ namespace Jaltavan.Plugins.ControlSystems {
 			switch (repairPolicy) {
 				case RepairPolicy.Suggest: repla = false; break;
 				case RepairPolicy.Autocomplete: repla = replace; break;
-				case RepairPolicy.Always: repla = true; break;
+				case RepairPolicy.Always: case RepairPolicy.CopyBest: repla = true; break;
 			}
 			// Incompatibles are cleared only if replacement is allowed by policy and the molecule
 			// reports that it succeeded. Otherwise the flag stays, and validateMolecule reports
@@ -118,8 +118,8 @@ namespace Jaltavan.Plugins.ControlSystems {
 							ad = adjust && channelRestrictions > 0 ? molly.TryRepairLinks((Molecule.Match)(ushort)(channelRestrictions >>5), this) : false;
 							break;
 						}
-					// The Always policy repairs links on every match.
-					case RepairPolicy.Always: ad = molly.TryRepairLinks(Molecule.Match.All, this); break;
+					// The Always policy, and CopyBest that the optimizers set, repair links on every match.
+					case RepairPolicy.Always: case RepairPolicy.CopyBest: ad = molly.TryRepairLinks(Molecule.Match.All, this); break;
 				}
 				if (ad) c = (Condition)((byte)c & (byte)~Condition.InvalidLinks);
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Jaltavan.Core;
 using Jaltavan.Learning;
@@ -208,15 +209,14 @@ namespace Jaltavan.Tests.Optimization
             return box;
         }
 
-        [Fact]
-        public void GeneticCoreGivesAFailedExemplarTheBestsError()
+        /// <summary>
+        /// A network under StaticXProp, built with the libraries the designer fills from the
+        /// plug-ins at its start, put back after.
+        /// </summary>
+        static Structure Network(Action<Structure> build)
         {
-            // A weight layer passing a sine on, its step and momentum optimized; the libraries
-            // the designer fills from the plug-ins at its start, put back after.
             List<Type> loaded = new List<Type>(TypeHolder.LoadedTypes);
             bool wasLoaded = SysLib.IsLoaded;
-            Structure s;
-            StepUpdateGUI rule = new StepUpdateGUI();
             try
             {
                 // Only the plug-ins, in their own order, whatever other tests left loaded.
@@ -226,17 +226,11 @@ namespace Jaltavan.Tests.Optimization
                         TypeHolder.LoadedTypes.Add(t);
                 SysLib.InitLib();
                 GSysLib.InitSys();
-                s = new Structure(new Context());
+                Structure s = new Structure(new Context());
                 // The rules are chosen for this control system, whatever the library's default.
                 s.ControlSystem = new StaticXPropGUI();
-                GPlugBox x = Box(s, new FunctionSourceGui()), y = Box(s, new FunctionSourceGui());
-                WeightLayerGUI weights = new WeightLayerGUI();
-                weights.DataMatrix = new Matrix(1, 1, 0.2);
-                GPlugBox layer = Box(s, weights), term = Box(s, new DeltaTermGUI());
-                layer.BackUpdate = rule;
-                s.Add(new GLink(x, 0, layer, 0));
-                s.Add(new GLink(y, 0, term, 0));
-                s.Add(new GLink(layer, 0, term, 1));
+                build(s);
+                return s;
             }
             finally
             {
@@ -246,6 +240,37 @@ namespace Jaltavan.Tests.Optimization
                 GSysLib.InitSys();
                 SysLib.IsLoaded = wasLoaded;
             }
+        }
+
+        /// <summary>
+        /// A weight layer passing a sine on to the terminator, trained by the given rule.
+        /// </summary>
+        static Structure Sine(GUpdateRule rule, out GPlugBox term)
+        {
+            GPlugBox t = null;
+            Structure s = Network(delegate(Structure n)
+            {
+                GPlugBox x = Box(n, new FunctionSourceGui()), y = Box(n, new FunctionSourceGui());
+                WeightLayerGUI weights = new WeightLayerGUI();
+                weights.DataMatrix = new Matrix(1, 1, 0.2);
+                GPlugBox layer = Box(n, weights);
+                t = Box(n, new DeltaTermGUI());
+                layer.BackUpdate = rule;
+                n.Add(new GLink(x, 0, layer, 0));
+                n.Add(new GLink(y, 0, t, 0));
+                n.Add(new GLink(layer, 0, t, 1));
+            });
+            term = t;
+            return s;
+        }
+
+        [Fact]
+        public void GeneticCoreGivesAFailedExemplarTheBestsError()
+        {
+            // The sine's layer with its step and momentum optimized.
+            StepUpdateGUI rule = new StepUpdateGUI();
+            GPlugBox term;
+            Structure s = Sine(rule, out term);
 
             BasicLibrary<Translator> translators = GSysLib.TranslatiorLib;
             GSysLib.TranslatiorLib = new BasicLibrary<Translator>(new[] { typeof(DoubleOptimTranslator) });
@@ -275,6 +300,76 @@ namespace Jaltavan.Tests.Optimization
             Assert.Equal(0.1, reported[2], 10);
             Assert.Equal(FitnessInverter.Invert(0.1), genetica.GOptimizer.BestFitness, 10);
             Assert.Equal(step, rule.Step, 10);
+        }
+
+        /// <summary>
+        /// Marks the settings of one component, or none.
+        /// </summary>
+        class Marked : PimpFilter
+        {
+            public Optimizable Component;
+            public bool Inculde(OptimizationSetting setting) { return setting.Origin == Component; }
+            public int PimpFilterCount { get { return Component == null ? 0 : 1; } }
+        }
+
+        /// <summary>
+        /// The error is the hidden layer's size, each one noted.
+        /// </summary>
+        class SizeError : FitnessProvider
+        {
+            public FunctionLayerGui Layer;
+            public List<int> Sizes = new List<int>();
+            public double Fitness { get { Sizes.Add(Layer.Inputs[0]); return Layer.Inputs[0]; } }
+        }
+
+        [Fact]
+        public void GeneticCoreOptimizesAHiddenLayersSize()
+        {
+            // Two weight layers around a hidden layer of four; only its channels are marked.
+            FunctionLayerGui hidden = null;
+            GPlugBox first = null, second = null;
+            Structure s = Network(delegate(Structure n)
+            {
+                hidden = new FunctionLayerGui();
+                GPlugBox x = Box(n, new FunctionSourceGui()), y = Box(n, new FunctionSourceGui());
+                GPlugBox h = Box(n, hidden), term = Box(n, new DeltaTermGUI());
+                first = Box(n, new WeightLayerGUI());
+                second = Box(n, new WeightLayerGUI());
+                // It holds its size as the wizard's hidden layers do; the weight layers follow.
+                hidden.FeatDyn = FeatureDynamics.Adaptive;
+                hidden.Inputs = new[] { 4 };
+                n.Add(new GLink(x, 0, first, 0));
+                n.Add(new GLink(first, 0, h, 0));
+                n.Add(new GLink(h, 0, second, 0));
+                n.Add(new GLink(y, 0, term, 0));
+                n.Add(new GLink(second, 0, term, 1));
+            });
+
+            BasicLibrary<Translator> translators = GSysLib.TranslatiorLib;
+            GSysLib.TranslatiorLib = new BasicLibrary<Translator>(new[] { typeof(IntegerOptimTranslator) });
+            Genetica genetica = new Genetica();
+            genetica.AttachTo(s);
+            OptimaCore<double> core = genetica.Core;
+            core.PimpFilter = new Marked { Component = hidden };
+            // A round of two generations of four: exemplars 0 to 8.
+            genetica.GOptimizer.PopSize = 4;
+            genetica.GOptimizer.GenSize = 2;
+            core.EpochsPerExemplar = 1;
+            int reported = 0;
+            core.exemplarDone += delegate(int n, double f) { reported++; };
+            SizeError error = new SizeError { Layer = hidden };
+            for (int n = 0; n < 9; n++)
+                core.StepExemplar(s, error);
+            GSysLib.TranslatiorLib = translators;
+
+            // Every exemplar ran with its size; the round's end applies the best, and the weight
+            // layers follow it.
+            Assert.Equal(9, reported);
+            Assert.True(error.Sizes.Distinct().Count() > 1);
+            int best = error.Sizes.Min();
+            Assert.Equal(best, hidden.Inputs[0]);
+            Assert.Equal(best, ((SignalEmitter)first.Component).Outputs[0]);
+            Assert.Equal(best, ((SignalReciever)second.Component).Inputs[0]);
         }
     }
 }
