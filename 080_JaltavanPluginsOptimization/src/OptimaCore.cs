@@ -215,7 +215,7 @@ namespace Jaltavan.Plugins.Optimization {
                 return true;
             }
             else {
-                OnErrorDetected("No selection", "At least one parameter needs to be selected for optimization", Jaltavan.Core.ErrorAlert.Trivial, Jaltavan.Core.ErrorReportStyle.Developer);
+                OnErrorDetected("No selection", "At least one parameter needs to be selected for optimization", Jaltavan.Core.ErrorAlert.Trivial, Jaltavan.Core.ErrorReportStyle.UserFriendly);
                 return false;
             }
         }

@@ -71,7 +71,13 @@ namespace Jaltavan.Plugins.Optimization
       // completion event.
       InitOptimizer();
 
+      // Its errors and its core's go the way of the work area's other errors, through the
+      // structure; a processor attached again leaves the structure it was attached to before.
+      if (this.host != null)
+        ErrorDetected -= this.host.HandleErrorRouting;
       this.host = host;
+      ErrorDetected += host.HandleErrorRouting;
+      core.ErrorDetected += host.HandleErrorRouting;
       // Only the first fitness provider found is used; an empty result makes the index below
       // throw.
       GPlugBox[] m = StructureProcessor.Search(host,typeof(FitnessProvider));

@@ -371,5 +371,33 @@ namespace Jaltavan.Tests.Optimization
             Assert.Equal(best, ((SignalEmitter)first.Component).Outputs[0]);
             Assert.Equal(best, ((SignalReciever)second.Component).Inputs[0]);
         }
+
+        class Unwritten : LogSerializer
+        {
+            public override void WriteLog(ReportErrorEventArgs log) { }
+        }
+
+        [Fact]
+        public void ARunWithNothingMarkedSaysWhy()
+        {
+            GPlugBox term;
+            Structure s = Sine(new StepUpdateGUI(), out term);
+            // The work area's errors go from its context to the error handler, which lists them.
+            List<string> errors = new List<string>();
+            ErrorHandler handler = new ErrorHandler(new Unwritten());
+            s.Context.ErrorDetected += handler.HandleReceivedError;
+            handler.ErrorListChanged += delegate(object sender, ErrorListChangedEventArgs e) { errors.Add(e.ErrorList[0].Description); };
+            Genetica genetica = new Genetica();
+            genetica.AttachTo(s);
+            genetica.Core.PimpFilter = new Marked();
+
+            Assert.False(genetica.Validate());
+            Assert.Contains("At least one parameter needs to be selected for optimization", errors);
+            // Without the terminator (its box stands in the container the structure wraps it in) no
+            // fitness is to be had.
+            s.Remove(term.ParentGroup);
+            Assert.False(genetica.Validate());
+            Assert.Contains("There are no suitable fitness providing components on the Work Area", errors);
+        }
     }
 }
