@@ -180,6 +180,9 @@ namespace Jaltavan.Training
             Structure s = nex.ActiveWorkArea.Structure;
             cs = s.ControlSystem.ToXml();
             bp.AttachTo(s);
+            // The processor's view shoots its settings when clicked; they go to the settings browser.
+            if (bp is SettingsDischarger)
+                (bp as SettingsDischarger).SettingsShot += nex.SettingBrowser.DirectSet;
             active = bp;
             batchList.Visible = false;
             active.Control.Dock = DockStyle.Fill;
@@ -202,6 +205,8 @@ namespace Jaltavan.Training
             if (active == null)
                 return;
             active.Terminate();
+            if (active is SettingsDischarger)
+                (active as SettingsDischarger).SettingsShot -= nex.SettingBrowser.DirectSet;
             active.Control.Visible = false;
             this.mainContainer.ContentPanel.Controls.Remove(active.Control);
             batchList.Visible = true;
