@@ -73,6 +73,9 @@ namespace Jaltavan.Training
             // toolStrip1
             // 
             this.toolStrip1.Dock = System.Windows.Forms.DockStyle.None;
+            // The pane's font: the strip's own (the menu font, larger under Mono) made it wider than
+            // the 200-pixel dock and cut the Enable/Disable button off.
+            this.toolStrip1.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F);
             this.toolStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
             this.toolStripLabel1,
             this.toolStripSeparator1,
