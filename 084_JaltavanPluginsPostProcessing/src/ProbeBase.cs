@@ -383,12 +383,17 @@ namespace Jaltavan.Plugins.PostProcessing
 
         /// <summary>
         /// An epoch is stepped first so that the source's kept features are filled before they are
-        /// read.
+        /// read. As in InfuseData it runs with updates frozen and pinned as Validate, so the weights
+        /// and the epoch count stay as they were.
         /// </summary>
         internal void InitSystem(string source, string probe)
         {
+            bool tmpDynamicFrozen = ((ControlSystem)host.ControlSystem).NoUpdate;
+            ((ControlSystem)host.ControlSystem).NoUpdate = true;
+            ((ControlSystem)host.ControlSystem).PinnNextEpochAs(Jaltavan.Data.SetType.Validate);
             ((Helmsman)host.ControlSystem).StepEpoch();
             infeatures = GetInputFeatures(source);
+            ((ControlSystem)host.ControlSystem).NoUpdate = tmpDynamicFrozen;
         }
 
         internal bool dirty;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Jaltavan.Core;
 using Jaltavan.Data;
+using Jaltavan.Learning;
 using Jaltavan.Maths;
 using Jaltavan.Plugins;
 using Jaltavan.Plugins.ControlSystems;
@@ -11,12 +12,58 @@ namespace Jaltavan.Tests.PostProcess
 {
     public class ProbeTests
     {
-        static GPlugBox Box(Structure s, GuiPlug plug)
+        internal static GPlugBox Box(Structure s, GuiPlug plug)
         {
             GPlugBox box = new GPlugBox(plug, s);
             box.Defaultify();
             s.Add(box);
             return box;
+        }
+
+        // The libraries the designer fills from the plug-ins at its start, put back after.
+        internal static void WithPlugins(System.Action run)
+        {
+            List<System.Type> loaded = new List<System.Type>(TypeHolder.LoadedTypes);
+            bool wasLoaded = SysLib.IsLoaded;
+            try
+            {
+                // Only the plug-ins, in their own order, whatever other tests left loaded.
+                TypeHolder.LoadedTypes.Clear();
+                foreach (System.Type t in typeof(ProbeBase).Assembly.GetTypes())
+                    if (typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !TypeHolder.LoadedTypes.Contains(t))
+                        TypeHolder.LoadedTypes.Add(t);
+                SysLib.InitLib();
+                GSysLib.InitSys();
+                run();
+            }
+            finally
+            {
+                TypeHolder.LoadedTypes.Clear();
+                TypeHolder.LoadedTypes.AddRange(loaded);
+                SysLib.InitLib();
+                GSysLib.InitSys();
+                SysLib.IsLoaded = wasLoaded;
+            }
+        }
+
+        // Ten rows of x0 and x1 in 0..10, two of them for validation and none for test, as the
+        // CSV file and the wizards give them.
+        internal static DataUnit Unit()
+        {
+            UnitGenerationFormatGUI gen = new UnitGenerationFormatGUI();
+            gen.Rows = 10;
+            gen.ValPerc = 0.2;
+            gen.Custom = true;
+            FeatureCapsule a = new FeatureCapsule(), b = new FeatureCapsule();
+            a.Name = "x0";
+            b.Name = "x1";
+            a.Min = b.Min = 0;
+            a.Max = b.Max = 10;
+            a.RandomMode = b.RandomMode = RandomMode.flat_distribution;
+            gen.FeatureCapsules = new[] { a, b };
+            DataUnit unit = new DataUnit(gen);
+            unit.ReCalc(true);
+            return unit;
         }
 
         /// <summary>
@@ -26,30 +73,9 @@ namespace Jaltavan.Tests.PostProcess
         [Fact]
         public void ProbeRunsTypedInputsThroughTheNetwork()
         {
-            // The libraries the designer fills from the plug-ins at its start, put back after.
-            List<System.Type> loaded = new List<System.Type>(TypeHolder.LoadedTypes);
-            bool wasLoaded = SysLib.IsLoaded;
-            try
+            WithPlugins(delegate
             {
-                foreach (System.Type t in typeof(ProbeBase).Assembly.GetTypes())
-                    if (typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !TypeHolder.LoadedTypes.Contains(t))
-                        TypeHolder.LoadedTypes.Add(t);
-                SysLib.InitLib();
-                GSysLib.InitSys();
-
-                UnitGenerationFormatGUI gen = new UnitGenerationFormatGUI();
-                gen.Rows = 10;
-                gen.ValPerc = 0.2;
-                gen.Custom = true;
-                FeatureCapsule a = new FeatureCapsule(), b = new FeatureCapsule();
-                a.Name = "x0";
-                b.Name = "x1";
-                a.Min = b.Min = 0;
-                a.Max = b.Max = 10;
-                a.RandomMode = b.RandomMode = RandomMode.flat_distribution;
-                gen.FeatureCapsules = new[] { a, b };
-                DataUnit unit = new DataUnit(gen);
-                unit.ReCalc(true);
+                DataUnit unit = Unit();
 
                 // The unit is one of the solution's, in the work area's context.
                 Context ctx = new Context();
@@ -82,15 +108,64 @@ namespace Jaltavan.Tests.PostProcess
                 Assert.Equal(1, got[0].Rows);
                 Assert.Equal(1, got[0].Columns);
                 Assert.Equal(want, got[0].Data[0, 0], 9);
-            }
-            finally
+            });
+        }
+
+        // Two data sources on the unit, the first through a weight layer to the terminator and the
+        // second as its desired values, trained for three epochs: the boxes x, y, layer, term.
+        internal static GPlugBox[] Trained()
+        {
+            DataUnit unit = Unit();
+            Context ctx = new Context();
+            ctx.DataUnits.Add(unit);
+            Structure s = new Structure(ctx);
+            StaticXPropGUI cs = new StaticXPropGUI();
+            s.ControlSystem = cs;
+            DataSourceGui x = new DataSourceGui(), y = new DataSourceGui();
+            x.Add(unit);
+            y.Add(unit);
+            WeightLayerGUI layer = new WeightLayerGUI();
+            DeltaTermGUI term = new DeltaTermGUI();
+            term.Inputs = new[] { 2, 2 };
+            GPlugBox[] b = { Box(s, x), Box(s, y), Box(s, layer), Box(s, term) };
+            s.Add(new GLink(b[0], 0, b[2], 0));
+            s.Add(new GLink(b[1], 0, b[3], 0));
+            s.Add(new GLink(b[2], 0, b[3], 1));
+            layer.DataMatrix = new Matrix(2, 2, 0.3);
+            cs.MaxEpochs = 3;
+            cs.Run();
+            return b;
+        }
+
+        /// <summary>
+        /// A trained network probed with learning on, as the probe's Refresh does it: the weights
+        /// and the epoch stay as they were, so the same input gives the same output each time.
+        /// </summary>
+        [Fact]
+        public void ProbeLeavesTheTrainedNetworkAsItWas()
+        {
+            WithPlugins(delegate
             {
-                TypeHolder.LoadedTypes.Clear();
-                TypeHolder.LoadedTypes.AddRange(loaded);
-                SysLib.InitLib();
-                GSysLib.InitSys();
-                SysLib.IsLoaded = wasLoaded;
-            }
+                GPlugBox[] b = Trained();
+                WeightLayerGUI layer = (WeightLayerGUI)b[2].Component;
+                ControlSystem cs = b[0].Structure.ControlSystem;
+                Assert.NotEqual(0.3, layer.DataMatrix[0, 0]);
+                double[] weights = layer.DataMatrix.MClone().data;
+                int epoch = cs.CurrentEpoch;
+
+                ProbeBase probe = new ProbeBase();
+                probe.AttachTo(b[0].Structure);
+                NamedSignal input = new NamedSignal(new Matrix(1, 2, new double[] { 3, 4 }, true), new[] { "x0", "x1" });
+                double[] got = new double[2];
+                for (int i = 0; i < 2; i++)
+                {
+                    probe.InitSystem(b[0].Name, b[2].Name);
+                    got[i] = probe.Probe(b[0].Name, b[2].Name, input)[0].Data[0, 0];
+                }
+                Assert.Equal(weights, layer.DataMatrix.data);
+                Assert.Equal(epoch, cs.CurrentEpoch);
+                Assert.Equal(got[0], got[1]);
+            });
         }
     }
 }
