@@ -263,9 +263,9 @@ namespace Jaltavan.Plugins
         /// <param name="count">Number of elements</param>
         public void SetActiveRange(SetType set, int index, int count) {
             SetType st = set;
-            // An empty or absent validation set falls back to the training set, while pos is still
-            // indexed by the requested set.
-            if (set == SetType.Validation && (finalUnit[set] == null || finalUnit[set].Rows == 0))
+            // An empty or absent validation or test set falls back to the training set, while pos
+            // is still indexed by the requested set.
+            if (set != SetType.Training && (finalUnit[set] == null || finalUnit[set].Rows == 0))
                 st = SetType.Training;
 
             // Works on a shallow clone so that narrowing Data to the requested rows never alters
@@ -322,7 +322,7 @@ namespace Jaltavan.Plugins
             // Reloads with validation first, so the row counts used below match the current data.
             Reload(true);
             SetType rset = set;
-            if (set == SetType.Validation && (finalUnit[set] == null || finalUnit[set].Rows == 0))
+            if (set != SetType.Training && (finalUnit[set] == null || finalUnit[set].Rows == 0))
                 rset = SetType.Training;
 
             // Aggregated or overridden data is a single block, so the epoch covers the whole set
@@ -349,7 +349,7 @@ namespace Jaltavan.Plugins
         /// </summary>
         public int GetEpochLength(SetType set) {
             SetType st = set;
-            if (set == SetType.Validation && (finalUnit[set] == null || finalUnit[set].Rows == 0))
+            if (set != SetType.Training && (finalUnit[set] == null || finalUnit[set].Rows == 0))
                 st = SetType.Training;
             if (aggregate || inOverride) {
                 return finalUnit[st] != null ? finalUnit[st].Rows : 0;
