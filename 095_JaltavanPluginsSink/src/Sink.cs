@@ -182,15 +182,15 @@ namespace Jaltavan.Plugins.Sink
 		/// </summary>
 		protected Signal[] GetBufferAsSet()
 		{
-			// When a target set is chosen, the signal is placed in slot 1 of a two-slot array and
-			// slot 0 stays null. When the target is Unknown, the buffer is passed through as it
-			// is.
+			// When a target set is chosen, the signal is placed in that set's slot of an array
+			// with a slot for each set, and the other slots stay null. When the target is
+			// Unknown, the buffer is passed through as it is.
 			Signal[] signals = unStage ? GetUnstagedSignalBuffer() : GetSignalBuffer();
 
 			if(targetSetType != SetType.Unknown)
 			{
-				Signal[] outputSignals = new Signal[2];
-				outputSignals[1] = signals[0];
+				Signal[] outputSignals = new Signal[3];
+				outputSignals[(int)targetSetType] = signals[0];
 				return outputSignals;
 			}
 			else

@@ -3,8 +3,15 @@ using System.Data;
 using System.IO;
 using System.Xml;
 using Jaltavan.Core;
+using Jaltavan.Data;
+using Jaltavan.Learning;
 using Jaltavan.Maths;
+using Jaltavan.Plugins;
+using Jaltavan.Plugins.ControlSystems;
 using Jaltavan.Plugins.Data;
+using Jaltavan.Plugins.Sink;
+using Jaltavan.Settings;
+using Jaltavan.Tests.PostProcess;
 using Xunit;
 
 namespace Jaltavan.Tests.Data
@@ -82,6 +89,62 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(2, back.Rows.Count);
             Assert.Equal(2.25, (double)back.Rows[1][0]);
             Assert.Equal(3.0, (double)back.Rows[1][1]);
+        }
+
+        // A data source on the generated unit linked to a sink in a work area, one training epoch
+        // run: the sink holds the unit's eight training rows.
+        static SinkG SinkAfterAnEpoch()
+        {
+            DataUnit unit = ProbeTests.Unit();
+            Context ctx = new Context();
+            ctx.DataUnits.Add(unit);
+            Structure s = new Structure(ctx);
+            StaticXPropGUI cs = new StaticXPropGUI();
+            cs.Mode = ModusOperandi.Training;
+            s.ControlSystem = cs;
+            DataSourceGui ds = new DataSourceGui();
+            ds.Add(unit);
+            SinkG sink = new SinkG();
+            sink.Inputs = new[] { 2 };
+            s.Add(new GLink(ProbeTests.Box(s, ds), 0, ProbeTests.Box(s, sink), 0));
+            cs.StepEpoch();
+            return sink;
+        }
+
+        // What the property browser does with a value typed into the sink's setting of that name.
+        static void Set<T>(SinkG sink, string name, T value)
+        {
+            Setting<T> setting = (Setting<T>)sink.GetSettings().Find(x => x.Name == name);
+            setting.Value = value;
+            setting.OnValueChanged();
+        }
+
+        [Fact]
+        public void SinkWritesItsRowsToANewDataUnit()
+        {
+            Context global = GSysLib.Context;
+            GSysLib.Context = new Context();
+            try
+            {
+                ProbeTests.WithPlugins(delegate
+                {
+                    SinkG sink = SinkAfterAnEpoch();
+                    Set(sink, "Format", typeof(DataUnitOutFormat));
+                    Set(sink, "Write Now", "");
+
+                    // The new unit "Output" is in the solution's data units with the rows as its
+                    // training set.
+                    DataUnit unit = ((DataUnitOutFormat)sink.Format).Traget;
+                    Assert.True(GSysLib.Context.DataUnits.ContainsGuid(unit.GUID));
+                    Assert.Equal("Output", unit.Name);
+                    Assert.Equal(sink.GetSignalBuffer()[0].Data.data, unit[SetType.Training].Data.data);
+                    Assert.Equal(8, unit[SetType.Training].Rows);
+                });
+            }
+            finally
+            {
+                GSysLib.Context = global;
+            }
         }
     }
 }
