@@ -18,7 +18,7 @@ namespace Jaltavan.Plugins.Data
 	/// SQLOutCore: a connection test, database and table creation, single-command execution and
 	/// stored defaults.
 	/// </summary>
-	public class SQLOut : SQLOutCore, GOutputFormat
+	public class SQLOut : SQLOutCore, GOutputFormat, SettingProvider
 	{
 		#region Data
 

@@ -146,5 +146,33 @@ namespace Jaltavan.Tests.Data
                 GSysLib.Context = global;
             }
         }
+
+        [Fact]
+        public void SinkWritesToSqlWithTheConnectionInItsSettings()
+        {
+            string db = "sink" + Guid.NewGuid().ToString("N"), msg;
+            SQLOut setup = new SQLOut();
+            setup.Server = sql.Server;
+            setup.IntegratedAuthentication = false;
+            setup.UserID = "sa";
+            setup.Password = "any";
+            Assert.True(setup.CreateDatabase(db, out msg), msg);
+            setup.Database = db;
+            Assert.True(setup.CreateTable("results", 2, out msg), msg);
+
+            ProbeTests.WithPlugins(delegate
+            {
+                SinkG sink = SinkAfterAnEpoch();
+                Set(sink, "Format", typeof(SQLOut));
+                Set(sink, "Win Auth.", false);
+                Set(sink, "Server", sql.Server);
+                Set(sink, "Database", db);
+                Set(sink, "Destination", "results");
+                Set(sink, "User", "sa");
+                Set(sink, "Password", "any");
+                Set(sink, "Write Now", "");
+            });
+            Assert.Equal(8, sql.Execute(db, "SELECT c0, c1 FROM results").Rows.Count);
+        }
     }
 }
