@@ -11,7 +11,7 @@ namespace Jaltavan.Plugins.Fuzzy
     /// Defines the fuzzy logic plugin
     /// </summary>
     /// <remarks>The fuzzy logic component, allows you to add a full fuzzy logic system in your model, with set rules and membership functions.</remarks>
-    public class FuCom : Atom, IPlugin, FeatureAdaptive, Validatable
+    public class FuCom : Atom, IPlugin, SignalReciever, SignalEmitter, FeatureAdaptive, Validatable
     {
         /// <summary>
         /// after we have evaluated the model, this contains the output signal

@@ -1,8 +1,13 @@
 using System.Xml;
 using Jaltavan.Core;
 using Jaltavan.Fuzzy;
+using Jaltavan.Learning;
 using Jaltavan.Maths;
+using Jaltavan.Plugins.ControlSystems;
+using Jaltavan.Plugins.FunctionSource;
 using Jaltavan.Plugins.Fuzzy;
+using Jaltavan.Plugins.Sink;
+using Jaltavan.Tests.PostProcess;
 using Xunit;
 
 namespace Jaltavan.Tests.Fuzzy
@@ -41,6 +46,44 @@ namespace Jaltavan.Tests.Fuzzy
             // The rules fire at 0.25 and 0.75; Low clipped at 0.75 and High at 0.25 have their
             // centroid at 0.3854, which the fixed scale puts at 2 * 0.3854 - 1.
             Assert.Equal(-0.2292, fc.GetSignal()[0].Data[0, 0], 0.002);
+        }
+
+        /// <summary>
+        /// Dropped in a work area and linked between a source and a sink, as the designer links
+        /// it, the fuzzy component runs with the network and sends on its rules' output for each
+        /// sample.
+        /// </summary>
+        [Fact]
+        public void FuComRunsLinkedInANetwork()
+        {
+            ProbeTests.WithPlugins(delegate
+            {
+                Structure s = new Structure(new Context());
+                StaticXPropGUI cs = new StaticXPropGUI();
+                cs.Mode = ModusOperandi.Training;
+                s.ControlSystem = cs;
+                FunctionSourceGui x = new FunctionSourceGui();
+                x.Function = new Jaltavan.Plugins.Functions.Linear();
+                x.Min = 0;
+                x.Max = 1;
+                x.Samples = 5;
+                FuComGUI fc = new FuComGUI();
+                fc.FuzzySystem.Rules.Add(new FuzzyRule("if Inp0 is MF1 then Out0 is MF3"));
+                fc.FuzzySystem.Rules.Add(new FuzzyRule("if Inp0 is MF3 then Out0 is MF1"));
+                SinkG sink = new SinkG();
+                GPlugBox bx = ProbeTests.Box(s, x), bf = ProbeTests.Box(s, fc), bs = ProbeTests.Box(s, sink);
+                Assert.True(bf.CanAcceptLinkOn(0));
+                s.Add(new GLink(bx, 0, bf, 0));
+                s.Add(new GLink(bf, 0, bs, 0));
+                cs.StepEpoch();
+
+                Signal sent = sink.GetSignalBuffer()[0];
+                Assert.Equal(5, sent.Rows);
+                fc.SetSignal(x.GetSignal());
+                Assert.Equal(fc.GetSignal()[0].Data.data, sent.Data.data);
+                // The rules turn the rising input into a falling output.
+                Assert.True(sent.Data[0, 0] > sent.Data[4, 0]);
+            });
         }
 
         [Fact]
