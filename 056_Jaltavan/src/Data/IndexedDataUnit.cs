@@ -152,7 +152,7 @@ namespace Jaltavan.Data
 		#endregion
 		/// <summary>
 		/// A root unit rebuilds its selections from its own rows on a good change; a chained unit
-		/// only trims its existing ones to the new row counts.
+		/// trims them to the new row counts and gives a set that has newly got data an empty one.
 		/// </summary>
 		public override void OnDataUnitChange(bool haserrors)
 		{
@@ -195,9 +195,12 @@ namespace Jaltavan.Data
 			if (selected == null) return;
 			Signal data;
 			for (int i = 0; i < 3; i++)
-				if (selected[i] != null)
-					if((data = this[(SetType)i]) != null)
-						selected[i].Trim(data.Rows);
+				if((data = this[(SetType)i]) != null)
+				{
+					// A set that got its data after this unit was made starts with none selected.
+					if (selected[i] == null) selected[i] = new Selection();
+					selected[i].Trim(data.Rows);
+				}
 		}	
 		/// <summary>
 		/// Flattens any dynamic filter-structure into a linear static one and deploys it 

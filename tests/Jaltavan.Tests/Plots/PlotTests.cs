@@ -31,6 +31,17 @@ namespace Jaltavan.Tests.Plots
                 .GetField("histogramCache", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(h);
             Assert.Equal(new[] { 1, 2, 3, 4 }, bins.Counts);
             Assert.Equal(new[] { 0, 0.75, 1.5, 2.25, 3 }, bins.BinBoundaries);
+
+            // A set the unit gets after the view is attached (a validation share raised) is
+            // selected and kept as any other: the first bar of the validation set is kept.
+            unit.InputBuffer = new Signal[] { unit.InputBuffer[0], new Signal(new Matrix(3, 2, new double[] { 5, 9, 7, 9, 5, 9 }, true)), null };
+            unit.ReCalc(false);
+            BindingFlags f = BindingFlags.NonPublic | BindingFlags.Instance;
+            ((System.Windows.Forms.ToolStripComboBox)typeof(Histogram).GetField("setTool", f).GetValue(h)).SelectedItem = SetType.Validation;
+            h.SyncGui();
+            typeof(Histogram).GetMethod("dataSelectListener", f).Invoke(h, new object[] { null, new NPlotExtensions.WorldSpacialBoxSelection(5, 5.5, 0, 0) });
+            typeof(Histogram).GetMethod("keepFilter_Click", f).Invoke(h, new object[] { null, System.EventArgs.Empty });
+            Assert.Equal(new double[] { 5, 9, 5, 9 }, unit[SetType.Validation].Data.data);
         }
 
         [Fact]
