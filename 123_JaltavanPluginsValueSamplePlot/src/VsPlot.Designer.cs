@@ -757,11 +757,11 @@ namespace Jaltavan.Plugins.ValueSamplePlot
             this.toolStripSeparator2,
             this.selectAll,
             this.deselect});
-			this.hedStrip.Location = new System.Drawing.Point(0, 0);
+			this.hedStrip.Location = new System.Drawing.Point(262, 0);
 			this.hedStrip.Name = "hedStrip";
 			this.hedStrip.RenderMode = System.Windows.Forms.ToolStripRenderMode.System;
 			this.hedStrip.Size = new System.Drawing.Size(242, 25);
-			this.hedStrip.TabIndex = 1;
+			this.hedStrip.TabIndex = 2;
 			this.hedStrip.Text = "toolStrip2";
 			this.hedStrip.AllowMerge = false;
 			// 
@@ -926,10 +926,10 @@ namespace Jaltavan.Plugins.ValueSamplePlot
             this.pan,
             this.zoom,
             this.select});
-			this.actionTools.Location = new System.Drawing.Point(242, 0);
+			this.actionTools.Location = new System.Drawing.Point(153, 0);
 			this.actionTools.Name = "actionTools";
 			this.actionTools.Size = new System.Drawing.Size(109, 25);
-			this.actionTools.TabIndex = 2;
+			this.actionTools.TabIndex = 1;
 			this.actionTools.Text = "toolStrip2";
 			this.actionTools.AllowMerge = false;
 			// 
@@ -976,7 +976,7 @@ namespace Jaltavan.Plugins.ValueSamplePlot
             this.copyToolStripButton,
             this.toolStripSeparator1,
             this.helpToolStripButton});
-			this.toolStrip1.Location = new System.Drawing.Point(351, 0);
+			this.toolStrip1.Location = new System.Drawing.Point(0, 0);
 			this.toolStrip1.Name = "toolStrip1";
 			this.toolStrip1.Size = new System.Drawing.Size(153, 25);
 			this.toolStrip1.TabIndex = 0;
