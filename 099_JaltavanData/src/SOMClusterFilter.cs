@@ -89,13 +89,15 @@ namespace Jaltavan.Data
             // Scaling is applied to a copy, so the distance uses scaled values while the original
             // columns are passed through unscaled.
             MatrixOperator.Operate(data, scale);
+            // A cluster's column is its id's place among the ids in use, lowest first, so ids
+            // that skip a number (a cluster no unit won) still give each cluster its own column.
+            int[] ids = Unique(clusters);
+            Array.Sort(ids);
             
             for (int r = 0; r < signal.Rows; r++)
             {
                 int unit = GetBestUnit(ref data, ref weights, r);
-                // The cluster id is used directly as a column index, so ids must lie in
-                // 0..count-1; for example, ids {0,1,2} give three columns.
-                int cluster = (int)clusters[unit];
+                int cluster = Array.IndexOf(ids, (int)clusters[unit]);
                 M[r, cluster] = 1;
             }
             

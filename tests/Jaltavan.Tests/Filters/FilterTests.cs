@@ -238,6 +238,14 @@ namespace Jaltavan.Tests.Filters
             view.FlattenAndDeployFilters();
             Assert.Equal(new double[] { 1, 1, 0, 9, 0, 1 }, Training(unit));
             Assert.Equal(new double[] { 8, 0, 1, 2, 1, 0 }, unit[SetType.Validation].Data.data);
+
+            // Ids that skip a number (a cluster no unit won) give each cluster its own column too,
+            // the lowest id first.
+            unit.Filters.Clear();
+            view.AddFilter(new SOMClusterFilterGUI(new Matrix(1, 2, new double[] { 0, 10 }, true), new Matrix(1, 2, new double[] { 3, 1 }, true), new ScaleInfo[0]));
+            view.FlattenAndDeployFilters();
+            Assert.Equal(new double[] { 1, 0, 1, 9, 1, 0 }, Training(unit));
+            Assert.Equal(new double[] { 8, 1, 0, 2, 0, 1 }, unit[SetType.Validation].Data.data);
         }
 
         [Fact]
