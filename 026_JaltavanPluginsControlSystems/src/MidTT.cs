@@ -44,7 +44,8 @@ namespace Jaltavan.Plugins.ControlSystems
         /// Runs the kernel on the signals of the capsules before it. The backward pass runs back
         /// in time: inputs and outputs are kept time reversed in Buffer and OutBuffer for a twin
         /// that needs them, a terminator's twin reverses its output (StoreOut), and a kernel that
-        /// needs the buffered signals or outputs of its twin gets them first.
+        /// needs the buffered signals or outputs of its twin gets them first; a kernel that wants
+        /// epoch information learns the number of the first sample.
         /// </summary>
         public override void Feed(int sample)
         {
@@ -68,6 +69,7 @@ namespace Jaltavan.Plugins.ControlSystems
                 if (AsRequiresBufferedOutput != null && twin.OutBuffer != null)
                     AsRequiresBufferedOutput.BufferedOutput = twin.OutBuffer.QPop();
             }
+            if (AsRequireEpochInfo != null) AsRequireEpochInfo.SampleNumber = sample;
             SetKernelSignal(signals);
             if (HeedTwinRequirements && OutBuffer != null && AsEmitter != null)
                 OutBuffer.Push(Signal.ReverseOf(AsEmitter.GetSignal()));

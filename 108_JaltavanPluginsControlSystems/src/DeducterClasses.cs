@@ -47,7 +47,7 @@ namespace Jaltavan.Plugins.ControlSystems
     /// <summary>
     /// Runs the kernel on the signals of the capsules before it. The inputs are kept in Buffer
     /// for a twin that needs them, and a kernel that needs the buffered signals of its twin gets
-    /// them first.
+    /// them first; a kernel that wants epoch information learns the number of the first sample.
     /// </summary>
     public override void Feed(int sample) {
       if (AsReceiver == null) {
@@ -63,6 +63,7 @@ namespace Jaltavan.Plugins.ControlSystems
         Buffer.Push(signals);
       if (AsRequiresBufferedSignal != null && twin != null && twin.Buffer != null)
         AsRequiresBufferedSignal.BufferedSignal = twin.Buffer.QPop();
+      if (AsRequireEpochInfo != null) AsRequireEpochInfo.SampleNumber = sample;
       SetKernelSignal(signals);
       Executed = true;
     }

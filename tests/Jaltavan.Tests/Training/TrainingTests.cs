@@ -77,13 +77,13 @@ namespace Jaltavan.Tests.Training
         }
 
         // Data -> weight layer (weight 0, trained by rule) -> delta terminator, under StaticXProp.
-        private static StaticXProp Train(UpdateRule rule, out WeightLayer layer, out DeltaTerminator term)
+        private static StaticXProp Train(UpdateRule rule, out WeightLayer layer, out DeltaTerminator term, DeltaTerminator terminator = null)
         {
             Net net = new Net();
             Data data = new Data();
             layer = new WeightLayer(1, 1);
             layer.DataMatrix = new Matrix(1, 1, 0.0);
-            term = new DeltaTerminator();
+            term = terminator ?? new DeltaTerminator();
             term.Metric = new L2Metric();
             Put(net, data, new BlockPropagator(), new NoUpdateRule());
             Put(net, layer, new WeightLayerPropagator(), rule);
@@ -115,6 +115,32 @@ namespace Jaltavan.Tests.Training
             Assert.Equal(60, cs.CurrentEpoch);
             Assert.InRange(layer.DataMatrix[0, 0], 1.99, 2.01);
             Assert.True(term.Fitness < first / 1000);
+        }
+
+        [Fact]
+        public void TheTerminatorKeepsEverySampleOfAnEpochRunInBatches()
+        {
+            // Two batches of two samples under either control system: each batch lands at its
+            // own rows of the epoch that Output vs Target plots, the targets in order, none empty.
+            WeightLayer layer;
+            DeltaTerminator term;
+            StaticXProp cs = Train(new StepUpdate(), out layer, out term, new DeltaTermGUI());
+            cs.BatchLength = 2;
+            cs.MaxEpochs = 1;
+            cs.Run();
+            Assert.Equal(new double[] { 2, 4, 6, 8 }, ((DeltaTermGUI)term).TrainB[0].data);
+
+            Net net = new Net();
+            Data data = new Data();
+            DeltaTermGUI plain = new DeltaTermGUI { Metric = new L2Metric() };
+            Put(net, data, new BlockPropagator(), new NoUpdateRule());
+            Put(net, plain, new DeltaTerminatorPropagator(), new NoUpdateRule());
+            net.AddLink(null, new Link(data, 1, plain, 0));
+            net.AddLink(null, new Link(data, 0, plain, 1));
+            DynamicXPropGUI dyn = new DynamicXPropGUI { Mode = ModusOperandi.Training, BatchLength = 2, MaxEpochs = 1 };
+            dyn.Attach(net);
+            dyn.Run();
+            Assert.Equal(new double[] { 2, 4, 6, 8 }, plain.TrainB[0].data);
         }
 
         [Fact]
