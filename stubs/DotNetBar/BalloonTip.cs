@@ -32,7 +32,11 @@ namespace DevComponents.DotNetBar
             texts[control] = text;
         }
 
-        /// <summary>Shows the balloon of the control for five seconds.</summary>
+        /// <summary>
+        /// Shows the balloon of the control for five seconds. A control on no form marks a place
+        /// on the screen (the filter stack places one at a faulty filter's row): the balloon points
+        /// there from the open form that place lies on, and is not shown if there is none.
+        /// </summary>
         public void ShowBalloon(Control control)
         {
             string caption, text;
@@ -40,7 +44,19 @@ namespace DevComponents.DotNetBar
             texts.TryGetValue(control, out text);
             tip.ToolTipTitle = caption ?? "";
             tip.ToolTipIcon = ToolTipIcon.Warning;
-            tip.Show(string.IsNullOrEmpty(text) ? " " : text, control, control.Width / 2, control.Height / 2, 5000);
+            Point at = new Point(control.Width / 2, control.Height / 2);
+            if (control.TopLevelControl == null)
+            {
+                Form on = null;
+                foreach (Form form in Application.OpenForms)
+                    if (form.Visible && form.Bounds.Contains(control.Location))
+                        on = form;
+                if (on == null)
+                    return;
+                at = on.PointToClient(control.Location + (Size)at);
+                control = on;
+            }
+            tip.Show(string.IsNullOrEmpty(text) ? " " : text, control, at, 5000);
         }
 
         protected override void Dispose(bool disposing)

@@ -205,5 +205,26 @@ namespace Jaltavan.Tests.Design
             main.nexus.Solution.ErrorDetected -= h;
             Assert.Equal("Context not found in project file.", reported);
         }
+
+        // The stack lists a faulty filter red, its error shown at its row, and the filters after it.
+        [Fact]
+        public void AFilterInErrorIsListedWithTheFiltersAfterIt()
+        {
+            MatrixInputFormat format = new MatrixInputFormat();
+            format.SetSignal(new Matrix(1, 2, new double[] { 1, 2 }, true));
+            DataUnit unit = new DataUnit(format);
+            Jaltavan.Plugins.Data.ExpressionFilterGUI f = new Jaltavan.Plugins.Data.ExpressionFilterGUI();
+            unit.AddFilter(f);
+            unit.AddFilter(new Jaltavan.Plugins.Data.ExtractFilterGui());
+            unit.ReCalc(true);
+            Setting<string> add = (Setting<string>)f.GetSettings().Find(x => x.Name == "Add");
+            add.Value = "Bad: $9*2";
+            add.OnValueChanged();
+            main.nexus.FilterStack.ActiveDataUnit = unit;
+            System.Windows.Forms.ListView list = (System.Windows.Forms.ListView)typeof(Jaltavan.Preprocess.FilterStackManager)
+                .GetField("filterStackList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main.nexus.FilterStack);
+            Assert.Equal(new[] { "Expression", "Extract" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.SubItems[1].Text));
+            Assert.Equal(System.Drawing.Color.Red, list.Items[0].ForeColor);
+        }
     }
 }
