@@ -200,8 +200,9 @@ namespace Jaltavan.Training
 
         /// <summary>
         /// Does nothing when no processor is active. The processor is terminated before its control
-        /// is removed. The event is raised after active is cleared, so handlers see no active
-        /// processor.
+        /// is removed, and the list gets fresh processors: one is attached once, its view keeping
+        /// the helmsman and core of that attachment. The event is raised after active is cleared,
+        /// so handlers see no active processor.
         /// </summary>
         private void Disable()
         {
@@ -212,7 +213,7 @@ namespace Jaltavan.Training
                 (active as SettingsDischarger).SettingsShot -= nex.SettingBrowser.DirectSet;
             active.Control.Visible = false;
             this.mainContainer.ContentPanel.Controls.Remove(active.Control);
-            batchList.Visible = true;
+            LoadOptimizers();
             active = null;
             OnBPActivationChanged(false);
             enableButton.Text = "Enable";

@@ -226,5 +226,28 @@ namespace Jaltavan.Tests.Design
             Assert.Equal(new[] { "Expression", "Extract" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.SubItems[1].Text));
             Assert.Equal(System.Drawing.Color.Red, list.Items[0].ForeColor);
         }
+
+        // Enabled, disabled and enabled again, the optimizer's view runs its helmsman of the time.
+        [Fact]
+        public void AnOptimizerEnabledAgainIsRunByItsView()
+        {
+            Network();
+            Drop("Jaltavan.Plugins.DeltaTermGUI", 620);
+            main.nexus.OnActiveWorkAreaChanged(Area);
+            Jaltavan.Training.BatchPane pane = main.nexus.OptExplorer;
+            System.Reflection.BindingFlags f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            System.Windows.Forms.ListView list = (System.Windows.Forms.ListView)typeof(Jaltavan.Training.BatchPane).GetField("batchList", f).GetValue(pane);
+            System.Reflection.MethodInfo toggle = typeof(Jaltavan.Training.BatchPane).GetMethod("enableButton_Click", f);
+            // Mono's list knows its selection once it has a window.
+            Assert.NotEqual(IntPtr.Zero, list.Handle);
+            for (int i = 0; i < 2; i++)
+            {
+                list.Items.Cast<System.Windows.Forms.ListViewItem>().First(x => x.Text == "Genetic Optimizer").Selected = true;
+                toggle.Invoke(pane, new object[] { null, EventArgs.Empty });
+                var ga = (Jaltavan.Plugins.Optimization.Genetica)typeof(Jaltavan.Training.BatchPane).GetField("active", f).GetValue(pane);
+                Assert.Same(ga.Helmsman, typeof(Jaltavan.Plugins.Optimization.BOGui<double>).GetField("hsm", f).GetValue(ga.Control));
+                toggle.Invoke(pane, new object[] { null, EventArgs.Empty });
+            }
+        }
     }
 }
