@@ -205,5 +205,49 @@ namespace Jaltavan.Tests.Design
             main.nexus.Solution.ErrorDetected -= h;
             Assert.Equal("Context not found in project file.", reported);
         }
+
+        // The stack lists a faulty filter red, its error shown at its row, and the filters after it.
+        [Fact]
+        public void AFilterInErrorIsListedWithTheFiltersAfterIt()
+        {
+            MatrixInputFormat format = new MatrixInputFormat();
+            format.SetSignal(new Matrix(1, 2, new double[] { 1, 2 }, true));
+            DataUnit unit = new DataUnit(format);
+            Jaltavan.Plugins.Data.ExpressionFilterGUI f = new Jaltavan.Plugins.Data.ExpressionFilterGUI();
+            unit.AddFilter(f);
+            unit.AddFilter(new Jaltavan.Plugins.Data.ExtractFilterGui());
+            unit.ReCalc(true);
+            Setting<string> add = (Setting<string>)f.GetSettings().Find(x => x.Name == "Add");
+            add.Value = "Bad: $9*2";
+            add.OnValueChanged();
+            main.nexus.FilterStack.ActiveDataUnit = unit;
+            System.Windows.Forms.ListView list = (System.Windows.Forms.ListView)typeof(Jaltavan.Preprocess.FilterStackManager)
+                .GetField("filterStackList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(main.nexus.FilterStack);
+            Assert.Equal(new[] { "Expression", "Extract" }, list.Items.Cast<System.Windows.Forms.ListViewItem>().Select(i => i.SubItems[1].Text));
+            Assert.Equal(System.Drawing.Color.Red, list.Items[0].ForeColor);
+        }
+
+        // Enabled, disabled and enabled again, the optimizer's view runs its helmsman of the time.
+        [Fact]
+        public void AnOptimizerEnabledAgainIsRunByItsView()
+        {
+            Network();
+            Drop("Jaltavan.Plugins.DeltaTermGUI", 620);
+            main.nexus.OnActiveWorkAreaChanged(Area);
+            Jaltavan.Training.BatchPane pane = main.nexus.OptExplorer;
+            System.Reflection.BindingFlags f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            System.Windows.Forms.ListView list = (System.Windows.Forms.ListView)typeof(Jaltavan.Training.BatchPane).GetField("batchList", f).GetValue(pane);
+            System.Reflection.MethodInfo toggle = typeof(Jaltavan.Training.BatchPane).GetMethod("enableButton_Click", f);
+            // Mono's list knows its selection once it has a window.
+            Assert.NotEqual(IntPtr.Zero, list.Handle);
+            for (int i = 0; i < 2; i++)
+            {
+                list.Items.Cast<System.Windows.Forms.ListViewItem>().First(x => x.Text == "Genetic Optimizer").Selected = true;
+                toggle.Invoke(pane, new object[] { null, EventArgs.Empty });
+                var ga = (Jaltavan.Plugins.Optimization.Genetica)typeof(Jaltavan.Training.BatchPane).GetField("active", f).GetValue(pane);
+                Assert.Same(ga.Helmsman, typeof(Jaltavan.Plugins.Optimization.BOGui<double>).GetField("hsm", f).GetValue(ga.Control));
+                toggle.Invoke(pane, new object[] { null, EventArgs.Empty });
+            }
+        }
     }
 }
