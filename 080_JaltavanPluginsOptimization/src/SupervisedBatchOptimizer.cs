@@ -72,9 +72,7 @@ namespace Jaltavan.Plugins.Optimization
       InitOptimizer();
 
       // Its errors and its core's go the way of the work area's other errors, through the
-      // structure; a processor attached again leaves the structure it was attached to before.
-      if (this.host != null)
-        ErrorDetected -= this.host.HandleErrorRouting;
+      // structure (the batch pane attaches a processor once).
       this.host = host;
       ErrorDetected += host.HandleErrorRouting;
       core.ErrorDetected += host.HandleErrorRouting;

@@ -70,10 +70,12 @@ namespace Jaltavan.Data
 
         private void Hook(UnitFilter f)
         {
-            if (f is Atomic && unit != null)
-                ((Atomic)f).Context = unit.Context;
             if (unit != null)
+            {
+                if (f is Atomic)
+                    ((Atomic)f).Context = unit.Context;
                 f.AttachTo(unit);
+            }
             CoreUnitFilter cf = f as CoreUnitFilter;
             if (cf != null)
                 cf.FilterChanged += FilterChangedListener;

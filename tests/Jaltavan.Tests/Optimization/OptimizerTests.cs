@@ -10,6 +10,7 @@ using Jaltavan.Plugins.ControlSystems;
 using Jaltavan.Plugins.FunctionSource;
 using Jaltavan.Plugins.Darwin;
 using Jaltavan.Plugins.Optimization;
+using static Jaltavan.Tests.PostProcess.ProbeTests;
 using Xunit;
 
 namespace Jaltavan.Tests.Optimization
@@ -201,45 +202,21 @@ namespace Jaltavan.Tests.Optimization
             public double Fitness { get { return Next.Dequeue(); } }
         }
 
-        static GPlugBox Box(Structure s, GuiPlug plug)
-        {
-            GPlugBox box = new GPlugBox(plug, s);
-            box.Defaultify();
-            s.Add(box);
-            return box;
-        }
-
         /// <summary>
         /// A network under StaticXProp, built with the libraries the designer fills from the
         /// plug-ins at its start, put back after.
         /// </summary>
         static Structure Network(Action<Structure> build)
         {
-            List<Type> loaded = new List<Type>(TypeHolder.LoadedTypes);
-            bool wasLoaded = SysLib.IsLoaded;
-            try
+            Structure s = null;
+            WithPlugins(delegate
             {
-                // Only the plug-ins, in their own order, whatever other tests left loaded.
-                TypeHolder.LoadedTypes.Clear();
-                foreach (Type t in typeof(StepUpdateGUI).Assembly.GetTypes())
-                    if (typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && !TypeHolder.LoadedTypes.Contains(t))
-                        TypeHolder.LoadedTypes.Add(t);
-                SysLib.InitLib();
-                GSysLib.InitSys();
-                Structure s = new Structure(new Context());
+                s = new Structure(new Context());
                 // The rules are chosen for this control system, whatever the library's default.
                 s.ControlSystem = new StaticXPropGUI();
                 build(s);
-                return s;
-            }
-            finally
-            {
-                TypeHolder.LoadedTypes.Clear();
-                TypeHolder.LoadedTypes.AddRange(loaded);
-                SysLib.InitLib();
-                GSysLib.InitSys();
-                SysLib.IsLoaded = wasLoaded;
-            }
+            });
+            return s;
         }
 
         /// <summary>
