@@ -10,15 +10,16 @@ namespace Jaltavan.Plugins
     /// <summary>
     /// QuickProp for a back-propagating component. Each weight takes the secant step to the
     /// minimum of the parabola through its last two gradients, Δw = Δw' g / (g' - g), growing by
-    /// at most Limit times its last step; while the gradient still points the way of the last
+    /// at most 1.75 times its last step; while the gradient still points the way of the last
     /// step, Step times the gradient is added, and a weight with no last step takes that
-    /// gradient step alone. With decay on, each weight carries the penalty
-    /// decay * w²/(w² + c²).
+    /// gradient step alone. No update is larger than Limit. With decay on, each weight carries
+    /// the penalty decay * w²/(w² + c²).
     /// </summary>
     public class QuickProp : Atom, UpdateRule, IPlugin
     {
         private double step = 0.1;
         private double limit = 1.75;
+        private const double growth = 1.75;
         private double decay = 1e-4;
         private double c = 1;
         private bool decayActive = false;
@@ -61,7 +62,7 @@ namespace Jaltavan.Plugins
         }
 
         /// <summary>
-        /// The most a weight's step may grow over its last step.
+        /// The largest update of a weight: |update| < limit.
         /// </summary>
         public double Limit
         {
@@ -142,18 +143,19 @@ namespace Jaltavan.Plugins
                 double gi = g.data[i];
                 double dp = first ? 0 : lastChange.data[i];
                 if (dp == 0)
-                {
                     d.data[i] = -step * gi;
-                    continue;
+                else
+                {
+                    double gp = lastGradient.data[i];
+                    // A slope as steep or steeper the same way has no minimum ahead within reach:
+                    // the step grows by the most it may.
+                    double ratio = (gp == gi || (gi * gp > 0 && Math.Abs(gi) >= Math.Abs(gp)))
+                        ? growth : Math.Min(gi / (gp - gi), growth);
+                    d.data[i] = ratio * dp;
+                    if (gi * dp < 0)
+                        d.data[i] -= step * gi;
                 }
-                double gp = lastGradient.data[i];
-                // A slope as steep or steeper the same way has no minimum ahead within reach: the
-                // step grows by the limit.
-                double ratio = (gp == gi || (gi * gp > 0 && Math.Abs(gi) >= Math.Abs(gp)))
-                    ? limit : Math.Min(gi / (gp - gi), limit);
-                d.data[i] = ratio * dp;
-                if (gi * dp < 0)
-                    d.data[i] -= step * gi;
+                d.data[i] = Math.Max(-limit, Math.Min(limit, d.data[i]));
             }
             StepUpdate.SetWeights(host, w + d);
             lastChange = d;

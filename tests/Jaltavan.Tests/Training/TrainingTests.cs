@@ -269,6 +269,26 @@ namespace Jaltavan.Tests.Training
         }
 
         [Fact]
+        public void QuickPropWithItsDefaultsKeepsEachUpdateUnderTheLimit()
+        {
+            // A batch of the whole epoch sums a steep gradient: no step is larger than Limit, so
+            // the weight settles at the slope instead of running away.
+            WeightLayer layer;
+            DeltaTerminator term;
+            StaticXProp cs = Train(new QuickProp(), out layer, out term);
+            cs.BatchLength = 4;
+            double last = 0;
+            for (int epochs = 1; epochs <= 20; epochs++)
+            {
+                cs.MaxEpochs = epochs;
+                cs.Run();
+                Assert.InRange(layer.DataMatrix[0, 0] - last, -1.75, 1.75);
+                last = layer.DataMatrix[0, 0];
+            }
+            Assert.InRange(layer.DataMatrix[0, 0], 1.99, 2.01);
+        }
+
+        [Fact]
         public void LevenbergMarquardtSolvesLeastSquaresAndDampsByTheErrorChange()
         {
             // y = xW on x = [1 0; 1 1; 1 2] with targets 1, 3, 5: from W = 0 one step with a tiny
