@@ -756,8 +756,8 @@ namespace Jaltavan.Plugins {
 			// Error is normalised per sample by dividing by the sample count of each epoch. When
 			// summing, it is first averaged across features. Epochs with no samples divide NaN by
 			// 0 and stay NaN until interpolated.
-			Matrix aTrainError = haveT ? ((sum ? Matrix.Sum(false, trainError).DivideBy((double)trainError.Columns) : trainError).DivideBy(tSamp)) : trainError;
-			Matrix aValidError = haveV ? ((sum ? Matrix.Sum(false, validError).DivideBy((double)validError.Columns) : validError).DivideBy(vSamp)) : validError;
+			Matrix aTrainError = haveT ? ((sum ? Matrix.Sum(false, trainError).DivideBy((double)trainError.Columns) : trainError.MClone()).DivideBy(tSamp)) : trainError;
+			Matrix aValidError = haveV ? ((sum ? Matrix.Sum(false, validError).DivideBy((double)validError.Columns) : validError.MClone()).DivideBy(vSamp)) : validError;
 
 			// Epoch number vector
 			int[] epoch = Integer.Array(loEp, hiEp + 1 - loEp);

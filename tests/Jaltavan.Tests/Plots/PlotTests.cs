@@ -101,6 +101,28 @@ namespace Jaltavan.Tests.Plots
         }
 
         [Fact]
+        public void ErrorVsEpochShowsTheSameErrorAtEachRedraw()
+        {
+            // Two samples of one feature with errors 1 and 3: L2 gives 0.5 and 4.5, so 2.5 a
+            // sample, however often the plot is drawn again (a resize, a mode switch).
+            DeltaTermGUI term = new DeltaTermGUI { Metric = new Jaltavan.Plugins.ErrorMetrics.L2Metric() };
+            term.SetType = SetType.Training;
+            term.EpochLength = 2;
+            term.SetSignal(new Signal(new Matrix(2, 1, 0.0)), new Signal(new Matrix(2, 1, new double[] { 1, 3 }, true)));
+            term.EpochTerminated();
+            DeltaControl control = (DeltaControl)term.Control;
+            control.ReDraw();
+            BindingFlags f = BindingFlags.NonPublic | BindingFlags.Instance;
+            NPlot.Windows.PlotSurface2D surface = (NPlot.Windows.PlotSurface2D)typeof(DeltaControl).GetField("surface", f).GetValue(control);
+            for (int i = 0; i < 2; i++)
+            {
+                typeof(DeltaControl).GetMethod("DoDraw", f).Invoke(control, null);
+                NPlot.LinePlot line = (NPlot.LinePlot)((List<NPlot.IDrawable>)typeof(NPlot.Windows.PlotSurface2D).GetField("drawables", f).GetValue(surface))[1];
+                Assert.Equal(new[] { 2.5 }, (double[])line.DataSource);
+            }
+        }
+
+        [Fact]
         public void NeuralGasClusteringPutsAUnitOnEachGroupOfMapNodes()
         {
             // Four nodes in two groups that differ only in the second feature; each gas unit
