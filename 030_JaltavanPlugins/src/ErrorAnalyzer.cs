@@ -10,7 +10,7 @@ using Jaltavan.Maths;
 using Jaltavan.Data;
 
 namespace Jaltavan.Plugins {
-    public class ErrorAnalyzer : Atom, PostProcessor, PostProcessLink, IPlugin, Activatable<object> {
+    public class ErrorAnalyzer : Atom, PostProcessor, PostProcessLink, IPlugin, Activatable<object>, DeSynced {
 
         public ErrorAnalyzer() {
         }

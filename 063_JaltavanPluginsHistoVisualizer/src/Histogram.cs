@@ -225,7 +225,7 @@ namespace Jaltavan.Plugins.HistoVisualizer
 			bool setFound = false;
 			for (int i = 0; i < setTool.Items.Count; i++)
 			{
-				if (setCache == setTool.Items[i])
+				if (object.Equals(setCache, setTool.Items[i]))
 				{
 					setTool.SelectedIndex = i;
 					setFound = true;

@@ -2,7 +2,9 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Jaltavan.Core;
+using Jaltavan.Data;
 using Jaltavan.Plugins;
+using Jaltavan.Plugins.HistoVisualizer;
 using Jaltavan.Synapse.PostProcess;
 using Xunit;
 
@@ -34,6 +36,47 @@ namespace Jaltavan.Tests.PostProcess
                 Assert.Equal(2, training.Length);
                 Assert.Equal(2, validation.Length);
             });
+        }
+
+        /// <summary>
+        /// Set = Validation in the shown analyzer's histogram draws the validation set's errors
+        /// at the canvas's next sync, and a Refresh keeps that choice.
+        /// </summary>
+        [Fact]
+        public void TheChosenSetsErrorsAreShownAndKeptThroughARefresh()
+        {
+            Context global = GSysLib.Context;
+            try
+            {
+                ProbeTests.WithPlugins(delegate
+                {
+                    Structure s = ProbeTests.Trained()[0].Structure;
+                    GSysLib.Context = s.Context;
+                    PostProcessCanvas canvas = new PostProcessCanvas();
+                    canvas.ReceiveType(typeof(ErrorAnalyzer), s);
+                    EAControl panel = (EAControl)canvas.Controls[0];
+                    using (Form form = new Form())
+                    {
+                        form.Controls.Add(canvas);
+                        form.Show();
+                        BindingFlags f = BindingFlags.NonPublic | BindingFlags.Instance;
+                        typeof(EAControl).GetMethod("refreshButton_Click", f).Invoke(panel, new object[] { null, null });
+                        object plot = typeof(EAControl).GetField("edPlot", f).GetValue(panel);
+                        Histogram errors = (Histogram)plot.GetType().GetField("eh", f).GetValue(plot);
+                        ToolStripComboBox set = (ToolStripComboBox)typeof(Histogram).GetField("setTool", f).GetValue(errors);
+                        set.SelectedItem = SetType.Validation;
+                        canvas.SyncGui();
+                        // The first feature of the two validation rows, not of the eight training rows.
+                        Assert.Equal(2, ((SingleHistogram)typeof(Histogram).GetField("histogramCache", f).GetValue(errors)).Counts.Sum());
+                        typeof(EAControl).GetMethod("refreshButton_Click", f).Invoke(panel, new object[] { null, null });
+                        Assert.Equal(SetType.Validation, set.SelectedItem);
+                    }
+                });
+            }
+            finally
+            {
+                GSysLib.Context = global;
+            }
         }
     }
 }
