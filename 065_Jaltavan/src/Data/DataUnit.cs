@@ -395,13 +395,9 @@ namespace Jaltavan.Data {
             if (full) {
                 Fill();
             } else {
-                // This is important, it makes it possible to do repeat preprocessing withouth
-                // feedback. If the filterchain is empty it needs to refer to the input as output
-                full = outputBuffer != inputBuffer;
                 // Here full means the output had diverged from the input, so the naming block
                 // below still runs even with no filters.
-                if (full)
-                    outputBuffer = inputBuffer;
+                full = outputBuffer != inputBuffer;
                 ReEval();
             }
             // we have to copy these in order to pass them to our filters later.
@@ -459,7 +455,10 @@ namespace Jaltavan.Data {
                     OnDataUnitChange(true);
                     return;
                 }
-            }
+            } else
+                // This is important, it makes it possible to do repeat preprocessing withouth
+                // feedback. If the filterchain is empty it needs to refer to the input as output
+                outputBuffer = inputBuffer;
             // With no active filters, this is InitialInfo unchanged.
             FinalInfo = info;
             // When not full, no names are reassigned, Dirty keeps its value and no change event is
