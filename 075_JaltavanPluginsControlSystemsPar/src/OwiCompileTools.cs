@@ -443,11 +443,13 @@ namespace Jaltavan.Plugins.ControlSystems.Parser {
         /// </summary>
         ChannelsMask = AutoMatchChannelsForced,
         // The names the control systems use: what is reported, and (no bit) what is kept quiet.
+        // The chain's components are tested quietly: they report their own errors, and only a
+        // failing update rule makes the system invalid.
         DetectUnfocussedPasses = Focused,
         ReportLooseReceiver = NoUnusedInPorts,
         ReportLooseEmitter = NoUnusedOutPorts,
         ReportExecutionChainErrors = TestValidatable,
-        QuietChainErrors = 0,
+        QuietChainErrors = TestValidatable,
         QuietImageCorruption = 0,
         QuietLooseEmitter = 0
     }

@@ -372,6 +372,7 @@ namespace Jaltavan.Core
 					{
 						molly.Add(box);
 						box.RuleOrPropSwitch += new SomeEventHandler<Box, BoxPart>(this.PartSwitch);
+						box.ErrorDetected += new ReportErrorEventHandler(this.HandleErrorRouting);
 					}
 					atom2box[box.Component] = box;
 					if (box.IsSubGroup) par.Add(box.ParentGroup);

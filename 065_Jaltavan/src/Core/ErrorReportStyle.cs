@@ -32,7 +32,6 @@ namespace Jaltavan.Core
         Low = Log,
         Text = Log,
         WriteToReport = Log,
-        Report = Log,
         internalOnly = Log,
 
         Message = 2,
@@ -77,6 +76,7 @@ namespace Jaltavan.Core
         StaticAnalysis = ValidationWindow,
         ActivateErrorTab = ValidationWindow,
         UseStackTrace = ValidationWindow,
+        Report = ValidationWindow,
 
         ShowBalloon = 16,
         StatusBar = ShowBalloon,

@@ -86,6 +86,34 @@ namespace Jaltavan.Tests.Fuzzy
             });
         }
 
+        /// <summary>
+        /// A rule that does not parse makes the linked component's "Invalid rule" report, which
+        /// reaches the work area's validation list as the other components' reports do.
+        /// </summary>
+        [Fact]
+        public void AnInvalidRuleOfTheLinkedComponentIsListedAtValidation()
+        {
+            ProbeTests.WithPlugins(delegate
+            {
+                Context ctx = new Context();
+                Structure s = new Structure(ctx);
+                Nexus nexus = new Nexus(null) { ErrorHandler = new ErrorHandler(new Core.LinkTests.Log()) };
+                Jaltavan.Synapse.ValidationList list = new Jaltavan.Synapse.ValidationList(nexus);
+                ctx.ErrorDetected += nexus.ErrorHandler.HandleReceivedError;
+                s.ControlSystem = new StaticXPropGUI();
+                FuComGUI fc = new FuComGUI();
+                fc.FuzzySystem.Rules.Add(new FuzzyRule("if Inp0 is then Out0 MF1"));
+                GPlugBox bx = ProbeTests.Box(s, new FunctionSourceGui()), bf = ProbeTests.Box(s, fc), bs = ProbeTests.Box(s, new SinkG());
+                s.Add(new GLink(bx, 0, bf, 0));
+                s.Add(new GLink(bf, 0, bs, 0));
+                s.Validate();
+                list.SyncGui();
+                System.Collections.Generic.List<ReportErrorEventArgs> shown = (System.Collections.Generic.List<ReportErrorEventArgs>)typeof(Jaltavan.Synapse.ValidationList)
+                    .GetField("valItems", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(list);
+                Assert.Contains(shown, e => e.ErrorType == "Invalid rule");
+            });
+        }
+
         [Fact]
         public void FuComGuiFewerPortsDropTheLastAddedVariables()
         {
