@@ -231,10 +231,12 @@ namespace Jaltavan.Plugins.Wizards
 			// When input and output are the same data unit it is added to the context only once.
 			if (dwz.InData != dwz.OutData) Jaltavan.Core.GSysLib.Context.DataUnits.Add(dwz.OutData);
 
-			// Retrieve the search results for list of boxes containing ColumnRemovers.
-
-			GPlugBox[] turnThison = StructureProcessor.Search(structure, typeof(Jaltavan.Data.ColumnRemover));
-			GPlugBox[] turnThisoff = StructureProcessor.Search(structure, typeof(Jaltavan.Learning.Terminator));
+			// Retrieve the search results for list of boxes containing ColumnRemovers, among the
+			// boxes the template added: the work area may already hold others.
+			List<GPlugBox> own = new List<GPlugBox>();
+			foreach (Group g in snippet.Groups) own.AddRange(g.GetLowestLevel());
+			GPlugBox[] turnThison = Array.FindAll(StructureProcessor.Search(structure, typeof(Jaltavan.Data.ColumnRemover)), own.Contains);
+			GPlugBox[] turnThisoff = Array.FindAll(StructureProcessor.Search(structure, typeof(Jaltavan.Learning.Terminator)), own.Contains);
 
 			DataUnitCollection du = null;
 			DataUnitCollection du2 = null;

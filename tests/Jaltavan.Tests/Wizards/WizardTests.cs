@@ -74,38 +74,44 @@ namespace Jaltavan.Tests.Wizards
             return unit;
         }
 
+        // What BasicWizard does for the start page's "function modelling" and the other two: the
+        // data stage on the unit, the target t as output, then the wizard's panes and Finish.
+        static void RunWizard(Jaltavan.Synapse.Synapse main, string name, Structure structure, DataUnit unit)
+        {
+            EndStage wizard = (EndStage)GSysLib.WizardLib.GetInstance(name);
+            wizard.Structure = structure;
+            LoadDataStage data = new LoadDataStage(main.nexus);
+            Panel area = new Panel();
+            data.StageArea = wizard.StageArea = area;
+            data.StageBackExit += (s, e) => wizard.EnterFront(s);
+
+            data.EnterFront(null);
+            // Input data, the input features less the target, the same unit as output data.
+            data.InData = unit;
+            data.HandleNext(null, null);
+            data.SelectedInputFeatures.Remove("t");
+            data.HandleNext(null, null);
+            data.OutData = unit;
+            data.HandleNext(null, null);
+            Assert.Equal(new[] { "t" }, data.SelectedOutputFeatures);
+            data.HandleNext(null, null);
+
+            // The wizard's own panes: the detected data size, then the problem.
+            Assert.Equal("DataSizePane", area.Controls[0].GetType().Name);
+            wizard.HandleNext(null, null);
+            Assert.Equal("ProblemConfigurePane", area.Controls[0].GetType().Name);
+            wizard.HandleFinish(null, null);
+        }
+
         [Fact]
         public void StaticWizardWalksItsStagesOnACsvFileAndBuildsTheNetwork()
         {
             string root;
             using (Jaltavan.Synapse.Synapse main = Start(out root))
             {
-                // What BasicWizard does for the start page's "function modelling".
-                EndStage wizard = (EndStage)GSysLib.WizardLib.GetInstance("Jaltavan.Plugins.Wizards.StaticWizard");
                 Structure structure = main.nexus.Solution.GetWorkAreas()[0].Structure;
-                wizard.Structure = structure;
-                LoadDataStage data = new LoadDataStage(main.nexus);
-                Panel area = new Panel();
-                data.StageArea = wizard.StageArea = area;
-                data.StageBackExit += (s, e) => wizard.EnterFront(s);
                 DataUnit unit = Csv();
-
-                data.EnterFront(null);
-                // Input data, the input features less the target, the same unit as output data.
-                data.InData = unit;
-                data.HandleNext(null, null);
-                data.SelectedInputFeatures.Remove("t");
-                data.HandleNext(null, null);
-                data.OutData = unit;
-                data.HandleNext(null, null);
-                Assert.Equal(new[] { "t" }, data.SelectedOutputFeatures);
-                data.HandleNext(null, null);
-
-                // The wizard's own panes: the detected data size, then the problem.
-                Assert.Equal("DataSizePane", area.Controls[0].GetType().Name);
-                wizard.HandleNext(null, null);
-                Assert.Equal("ProblemConfigurePane", area.Controls[0].GetType().Name);
-                wizard.HandleFinish(null, null);
+                RunWizard(main, "Jaltavan.Plugins.Wizards.StaticWizard", structure, unit);
 
                 string[] kinds = StructureProcessor.GetGPlugs(structure).Select(b => b.Component.GetType().Name).ToArray();
                 Assert.Equal(2, kinds.Count(k => k == "DataSourceGui"));
@@ -120,6 +126,27 @@ namespace Jaltavan.Tests.Wizards
                 int[][] weights = StructureProcessor.GetGPlugs(structure).Where(b => b.Component.GetType().Name == "WeightLayerGUI")
                     .Select(b => new[] { ((SignalReciever)b.Component).Inputs[0], ((SignalEmitter)b.Component).Outputs[0] }).ToArray();
                 Assert.Equal(new[] { new[] { 2, 4 }, new[] { 4, 1 } }, weights);
+            }
+            Directory.Delete(root, true);
+        }
+
+        // A work area that already holds a weight layer and a delta terminator: the wizard's data
+        // sources are found among its own parts, so every link of its network is valid.
+        [Theory]
+        [InlineData("Jaltavan.Plugins.Wizards.StaticWizard")]
+        [InlineData("Jaltavan.Plugins.Wizards.ClassWizard")]
+        public void WizardBuildsAValidNetworkBesideOtherParts(string name)
+        {
+            string root;
+            using (Jaltavan.Synapse.Synapse main = Start(out root))
+            {
+                Structure structure = main.nexus.Solution.GetWorkAreas()[0].Structure;
+                Jaltavan.Tests.PostProcess.ProbeTests.Box(structure, new Jaltavan.Plugins.WeightLayerGUI());
+                Jaltavan.Tests.PostProcess.ProbeTests.Box(structure, new Jaltavan.Plugins.DeltaTermGUI());
+                RunWizard(main, name, structure, Csv());
+
+                Assert.NotEmpty(structure.GLinks);
+                Assert.All(structure.GLinks, l => Assert.True(l.Valid, l.ToString()));
             }
             Directory.Delete(root, true);
         }
