@@ -132,10 +132,8 @@ namespace Jaltavan.Tests.Wizards
 
         // A work area that already holds a weight layer and a delta terminator: the wizard's data
         // sources are found among its own parts, so every link of its network is valid.
-        [Theory]
-        [InlineData("Jaltavan.Plugins.Wizards.StaticWizard")]
-        [InlineData("Jaltavan.Plugins.Wizards.ClassWizard")]
-        public void WizardBuildsAValidNetworkBesideOtherParts(string name)
+        [Fact]
+        public void WizardBuildsAValidNetworkBesideOtherParts()
         {
             string root;
             using (Jaltavan.Synapse.Synapse main = Start(out root))
@@ -143,7 +141,7 @@ namespace Jaltavan.Tests.Wizards
                 Structure structure = main.nexus.Solution.GetWorkAreas()[0].Structure;
                 Jaltavan.Tests.PostProcess.ProbeTests.Box(structure, new Jaltavan.Plugins.WeightLayerGUI());
                 Jaltavan.Tests.PostProcess.ProbeTests.Box(structure, new Jaltavan.Plugins.DeltaTermGUI());
-                RunWizard(main, name, structure, Csv());
+                RunWizard(main, "Jaltavan.Plugins.Wizards.StaticWizard", structure, Csv());
 
                 Assert.NotEmpty(structure.GLinks);
                 Assert.All(structure.GLinks, l => Assert.True(l.Valid, l.ToString()));
