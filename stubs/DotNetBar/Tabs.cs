@@ -216,11 +216,13 @@ namespace DevComponents.DotNetBar
 
         /// <summary>
         /// Adds tabs for new children, drops those of hidden or closed ones, names each tab after
-        /// its child and selects the active one, which is shown maximized.
+        /// its child and selects the active one, which is shown maximized. Not while the MDI form
+        /// is disposed: its children are disposed with a half disposed MdiClient, which throws
+        /// when asked for the active child.
         /// </summary>
         private void SyncMdiTabs()
         {
-            if (!MdiTabbedDocuments)
+            if (!MdiTabbedDocuments || mdiForm.Disposing)
                 return;
             List<Form> children = new List<Form>(mdiForm.MdiChildren);
             List<TabItem> gone = new List<TabItem>();

@@ -46,6 +46,9 @@ namespace Jaltavan.Synapse
 				Refresh();
 			else
 				info.Refresh();
+			// Mono's Refresh paints the box but not its labels, and X gets the drawing only when
+			// messages are read, which the busy start does not do.
+			Application.DoEvents();
 		}
 
 		/// <summary>

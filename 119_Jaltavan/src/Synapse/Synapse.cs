@@ -1502,9 +1502,9 @@ namespace Jaltavan.Synapse
 			}
 
 			// The MDI children are disposed before the form itself and before Application.Exit.
-			for (int i = 0; i < this.MdiChildren.Length; i++)
+			foreach (Form child in this.MdiChildren)
 			{
-				MdiChildren[i].Dispose();
+				child.Dispose();
 			}
 			base.Dispose();
 			Application.Exit();
