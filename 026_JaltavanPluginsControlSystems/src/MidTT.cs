@@ -43,7 +43,8 @@ namespace Jaltavan.Plugins.ControlSystems
         /// <summary>
         /// Runs the kernel on the signals of the capsules before it. The backward pass runs back
         /// in time: inputs and outputs are kept time reversed in Buffer and OutBuffer for a twin
-        /// that needs them, a terminator's twin reverses its output (StoreOut), and a kernel that
+        /// that needs them, a terminator's twin reverses its output (StoreOut) even with no
+        /// signal of its own (the error it hands back is the terminator's), and a kernel that
         /// needs the buffered signals or outputs of its twin gets them first; a kernel that wants
         /// epoch information learns the number of the first sample.
         /// </summary>
@@ -58,6 +59,8 @@ namespace Jaltavan.Plugins.ControlSystems
             if (signals == null)
             {
                 Executed = AlwaysExecuted;
+                if (Store != null && AsEmitter != null)
+                    StoreOut();
                 return;
             }
             if (HeedTwinRequirements && Buffer != null && twin != null && twin.AsRequiresBufferedSignal != null)

@@ -76,8 +76,9 @@ namespace Jaltavan.Tests.Training
             return m;
         }
 
-        // Data -> weight layer (weight 0, trained by rule) -> delta terminator, under StaticXProp.
-        private static StaticXProp Train(UpdateRule rule, out WeightLayer layer, out DeltaTerminator term, DeltaTerminator terminator = null)
+        // Data -> weight layer (weight 0, trained by rule) -> delta terminator, under the control
+        // system given, StaticXProp by default.
+        private static XPropPanelHost Train(UpdateRule rule, out WeightLayer layer, out DeltaTerminator term, DeltaTerminator terminator = null, XPropPanelHost cs = null)
         {
             Net net = new Net();
             Data data = new Data();
@@ -92,7 +93,7 @@ namespace Jaltavan.Tests.Training
             net.AddLink(null, new Link(data, 1, term, 0));
             net.AddLink(null, new Link(layer, 0, term, 1));
 
-            StaticXProp cs = new StaticXProp();
+            cs = cs ?? new StaticXPropGUI();
             cs.Attach(net);
             Assert.True(cs.Validate());
             cs.Mode = ModusOperandi.Training;
@@ -104,7 +105,7 @@ namespace Jaltavan.Tests.Training
         {
             WeightLayer layer;
             DeltaTerminator term;
-            StaticXProp cs = Train(new StepUpdate { Step = 0.01 }, out layer, out term);
+            XPropPanelHost cs = Train(new StepUpdate { Step = 0.01 }, out layer, out term);
             cs.MaxEpochs = 1;
             cs.Run();
             double first = term.Fitness;
@@ -124,23 +125,34 @@ namespace Jaltavan.Tests.Training
             // own rows of the epoch that Output vs Target plots, the targets in order, none empty.
             WeightLayer layer;
             DeltaTerminator term;
-            StaticXProp cs = Train(new StepUpdate(), out layer, out term, new DeltaTermGUI());
+            XPropPanelHost cs = Train(new StepUpdate(), out layer, out term, new DeltaTermGUI());
             cs.BatchLength = 2;
             cs.MaxEpochs = 1;
             cs.Run();
             Assert.Equal(new double[] { 2, 4, 6, 8 }, ((DeltaTermGUI)term).TrainB[0].data);
 
-            Net net = new Net();
-            Data data = new Data();
-            DeltaTermGUI plain = new DeltaTermGUI { Metric = new L2Metric() };
-            Put(net, data, new BlockPropagator(), new NoUpdateRule());
-            Put(net, plain, new DeltaTerminatorPropagator(), new NoUpdateRule());
-            net.AddLink(null, new Link(data, 1, plain, 0));
-            net.AddLink(null, new Link(data, 0, plain, 1));
-            DynamicXPropGUI dyn = new DynamicXPropGUI { Mode = ModusOperandi.Training, BatchLength = 2, MaxEpochs = 1 };
-            dyn.Attach(net);
-            dyn.Run();
-            Assert.Equal(new double[] { 2, 4, 6, 8 }, plain.TrainB[0].data);
+            cs = Train(new StepUpdate(), out layer, out term, new DeltaTermGUI(), new DynamicXPropGUI());
+            cs.BatchLength = 2;
+            cs.MaxEpochs = 1;
+            cs.Run();
+            Assert.Equal(new double[] { 2, 4, 6, 8 }, ((DeltaTermGUI)term).TrainB[0].data);
+        }
+
+        [Fact]
+        public void DynamicXPropTrainsANetworkWithoutMemoryAsStaticXPropInABatch()
+        {
+            // Dynamic XProp runs the batch back in time; each error must still meet its own
+            // sample's input: x'e = -60 takes the weight from 0 to 0.6 (the mirror pairs gave 0.4).
+            foreach (XPropPanelHost cs in new XPropPanelHost[] { new StaticXPropGUI(), new DynamicXPropGUI() })
+            {
+                WeightLayer layer;
+                DeltaTerminator term;
+                Train(new StepUpdate { Step = 0.01 }, out layer, out term, null, cs);
+                cs.BatchLength = 4;
+                cs.MaxEpochs = 1;
+                cs.Run();
+                Assert.Equal(0.6, layer.DataMatrix[0, 0], 10);
+            }
         }
 
         [Fact]
@@ -153,7 +165,7 @@ namespace Jaltavan.Tests.Training
             {
                 WeightLayer layer;
                 DeltaTerminator term;
-                StaticXProp cs = Train(rule, out layer, out term);
+                XPropPanelHost cs = Train(rule, out layer, out term);
                 cs.MaxEpochs = 3;
                 cs.Run();
                 double weight = layer.DataMatrix[0, 0], fitness = term.Fitness;
