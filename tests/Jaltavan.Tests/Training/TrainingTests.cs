@@ -287,7 +287,7 @@ namespace Jaltavan.Tests.Training
             // the weight settles at the slope instead of running away.
             WeightLayer layer;
             DeltaTerminator term;
-            StaticXProp cs = Train(new QuickProp(), out layer, out term);
+            XPropPanelHost cs = Train(new QuickProp(), out layer, out term);
             cs.BatchLength = 4;
             double last = 0;
             for (int epochs = 1; epochs <= 20; epochs++)
