@@ -34,7 +34,7 @@ namespace Jaltavan.Plugins.Functions {
 			Matrix y = m.MClone();
 			for (int i = 0; i < y.data.Length; i++) {
 				double e = compression * Math.Exp(-slope * y.data[i]);
-				y.data[i] = amplitude * convexion * slope * e * Math.Pow(1 + e, -convexion - 1);
+				y.data[i] = amplitude * convexion * slope * Math.Pow(1 + e, -convexion) / (1 + 1 / e);
 			}
 			return y;
 		}

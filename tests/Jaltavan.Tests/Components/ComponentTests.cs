@@ -56,6 +56,14 @@ namespace Jaltavan.Tests.Components
         }
 
         [Fact]
+        public void LogisticSlopeFarBelowItsStepIsZero()
+        {
+            // A saturated output layer (QuickProp drives the Classification wizard's there) asks
+            // for the slope where e^-x overflows: it is 0, not infinity times 0.
+            Assert.Equal(new double[] { 0, 0 }, new Logistic().Differ(M(1, 2, -710, -1000)).data);
+        }
+
+        [Fact]
         public void MergerJoinsPortsAndItsPropagatorSplitsTheGradientBack()
         {
             Merger merger = new Merger();
