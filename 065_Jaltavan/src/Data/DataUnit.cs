@@ -395,9 +395,9 @@ namespace Jaltavan.Data {
             if (full) {
                 Fill();
             } else {
-                // Here full means the output had diverged from the input, so the naming block
-                // below still runs even with no filters.
-                full = outputBuffer != inputBuffer;
+                // Here full means the output had diverged from the input, or the last recalc
+                // failed, so the naming block and change event below still run with no filters.
+                full = outputBuffer != inputBuffer || hasErrors;
                 ReEval();
             }
             // we have to copy these in order to pass them to our filters later.

@@ -231,6 +231,25 @@ namespace Jaltavan.Tests.Filters
         }
 
         [Fact]
+        public void AUnitIsClearedOnceItsOnlyFilterFaultyFromTheStartIsRemoved()
+        {
+            DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4 });
+            ExpressionFilterGUI f = new ExpressionFilterGUI();
+            unit.AddFilter(f);
+            unit.ReEval();
+            Jaltavan.Settings.Setting<string> add = (Jaltavan.Settings.Setting<string>)f.GetSettings().Find(x => x.Name == "Add");
+            add.Value = "Sum: $0+foo";
+            add.OnValueChanged();
+            unit.ReCalc(false);
+            Assert.True(unit.HasErrors);
+
+            // The output never left the input, yet the unit must tell its views it is well again.
+            unit.Filters.Remove(f);
+            unit.ReCalc(false);
+            Assert.False(unit.HasErrors);
+        }
+
+        [Fact]
         public void ExtractSplitMovesTheSelectedColumnToAChildUnit()
         {
             Context context = new Context();
