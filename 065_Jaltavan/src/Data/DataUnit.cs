@@ -395,9 +395,13 @@ namespace Jaltavan.Data {
             if (full) {
                 Fill();
             } else {
+                // This is important, it makes it possible to do repeat preprocessing withouth
+                // feedback. If the filterchain is empty it needs to refer to the input as output
+                full = outputBuffer != inputBuffer || hasErrors;
                 // Here full means the output had diverged from the input, or the last recalc
                 // failed, so the naming block and change event below still run with no filters.
-                full = outputBuffer != inputBuffer || hasErrors;
+                if (full)
+                    outputBuffer = inputBuffer;
                 ReEval();
             }
             // we have to copy these in order to pass them to our filters later.
@@ -455,10 +459,7 @@ namespace Jaltavan.Data {
                     OnDataUnitChange(true);
                     return;
                 }
-            } else
-                // This is important, it makes it possible to do repeat preprocessing withouth
-                // feedback. If the filterchain is empty it needs to refer to the input as output
-                outputBuffer = inputBuffer;
+            }
             // With no active filters, this is InitialInfo unchanged.
             FinalInfo = info;
             // When not full, no names are reassigned, Dirty keeps its value and no change event is

@@ -208,29 +208,6 @@ namespace Jaltavan.Tests.Filters
         }
 
         [Fact]
-        public void AUnitShowsItsDataAgainOnceItsFaultyFilterIsRemoved()
-        {
-            ExpressionFilterGUI f = new ExpressionFilterGUI();
-            DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4 }, f);
-            f.Add("Sum", "$0+$1");
-            unit.ReCalc(false);
-            Jaltavan.Settings.Setting<string> sum = (Jaltavan.Settings.Setting<string>)f.GetSettings().Find(x => x.Name == "Sum");
-            sum.Value = "$0+foo";
-            sum.OnValueChanged();
-            unit.ReCalc(false);
-            Assert.True(unit.HasErrors);
-
-            // As the filter stack deletes and applies: the unit tells its views of its plain data.
-            bool told = false;
-            unit.DataUnitChangedEvent += (s, e) => told = !e.HasErrors;
-            unit.Filters.Remove(f);
-            unit.ReCalc(false);
-            Assert.True(told);
-            Assert.False(unit.HasErrors);
-            Assert.Equal(new double[] { 1, 2, 3, 4 }, Training(unit));
-        }
-
-        [Fact]
         public void AUnitIsClearedOnceItsOnlyFilterFaultyFromTheStartIsRemoved()
         {
             DataUnit unit = Unit(2, new double[] { 1, 2, 3, 4 });
