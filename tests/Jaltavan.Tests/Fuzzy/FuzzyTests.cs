@@ -95,22 +95,15 @@ namespace Jaltavan.Tests.Fuzzy
         {
             ProbeTests.WithPlugins(delegate
             {
-                Context ctx = new Context();
-                Structure s = new Structure(ctx);
-                Nexus nexus = new Nexus(null) { ErrorHandler = new ErrorHandler(new Core.LinkTests.Log()) };
-                Jaltavan.Synapse.ValidationList list = new Jaltavan.Synapse.ValidationList(nexus);
-                ctx.ErrorDetected += nexus.ErrorHandler.HandleReceivedError;
+                Structure s = new Structure(new Context());
                 s.ControlSystem = new StaticXPropGUI();
                 FuComGUI fc = new FuComGUI();
                 fc.FuzzySystem.Rules.Add(new FuzzyRule("if Inp0 is then Out0 MF1"));
                 GPlugBox bx = ProbeTests.Box(s, new FunctionSourceGui()), bf = ProbeTests.Box(s, fc), bs = ProbeTests.Box(s, new SinkG());
                 s.Add(new GLink(bx, 0, bf, 0));
                 s.Add(new GLink(bf, 0, bs, 0));
-                s.Validate();
-                list.SyncGui();
-                System.Collections.Generic.List<ReportErrorEventArgs> shown = (System.Collections.Generic.List<ReportErrorEventArgs>)typeof(Jaltavan.Synapse.ValidationList)
-                    .GetField("valItems", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(list);
-                Assert.Contains(shown, e => e.ErrorType == "Invalid rule");
+                bool valid;
+                Assert.Contains(Training.TrainingTests.Listed(s, out valid), e => e.ErrorType == "Invalid rule");
             });
         }
 

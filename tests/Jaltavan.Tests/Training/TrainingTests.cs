@@ -184,12 +184,8 @@ namespace Jaltavan.Tests.Training
             // and the validation list as the solution wires them; the library is put back.
             BasicLibrary<GControlSystem> systems = GSysLib.GControlSystemLib;
             GSysLib.GControlSystemLib = new BasicLibrary<GControlSystem>(new[] { typeof(StaticXPropGUI) });
-            Context ctx = new Context();
-            Structure s = new Structure(ctx);
+            Structure s = new Structure(new Context());
             GSysLib.GControlSystemLib = systems;
-            Nexus nexus = new Nexus(null) { ErrorHandler = new ErrorHandler(new Core.LinkTests.Log()) };
-            Jaltavan.Synapse.ValidationList list = new Jaltavan.Synapse.ValidationList(nexus);
-            ctx.ErrorDetected += nexus.ErrorHandler.HandleReceivedError;
 
             // The target is one feature wide, the output two: the terminator's ports can not agree.
             Data data = new Data { Outputs = new[] { 1, 2 } };
@@ -199,11 +195,24 @@ namespace Jaltavan.Tests.Training
             Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
             net.AddLink(null, new Link(data, 0, term, 0));
             net.AddLink(null, new Link(data, 1, term, 1));
-            Assert.False(s.Validate());
+            bool valid;
+            Assert.Contains(Listed(s, out valid), e => e.ErrorType == "Feature mismatched");
+            Assert.False(valid);
+        }
+
+        /// <summary>
+        /// What the validation list shows once s validates, its context's reports wired to the
+        /// error handler and the list as the solution wires them; the fuzzy tests use it too.
+        /// </summary>
+        internal static List<ReportErrorEventArgs> Listed(Structure s, out bool valid)
+        {
+            Nexus nexus = new Nexus(null) { ErrorHandler = new ErrorHandler(new Core.LinkTests.Log()) };
+            Jaltavan.Synapse.ValidationList list = new Jaltavan.Synapse.ValidationList(nexus);
+            s.Context.ErrorDetected += nexus.ErrorHandler.HandleReceivedError;
+            valid = s.Validate();
             list.SyncGui();
-            List<ReportErrorEventArgs> shown = (List<ReportErrorEventArgs>)typeof(Jaltavan.Synapse.ValidationList)
+            return (List<ReportErrorEventArgs>)typeof(Jaltavan.Synapse.ValidationList)
                 .GetField("valItems", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(list);
-            Assert.Contains(shown, e => e.ErrorType == "Feature mismatched");
         }
 
         [Fact]
