@@ -114,16 +114,13 @@ namespace Jaltavan.Plugins
         }
 
         /// <summary>
-        /// Takes one step on the sum of the gradients that Update(false) returned over a batch.
+        /// Takes one step on the mean of the gradients that Update(false) returned over a batch.
         /// </summary>
         public void Update(object[] updates)
         {
             if (!learnon || host == null) return;
-            Matrix sum = new Matrix();
-            foreach (object o in updates)
-                if (o is Matrix)
-                    sum = (sum.data == null) ? ((Matrix)o).MClone() : sum + (Matrix)o;
-            if (sum.data != null) Apply(sum);
+            Matrix mean = StepUpdate.MeanOf(updates);
+            if (mean.data != null) Apply(mean);
         }
 
         private void Apply(Matrix g)

@@ -9,8 +9,8 @@ namespace Jaltavan.Plugins
 {
     /// <summary>
     /// Gradient descent for a back-propagating component. The gradient is the filtered input
-    /// buffer transposed times the gradient signal of the propagator, which has the shape of its
-    /// weights; each update moves the weights by Step times the gradient against its direction,
+    /// buffer transposed times the gradient signal of the propagator over the batch's rows, which
+    /// has the shape of its weights; each update moves the weights by Step times the gradient against its direction,
     /// plus Momentum times the previous move when UseMomentum is on.
     /// </summary>
     public class StepUpdate : Atom, UpdateRule, IPlugin
@@ -97,16 +97,23 @@ namespace Jaltavan.Plugins
         }
 
         /// <summary>
-        /// Applies the sum of the moves that Update(false) returned over a batch.
+        /// Applies the mean of the moves that Update(false) returned over a batch.
         /// </summary>
         public void Update(object[] updates)
         {
             if (!learnon || host == null) return;
+            Matrix mean = MeanOf(updates);
+            if (mean.data != null) Apply(mean);
+        }
+
+        internal static Matrix MeanOf(object[] updates)
+        {
             Matrix sum = new Matrix();
+            int n = 0;
             foreach (object o in updates)
                 if (o is Matrix)
-                    sum = (sum.data == null) ? ((Matrix)o).MClone() : sum + (Matrix)o;
-            if (sum.data != null) Apply(sum);
+                    sum = (n++ == 0) ? ((Matrix)o).MClone() : sum + (Matrix)o;
+            return n == 0 ? sum : (1.0 / n) * sum;
         }
 
         private void Apply(Matrix change)
@@ -125,15 +132,15 @@ namespace Jaltavan.Plugins
         }
 
         /// <summary>
-        /// The gradient of the error over the weights of a propagator.
+        /// The gradient of the error over the weights of a propagator, the mean of its batch's rows.
         /// </summary>
         internal static Matrix GradientOf(Atom host)
         {
             // The wavelet layer's propagator keeps no filtered input buffer: it gives the gradient
             // of its translations and scales whole.
             if (host is WaveletLayerProp) return ((WaveletLayerProp)host).JacobianTErr;
-            return Matrix.TransposeOf(((FilteredInputBufferProvider)host).FilteredInputBuffer.Data)
-                * ((GradientProvider)host).Gradient.Data;
+            Matrix x = ((FilteredInputBufferProvider)host).FilteredInputBuffer.Data;
+            return (1.0 / x.Rows) * (Matrix.TransposeOf(x) * ((GradientProvider)host).Gradient.Data);
         }
 
         internal static Matrix WeightsOf(Atom host)

@@ -105,7 +105,7 @@ namespace Jaltavan.Tests.Training
         {
             WeightLayer layer;
             DeltaTerminator term;
-            XPropPanelHost cs = Train(new StepUpdate { Step = 0.01 }, out layer, out term);
+            XPropPanelHost cs = Train(new StepUpdate { Step = 0.04 }, out layer, out term);
             cs.MaxEpochs = 1;
             cs.Run();
             double first = term.Fitness;
@@ -142,7 +142,8 @@ namespace Jaltavan.Tests.Training
         public void DynamicXPropTrainsANetworkWithoutMemoryAsStaticXPropInABatch()
         {
             // Dynamic XProp runs the batch back in time; each error must still meet its own
-            // sample's input: x'e = -60 takes the weight from 0 to 0.6 (the mirror pairs gave 0.4).
+            // sample's input, and either moves the weight by Step times the batch's mean gradient:
+            // x'e / 4 = -15 takes it from 0 to 0.15 (the mirror pairs gave 0.1, the sum 0.6).
             foreach (XPropPanelHost cs in new XPropPanelHost[] { new StaticXPropGUI(), new DynamicXPropGUI() })
             {
                 WeightLayer layer;
@@ -151,7 +152,7 @@ namespace Jaltavan.Tests.Training
                 cs.BatchLength = 4;
                 cs.MaxEpochs = 1;
                 cs.Run();
-                Assert.Equal(0.6, layer.DataMatrix[0, 0], 10);
+                Assert.Equal(0.15, layer.DataMatrix[0, 0], 10);
             }
         }
 
@@ -260,7 +261,7 @@ namespace Jaltavan.Tests.Training
         public void GradientRulesMoveTheWeightsAsTheirFormulasSay()
         {
             // Gradient x'e = [0.5; 1]: a step of 0.1 moves W = [1; 1] to [0.95; 0.9]; the next
-            // move with momentum 0.5 adds half the last one.
+            // move, the mean of two, with momentum 0.5 adds half the last one.
             WeightLayerPropagator p = Layer(new double[,] { { 1 }, { 1 } }, new double[,] { { 1, 2 } }, new double[,] { { 0.5 } });
             StepUpdate step = new StepUpdate { Step = 0.1, UseMomentum = true, Momentum = 0.5 };
             Assert.True(step.IsCompatible(p, null));
@@ -269,7 +270,7 @@ namespace Jaltavan.Tests.Training
             Assert.Equal(0.95, p.WheightArray[0, 0], 10);
             Assert.Equal(0.9, p.WheightArray[1, 0], 10);
             step.Update(new object[] { step.Update(false), step.Update(false) });
-            Assert.Equal(0.95 - 0.1 - 0.025, p.WheightArray[0, 0], 10);
+            Assert.Equal(0.95 - 0.05 - 0.025, p.WheightArray[0, 0], 10);
 
             // QuickProp on E = (w - 3)²/2: a gradient step first, then the secant step, grown by
             // at most Limit times the last step, plus the gradient term; then on to the minimum.
@@ -292,7 +293,7 @@ namespace Jaltavan.Tests.Training
         [Fact]
         public void QuickPropWithItsDefaultsKeepsEachUpdateUnderTheLimit()
         {
-            // A batch of the whole epoch sums a steep gradient: no step is larger than Limit, so
+            // A batch of the whole epoch has a steep gradient: no step is larger than Limit, so
             // the weight settles at the slope instead of running away.
             WeightLayer layer;
             DeltaTerminator term;
