@@ -749,12 +749,13 @@ namespace Jaltavan.Data
             // Each GUID is followed by ';', as in "g1;g2;". A unit with no dependencies gets "".
             dependencies += dep.GUID + ";";
           }
+          // Made before the element opens, so a unit that cannot be saved leaves no open element.
+          XmlDocument xml = use ? u.ToXml(dataOk != null && !dataOk.Contains(u.GUID)) : null;
           x.WriteStartElement("Resource");
           x.WriteAttributeString("Type", use ? u.GetType().FullName : typeof(NoDataUnit).FullName);
           x.WriteAttributeString("ID", u.GUID);
           x.WriteAttributeString("Dependency", dependencies);
           if( use ) {
-            XmlDocument xml = u.ToXml(dataOk != null && !dataOk.Contains(u.GUID));
             // WriteRaw inserts the markup as is, without escaping.
             x.WriteRaw(XMLProducer.RootNode(xml).OuterXml);
           }
@@ -762,8 +763,8 @@ namespace Jaltavan.Data
         }
         catch (Exception e)
         {
-          OnErrorDetected("XML Error", "DataUnit Could not be saved. " + e.ToString(),
-                          ErrorAlert.High, ErrorReportStyle.Information);
+          OnErrorDetected(u, new ReportErrorEventArgs("XML Error", "DataUnit Could not be saved. " + e.ToString(),
+                          ErrorAlert.High, ErrorReportStyle.Information));
         }
       }
       if (tagName != null)

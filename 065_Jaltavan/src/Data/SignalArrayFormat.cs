@@ -212,8 +212,8 @@ namespace Jaltavan.Data
 				foreach (Signal s in refUnit)
 				{
 					// The Named attribute records whether the entry was a NamedSignal. A null
-					// entry in the buffer would throw here.
-					xp.WriteElementStringRawWithAtrib("Signal", s.ToXml().LastChild.OuterXml, new string[]{"Named", (s is NamedSignal).ToString()});
+					// entry in the buffer is written as an empty element.
+					xp.WriteElementStringRawWithAtrib("Signal", s == null ? "" : s.ToXml().LastChild.OuterXml, new string[]{"Named", (s is NamedSignal).ToString()});
 				}
 			}
 			return xp.Close();
@@ -234,6 +234,12 @@ namespace Jaltavan.Data
 			List<Signal> sigL = new List<Signal>();
 			foreach (XmlNode xn in xl)
 			{
+				// An empty element stands for a null entry, which keeps its position.
+				if (!xn.HasChildNodes)
+				{
+					sigL.Add(null);
+					continue;
+				}
 				XmlDocument dc = new XmlDocument();
 				dc.InnerXml = xn.InnerXml;
 				// The concrete signal type comes from the DeclaringType attribute of the stored

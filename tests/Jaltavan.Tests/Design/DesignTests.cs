@@ -108,6 +108,28 @@ namespace Jaltavan.Tests.Design
             Assert.Equal(ends, Ends(Area.Structure));
         }
 
+        // The error analyzer's Export to Data Unit, then a save and an open: the work area and
+        // the exported unit, with its eight training and two validation rows of errors, are back.
+        [Fact]
+        public void ASolutionSavedAfterTheErrorExportOpensWithItsWorkAreaAndTheErrors()
+        {
+            Jaltavan.Synapse.PostProcess.PostProcessCanvas canvas = new Jaltavan.Synapse.PostProcess.PostProcessCanvas();
+            canvas.ReceiveType(typeof(Jaltavan.Plugins.ErrorAnalyzer), Jaltavan.Tests.PostProcess.ProbeTests.Trained()[0].Structure);
+            System.Reflection.BindingFlags f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(Jaltavan.Plugins.EAControl).GetMethod("refreshButton_Click", f).Invoke(canvas.Controls[0], new object[] { null, null });
+            object plot = typeof(Jaltavan.Plugins.EAControl).GetField("edPlot", f).GetValue(canvas.Controls[0]);
+            plot.GetType().GetMethod("sendDUBut_Click", f).Invoke(plot, new object[] { null, null });
+            main.nexus.Solution.FileName = Path.Combine(root, "errors.synx");
+            typeof(Jaltavan.Synapse.Synapse).GetMethod("SaveProject", f).Invoke(main, new object[] { false });
+
+            main.NewProject();
+            main.LoadProject(Path.Combine(root, "errors.synx"));
+            Assert.Single(main.nexus.Solution.GetWorkAreas());
+            DataUnit errors = main.nexus.Solution.Resources.Single(u => u.Name == "ErrorData");
+            Assert.Equal(8, errors[SetType.Training].Rows);
+            Assert.Equal(2, errors[SetType.Validation].Rows);
+        }
+
         [Fact]
         public void EditsUndoAndRedoAndTheClipboardAndSnippetsCopyTheSelection()
         {
