@@ -323,6 +323,8 @@ namespace Jaltavan.Plugins.Wizards
 			// step.
 			feat.Apply();
 			feat2.Apply();
+			// The terminator holds its width under the repair, so it takes the target's.
+			foreach (GPlugBox term in turnThisoff) ((SignalReciever)term.Component).Inputs = new int[] { ((SignalEmitter)du2).Outputs[0], ((SignalEmitter)du2).Outputs[0] };
 
 			structure.Validate();
 

@@ -60,10 +60,10 @@ namespace Jaltavan.Tests.Wizards
         }
 
         // A small CSV file: two inputs and a target.
-        static DataUnit Csv()
+        static DataUnit Csv(string text = "a,b,t\n0,1,1\n1,0,1\n1,1,0\n0,0,0\n0.5,1,0.5\n1,0.5,0.5\n")
         {
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".csv");
-            File.WriteAllText(path, "a,b,t\n0,1,1\n1,0,1\n1,1,0\n0,0,0\n0.5,1,0.5\n1,0.5,0.5\n");
+            File.WriteAllText(path, text);
             CVSFileGUI csv = new CVSFileGUI();
             csv.Filename = path;
             csv.RegxRow = "[^\\r|^\\n]+";
@@ -75,9 +75,11 @@ namespace Jaltavan.Tests.Wizards
         }
 
         // What BasicWizard does for the start page's "function modelling" and the other two: the
-        // data stage on the unit, the target t as output, then the wizard's panes and Finish.
-        static void RunWizard(Jaltavan.Synapse.Synapse main, string name, Structure structure, DataUnit unit)
+        // data stage on the unit, the target (t unless others are named) as output, then the
+        // wizard's panes and Finish.
+        static void RunWizard(Jaltavan.Synapse.Synapse main, string name, Structure structure, DataUnit unit, params string[] target)
         {
+            if (target.Length == 0) target = new[] { "t" };
             EndStage wizard = (EndStage)GSysLib.WizardLib.GetInstance(name);
             wizard.Structure = structure;
             LoadDataStage data = new LoadDataStage(main.nexus);
@@ -89,11 +91,11 @@ namespace Jaltavan.Tests.Wizards
             // Input data, the input features less the target, the same unit as output data.
             data.InData = unit;
             data.HandleNext(null, null);
-            data.SelectedInputFeatures.Remove("t");
+            data.SelectedInputFeatures.RemoveAll(target.Contains);
             data.HandleNext(null, null);
             data.OutData = unit;
             data.HandleNext(null, null);
-            Assert.Equal(new[] { "t" }, data.SelectedOutputFeatures);
+            Assert.Equal(target, data.SelectedOutputFeatures);
             data.HandleNext(null, null);
 
             // The wizard's own panes: the detected data size, then the problem.
@@ -172,6 +174,42 @@ namespace Jaltavan.Tests.Wizards
                 WizardStage wizard = GSysLib.WizardLib.GetInstance("Jaltavan.Plugins.Wizards.TimeWizard");
                 wizard.StageArea = new Panel();
                 Assert.Throws<ArgumentException>(() => wizard.EnterFront(new Jaltavan.Plugins.Wizards.ClassWizard()));
+            }
+            Directory.Delete(root, true);
+        }
+
+        // A text class comes in as one column a class: the network ends in as many outputs.
+        [Fact]
+        public void ClassificationWizardOnATextClassBuildsAValidNetworkWithTwoOutputs()
+        {
+            string root;
+            using (Jaltavan.Synapse.Synapse main = Start(out root))
+            {
+                Structure structure = main.nexus.Solution.GetWorkAreas()[0].Structure;
+                DataUnit unit = Csv("a,b,cls\n0,0,lo\n1,1,hi\n0.2,0.4,lo\n0.9,0.6,hi\n");
+                RunWizard(main, "Jaltavan.Plugins.Wizards.ClassWizard", structure, unit, "C_lo", "C_hi");
+
+                Assert.True(structure.Validate());
+                Assert.Equal(new[] { 2, 2 }, ((SignalReciever)StructureProcessor.Search(structure, typeof(Jaltavan.Learning.Terminator))[0].Component).Inputs);
+            }
+            Directory.Delete(root, true);
+        }
+
+        // The target comes scaled to -1..1, so the output layer must reach both ends.
+        [Fact]
+        public void ClassificationWizardLearnsSeparableClasses()
+        {
+            string root;
+            using (Jaltavan.Synapse.Synapse main = Start(out root))
+            {
+                Structure structure = main.nexus.Solution.GetWorkAreas()[0].Structure;
+                DataUnit unit = Csv("a,b,t\n0,0,0\n0.2,0.3,0\n0.4,0.1,0\n0.1,0.6,0\n1,1,1\n0.8,0.7,1\n0.6,0.9,1\n0.9,0.4,1\n");
+                RunWizard(main, "Jaltavan.Plugins.Wizards.ClassWizard", structure, unit);
+
+                Jaltavan.Plugins.ControlSystems.StaticXPropGUI cs = (Jaltavan.Plugins.ControlSystems.StaticXPropGUI)structure.ControlSystem;
+                cs.MaxEpochs = 100;
+                cs.Run();
+                Assert.InRange(((Jaltavan.Plugins.DeltaTerminator)StructureProcessor.Search(structure, typeof(Jaltavan.Learning.Terminator))[0].Component).MSE, 0, 0.01);
             }
             Directory.Delete(root, true);
         }
