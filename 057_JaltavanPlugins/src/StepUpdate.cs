@@ -10,8 +10,8 @@ namespace Jaltavan.Plugins
     /// <summary>
     /// Gradient descent for a back-propagating component. The gradient is the filtered input
     /// buffer transposed times the gradient signal of the propagator over the batch's rows, which
-    /// has the shape of its weights; each update moves the weights by Step times the gradient against its direction,
-    /// plus Momentum times the previous move when UseMomentum is on.
+    /// has the shape of its weights; each update moves the weights by Step times the gradient
+    /// against its direction, plus Momentum times the previous move when UseMomentum is on.
     /// </summary>
     public class StepUpdate : Atom, UpdateRule, IPlugin
     {
@@ -132,7 +132,8 @@ namespace Jaltavan.Plugins
         }
 
         /// <summary>
-        /// The gradient of the error over the weights of a propagator, the mean of its batch's rows.
+        /// The gradient of the error over the weights of a propagator, the mean of its batch's rows
+        /// where it keeps a filtered input buffer.
         /// </summary>
         internal static Matrix GradientOf(Atom host)
         {
