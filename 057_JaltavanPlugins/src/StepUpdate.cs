@@ -132,14 +132,13 @@ namespace Jaltavan.Plugins
         }
 
         /// <summary>
-        /// The gradient of the error over the weights of a propagator, the mean of its batch's rows
-        /// where it keeps a filtered input buffer.
+        /// The gradient of the error over the weights of a propagator, the mean of its batch's rows.
         /// </summary>
         internal static Matrix GradientOf(Atom host)
         {
             // The wavelet layer's propagator keeps no filtered input buffer: it gives the gradient
-            // of its translations and scales whole.
-            if (host is WaveletLayerProp) return ((WaveletLayerProp)host).JacobianTErr;
+            // of its translations and scales summed over the batch's rows.
+            if (host is WaveletLayerProp) return (1.0 / ((WaveletLayerProp)host).BatchSize) * ((WaveletLayerProp)host).JacobianTErr;
             Matrix x = ((FilteredInputBufferProvider)host).FilteredInputBuffer.Data;
             return (1.0 / x.Rows) * (Matrix.TransposeOf(x) * ((GradientProvider)host).Gradient.Data);
         }

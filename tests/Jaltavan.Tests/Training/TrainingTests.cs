@@ -80,18 +80,24 @@ namespace Jaltavan.Tests.Training
         // system given, StaticXProp by default.
         private static XPropPanelHost Train(UpdateRule rule, out WeightLayer layer, out DeltaTerminator term, DeltaTerminator terminator = null, XPropPanelHost cs = null)
         {
-            Net net = new Net();
-            Data data = new Data();
             layer = new WeightLayer(1, 1);
             layer.DataMatrix = new Matrix(1, 1, 0.0);
             term = terminator ?? new DeltaTerminator();
+            return Train(layer, new WeightLayerPropagator(), rule, term, cs);
+        }
+
+        // Data -> hidden with its propagator, trained by rule -> term, under cs.
+        private static XPropPanelHost Train(Atom hidden, Propagator prop, UpdateRule rule, DeltaTerminator term, XPropPanelHost cs)
+        {
+            Net net = new Net();
+            Data data = new Data();
             term.Metric = new L2Metric();
             Put(net, data, new BlockPropagator(), new NoUpdateRule());
-            Put(net, layer, new WeightLayerPropagator(), rule);
+            Put(net, hidden, prop, rule);
             Put(net, term, new DeltaTerminatorPropagator(), new NoUpdateRule());
-            net.AddLink(null, new Link(data, 0, layer, 0));
+            net.AddLink(null, new Link(data, 0, (SignalReciever)hidden, 0));
             net.AddLink(null, new Link(data, 1, term, 0));
-            net.AddLink(null, new Link(layer, 0, term, 1));
+            net.AddLink(null, new Link((SignalEmitter)hidden, 0, term, 1));
 
             cs = cs ?? new StaticXPropGUI();
             cs.Attach(net);
@@ -154,6 +160,37 @@ namespace Jaltavan.Tests.Training
                 cs.Run();
                 Assert.Equal(0.15, layer.DataMatrix[0, 0], 10);
             }
+
+            // So do a wavelet layer's translation and scale: their gradient from one pass of the
+            // batch, over 4.
+            Matrix x = new Matrix(4, 1, new double[] { 1, 2, 3, 4 }, true);
+            WaveletLayer probe = Wavelet();
+            probe.SetSignal(new Signal(x));
+            WaveletLayerProp wp = new WaveletLayerProp();
+            wp.AttachTo(probe);
+            wp.BufferedSignal = new[] { new Signal(x) };
+            wp.SetSignal(new Signal(probe.GetSignal()[0].Data - 2 * x));
+            Matrix expected = probe.DataMatrix - (0.01 / 4) * wp.JacobianTErr;
+            foreach (XPropPanelHost cs in new XPropPanelHost[] { new StaticXPropGUI(), new DynamicXPropGUI() })
+            {
+                WaveletLayer wl = Wavelet();
+                Train(wl, new WaveletLayerProp(), new StepUpdate { Step = 0.01 }, new DeltaTerminator(), cs);
+                cs.BatchLength = 4;
+                cs.MaxEpochs = 1;
+                cs.Run();
+                Assert.Equal(expected[0, 0], wl.DataMatrix[0, 0], 10);
+                Assert.Equal(expected[1, 0], wl.DataMatrix[1, 0], 10);
+            }
+        }
+
+        // A wavelet layer of one input, translation 0.5 and scale 1.2.
+        private static WaveletLayer Wavelet()
+        {
+            WaveletLayer wl = new WaveletLayer();
+            wl.MotherWavelet = new SLOG2();
+            wl.Inputs = new[] { 1 };
+            wl.DataMatrix = new Matrix(2, 1, new double[] { 0.5, 1.2 }, true);
+            return wl;
         }
 
         [Fact]
