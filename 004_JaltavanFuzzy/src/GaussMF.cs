@@ -30,12 +30,12 @@ namespace Jaltavan.Fuzzy
         protected double sigma = 0.5;
         
         /// <summary>
-        /// Returns exp(-(x - sigma)^2 / (2 * mean^2)), which lies in (0, 1] and equals 1 when x
-        /// equals sigma. With a mean of zero, the division gives infinity or NaN.
+        /// Returns exp(-(x - mean)^2 / (2 * sigma^2)), which lies in (0, 1] and equals 1 when x
+        /// equals mean. With a sigma of zero, the division gives infinity or NaN.
         /// </summary>
         public double Evaluate(double x)
         {
-            double retval = Math.Exp(-Math.Pow(x - sigma, 2) / (2 * Math.Pow(mean, 2)));
+            double retval = Math.Exp(-Math.Pow(x - mean, 2) / (2 * Math.Pow(sigma, 2)));
             return retval;
         }
 
