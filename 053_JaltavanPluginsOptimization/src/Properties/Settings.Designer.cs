@@ -19,6 +19,9 @@ namespace Jaltavan.Plugins.Optimization.Properties {
                             System.Threading.Monitor.Exit(m_SyncObject);
                         }
                     }
+                    else {
+                        System.Threading.Monitor.Exit(m_SyncObject);
+                    }
                 }
                 return m_Value;
             }

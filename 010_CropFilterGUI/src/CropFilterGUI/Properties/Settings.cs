@@ -26,6 +26,10 @@ namespace CropFilterGUI.Properties
                             System.Threading.Monitor.Exit(m_SyncObject);
                         }
                     }
+                    else
+                    {
+                        System.Threading.Monitor.Exit(m_SyncObject);
+                    }
                 }
                 return m_Value;
             }

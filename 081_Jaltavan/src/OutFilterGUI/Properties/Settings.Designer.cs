@@ -17,6 +17,9 @@ namespace OutFilterGUI.Properties {
                             System.Threading.Monitor.Exit(m_SyncObject);
                         }
                     }
+                    else {
+                        System.Threading.Monitor.Exit(m_SyncObject);
+                    }
                 }
                 return m_Value;
             }

@@ -17,6 +17,9 @@ namespace SOGasGUI.Properties {
                             global::System.Threading.Monitor.Exit(m_SyncObject);
                         }
                     }
+                    else {
+                        global::System.Threading.Monitor.Exit(m_SyncObject);
+                    }
                 }
                 return m_Value;
             }

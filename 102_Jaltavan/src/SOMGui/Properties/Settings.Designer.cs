@@ -20,6 +20,9 @@ namespace SOMGui.Properties {
                             System.Threading.Monitor.Exit(Settings.m_SyncObject);
                         }
                     }
+                    else {
+                        System.Threading.Monitor.Exit(Settings.m_SyncObject);
+                    }
                 }
                 return Settings.m_Value;
             }
