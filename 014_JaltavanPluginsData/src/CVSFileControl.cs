@@ -120,6 +120,7 @@ namespace Jaltavan.Plugins.Data
 			this.enumerateRadio.Size = new System.Drawing.Size(335, 17);
 			this.enumerateRadio.TabIndex = 1;
 			this.enumerateRadio.Text = "Enumerate      Each unique string gets assigned a unique number.";
+			this.enumerateRadio.CheckedChanged += new System.EventHandler(this.expandRadio_CheckedChanged);
 			// 
 			// removeRadio
 			// 
@@ -130,6 +131,7 @@ namespace Jaltavan.Plugins.Data
 			this.removeRadio.Size = new System.Drawing.Size(313, 17);
 			this.removeRadio.TabIndex = 0;
 			this.removeRadio.Text = "Remove          Removes all features that contain string literals";
+			this.removeRadio.CheckedChanged += new System.EventHandler(this.expandRadio_CheckedChanged);
 			// 
 			// label2
 			// 
