@@ -96,7 +96,7 @@ namespace Jaltavan.Plugins.Data
           delims += "^"+delimiters[i];
         }
         // A row is each run of characters without CR or LF, so blank lines give no rows.
-        rowR = new Regex( "[^\\r|^\\n]+", RegexOptions.Compiled );
+        rowR = new Regex( "[^\\r\\n]+", RegexOptions.Compiled );
         // The first "^" opens a negated class and each delimiter follows a "^". Comma plus tab
         // gives "[^,^\t^\r^\n*]+". With no box ticked it is "[^\r^\n*]+", so each whole line is
         // one column.
@@ -164,7 +164,7 @@ namespace Jaltavan.Plugins.Data
       }
 		
       // If description used, remember to set column titals
-			if(previous.Firstrowdescription)
+			if(previous.Firstrowdescription && theData.Rows.Count > 0)
 			{
 			  // Row 0 holds the header text. It becomes the column names and is then removed, so
 			  // it is not shown as data.
