@@ -110,14 +110,16 @@ namespace Jaltavan.Plugins.Darwin
 				p.Mutate(mutant);
 				p.Cross(crossOver);
 				// With forced convergence the two populations stay separate objects and values are
-				// copied gene by gene; without it bestPop is replaced by a reference to p, and
-				// later generations then change bestPop along with p.
+				// copied gene by gene; without it a fitter p has its gene values copied into bestPop,
+				// and p is never overwritten from bestPop.
 				if(fCon)
 					ForceImprovement(ref p, ref bestPop, fitop);
 				else
 				{
 					if (p.GetFitness(fitop) > bestPop.GetFitness(fitop))
-						bestPop = p;
+						for (int i =0; i < p.Size; i++)
+							for (int j=0; j < p.Chromosomes[i].Genes.Length; j++)
+								bestPop.Chromosomes[i].Genes[j].Value = p.Chromosomes[i].Genes[j].Value;
 				}
 			}		
 		}
