@@ -160,7 +160,7 @@ namespace Jaltavan.Plugins.Darwin
 		public override string ToString() 
 		{
 			// Casting an int to char gives the character with that code.
-			return ""+(char)Value;
+			return ""+(char)(int)Value;
 		}
 	}
 
