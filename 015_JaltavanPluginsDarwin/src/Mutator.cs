@@ -59,10 +59,8 @@ namespace Jaltavan.Plugins.Darwin
 			if(mutProb <= Probability) 
 			{
 				int index = rg.Next(Mutee.Length);
-                // The new value is drawn from gene 0's bounds, so chromosomes with differing gene
-                // types or ranges can receive values outside a gene's own range or of the wrong
-                // type.
-                Mutee.Genes[index].Value = Mutee.Genes[0].getRandom();
+                // The new value is drawn from the chosen gene's own bounds and type.
+                Mutee.Genes[index].Value = Mutee.Genes[index].getRandom();
 			}
 			return Mutee;
 		}
