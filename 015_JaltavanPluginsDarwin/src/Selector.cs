@@ -86,11 +86,15 @@ namespace Jaltavan.Plugins.Darwin
 			int indc = (int)(pc * (double)fits.Length);
 			if(indc < 1) indc = 1;
 
+			Population cR = new Population(p.Chromosomes[0], p.Size);
 			for (i =0; i < p.Size; i ++)
 			{
-				// Works in place on p and reads slots it may already have overwritten in this
-				// loop, so a chromosome copied earlier can be picked again by index.
-				p[i] = p[mem[fits[i%indc]]];
+				// Picks are read from p as it stood before selection and then copied back into p.
+				cR[i] = p[mem[fits[i%indc]]];
+			}
+			for (i =0; i < p.Size; i ++)
+			{
+				p[i] = cR[i];
 			}
 			return p;
 		}
