@@ -336,7 +336,7 @@ namespace Jaltavan.Plugins
             // Advances pos[pi] cyclically through max entries and skips entries whose row count is
             // zero. The loop stops when a non-empty entry is found or when it comes back to the
             // starting position. Starting from -1, the first step lands on index 0.
-            for (int oldPos = pos[pi]; oldPos != (pos[pi] = ((pos[pi] + 1) % max));) {
+            for (int oldPos = pos[pi] < 0 ? max - 1 : pos[pi]; oldPos != (pos[pi] = ((pos[pi] + 1) % max));) {
                 int[] ref_rows = rows;
                 int use = playList == null ? pos[pi] : playList[pos[pi]] % rows.Length;
                 if (ref_rows[use] >= 1) break;
@@ -587,7 +587,7 @@ namespace Jaltavan.Plugins
             get { return noExtractOnOverride; }
             set {
                 noExtractOnOverride = value;
-                if (inOverride) extra.Active = value;
+                if (inOverride) extra.Active = !value;
             }
         }
         public void Override(params Maths.Matrix[] m) {
