@@ -369,6 +369,7 @@ namespace Jaltavan.Plugins
                     boxPen2.Dispose(); boxPen2=null;
                 }
 			}
+			base.Dispose(disposing);
 		}
         #endregion
 
