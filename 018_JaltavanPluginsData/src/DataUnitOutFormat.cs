@@ -183,7 +183,7 @@ namespace Jaltavan.Plugins.Data {
         }
       } catch { OnErrorDetected("XML Error", "Could not extract 'Mode', using '" + mode + "'", ErrorAlert.Grave, ErrorReportStyle.Solo); }
 
-      XmlNode tar = root["Target"];
+      XmlNode tar = root != null ? root["Target"] : null;
       if (tar != null) {
         try {
           // If the unit named by the GUID is not found, target stays null, and the next Write
