@@ -170,8 +170,8 @@ namespace Jaltavan.Plugins
       {
         if( value == tVsYfeature )  return;
         // Only names seen in the current signal are accepted. If no signal has set names yet, the
-        // value is null and IndexOf throws.
-        if( Array.IndexOf(names, value) < 0 ) return;
+        // value is kept as given.
+        if( names != null && Array.IndexOf(names, value) < 0 ) return;
         tVsYfeature=value;
         OnFeatureChanged();
       }
