@@ -127,6 +127,7 @@ namespace Jaltavan.Plugins.ControlSystems
                                 }
                                 catch (Exception e)
                                 {
+                                    valid = false;
                                     SendValidationMsg("Validation failed.", "Error validating backward pass", ErrorAlert.Panic);
                                     OnErrorDetected("Died validating back pass.", e.ToString(),
                                         ErrorAlert.Panic, ErrorReportStyle.Log);
@@ -134,6 +135,8 @@ namespace Jaltavan.Plugins.ControlSystems
                             }
                             catch (Exception e)
                             {
+                                valid = false;
+                                backChain = null;
                                 SendValidationMsg("Loading failed.", "Cannot construct backward pass.", ErrorAlert.Panic);
                                 OnErrorDetected("Died constructing back pass.", e.ToString(),
                                     ErrorAlert.Panic, ErrorReportStyle.Log);
