@@ -42,6 +42,7 @@ namespace Jaltavan.Plugins
             // still exists. Otherwise the configured default is used, which falls back to
             // "Linear".
             string preparedText = emetCombo.Text;
+            emetCombo.SelectedIndexChanged -= new EventHandler(metricChanged);
             emetCombo.Items.Clear();
             for (int j = 0; j < SysLib.ErrorMetricLib.Length; j++)
             {
@@ -93,8 +94,12 @@ namespace Jaltavan.Plugins
             if (!initialized)
                 return;
             DataUnit du = new DataUnit();
-            NamedSignal res = new NamedSignal(CalcMetric(dad.TrainingData).Data, Names);
-            NamedSignal val = new NamedSignal(CalcMetric(dad.ValidationData).Data, Names);
+            Signal trainErr = CalcMetric(dad.TrainingData);
+            Signal valErr = CalcMetric(dad.ValidationData);
+            if (trainErr == null || valErr == null)
+                return;
+            NamedSignal res = new NamedSignal(trainErr.Data, Names);
+            NamedSignal val = new NamedSignal(valErr.Data, Names);
             // If both sets give no rows, the control goes back to uninitialized and the previous
             // histogram stays attached.
             if (res.Rows == 0 && val.Rows == 0)
@@ -184,8 +189,12 @@ namespace Jaltavan.Plugins
                 // Exported columns get the prefix "E_", so feature "x1" becomes "E_x1".
                 nns.Add("E_" + s);
             }
-            NamedSignal res = new NamedSignal(CalcMetric(dad.TrainingData).Data, nns.ToArray());
-            NamedSignal val = new NamedSignal(CalcMetric(dad.ValidationData).Data, nns.ToArray());
+            Signal trainErr = CalcMetric(dad.TrainingData);
+            Signal valErr = CalcMetric(dad.ValidationData);
+            if (trainErr == null || valErr == null)
+                return;
+            NamedSignal res = new NamedSignal(trainErr.Data, nns.ToArray());
+            NamedSignal val = new NamedSignal(valErr.Data, nns.ToArray());
             GDataUnit du = new GDataUnit();
             du.InputFormat = new SignalArrayFormat(new NamedSignal[] { res, val, null });
             du.ByRef = true;
