@@ -54,7 +54,8 @@ namespace Jaltavan.Plugins {
 		{
 			// Only permanent structure changes mark the panel as needing a reload.
 			if (Jaltavan.Core.StructureProcessor.PermanentChange(e))
-				eac.dirty=true;
+				if (eac != null)
+					eac.dirty=true;
 		}
 
         public void Detach() { 
@@ -264,7 +265,7 @@ namespace Jaltavan.Plugins {
             if (!activestruct.ControlSystem.Validate())
                 return false;
 
-            bool cond;
+            bool cond = activestruct.ControlSystem.NoUpdate;
             bool retVal;
 
             try {
@@ -306,6 +307,7 @@ namespace Jaltavan.Plugins {
             catch {
                 trainingData = null;
                 validationData = null;
+                activestruct.ControlSystem.NoUpdate = cond;
                 
                 this.OnErrorDetected("Could not execute", "Error analysis could not be executed. Check system",
                     ErrorAlert.ExecutionFailure, ErrorReportStyle.Timeout);
@@ -335,8 +337,8 @@ namespace Jaltavan.Plugins {
             if (!activestruct.ControlSystem.Validate())
                 return false;
 
-            bool cond;
-            bool isset;
+            bool cond = activestruct.ControlSystem.NoUpdate;
+            bool isset = ibc.InputBufferingEnabled;
             bool retVal;
 
             try {
@@ -366,6 +368,8 @@ namespace Jaltavan.Plugins {
             }
             catch {
                 buf = null;
+                ibc.InputBufferingEnabled = isset;
+                activestruct.ControlSystem.NoUpdate = cond;
                 
                 this.OnErrorDetected("Could not execute", "Error analysis could not be executed. Check system",
                    ErrorAlert.ExecutionFailure, ErrorReportStyle.Timeout);
