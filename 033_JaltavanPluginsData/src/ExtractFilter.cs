@@ -206,7 +206,7 @@ namespace Jaltavan.Plugins.Data
         private DataUnit FindOffspring(string guid)
         {
             DataUnit du = Context.DataUnits[offspringID];
-            if (du != null)
+            if ((du != null) && (du.InputFormat is SentinellFormat))
             {
                 ((SentinellFormat)du.InputFormat).Target = this.du;
             }
