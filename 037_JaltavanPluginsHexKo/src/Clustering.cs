@@ -56,18 +56,18 @@ namespace Jaltavan.Plugins.HexKo
 
             // The per-cluster Davies-Bouldin row is averaged into a single score for the whole
             // clustering.
-            Matrix db = Stats.Mean(DBIndex(weights, clusters));
+            Matrix db = Stats.Mean(Matrix.TransposeOf(DBIndex(weights, clusters)));
 
-            quality = db[0, 0];
-            // curQ starts at double.MaxValue, so the loop body always runs at least once. After
-            // that, it repeats while the newly computed mean index is above the previous one.
-            while (curQ > quality)
+            curQ = db[0, 0];
+            // quality starts at double.MaxValue, so the loop body always runs at least once. After
+            // that, it repeats while the newly computed mean index is below the previous one.
+            while (curQ < quality)
             {
 
                quality = curQ;
                worstCluster = GetWorstCluster(clusters, weights);
                clusters = JoinCluster(worstCluster, clusters, weights);
-               curQ = Stats.Mean(DBIndex(weights, clusters))[0, 0];
+               curQ = Stats.Mean(Matrix.TransposeOf(DBIndex(weights, clusters)))[0, 0];
                
             }
             
@@ -95,8 +95,8 @@ namespace Jaltavan.Plugins.HexKo
                 Matrix clusters = FindClustersGas(weights, n, out gas, settings);
                 Matrix db = DBIndex(weights, clusters);
 
-                // Zero entries are left out of the mean. The last cluster in DBIndex has no pairs
-                // after it, so its entry is always zero.
+                // Zero entries are left out of the mean. A cluster with no other cluster to pair
+                // with gets a zero entry.
                 List<int> nonZero = new List<int>();
                 for (int m = 0; m < db.Columns; m++)
                 {
@@ -369,8 +369,9 @@ namespace Jaltavan.Plugins.HexKo
                     // The ratio is the spread of the pair divided by the distance between their
                     // centroids, so close and wide clusters score high.
                     DBI[i, j] = (sigmaI[i, 0] + sigmaI[j, 0]) / managedDist[i, j];
+                    DBI[j, i] = DBI[i, j];
                 }
-                // Each cluster keeps its largest ratio over the clusters after it. Higher means
+                // Each cluster keeps its largest ratio over all other clusters. Higher means
                 // worse.
                 maxDBI[0, i] = DBI[false, new int[] { i }].Max();
             }
@@ -458,19 +459,20 @@ namespace Jaltavan.Plugins.HexKo
         private static int GetWorstCluster(Matrix clusters, Matrix weights)
         {
             Matrix mydb = DBIndex(weights, clusters);
+            int[] clusterIds = Unique(clusters);
             List<ClusterPoint> points = new List<ClusterPoint>();
 
             for (int i = 0; i < mydb.Columns; i++)
             {
                 ClusterPoint cp = new ClusterPoint();
-                cp.Cluster = i;
+                cp.Cluster = clusterIds[i];
                 cp.Quality = mydb[i];
                 points.Add(cp);
             }
             points.Sort(new CpSorter());
             
-            // The returned value is a column position in the DBIndex result. It lines up with the
-            // cluster id only because ids are kept compact in order of first appearance.
+            // The returned value is the cluster id for a column of the DBIndex result, found
+            // through Unique, which uses the same order as DBIndex.
             return points[0].Cluster;
         }
 
@@ -666,7 +668,10 @@ namespace Jaltavan.Plugins.HexKo
                 }
             }
 
-            minima = oldMinima;
+            if (oldMinima.Count > 0)
+            {
+                minima = oldMinima;
+            }
 
 
             //cluster the rest
