@@ -1,6 +1,7 @@
 #region Using
 
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -155,10 +156,9 @@ namespace Jaltavan.Maths.Filters
             string ret = "[ ";
             for (int i = 0; i < data.Length; i++)
             {
-                // Each value is formatted with the current culture, so a culture using a comma
-                // decimal separator writes text the regular expression in DeSerDblArray would
-                // split into separate numbers.
-                ret = ret + data[i] + " ";
+                // Each value is formatted with the invariant culture, so the decimal separator is
+                // always a dot that the regular expression in DeSerDblArray reads as one number.
+                ret = ret + data[i].ToString(CultureInfo.InvariantCulture) + " ";
             }
             ret = ret + "]";
             return ret;
@@ -178,8 +178,8 @@ namespace Jaltavan.Maths.Filters
             MatchCollection matches = dblreg.Matches(dblstr);
             foreach (Match match in matches)
             {
-                // Double.Parse uses the current culture.
-                ret.Add(Double.Parse(match.Value));
+                // Double.Parse uses the invariant culture.
+                ret.Add(Double.Parse(match.Value, CultureInfo.InvariantCulture));
             }
             return ret.ToArray();
         }
