@@ -60,14 +60,14 @@ namespace Jaltavan.Fuzzy
         }
 
         /// <summary>
-        /// Matching uses the stored name against the system's names as they are, with an exact
-        /// comparison; a lowercased name misses a variable declared with capitals.
+        /// Matching uses the stored name against the system's names as they are, ignoring case,
+        /// so a lowercased name still finds a variable declared with capitals.
         /// </summary>
         public FuzzyVariable ToFuzzyVariable(FuzzySystem sys)
         {
             FuzzyVariable var;
             foreach (FuzzyVariable v in sys.Variables)
-                if (v.Name == name)
+                if (string.Equals(v.Name, name, StringComparison.OrdinalIgnoreCase))
                 {
                     var = v;
                     return var;

@@ -125,6 +125,7 @@ namespace Jaltavan.Tests.Fuzzy
             FuzzySystem sys = Build(new FuzzySystem());
             Assert.True(new FuzzyRule("IF (Inp0 is not very high | Inp1 is somewhat Low) & Inp1 is High "
                 + "then Out0 is extremely Low and Out0 is not High").Validate(sys));
+            Assert.True(new FuzzyRule("if inp0 is High then Out0 is Low").Validate(sys));
 
             // "not very High" at 0.5 is 1 - 0.5^2 = 0.75; High clipped there has its centroid at 0.65.
             sys.Rules.Add(new FuzzyRule("if Inp0 is not very High then Out0 is High"));
@@ -135,7 +136,6 @@ namespace Jaltavan.Tests.Fuzzy
             string[] bad = {
                 "Inp0 is High then Out0 is Low",        // no "if"
                 "if Inp0 is High",                      // no conclusion
-                "if inp0 is High then Out0 is Low",     // variables match exactly
                 "if Out0 is High then Out0 is Low",     // an output in the condition
                 "if Inp0 is High then Inp1 is Low",     // an input in the conclusion
                 "if Inp0 is Medium then Out0 is Low",   // no such set
