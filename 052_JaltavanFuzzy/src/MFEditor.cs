@@ -400,6 +400,7 @@ namespace Jaltavan.Fuzzy {
                 currsel = Selection.Set;
             }
             if (selnode.Tag == null) {
+                propGrid.SelectedSetting = new SettingsTable();
                 currsel = Selection.None;
             }
 
@@ -533,6 +534,7 @@ namespace Jaltavan.Fuzzy {
             if (e.Node.Tag is FuzzySet) {
                 (e.Node.Tag as FuzzySet).Name = e.Label;
             }
+            OnSystemChanged(e.Node.Tag);
             // Rebuilds the grid so its Name field shows the new label.
             HandleSelectionChanged(systemTree.SelectedNode);
         }
@@ -658,6 +660,7 @@ namespace Jaltavan.Fuzzy {
                 // The set is removed from the model before its node so that the next graph update
                 // no longer draws it.
                 var.Sets.Remove(set);
+                OnSystemChanged(var);
             }
             systemTree.Nodes.Remove(systemTree.SelectedNode);
             UpdateGraph();
@@ -682,12 +685,14 @@ namespace Jaltavan.Fuzzy {
                 setn.SelectedImageIndex = 3;
                 setn.Tag = set;
                 systemTree.SelectedNode.Nodes.Add(setn);
+                OnSystemChanged(var);
             }
             if (currsel == Selection.Set) {
                 MembershipFunction fun = FuzzySystem.MFLib.GetInstanceByName(funCombo.Text);
                 FuzzySet set = systemTree.SelectedNode.Tag as FuzzySet;
                 // Rebuilds the grid because the new function may expose different settings.
                 set.MFunction = fun;
+                OnSystemChanged(set);
                 HandleSelectionChanged( systemTree.SelectedNode);
             }
             UpdateGraph();
