@@ -399,7 +399,7 @@ namespace Jaltavan.Fuzzy {
 
 		private string SetNHedge(TreeNode element, string current, bool isme) {
 			// isme is true right after a variable name, where "is" has not been typed yet.
-			string i = isme ? " is" : " ";
+			string i = isme ? " is " : " ";
 			if (element.Tag is FuzzyHedge) {
 				current += i + element.Text + " ";
 			}
