@@ -687,7 +687,7 @@ namespace Jaltavan.Core
 				// Inputs must be collected before the banned port references can be matched by
 				// host GUID and port.
 				getInputs();
-				nodes = xml.SelectNodes("//Container/BannedIn/portref");
+				nodes = xml.SelectNodes("/Container/BannedIn/portref");
 				banedIn = new PortRef[nodes.Count];
 				try
 				{
@@ -722,7 +722,7 @@ namespace Jaltavan.Core
 
 				#region BaneOut
 				getOutputs();
-				nodes = xml.SelectNodes( "//Container/BannedOut/portref" );
+				nodes = xml.SelectNodes( "/Container/BannedOut/portref" );
 				banedOut = new PortRef[nodes.Count];
 				try
 				{
