@@ -136,14 +136,19 @@ namespace Jaltavan.Core
             // were attached to it. The box is added again before those links, so each link finds
             // its endpoint already present.
             GLink[] temp = structure.Remove(new Group[] { this });
+            comp.ErrorDetected -= new ReportErrorEventHandler(HandleErrorRouting);
             comp = p.BaseComponent;
+            comp.ErrorDetected += new ReportErrorEventHandler(HandleErrorRouting);
+            rec = comp as SignalReciever;
+            emt = comp as SignalEmitter;
             // Assigning the property to itself runs the setter: the rule is detached from the old
             // base and attached to the new one. The setter throws ArgumentException if the rule
             // does not fit the new base, and it halts the control system.
             ForwardUpdate = ForwardUpdate;
             // The setter detaches the old propagator and back rule, attaches the propagator to the
             // new base, and keeps the back rule only if it is still compatible.
-            Propagator = Propagator;
+            if (Propagator != null)
+                Propagator = Propagator;
             structure.Add(new Group[] { this });
             structure.Add(temp);
         }
