@@ -346,7 +346,7 @@ namespace Jaltavan.Core
             {
                 if (item is XmlSerializable)
                     typeMap.AddFromXML((XmlSerializable)(object)item);
-                else
+                else if (!((Dictionary<string, string>)typeMap).ContainsKey(item.GetType().FullName))
                     ((Dictionary<string, string>)typeMap).Add(item.GetType().FullName, null);
             }
         }
