@@ -157,6 +157,7 @@ namespace Jaltavan.Core
 			// 
 			this.bigImg.ColorDepth = System.Windows.Forms.ColorDepth.Depth32Bit;
 			this.bigImg.ImageSize = new System.Drawing.Size(64, 64);
+			this.bigImg.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject("bigImg.ImageStream")));
 			this.bigImg.TransparentColor = System.Drawing.Color.Transparent;
 			// 
 			// Control
