@@ -203,7 +203,8 @@ namespace Jaltavan.Core
 		{
 			frontCoupling = (GPlugBox)this.In;
 			endCoupling = (GPlugBox)this.Out;
-			return this.Remove(this.In, this.Out);
+			if (this.In == null) return new GLink[0];
+			return this.Remove(true, this.In, this.Out);
 		}
 
 		public Group Group(params Group[] group)
@@ -1217,10 +1218,13 @@ namespace Jaltavan.Core
 			if (baseXml != null && baseXml.HasChildNodes) xmlNew.WriteRaw(baseXml.LastChild.OuterXml);
 			xmlNew.WriteEndElement();
 			xmlNew.WriteStartElement("Topology");
-			// Saves every top-level group. This fails if In or Out are top level, because
-			// FormSnippet rejects them.
-			if (this.Groups.Length > 0)
-				xmlNew.WriteRaw(this.FormSnippet(tops.ToArray()).ToXml().LastChild.OuterXml);
+			// Saves every top-level group except In and Out, because FormSnippet rejects
+			// them.
+			List<Group> savedTops = new List<Group>(tops);
+			savedTops.Remove(this.In);
+			savedTops.Remove(this.Out);
+			if (savedTops.Count > 0)
+				xmlNew.WriteRaw(this.FormSnippet(savedTops.ToArray()).ToXml().LastChild.OuterXml);
 			xmlNew.WriteEndElement();
 			xmlNew.WriteStartElement("ControlSystem");
 			xmlNew.WriteAttributeString("Type", this.ControlSystem.GetType().FullName);
