@@ -142,12 +142,20 @@ namespace Jaltavan.Core
 		/// </summary>
 		public static bool LeadsTo(GPlugBox source, GPlugBox target)
 		{
+			return LeadsTo(source, target, new List<GPlugBox>());
+		}
+
+		private static bool LeadsTo(GPlugBox source, GPlugBox target, List<GPlugBox> visited)
+		{
+			if(visited.Contains(source))
+				return false;
+			visited.Add(source);
 			foreach(GLink link in source.Structure.GLinks)
 			{
 				if(IsConnected(source, target))
 					return true;
 				if(link.From == source)
-					if(LeadsTo(link.To, target))
+					if(LeadsTo(link.To, target, visited))
 						return true;
 			}
 			return false;
@@ -198,7 +206,6 @@ namespace Jaltavan.Core
 				// clone or colour set, or when it includes GroupRenamed.
 				if((c.Info[i].Change & ~(Structure.Change.GLinkSwapPorts | Structure.Change.PlugBoxCloned | Structure.Change.PlugBoxColorSet))>0 || (c.Info[i].Change & Structure.Change.GroupRenamed) == Structure.Change.GroupRenamed)					
 					return true;
-				return false;
 			}
 			return false;
 		}
