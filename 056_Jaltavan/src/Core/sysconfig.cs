@@ -74,7 +74,7 @@ namespace Jaltavan.Core
                 }
                 catch
                 {
-                    File.Copy(confFilePath, confFilePath + ".corrupt");
+                    File.Copy(confFilePath, confFilePath + ".corrupt", true);
                 }
             }
         }
