@@ -223,14 +223,13 @@ namespace Jaltavan.Data
 				for (int i = 0; i < filters.Length; i++)
 				{
 					// Consecutive non-setting filters are grouped into one frame; a
-					// setting-provider filter closes the group, and is added alone only when no
-					// group was pending.
+					// setting-provider filter closes the group and is then added on its own.
 					if (!(filters[i] is Jaltavan.Settings.SettingProvider)) filterGroup.Add(filters[i]);
 					else
 					{
 						if (filterGroup.Count > 0)
 							target.AddFilter(new FilterFrameGui(filterGroup));
-						else target.AddFilter(filters[i]);
+						target.AddFilter(filters[i]);
 						filterGroup.Clear();
 					}
 				}
