@@ -100,7 +100,7 @@ namespace Jaltavan.GLib.Gui
             }
             set 
             {
-                actualInsert = false;
+                actualInsert = value;
             }
         }
         /// <summary>
@@ -269,6 +269,12 @@ namespace Jaltavan.GLib.Gui
             
 
             
+            if (Items.Count == 0)
+            {
+                this.last = false;
+                e.Effect = DragDropEffects.None;
+                return;
+            }
             if (cp.Y != this.yy)
             {
                 // Counts as up only if the pointer moved up while above the last row's top.
