@@ -76,6 +76,8 @@ namespace Jaltavan.GLib.Gui
 				if (target == value) return; //No fuss if we're already here..			
 
                 target = value;
+                FList.Items.Clear();
+                PopulateList();
 			}
 		}
 
