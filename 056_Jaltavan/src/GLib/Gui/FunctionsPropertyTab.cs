@@ -154,9 +154,9 @@ namespace Jaltavan.GLib.Gui
 				this.index = index;
 			}
 
-			public override System.Type ComponentType { get { return System.Type.GetType( "Jaltavan.Math.FunctionContainer"); } }
+			public override System.Type ComponentType { get { return typeof(FunctionContainer); } }
 			public override bool IsReadOnly { get { return false; } }
-			public override System.Type PropertyType { get { return System.Type.GetType("Jaltavan.Core.Function"); } }
+			public override System.Type PropertyType { get { return typeof(Function); } }
 
 			public override object GetEditor(System.Type editorBaseType)
 			{
