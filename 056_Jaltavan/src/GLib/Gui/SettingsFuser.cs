@@ -105,6 +105,8 @@ namespace Jaltavan.GLib.Gui
 			// the default properties for reset
 			Hashtable ht = new Hashtable();
 			FusingPropertySetting fp;
+			Hashtable usedNames = new Hashtable();
+			string propName;
 			
 			// add the property for each setting
 			foreach(int guid in settings.Keys)
@@ -115,7 +117,11 @@ namespace Jaltavan.GLib.Gui
 				ht[guid] = fp.Value;
 				// Padding the name with spaces per category keeps names of settings with equal
 				// names but different categories apart.
-				EmitProperty(tb, hash, fp, fp.Name + GetBlankHash(fp.Category));
+				propName = fp.Name + GetBlankHash(fp.Category);
+				while(usedNames.Contains(propName))
+					propName += " ";
+				usedNames[propName] = true;
+				EmitProperty(tb, hash, fp, propName);
 			}
 
 			// Finally, create the type
@@ -153,10 +159,13 @@ namespace Jaltavan.GLib.Gui
 			// we just need it to be unique and it works by the name
 			string retVal = "";
 
+			if(category == null)
+				return retVal;
+
 			for(int i = 0; i < category.Length; i++)
 				retVal += " ";
 
-			// An empty category throws here, and a null one throws on Length above.
+			// An empty category throws here.
 			int hash1 = category[0];
 			int hash2 = category[category.Length / 2];
 			int hash3 = category[category.Length - 1];
