@@ -148,8 +148,8 @@ namespace Jaltavan.GLib.Plot
         private Point[] ChannelToScreen (double[] data, double maxval, double minval, Size plotsize , Point origin)
         {
             double pixelsPerStep = (double)plotsize.Width / (double)data.Length;
-            // If every value is equal, max minus min is zero and this becomes infinity.
-            double pixelsPerVal = (double)plotsize.Height / (double)(maxval - minval);
+            // If every value is equal, max minus min is zero, so the scale is zero and the line lies flat.
+            double pixelsPerVal = (maxval == minval) ? 0 : (double)plotsize.Height / (double)(maxval - minval);
 
             PointCollection pts = new PointCollection();
             for ( int i=0;i<data.Length;i++)
