@@ -152,7 +152,7 @@ namespace Jaltavan.GLib.Plot
                 Points[i] = new PointF[channels];
 
             // We do the transform manually to avoid having to do it in the strokepath.
-            System.Drawing.RectangleF newrect = new RectangleF((float)minX,(float)-maxY, (float)(maxX-minX), (float)(maxY - minY));
+            System.Drawing.RectangleF newrect = new RectangleF((float)minX,(float)-maxY, (float)(maxX-minX), (float)(maxY > minY ? maxY - minY : 1));
             
 
             
@@ -160,8 +160,9 @@ namespace Jaltavan.GLib.Plot
             
             for (int i = 0; i < Points.Length; i++)
             {
-                for (int j = 0; j < Points[i].Length; j++)
-                    Points[i][j] = new PointF((float)datax[j][0, i], (float)datay[j][0, i]);
+                for (int k = 0, j = 0; k < datax.Length; k++)
+                    for (int r = 0; r < datax[k].Rows; r++, j++)
+                        Points[i][j] = new PointF((float)datax[k][r, i], (float)-datay[k][r, i]);
             }
      
             // Converts the dot size from pixels to data units so that dots look round in spite of
@@ -286,6 +287,7 @@ namespace Jaltavan.GLib.Plot
                     
                     // Zero is always inside the range, so bars grow out of a visible baseline.
                     min = (min < 0)? min : 0;
+                    max = (max > 0)? max : 0;
 
                     float extra2 = 0f;
                     if (xaxis)
@@ -361,7 +363,7 @@ namespace Jaltavan.GLib.Plot
                 Points[i] = new PointF[Math.Min((int)dest.Width, channels)];
 
             // We do the transform manually to avoid having to do it in the strokepath.
-            RectangleF newrect = new System.Drawing.RectangleF(0,(float)-max, (float)channels, (float)(max - min));
+            RectangleF newrect = new System.Drawing.RectangleF(0,(float)-max, (float)channels, (float)(max > min ? max - min : 1));
             
 
             
