@@ -52,6 +52,7 @@ namespace Jaltavan.Settings
             this.settingRetriever = settingRetriever;
             this.numCategory = numCategory;
             this.numSettings = numSettings;
+            this.colPercents = colPercents;
             this.lmap = new Dictionary<Label, Control>();
 
             this.AutoScroll = true;
@@ -154,7 +155,7 @@ namespace Jaltavan.Settings
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
-            if (MSplitPos(e))
+            if (refCtrl != null && MSplitPos(e))
             {
                 dragging = true;
             }
