@@ -150,9 +150,13 @@ namespace Jaltavan.Settings
 					{
 						if (settings[i].Value == null)
 						{
-							// A null source is filled first, so the Equals call below has an
-							// object to work on.
-							settings[i].Value = value; // Oh well, well!
+							// A null source is filled directly and skips the Equals call below.
+							if (value != null)
+							{
+								settings[i].Value = value; // Oh well, well!
+								settings[i].OnValueChanged();
+							}
+							continue;
 						}
 						T v = settings[i].Value;
 						// Sources that already equal the new value are left alone and raise no
@@ -163,15 +167,13 @@ namespace Jaltavan.Settings
 							settings[i].OnValueChanged();
 						}
 					}
+					if (base.Value == null || !base.Value.Equals(value))
+					{
+						base.Value = value; // Action!
+					}
+					HasValue = true;
 					// Fired once, after every source has been updated.
 					OnSettingChanged();
-					if (base.Value != null)
-					{
-						if (!base.Value.Equals(value))
-						{
-							base.Value = value; // Action!
-						}
-					}
 				}
 				catch
 				{
