@@ -127,13 +127,15 @@ namespace Jaltavan.Settings {
 		}
 
 		public static bool operator==(Setting e1, Setting e2) {
-			// Equals is called on the left operand, so it must not be null. A null right operand
-			// gives unequal.
+			// Two null operands are equal. Otherwise Equals is called on a non-null left operand,
+			// and a null right operand gives unequal.
+			if (ReferenceEquals(e1, null))
+				return ReferenceEquals(e2, null);
 			return e1.Equals(e2);
 		}
 
 		public static bool operator!=(Setting e1, Setting e2) {
-			return (!e1.Equals(e2));
+			return (!(e1==e2));
 		}
 
 		/// <summary>Get the hash code</summary>
