@@ -200,7 +200,7 @@ namespace Jaltavan.Settings
 
 				// Category priorities map linearly from [min, max] onto the given range: with min
 				// 1 and max 5 mapped onto 0..1, a priority of 3 becomes 0.5.
-				this[i].CategoryPriority = max != min ? (this[i].CategoryPriority-min)*((maxSetPrio-minSetPriom)/(max-min))+minSetPriom : (maxSetPrio-minSetPriom)/2.0;
+				this[i].CategoryPriority = max != min ? (this[i].CategoryPriority-min)*((maxSetPrio-minSetPriom)/(max-min))+minSetPriom : (maxSetPrio+minSetPriom)/2.0;
 			}
 		}
 
@@ -215,7 +215,7 @@ namespace Jaltavan.Settings
 				{
 					Matrix m = new Matrix(new double[] { this[i].SettingPriority });
 
-					double n = max != min ? (this[i].SettingPriority-min)*((maxSetPrio-minSetPriom)/(max-min))+minSetPriom : (maxSetPrio-minSetPriom)/2.0;
+					double n = max != min ? (this[i].SettingPriority-min)*((maxSetPrio-minSetPriom)/(max-min))+minSetPriom : (maxSetPrio+minSetPriom)/2.0;
 
 					// Assigning through this[i] changes the stored setting, which compiles only
 					// because Setting is a class.
