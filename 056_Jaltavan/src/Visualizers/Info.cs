@@ -28,6 +28,16 @@ namespace Jaltavan.Visualizers
 		{
 			return (this == other);
 		}
+
+		public override bool Equals(object obj)
+		{
+			return (obj is Info) && (this == (Info) obj);
+		}
+
+		public override int GetHashCode()
+		{
+			return ((int) Set * 397) ^ Nr;
+		}
 		
 		/// <summary>
 		/// Equality compares Set and Nr only, so two Infos that differ just in Name are equal.
