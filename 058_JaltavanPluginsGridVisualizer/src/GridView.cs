@@ -111,11 +111,11 @@ namespace Jaltavan.Plugins.GridVisualizer {
       DataColumn index = table.PrimaryKey[0];
       if (e.Row.IsNull(index)) {
         // A null Row marks a row the user just added. It gets one past the highest pending new
-        // index, or the Training set's row count if there is none. With 100 Training rows and no
-        // new rows it gets 100, and the next one 101.
+        // index, or the shown set's row count if there is none. With 100 rows in the shown set and
+        // no new rows it gets 100, and the next one 101.
         int indexValue = (newRows.Count > 0 ?
           newRows.Keys[newRows.Count - 1] :
-          IncommingData[SetType.Training].Rows - 1) + 1;
+          IncommingData[(SetType)setTool.SelectedItem].Rows - 1) + 1;
         newRows[indexValue] = e.Row.ItemArray;
         // Temoraly set ReadOnly to false.
         index.ReadOnly = false;
@@ -814,7 +814,7 @@ The Constant Row is reserved for row index. ""Row < 5"" will give the first 4 ro
       rowIndex.ReadOnly = false;
       if (modRows.Count > 0) {
         foreach (KeyValuePair<int, object[]> mRow in modRows) {
-          tbl.Rows[mRow.Key].ItemArray = mRow.Value;
+          tbl.Rows.Find(mRow.Key).ItemArray = mRow.Value;
         }
       }
       int rowCount = tbl.Rows.Count;
@@ -838,18 +838,19 @@ The Constant Row is reserved for row index. ""Row < 5"" will give the first 4 ro
       }
       if (modRows.Count > 0) {
         foreach (KeyValuePair<int, object[]> mRow in modRows) {
-          PaintModRow(dgvrc[mRow.Key]);
+          PaintModRow(dgvrc[tbl.Rows.IndexOf(tbl.Rows.Find(mRow.Key))]);
         }
       }
-      // Rows are collected before any removal because each Remove shifts the positions that
-      // deadRows entries are looked up by.
+      // Rows are looked up by their Row value and collected before any removal.
       DataRow[] newR = new DataRow[deadRows.Count];
       for (int i = 0; i < newR.Length; i++) {
-        newR[i] = tbl.Rows[deadRows[i]];
+        newR[i] = tbl.Rows.Find(deadRows[i]);
       }
+      tbl.RowDeleting -= table_RowDeleting;
       foreach (DataRow row in newR) {
         tbl.Rows.Remove(row);
       }
+      tbl.RowDeleting += table_RowDeleting;
       undoLast.Enabled = false;
 
       if (newRows.Count == 0 && modRows.Count == 0 && deadRows.Count == 0) {
