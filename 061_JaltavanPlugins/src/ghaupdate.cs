@@ -41,20 +41,20 @@ namespace Jaltavan.Plugins
 			Matrix y = hebbian.ForwardOutput.Data;
 
 			Matrix result = new Matrix(hebbian.DataMatrix.Rows, hebbian.DataMatrix.Columns);
-			Matrix xp = x - y*Matrix.TransposeOf(hebbian.DataMatrix);
+			Matrix xp = x;
 
 
 			Matrix sub_sum;
-			// For each weight, the reconstruction from output columns before col is subtracted as
-			// well, so output col learns only what earlier outputs leave unexplained.
+			// For each weight, the reconstruction from output columns up to and including col is
+			// subtracted, so output col learns only what earlier outputs leave unexplained.
 			for(int row = 0; row < hebbian.DataMatrix.Rows; row++)
 			{
 				for(int col = 0; col < hebbian.DataMatrix.Columns; col++)
 				{
-					// sub_sum is rebuilt for each column; at col 0 it stays zero and the term
-					// reduces to Oja's form.
+					// sub_sum is rebuilt for each column; at col 0 it holds only that column's own
+					// term and the term reduces to Oja's form.
 					sub_sum = new Matrix(xp.Rows, 1);
-					for(int count = 0; count < col; count++)
+					for(int count = 0; count <= col; count++)
 						sub_sum = sub_sum + y[false, count] * hebbian.DataMatrix[row, count];
 					// The 1 by 1 product of the y column and the residual column is scaled by step
 					// over the row count, so as in the other rules the change is averaged over the
