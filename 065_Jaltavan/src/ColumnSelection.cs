@@ -37,8 +37,8 @@ using System.Runtime.CompilerServices;namespace Jaltavan.Data
 
 		/// <summary>
 		/// sortedIndexes must be ascending with no duplicates; an out-of-order index is skipped and
-		/// stops matching. Once all indexes are consumed, the remaining columns get DefaultState
-		/// rather than !val.
+		/// stops matching. Once all indexes are consumed, the remaining columns get !val like
+		/// every other unlisted column.
 		/// </summary>
 		public ColumnSelection(bool defaultState, FilterInfo info, int[] sortedIndexes, bool indexesAreDefaultState) : this(defaultState)
 		{
@@ -53,7 +53,7 @@ using System.Runtime.CompilerServices;namespace Jaltavan.Data
 					} else
 						dick[info[j]]=!val;
 				} else
-					dick[info[j]]=DefaultState;
+					dick[info[j]]=!val;
 		}
 
 		protected void OnSelectionChanged() {

@@ -29,8 +29,9 @@ namespace Jaltavan.Plugins.Data
 			// FromXml take effect here; later passes refresh the array from the live selection.
 			if(selected==null)
 			{
-				// first time. Initiate to default indices, and select columns.
-				selected = new ColumnSelection( true, outGoingInfo, selectedIndexArray, true );
+				// first time. Initiate to default indices, and select columns; with no saved
+				// indices every column is selected.
+				selected = selectedIndexArray.Length == 0 ? new ColumnSelection( true ) : new ColumnSelection( true, outGoingInfo, selectedIndexArray, true );
 
 				// we're interested in changes in the selection criteria
 				selected.SelectionChanged += new SingleEventHandler<ColumnSelection>(this.SelectionChangedListener);
@@ -133,8 +134,8 @@ namespace Jaltavan.Plugins.Data
 				XmlNode root = XMLProducer.RootNode(xml);
 				gain = XmlConvert.ToDouble(root.SelectSingleNode("Gain").InnerText);
 				percentVar = XmlConvert.ToDouble( root.SelectSingleNode("PV").InnerText);
-				// A bad "Selected" value falls back to no columns without discarding gain and
-				// variance already read.
+				// A bad "Selected" value falls back to the default of every column without
+				// discarding gain and variance already read.
 				try
 				{
 					selectedIndexArray = Integer.Decode(root.SelectSingleNode("Selected").InnerText);
