@@ -150,11 +150,11 @@ namespace Jaltavan.Core
 			try
 			{
 				XmlNode newWorld=XMLProducer.RootNode(xml);
-				// Any failure is swallowed. The scale store may already be replaced when the units
-				// load fails.
+				// Any failure is passed on to the caller. The scale store may already be replaced
+				// when the units load fails.
 				LoadFromNode(newWorld);
 			}
-			catch { }
+			catch { throw; }
 		}
 				
 		public XmlDocument ToXml()
