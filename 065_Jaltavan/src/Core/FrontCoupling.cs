@@ -77,7 +77,7 @@ namespace Jaltavan.Core
 				foreach (XmlNode n in outputsNodes)
 					outputs[System.Xml.XmlConvert.ToInt32(n.Attributes.GetNamedItem("Port").Value)]
 						= System.Xml.XmlConvert.ToInt32(n.InnerText);
-				this.outputs = outputs;
+				this.Outputs = outputs;
 			}
 			catch
 			{ System.Console.Error.WriteLine("Can't find output features in XML. using default: " + this.Outputs); }
