@@ -144,7 +144,7 @@ namespace Jaltavan.Core
 							// output window, zero-padding when the window is shorter than the
 							// growth.
 							dolly = temp>=0?this.outSig[f].Data[temp, -1, 0, -1]:new Matrix(-temp, puts[f])|this.outSig[f].Data;
-							outSig[f].Data = temp<=0?new Matrix(outSig[f].Rows, puts[f]):new Matrix(dolly.Rows, puts[f])|this.outSig[f].Data[0, ordo+1, 0, -1];
+							outSig[f].Data = temp<=0?new Matrix(outSig[f].Rows, puts[f]):new Matrix(dolly.Rows, puts[f])|this.outSig[f].Data[0, temp, 0, -1];
 						}
 						else
 							dolly = new Matrix(ordo, puts[f]);
@@ -320,11 +320,23 @@ namespace Jaltavan.Core
 						//reshape the memory by adding dimensions, truncate or shaping
 						Matrix[] newqs=new Matrix[value.Length];
 						Array.Copy(q, newqs, Math.Min(q.Length, newqs.Length)); 
+						Signal[] newouts=new Signal[value.Length];
+						Array.Copy(outSig, newouts, Math.Min(outSig.Length, newouts.Length));
+						Int32[] newidx=new Int32[value.Length];
+						Array.Copy(idx, newidx, Math.Min(idx.Length, newidx.Length));
+						Int32 win=outSig.Length>0?outSig[0].Rows:1;
+						for(int i=q.Length; i<newqs.Length; i++)
+						{
+							newqs[i]=new Matrix(order, value[i]);
+							newouts[i]=new Signal(win, value[i]);
+						}
 						
 						q=newqs;
+						outSig=newouts;
+						idx=newidx;
 					}
 
-					for(int i=0; i<q.Length;i++)
+					for(int i=0; i<Math.Min(q.Length, puts.Length);i++)
 					{
 						// Each block keeps its rows and idx. Columns are cut from the right, or
 						// zero columns are appended on the right.
