@@ -46,6 +46,7 @@ namespace Jaltavan.Core
 		{
 			// The attached target and the buffered signal must both be set before this call.
 			sIn = signal;
+			jacTe = new Matrix();
 			outSig = new Signal[] { signal[0].SClone() };
 			// The error is scaled by (1 − µ), the same factor the forward pass applied.
 			outSig[0].Data.Pointprod(1.0 - target.DataMatrix);
@@ -171,8 +172,8 @@ namespace Jaltavan.Core
 		public Matrix JacobianTErr
 		{
 			get {
-				// Computed on the first read and kept from then on; later SetSignal calls do not
-				// recompute it.
+				// Computed on the first read after each SetSignal and kept until the next
+				// SetSignal call.
 				if (jacTe.data != null)
 				{
 					return jacTe;
