@@ -266,7 +266,7 @@ namespace Jaltavan.Core
 			XmlNode n = RootNode(xml);
 			// Walks down the Base chain, taking the first child of each Base, until a node
 			// declares the requested type; returns null when the chain runs out.
-			while ((n != null) && (n.Attributes[TYPEOF].Value != me.FullName))
+			while ((n != null) && ((n.Attributes[TYPEOF] ?? n.Attributes[MISSPELLED_TYPEOF]).Value != me.FullName))
 			{
 				n = n[XMLProducer.BASE];
 				if (n == null)
