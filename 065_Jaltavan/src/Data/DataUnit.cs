@@ -152,6 +152,7 @@ namespace Jaltavan.Data {
                     // default of true. inFormat is null here, so the setter only stores the value.
                     ByRef = false;
                 }
+            outputBuffer = inputBuffer;
             CreateInitialInfo();
             Attachfilters();
         }
@@ -170,6 +171,7 @@ namespace Jaltavan.Data {
                         InputBuffer[i] = signals[i];
                     ByRef = false;
                 }
+            outputBuffer = inputBuffer;
             CreateInitialInfo();
             Attachfilters();
         }
@@ -506,7 +508,8 @@ namespace Jaltavan.Data {
             filters.Clear();
             byRef = false;
             // The format is marked inactive rather than detached, so the unit still refers to it.
-            inFormat.Active = false;
+            if (inFormat != null)
+                inFormat.Active = false;
         }
 
         /// <summary>
@@ -731,7 +734,7 @@ namespace Jaltavan.Data {
             InputFormat inFormatDep = DepInputFormat;
             // Before saving, a feature-restricted format is given the column count and names the
             // unit received, so it reloads with the same columns.
-            if (inFormatDep is FeatureRestrictedFormat && InitialInfo.Count > 0) {
+            if (inFormatDep is FeatureRestrictedFormat && InitialInfo != null && InitialInfo.Count > 0) {
                 ((FeatureRestrictedFormat)inFormatDep).Features = InitialInfo.Count;
                 ((FeatureRestrictedFormat)inFormatDep).Names = InitialInfo.GetNames();
             }
