@@ -27,7 +27,7 @@ namespace Jaltavan.Data
 		/// </summary>
 		public DataUnitFormat(DataUnit dref)
 		{
-			refUnit = dref;
+			SourceUnit = dref;
 		}
 
 		/// <summary>
