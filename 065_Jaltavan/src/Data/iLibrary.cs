@@ -969,8 +969,7 @@ namespace Jaltavan.Core
         /// </summary>
         public static BasicLibrary<T> GetLibrary<T>() where T : NamedItem
         {
-            // Only these eight types are mapped. Any other T, including InputFormat and
-            // OutputFormat, yields null.
+            // Only these ten types are mapped. Any other T yields null.
             if (typeof(T) == typeof(UpdateRule))
                 return UpdateRuleLib as BasicLibrary<T>;
             if (typeof(T) == typeof(Propagator))
@@ -987,6 +986,10 @@ namespace Jaltavan.Core
                 return NFLib as BasicLibrary<T>;
             if (typeof(T) == typeof(UnitFilter))
                 return UnitFilterLib as BasicLibrary<T>;
+            if (typeof(T) == typeof(InputFormat))
+                return InputFormatLib as BasicLibrary<T>;
+            if (typeof(T) == typeof(OutputFormat))
+                return OutputFormatLib as BasicLibrary<T>;
             return null;
         }
 
