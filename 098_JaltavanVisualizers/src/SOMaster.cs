@@ -461,8 +461,9 @@ namespace Jaltavan.Visualizers
         {
             if (wmax == wmin)
             {
-                // Equal bounds would divide by zero, so half the output span is returned instead.
-                return (tmax - tmin) / 2;
+                // Equal bounds would divide by zero, so the middle of the output span is returned
+                // instead.
+                return (tmin + tmax) / 2;
             }
             else
             {

@@ -482,7 +482,7 @@ namespace Jaltavan.Maths
                 }
                 else
                 {
-                    f = f.Fill((max - min) / 2);
+                    f = f.Fill((min + max) / 2);
                 }
                 // Writes each rescaled column back into data, which is also the returned matrix.
                 data[false, i] = f;

@@ -23,10 +23,10 @@ namespace Jaltavan.Maths
                 Matrix col = mm[false, c];
                 // Linear map of [sourceMin, sourceMax] onto [targetMin, targetMax]. For example,
                 // source 0..10 and target -1..1 map 5 to (5-0)*(2/10)-1 = 0. A zero-width source
-                // column is filled with (targetMax-targetMin)/2.
+                // column is filled with (targetMin+targetMax)/2.
                 mm[false, c] = sourceMax[c] != sourceMin[c]
                     ? (col - sourceMin[c]) * (targetWidth / sourceWidth) + targetMin[c]
-                    : col.Fill((targetMax[c] - targetMin[c]) / 2);
+                    : col.Fill((targetMin[c] + targetMax[c]) / 2);
             }
             return mm;
         }
