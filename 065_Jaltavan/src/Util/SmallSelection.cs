@@ -49,11 +49,11 @@ namespace Jaltavan.Util
         }
 
         /// <summary>
-        /// Keeps duplicates from the collection. Sorting is needed for BinarySearch and HiEnd.
+        /// Drops duplicates from the collection. Sorting is needed for BinarySearch and HiEnd.
         /// </summary>
         public SmallSelection(IEnumerable<int> collection)
         {
-            store = new List<int>(collection);
+            store = new List<int>(new HashSet<int>(collection));
             store.Sort();
         }
 
@@ -71,6 +71,7 @@ namespace Jaltavan.Util
                     store.Add(v);
                 else
                     throw new ArgumentException("Unable to parce string. Try something like \"{1, 5, 7, 12}\"");
+            store = new List<int>(new HashSet<int>(store));
             store.Sort();
         }
 
