@@ -51,7 +51,7 @@ namespace Jaltavan.Util
             // pos is advanced before the check, so reaching Length means the array is full. For
             // example, length 32 with factor 0.5 becomes 48.
             if( ++pos == stack.Length) {
-                T[] newStack=new T[(int)(stack.Length+growFactor*stack.Length)];
+                T[] newStack=new T[Math.Max(stack.Length+1,(int)(stack.Length+growFactor*stack.Length))];
                 stack.CopyTo(newStack,0);
                 stack=newStack;
             }
