@@ -64,9 +64,13 @@ namespace Jaltavan.Plugins.Data
 			FilterInfo fo = incommingInfo.GClone();
 			int[] rows = fo.Rows;
 			int total = rows[0] + rows[1];
-			// This uses the same rounding as Percentage mode in Apply. A total of 10 at 0.3 is
-			// announced as 7 training and 3 validation rows.
+			// This uses the same rounding as Percentage mode in Apply. In that mode a total of 10
+			// at 0.3 is announced as 7 training and 3 validation rows.
 			rows[1] = (int) (total*divideRatio);
+			if (changeMode == ChopMode.FixedTraining)
+				rows[1] = total - (fixedShare >= total ? total : fixedShare);
+			else if (changeMode == ChopMode.FixedValidation)
+				rows[1] = fixedShare >= total ? total : fixedShare;
 			rows[0] = total - rows[1];
 			return fo;
 		}
