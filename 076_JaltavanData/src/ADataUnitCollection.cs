@@ -142,8 +142,17 @@ namespace Jaltavan.Data
                 {
                     throw new ArgumentException("DataUnit was Null.");
                 }
-                // The replaced unit keeps its handlers and the new unit gets none attached here,
-                // unlike Add and Remove.
+                // The replaced unit loses its handlers and the new unit gets them, as in Add and
+                // Remove.
+                DataUnit old = dataUnits[idx];
+                old.NewDataPending -= new SingleEventHandler<DataUnit>(AsDataPending);
+                old.DataUnitChangedEvent -= new SomeEventHandler<DataUnit, DataUnitChangedEventArgs>(DataUnitChanged);
+                old.FiltersChanged -= new EmptyEventHandler(FiltersChanged);
+                old.FiltersModified -= new SingleEventHandler<DataUnit>(FiltersModified);
+                value.DataUnitChangedEvent += new SomeEventHandler<DataUnit, DataUnitChangedEventArgs>(DataUnitChanged);
+                value.FiltersChanged += new EmptyEventHandler(FiltersChanged);
+                value.FiltersModified += new SingleEventHandler<DataUnit>(FiltersModified);
+                value.NewDataPending += new SingleEventHandler<DataUnit>(AsDataPending);
                 dataUnits[idx] = value;
                 OnDataPending();
             }
