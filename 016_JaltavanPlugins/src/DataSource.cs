@@ -670,7 +670,7 @@ namespace Jaltavan.Plugins
                 }
                 // Recurses through x's dependencies. A cyclic dependency graph would not
                 // terminate.
-                foreach (DataUnit del in x.Dependencies) if (trace(del, y) > 0) return 1;
+                foreach (DataUnit del in x.Dependencies) if (object.ReferenceEquals(del, y) || trace(del, y) > 0) return 1;
                 return y.Dependencies != null ? 0 : 1;
             }
 

@@ -103,7 +103,7 @@ namespace Jaltavan.Data
                 {
                     // Recurses through the dependency chain; a cycle among units would recurse
                     // without end.
-                    if (trace(xSub, y) > 0)
+                    if (object.ReferenceEquals(xSub, y) || trace(xSub, y) > 0)
                         return 1;
                 }
                 if (y.Dependencies != null)
