@@ -76,12 +76,12 @@ namespace Jaltavan.Plugins.Optimization
       this.host = host;
       ErrorDetected += host.HandleErrorRouting;
       core.ErrorDetected += host.HandleErrorRouting;
-      // Only the first fitness provider found is used; an empty result makes the index below
-      // throw.
+      // Only the first fitness provider found is used; with none, the helmsman gets none and
+      // Validate reports it.
       GPlugBox[] m = StructureProcessor.Search(host,typeof(FitnessProvider));
-      hsm = new BasicOptimaHelmsman(core,host,((m[0] as GPlugBox).Component as FitnessProvider));
+      hsm = new BasicOptimaHelmsman(core,host,m.Length == 0 ? null : ((m[0] as GPlugBox).Component as FitnessProvider));
       // Only alert-capable providers can report invalid fitness, so others never trigger the halt.
-      if ((m[0] as GPlugBox).Component is AlertFitnessProvider)
+      if (m.Length > 0 && (m[0] as GPlugBox).Component is AlertFitnessProvider)
       {
         ((m[0] as GPlugBox).Component as AlertFitnessProvider).FoundNanInFitness += new EmptyEventHandler(FitnessIsNan);
       }
