@@ -23,9 +23,9 @@ namespace Jaltavan.Plugins.Plots
 
         public override bool Equals(object obj)
         {
-            // Casts without a type check, so comparing with an object of another type throws
-            // instead of returning false; comparing with null throws too.
-            NamedGuid other = (NamedGuid)obj;
+            // Comparing with null or an object of another type returns false.
+            NamedGuid other = obj as NamedGuid;
+            if (other == null) return false;
             return Data.Key == other.Data.Key && Data.Value == other.Data.Value;
         }
 
