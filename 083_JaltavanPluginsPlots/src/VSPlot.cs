@@ -138,7 +138,7 @@ namespace Jaltavan.Plugins.Plots
 				frame.LegendChanged -= new SingleEventHandler<bool>( frame_LegendChanged );
 				host.ForceRedraw -= Slander;
 			}
-			
+			base.Dispose( disposing );
 		}
 	}
 
@@ -231,10 +231,10 @@ namespace Jaltavan.Plugins.Plots
 			// negated.
 			plotSurface.YAxis1.WorldMin= range!=0 ? min-0.05*range 
                 : min==0 ? -BitConverter.Int64BitsToDouble( BitConverter.DoubleToInt64Bits(min)+1 )
-                : BitConverter.Int64BitsToDouble( BitConverter.DoubleToInt64Bits(min)-1 );
+                : BitConverter.Int64BitsToDouble( BitConverter.DoubleToInt64Bits(min) + (min<0 ? 1 : -1) );
 			// Same flat-signal case: one representable step above min, so WorldMax stays strictly
 			// greater than WorldMin.
-			plotSurface.YAxis1.WorldMax= range!=0 ? max+0.05*range : BitConverter.Int64BitsToDouble( BitConverter.DoubleToInt64Bits(min)+1 );
+			plotSurface.YAxis1.WorldMax= range!=0 ? max+0.05*range : BitConverter.Int64BitsToDouble( BitConverter.DoubleToInt64Bits(min) + (min<0 ? -1 : 1) );
 
 			plotSurface.XAxis1.WorldMax= data.Rows-1;
 
@@ -618,8 +618,8 @@ namespace Jaltavan.Plugins.Plots
 
             #region default
 
-            // The first depot entry is the default choice when none matches the current key; an
-            // empty depot list fails here.
+            // The first depot entry, the "- None -" entry that the list always starts with, is the
+            // default choice when none matches the current key.
             NamedGuid def = (NamedGuid) scaleKeys[0];
             foreach( NamedItem item in scaleKeys )
             {
