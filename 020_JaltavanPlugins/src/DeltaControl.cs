@@ -612,10 +612,10 @@ namespace Jaltavan.Plugins {
 			// stepped by minFltStp units in the last place, which widens the axis to a tiny span
 			// around the single value. When minX is 0, adding to the bits of +0.0 gives a tiny
 			// positive double, and negating it gives the symmetric lower bound.
-			surface.XAxis1.WorldMin = tempRange != 0 ? minX - tempRange * .05 : (minX == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minX) + minFltStp) : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minX) - minFltStp));
+			surface.XAxis1.WorldMin = tempRange != 0 ? minX - tempRange * .05 : (minX == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minX) + minFltStp) : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minX) + (minX > 0 ? -minFltStp : minFltStp)));
 			// With a zero range, the upper bound is one step of minFltStp ulps above minX, so
 			// WorldMax is never equal to WorldMin unless the step overflows the bit pattern.
-			surface.XAxis1.WorldMax = tempRange != 0 ? maxX + tempRange * .05 : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minX) + minFltStp);
+			surface.XAxis1.WorldMax = tempRange != 0 ? maxX + tempRange * .05 : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minX) + (minX < 0 ? -minFltStp : minFltStp));
 
 			// The padded span is checked again, because extreme bounds can make the range infinite
 			// or NaN.
@@ -635,8 +635,8 @@ namespace Jaltavan.Plugins {
 
 			tempRange = maxY - minY;
 			// Same zero-range widening as the X axis, applied to the Y bounds.
-			surface.YAxis1.WorldMin = tempRange != 0 ? minY - tempRange * .05 : (minY == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + minFltStp) : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) - minFltStp));
-			surface.YAxis1.WorldMax = tempRange != 0 ? maxY + tempRange * .05 : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + minFltStp);
+			surface.YAxis1.WorldMin = tempRange != 0 ? minY - tempRange * .05 : (minY == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + minFltStp) : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + (minY > 0 ? -minFltStp : minFltStp)));
+			surface.YAxis1.WorldMax = tempRange != 0 ? maxY + tempRange * .05 : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + (minY < 0 ? -minFltStp : minFltStp));
 
 			tempRange = surface.YAxis1.WorldMax - surface.YAxis1.WorldMin;
 			if (Double.IsInfinity(tempRange) || Double.IsNaN(tempRange)) {
@@ -888,8 +888,8 @@ namespace Jaltavan.Plugins {
 			// Y range
 			tempRange = maxY - minY;
 			// Same zero-range widening as in DrawYvsT, applied here to the error axis.
-			surface.YAxis1.WorldMin = tempRange != 0 ? minY - tempRange * .05 : (minY == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + minFltStp) : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) - minFltStp));
-			surface.YAxis1.WorldMax = tempRange != 0 ? maxY + tempRange * .05 : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + minFltStp);
+			surface.YAxis1.WorldMin = tempRange != 0 ? minY - tempRange * .05 : (minY == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + minFltStp) : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + (minY > 0 ? -minFltStp : minFltStp)));
+			surface.YAxis1.WorldMax = tempRange != 0 ? maxY + tempRange * .05 : BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(minY) + (minY < 0 ? -minFltStp : minFltStp));
 
 			tempRange = surface.YAxis1.WorldMax - surface.YAxis1.WorldMin;
 			if (Double.IsInfinity(tempRange) || Double.IsNaN(tempRange)) {

@@ -56,7 +56,7 @@ namespace Jaltavan.Plugins.Plots
 
             // Check if the data is inconsistent or empty. In that case we refrain from damaging
             // the GUI.
-            if (mX.Rows != mY.Rows || mY.Rows == 0)
+            if (mX.Rows != mY.Rows || mY.Rows == 0 || mY.Columns < mX.Columns)
             {
                 return;
             }
@@ -171,9 +171,9 @@ namespace Jaltavan.Plugins.Plots
             // instead, so its span is never zero.
             plotSurface.XAxis1.WorldMin = winLimit != 0 ? mnX - 0.05 * winLimit :
                 mnX == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnX) + 1) :
-                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnX) - 1);
+                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnX) + (mnX > 0 ? -1 : 1));
             plotSurface.XAxis1.WorldMax = winLimit != 0 ? mxX + 0.05 * winLimit :
-                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnX) + 1);
+                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnX) + (mnX < 0 ? -1 : 1));
 
             // Very large data can make the margin overflow; the axis then falls back to a fixed
             // symmetric range.
@@ -189,9 +189,9 @@ namespace Jaltavan.Plugins.Plots
             winLimit = mxY - mnY;
             plotSurface.YAxis1.WorldMin = winLimit != 0 ? mnY - 0.05 * winLimit :
                 mnY == 0 ? -BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnY) + 1) :
-                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnY) - 1);
+                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnY) + (mnY > 0 ? -1 : 1));
             plotSurface.YAxis1.WorldMax = winLimit != 0 ? mxY + 0.05 * winLimit :
-                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnY) + 1);
+                BitConverter.Int64BitsToDouble(BitConverter.DoubleToInt64Bits(mnY) + (mnY < 0 ? -1 : 1));
 
             winLimit = plotSurface.YAxis1.WorldMax - plotSurface.YAxis1.WorldMin;
             if (Double.IsInfinity(winLimit) || Double.IsNaN(winLimit))
