@@ -91,7 +91,7 @@ namespace Jaltavan.Plugins
             // One line per input/output pair is only readable when each gets at least four pixels
             // of height; otherwise a fixed 3-by-3 sketch is drawn.
             if (inputs < this.Height/4 && outputs < this.Height/4) {
-                if (this.WorkMode != WorkModes.Run)
+                if (this.WorkMode != WorkModes.Run || inputs * outputs >= 50)
                     DrawLines(g, inputs, outputs, null);
                 else
                     DrawLines(g, inputs, outputs, wCount);
