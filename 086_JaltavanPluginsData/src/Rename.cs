@@ -67,8 +67,11 @@ namespace Jaltavan.Plugins.Data {
             if (swap == null) {
                 swap = new List<KeyValuePair<ColumnInfo, string>>();
                 foreach (KeyValuePair<int, string> kvp in swapPos) {
-                    // A stored position is used as an index directly; it is not checked against
-                    // the current column count.
+                    // A negative position (a column already missing when saved) is skipped; others
+                    // are used as an index directly, not checked against the current column count.
+                    if (kvp.Key < 0) {
+                        continue;
+                    }
                     swap.Add(new KeyValuePair<ColumnInfo, string>(fi [kvp.Key], kvp.Value));
                 }
             }
@@ -77,10 +80,11 @@ namespace Jaltavan.Plugins.Data {
             int idx;
             foreach (KeyValuePair<ColumnInfo, string> kvp in swap) {
                 idx = fi.IndexOf(kvp.Key);
-                // SetError only records the failure; execution continues to the Rename call with
-                // idx still negative.
+                // SetError records the failure and the entry is skipped, so Rename is never called
+                // with a negative idx.
                 if (idx < 0) {
                     SetError("Error");
+                    continue;
                 }
                 fi.Rename(idx, kvp.Value);
             }
@@ -211,6 +215,8 @@ namespace Jaltavan.Plugins.Data {
 
             // The add controls appear only when there are incoming columns to pick from.
             if (currNames.Length > 0) {
+                if (srcIdx >= currNames.Length)
+                    srcIdx = currNames.Length - 1;
                 st ["Change", "Name"] = new SettingIndexedStringList(
                     srcIdx, 
                     currNames, "The name of the feature you wish to expand", 
@@ -249,8 +255,9 @@ namespace Jaltavan.Plugins.Data {
 
             foreach (KeyValuePair<ColumnInfo, string> kvp in target.Renames) {
                 // Shows the current column name rather than the new one; a rename whose column is
-                // gone gives index -1 here and throws.
-                s = currNames[finfo.IndexOf(kvp.Key)];
+                // gone shows its new name instead.
+                int pos = finfo.IndexOf(kvp.Key);
+                s = pos >= 0 ? currNames[pos] : kvp.Value;
                 doomedNames [i] = s;
 
                 // The running index i is handed back to the callback, so each edit replaces the
@@ -284,7 +291,8 @@ namespace Jaltavan.Plugins.Data {
                         delegate {
                             // doomed is an index into Renames in its current order; removing an
                             // entry shifts the ones after it.
-                            target.Renames.RemoveAt(doomed);
+                            if (doomed < target.Renames.Count)
+                                target.Renames.RemoveAt(doomed);
                         });
                 }
             }
