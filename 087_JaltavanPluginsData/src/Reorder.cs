@@ -53,18 +53,20 @@ namespace Jaltavan.Plugins.Data
             {
                 swap = new List<KeyValuePair<ColumnInfo, int>>();
                 foreach (KeyValuePair<int, int> sp in swapPos)
-                    swap.Add(new KeyValuePair<ColumnInfo, int>(result[sp.Key], sp.Value));
+                    if (sp.Key >= 0)
+                        swap.Add(new KeyValuePair<ColumnInfo, int>(result[sp.Key], sp.Value));
             }
 
             int nativeId;
             foreach (KeyValuePair<ColumnInfo, int> s in swap)
             {
                 nativeId = result.IndexOf(s.Key);
-                // A column no longer present gives -1; the error is set but the move is still
-                // attempted.
+                // A column no longer present gives -1; the error is set and the move is
+                // skipped.
                 if (nativeId < 0)
                     SetError("Error");
-                result.Move(nativeId, s.Value);
+                else
+                    result.Move(nativeId, s.Value);
             }
             return result;
         }
