@@ -43,6 +43,8 @@ namespace Jaltavan.Plugins.Data
 
             if (names.Length > 0)
             {
+                if (this.srcIdx >= names.Length)
+                    this.srcIdx = names.Length - 1;
                 settings["Change", "Name"] =
                     new SettingIndexedStringList(this.srcIdx, names,
                     "The name of the feature you wish to expand",
@@ -82,7 +84,8 @@ namespace Jaltavan.Plugins.Data
             {
                 // Looks up the display name through the column's current index in the incoming
                 // info.
-                string success = names[finfo.IndexOf(kvp.Key)];
+                int found = finfo.IndexOf(kvp.Key);
+                string success = found >= 0 ? names[found] : "(?" + (j + 1).ToString() + ")";
                 moves[j] = success;
                 // Passes the move's index as the tag, so the callback replaces that entry while
                 // keeping its column.
@@ -99,6 +102,8 @@ namespace Jaltavan.Plugins.Data
 
             if (moves.Length > 0)
             {
+                if (this.doomed >= moves.Length)
+                    this.doomed = moves.Length - 1;
                 foreach (string move in moves)
                 {
                     settings["Remove", "Move"] =
@@ -113,7 +118,8 @@ namespace Jaltavan.Plugins.Data
                         new SettingButton("Rmove", "Do not move the Selected Feature.",
                             delegate
                             {
-                                this.target.Moves.RemoveAt(this.doomed); ;
+                                if (this.doomed < this.target.Moves.Count)
+                                    this.target.Moves.RemoveAt(this.doomed); ;
                             });
                 }
             }
