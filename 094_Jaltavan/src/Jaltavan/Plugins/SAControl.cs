@@ -57,7 +57,8 @@ namespace Jaltavan.Plugins
         {
 			InitializeComponent();
 
-            sa.Activated += new SomeEventHandler<List<GPlugBox>, List<GPlugBox>>(sa_Activated);
+            if (sa != null)
+                sa.Activated += new SomeEventHandler<List<GPlugBox>, List<GPlugBox>>(sa_Activated);
         }
 
         void sa_Activated(List<GPlugBox> sources, List<GPlugBox> terminators)
@@ -221,7 +222,8 @@ namespace Jaltavan.Plugins
         private void refreshBtn_Click(object sender, EventArgs e)
         {
             // Re-syncs the selections with the last known lists before analysing.
-            sa_Activated(sourceList, termList);
+            if (sourceList != null && termList != null)
+                sa_Activated(sourceList, termList);
 
             MakeAnalyzerWork();
         }
