@@ -118,6 +118,9 @@ namespace Jaltavan.Plugins
                 return false;
             }
 
+            bool old_buffering = ibc.InputBufferingEnabled;
+            bool noupdate = activestruct.ControlSystem.NoUpdate;
+
             try
             {
                 // dith.Outputs[0] is also the loop count below, so this cap bounds both the number
@@ -128,10 +131,7 @@ namespace Jaltavan.Plugins
                     return false;
                 }
 
-                bool old_buffering = ibc.InputBufferingEnabled;
-
                 //pin network until end of procedure
-                bool noupdate = activestruct.ControlSystem.NoUpdate;
                 //turn off learn thread
                 activestruct.ControlSystem.NoUpdate = true;
 
@@ -187,9 +187,8 @@ namespace Jaltavan.Plugins
                 }
                 result = temp;
 
-                // Dithering is reset only after every input has been processed. If an exception is
-                // thrown first, the catch block skips this reset and the restores below, so the
-                // ditherer, the buffering flag and NoUpdate stay as the loop left them.
+                // Dithering is reset once every input has been processed. If an exception is
+                // thrown first, the catch block performs this reset and the restores below.
                 dith.ResetDither();
 
                 //release! 
@@ -198,6 +197,9 @@ namespace Jaltavan.Plugins
             }
             catch
             {
+                ibc.InputBufferingEnabled = old_buffering;
+                activestruct.ControlSystem.NoUpdate = noupdate;
+                dith.ResetDither();
                 OnErrorDetected("Could not execute", "Sensitivity analysis could not be executed. Check system", ErrorAlert.Low, ErrorReportStyle.ToDialog);
                 return false;
             }
