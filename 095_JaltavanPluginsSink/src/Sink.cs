@@ -249,7 +249,8 @@ namespace Jaltavan.Plugins.Sink
 				if(value != null)
 					((Atom)value).IDTag = this.IDTag;
 				format = value;
-				((FeatureCountCraver)format).FeatureCount = Inputs;
+				if(format != null)
+					((FeatureCountCraver)format).FeatureCount = Inputs;
 			}
 		}
 		
@@ -288,9 +289,9 @@ namespace Jaltavan.Plugins.Sink
 			
 			xmlOut.EncloseBaseXML(base.ToXml());
 			xmlOut.WriteElementString("TargetSet", targetSetType.ToString());
-			// The Unstage element is written only when unstaging is on. FromXml uses its presence
-			// to turn unstaging back on.
-			if(UnStage)
+			// The Unstage element is written only when unstaging is on and a stage ID is set. FromXml
+			// uses its presence to turn unstaging back on.
+			if(UnStage && stageID != null)
 				xmlOut.WriteElementString("Unstage", stageID.ToString());
 	
 			xmlOut.WriteElementString("PortMap", PortMap.ToString());
@@ -334,9 +335,9 @@ namespace Jaltavan.Plugins.Sink
 				try
 				{
 					node = root.SelectSingleNode("Unstage");
+					// Goes through the StageID setter so the change subscription follows the loaded ID.
+					StageID = (node == null) ? null : node.InnerText;
 					UnStage = (node != null);
-					// Assigns the field directly, so the StageID setter is not run.
-					stageID = (node == null) ? null : node.InnerText;
 				}
 				catch(Exception e)
 				{
