@@ -29,6 +29,7 @@ namespace Jaltavan.Visualizers
                 /// </summary>
                 public void PlotWeights(Matrix weights, Matrix data, int w, int h)
                 {
+                        if(img != null) img.Dispose();
                         img = new System.Drawing.Bitmap(this.Width,this.Height);
                         Graphics g = Graphics.FromImage(img);
                         for(int i = 0; i < weights.Columns; i++)
@@ -44,7 +45,7 @@ namespace Jaltavan.Visualizers
                                 {
                                         double x1 = qs(weights[0,neigh[j]],10,this.Width-10,-1,1);
                                         double y1 = qs(weights[1,neigh[j]],10,this.Height-10,-1,1);
-                                        g.DrawLine(new Pen(Color.Blue,1f),(int)x,(int)y,(int)x1,(int)y1);
+                                        g.DrawLine(Pens.Blue,(int)x,(int)y,(int)x1,(int)y1);
                                 }
                         }
                         // Nodes are drawn after the links so they stay on top. Data points and gas
@@ -54,14 +55,14 @@ namespace Jaltavan.Visualizers
                                 double x = qs(weights[0,i],10,this.Width-10,-1,1);
                                 double y = qs(weights[1,i],10,this.Height-10,-1,1);
                                 // Offsetting by the radius centres the 4-pixel dot on the node.
-                                g.FillEllipse(new SolidBrush(Color.Red),(int)(x-2),(int)(y-2),4,4);
+                                g.FillEllipse(Brushes.Red,(int)(x-2),(int)(y-2),4,4);
                         }
 
                         for(int i=0;i < data.Rows; i++)
                         {
                                 double x = qs(data[i,0],10,this.Width-10,-1,1);
                                 double y = qs(data[i,1],10,this.Height-10,-1,1);
-                                g.FillEllipse(new SolidBrush(Color.LightGreen),(int)(x-1),(int)(y-1),2,2);
+                                g.FillEllipse(Brushes.LightGreen,(int)(x-1),(int)(y-1),2,2);
                         }
                         if(gas.Columns > 0)
                         {
@@ -69,10 +70,11 @@ namespace Jaltavan.Visualizers
                                 {
                                         double x = qs(gas[0,i],10,this.Width-10,-1,1);
                                         double y = qs(gas[1,i],10,this.Height-10,-1,1);
-                                        g.FillEllipse(new SolidBrush(Color.WhiteSmoke),(int)(x-4),(int)(y-4),8,8);
-                                        g.DrawEllipse(new Pen(Color.Black,1F),(int)(x-5),(int)(y-5),10,10);
+                                        g.FillEllipse(Brushes.WhiteSmoke,(int)(x-4),(int)(y-4),8,8);
+                                        g.DrawEllipse(Pens.Black,(int)(x-5),(int)(y-5),10,10);
                                 }
                         }
+                        g.Dispose();
                         // Triggers OnPaint, which copies the bitmap to the screen.
                         this.Refresh();
                 }
