@@ -184,14 +184,19 @@ namespace Jaltavan.Plugins.SOMaster
 		
 		private Hex[] GetSelection()
 		{
+			// Entries that no longer lie inside the current board are dropped.
+			int rows = hexBoard.Hexes.GetLength(0);
+			int cols = hexBoard.Hexes.GetLength(1);
+			selList.RemoveAll(delegate(HexRef h){return h.Row>=rows||h.Column>=cols;});
 			Hexagonal.Hex[] result = new Hex[selList.Count];
 			for(int i = 0; i < selList.Count; i++)
 			{
 				result[i] = hexBoard.Hexes[selList[i].Row,selList[i].Column];
-				// Each selected hex gets back the state captured when it was selected, which
-				// overrides the colors just assigned by Colorize. Every stored Row and Column must
-				// lie inside the current board.
-				result[i].HexState = selList[i].State;
+				// Each stored entry takes the state just assigned by Colorize and Populate, so
+				// the kept selection follows the current data.
+				HexRef hr = selList[i];
+				hr.State = result[i].HexState;
+				selList[i] = hr;
 			}
 			return result;
 		}
