@@ -44,7 +44,7 @@ namespace Jaltavan.Plugins.ControlSystems
     
     /// <summary>
     /// Each stage runs only if the one before it kept valid set; a thrown exception is reported and
-    /// leaves valid as the failed stage set it.
+    /// clears valid.
     /// </summary>
     protected override void Load()
     {
@@ -100,6 +100,7 @@ namespace Jaltavan.Plugins.ControlSystems
                   SendValidationMsg("Validation failed.", 
                       "Error validating backward pass",
                       ErrorAlert.Error);
+                  valid = false;
                   OnErrorDetected(
                       "Died validating back pass.", ex.ToString(), 
                       ErrorAlert.Error, ErrorReportStyle.Normal);
@@ -112,6 +113,7 @@ namespace Jaltavan.Plugins.ControlSystems
                 OnErrorDetected(
                     "Died constructing back pass.", ex.ToString(), 
                     ErrorAlert.Error, ErrorReportStyle.Normal);
+                valid = false;
               }
           }
           catch(Exception ex) { 
@@ -120,6 +122,7 @@ namespace Jaltavan.Plugins.ControlSystems
             OnErrorDetected
                 ("Died validating forward pass.", ex.ToString(), 
                  ErrorAlert.Error, ErrorReportStyle.Normal);
+            valid = false;
           }
         } 
         catch(Exception ex) { 
@@ -129,6 +132,7 @@ namespace Jaltavan.Plugins.ControlSystems
           OnErrorDetected
               ("Died parsing forward pass.", ex.ToString(), 
                ErrorAlert.Error, ErrorReportStyle.Normal);
+          valid = false;
         } 
 
       if (valid)
@@ -293,7 +297,7 @@ namespace Jaltavan.Plugins.ControlSystems
       foreach (End<CAPSULE>[] o in c.Next) 
       foreach (End<CAPSULE> oe in o) {
 	if (oe.Target.Pos > c.Pos) {
-	  if(oe.Target.Rule.LearningOn && !filter[oe.Target])
+	  if(oe.Target.Rule != null && oe.Target.Rule.LearningOn && !filter[oe.Target])
             SendValidationMsg("Not Focused", oe.Target.Kernel.IDTag+
 		              " has learning on but data will be desynched over time.",
 			      ErrorAlert.Warning);
