@@ -29,7 +29,7 @@ namespace Jaltavan.Plugins.ControlSystems{
 		/// Set to -100 so the first sync always differs from the host and fills the text boxes.
 		/// </summary>
 		int oldBatch = -100, oldEpoch = -100, oldXvl = -100;
-		ModusOperandi oldMode;
+		ModusOperandi oldMode = (ModusOperandi)(-1);
 		XPropPanelHost host;
 
 		public Gui(XPropPanelHost host){
