@@ -261,13 +261,13 @@ namespace Jaltavan.Plugins.SVM
         {
 			if (d.Columns == 1)
 			{
-				// For two columns the class is -1 when the first value is below the second,
+				// For two columns the class is -1 when the first value is above the second,
 				// matching the Classify encoding of (1, -1) or (-1, 1).
 				return (d[0] < 0?-1:1); 
 			}
 			else if(d.Columns == 2)
 			{
-				return (d[0] < d[1]?-1:1); 
+				return (d[0] > d[1]?-1:1); 
 			}
 			else
 				throw new ArgumentException("Desired signal must have 1 or 2 features");
