@@ -29,9 +29,8 @@ namespace Jaltavan.Plugins.SVM
 			int length = v1.Length;
 			for(int i=0;i<length;i++) dot+= v1[i] * v2[i];
 
-			// This is kappa * tanh(dot); it stays within plus or minus kappa, but for large dot
-			// both exponentials overflow to infinity and the quotient becomes NaN.
-			return (float)(kappa * (Math.Exp(dot)-Math.Exp(-dot))/( Math.Exp(dot) + Math.Exp(-dot)));
+			// This is kappa * tanh(dot); it stays within plus or minus kappa, even for large dot.
+			return (float)(kappa * Math.Tanh(dot));
 		}
 		#endregion
 
