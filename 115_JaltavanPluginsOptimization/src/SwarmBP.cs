@@ -117,6 +117,7 @@ namespace Jaltavan.Plugins.Optimization
         private int passes = 20;
         private Swarm s;
         private int currpart = 0;
+        private int swarmSize = 0;
         private Dictionary<double, double> fitnessTable = new Dictionary<double, double>();
         public Swarm Swarm
         {
@@ -158,6 +159,7 @@ namespace Jaltavan.Plugins.Optimization
                 // The swarm is built lazily because the genome length is only known from the first
                 // population, and again after Reset clears it.
                 s = new Swarm(particles, currentPopulation.Length, new Swarm.GetFitness(GetFitness));
+                swarmSize = particles;
             }
 
             // G and L are copied in on every call so that changes made through the settings take
@@ -165,9 +167,9 @@ namespace Jaltavan.Plugins.Optimization
             s.G = gc;
             s.L = lc;
 
-            // Each of the first `particles` calls hands out one particle's position; once all have
+            // Each of the first `swarmSize` calls hands out one particle's position; once all have
             // been scored, the swarm moves one step and the index starts over at zero.
-            if (currpart < particles)
+            if (currpart < swarmSize)
             {
                 Matrix m = s.Particles[currpart].Position;
                 return m.Data;
