@@ -108,7 +108,7 @@ namespace Jaltavan.Plugins.Data
           ret.Add(t);
         }
       }
-      ret.Sort();
+      ret.Sort(delegate(DUPreload a, DUPreload b) { return string.Compare(a.Name, b.Name, StringComparison.Ordinal); });
       return ret;
     }
     #endregion
