@@ -85,7 +85,7 @@ namespace Jaltavan.Core {
                     return false;
 
                 string[] fields = entry.Split(',');
-                if (fields.Length == 0)
+                if (fields.Length < 4)
                     return false;
 
                 int i;
