@@ -428,6 +428,7 @@ namespace Jaltavan.Core
 			catch(Exception e)
 			{
 				Console.Error.WriteLine(e);
+				OnErrorDetected(this, new ReportErrorEventArgs("Loading", "Loading of solution failed: " + e.Message, ErrorAlert.Error));
 			}
 		}
 		
