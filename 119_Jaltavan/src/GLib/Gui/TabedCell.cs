@@ -112,12 +112,16 @@ namespace Jaltavan.GLib.Gui
             for (int i = 0; i < this.TabCount; ++i)
             {
                 // The first header whose rectangle holds the press point wins. If no header is
-                // under it, TabNr keeps its previous value.
+                // under it, TabNr keeps its previous value while that tab still exists.
                 if (this.GetTabRect(i).Contains(this.drag.Down))
                 {
                     this.drag.TabNr = i;
                     break;
                 }
+            }
+            if (this.drag.TabNr >= this.TabCount)
+            {
+                this.drag.TabNr = this.SelectedIndex;
             }
             /// enable dragging if tab available
             this.drag.Action = TabPages[drag.TabNr] != empty 
