@@ -58,9 +58,15 @@ namespace Jaltavan.Preprocess
                     if (adu is IndexedDataUnit)
                     {
                         if (((IndexedDataUnit)adu).PreferedSet == SetType.Training)
+                        {
                             trainRadio.Checked = true;
+                            valRadio.Checked = false;
+                        }
                         else
+                        {
                             valRadio.Checked = true;
+                            trainRadio.Checked = false;
+                        }
                     }
                     
                     adu.DataUnitChangedEvent += adu_DataUnitChangedEvent;
