@@ -99,7 +99,8 @@ namespace Jaltavan.ProtoWizard
 			loadedDU = isel.LoadedUnit;
                         if (inputs)
                         {
-                            daddy.InData = loadedDU;
+                            if (loadedDU != null)
+                                daddy.InData = loadedDU;
                         }
                         else
                         {
