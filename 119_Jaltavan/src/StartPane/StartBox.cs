@@ -145,6 +145,7 @@ namespace Jaltavan.StartPane
 			// Reversed so the last entry held by Recent is listed first.
 			Jaltavan.Core.Recent.ProjInfo[] info = p.ToArray();
 			Array.Reverse( info );
+			prew.Items.Clear();
 			foreach( Jaltavan.Core.Recent.ProjInfo i in info )
 			{
 				ListViewItem item = new ListViewItem( new string[]{ i.Name }, 
