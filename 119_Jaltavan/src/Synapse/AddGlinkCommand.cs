@@ -211,8 +211,9 @@ namespace Jaltavan.Synapse
                     { // check for other links
                         bool conflict = false;
                         int j2 = i;
-                        // Only later links from a box other than the target count here. Existing
-                        // links are gathered only once a conflict is found.
+                        // Any existing link counts, as do later links from a box other than the
+                        // target.
+                        conflict = structure.GetAllLinksTo(a.To, a.ToPort).Length > 0;
                         while (!conflict && ++j2 < links.Length)
                             conflict = links[j2].To == a.To && links[j2].ToPort == a.ToPort && links[j2].From != a.To;
 
