@@ -50,7 +50,7 @@ namespace Jaltavan.Synapse
 			if (list.Count > pos) 
 			{
 				// Check if limit exceeded
-				if (list.Count > stacklimit && limited) 
+				if (list.Count > stacklimit && limited && pos > 0) 
 				{
 					list.RemoveAt(0);pos--;
 					// After removing one command the stack is too big by one so remove all previously
@@ -78,7 +78,7 @@ namespace Jaltavan.Synapse
 			if(list.Count>0)
 			{
 				list.RemoveAt(list.Count-1);
-				if(pos==list.Count)
+				if(pos>list.Count)
 					pos--;
 			}
 		}
@@ -142,8 +142,14 @@ namespace Jaltavan.Synapse
         {
             while (list.Count > stacklimit && limited)
             {
-                list.RemoveAt(0);
-                pos--;
+                // With nothing left to undo, the farthest redo step goes instead.
+                if (pos > 0)
+                {
+                    list.RemoveAt(0);
+                    pos--;
+                }
+                else
+                    list.RemoveAt(list.Count - 1);
             }
             }
 
