@@ -255,8 +255,8 @@ namespace Jaltavan.Synapse
             // Entries apply in saved order, each against the layout the earlier ones left.
             for (int i = 0; i < changeblocks.Length; i++)
             {
-                // A malformed entry, a non-numeric index, or a position past the end of the target
-                // panel throws. Only that entry is skipped.
+                // A malformed entry or a non-numeric index throws. Only that entry is skipped. A
+                // position past the end of the target panel places the button last.
                 try
                 {
 
@@ -281,7 +281,7 @@ namespace Jaltavan.Synapse
                     if (oldC != null && newC != null && bi != null)
                     {
                         oldC.SubItems.Remove(bi);
-                        newC.SubItems.Insert(newIndex, bi);
+                        newC.SubItems.Insert(Math.Min(newIndex, newC.SubItems.Count), bi);
                     }
                 }
                 catch
