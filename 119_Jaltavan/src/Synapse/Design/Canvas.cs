@@ -515,7 +515,7 @@ namespace Jaltavan.Synapse.Design
 
 			// cloned makes a held DropCloneKey drop one copy only. Key repeat adds no more until
 			// the key is released or a mouse move sees it up.
-			if (mouse.action == MouseHandler.Action.Move && !cloned && (e.KeyData & pref.DropCloneKey)>0)
+			if (mouse.action == MouseHandler.Action.Move && !cloned && wireFrame != null && (e.KeyData & pref.DropCloneKey)>0)
 			{
 				cloned = true;
 				commander.AddCopy((Snippet)wireFrame, PlaceFilter(p.X, p.Y));
