@@ -170,6 +170,7 @@ namespace Jaltavan.Synapse.PostProcess{
       // The dictionary is reset before the empty check, so loading an empty document also discards
       // previously stored plug-in settings.
       loadedXml = new Dictionary<string, XmlDocument>();
+      orig = null;
       if (!xml.HasChildNodes) return;
       orig = xml;
 
