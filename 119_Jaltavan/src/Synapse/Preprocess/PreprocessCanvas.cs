@@ -80,12 +80,12 @@ namespace Jaltavan.Synapse.Preprocess
 
 		private void upperCell_ControlRemoved(object sender, ControlEventArgs e)
 		{
-			// Only the first control of the selected tab is treated as the visualizer. An empty
+			// Only the first control of the removed tab is treated as the visualizer. An empty
 			// tab is skipped.
-			if (((TabedVisualizerCell)sender).SelectedTab.Controls.Count > 0)
+			if (e.Control != null && e.Control.Controls.Count > 0)
 			{
-				((UnitVisualizer)(((TabedVisualizerCell)sender).SelectedTab.Controls[0])).DataUnit.SelectionChanged -= new IndexedDataUnitSelectionEventHandler(UnitSelectionChanged);
-				((DataUnit)((UnitVisualizer)(((TabedVisualizerCell)sender).SelectedTab.Controls[0])).DataUnit).DataUnitChangedEvent -= new SomeEventHandler<DataUnit, DataUnitChangedEventArgs>(UnitChanged);
+				((UnitVisualizer)(e.Control.Controls[0])).DataUnit.SelectionChanged -= new IndexedDataUnitSelectionEventHandler(UnitSelectionChanged);
+				((DataUnit)((UnitVisualizer)(e.Control.Controls[0])).DataUnit).DataUnitChangedEvent -= new SomeEventHandler<DataUnit, DataUnitChangedEventArgs>(UnitChanged);
 				// Tells listeners with a null unit, so they see that no unit is shown.
 				UnitChanged(null, null);
 			}
