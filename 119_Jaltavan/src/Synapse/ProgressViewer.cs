@@ -137,7 +137,7 @@ namespace Jaltavan.Synapse
 				// Extrapolates linearly from the rate so far. For example, 60000 ms for 250 of
 				// 1000 samples leaves 60000*750/250 = 180000 ms. Zero progress gives 0, which
 				// avoids dividing by zero.
-				int timeLeftMS = ((currProgress == 0) ? 0 : (time*(maxEpoch*samplesInEpoch-currProgress))/currProgress);
+				long timeLeftMS = ((currProgress == 0) ? 0 : ((long)time*((long)maxEpoch*samplesInEpoch-currProgress))/currProgress);
 				ts = TimeSpan.FromTicks(timeLeftMS*(long)1e4);
 				tmps = ts.ToString();
 				cut = tmps.LastIndexOf(':')+7;
