@@ -72,7 +72,8 @@ namespace Jaltavan.Synapse
                                     foreach (GLink z in ls)
                                         if (!exists(z))
                                         {
-                                            t.Add(z); // these link needs to remove the path
+                                            if (!t.Contains(z))
+                                                t.Add(z); // these link needs to remove the path
                                             GLink z2 = new GLink(z.From, z.FromPort, links[i].To.Host.Box, links[i].To.Host.P);
                                             if (z.Z != null)
                                                 z2.AddMemory(((LinedMemory)z.Z).Order);
@@ -124,7 +125,8 @@ namespace Jaltavan.Synapse
                                 foreach (GLink z in ls)
                                     if (!exists(z))
                                     {
-                                        t.Add(z);
+                                        if (!t.Contains(z))
+                                            t.Add(z);
                                         GLink z2 = new GLink(z.From, z.FromPort, box, 0);
                                         if (z.Z != null)
                                             z2.AddMemory(((LinedMemory)z.Z).Order);
