@@ -468,8 +468,8 @@ namespace Jaltavan.Synapse {
 				view,
 				new PointF [ ] {
 					new PointF( boarderPixels, boarderPixels ),
-					new PointF( innerWdt, boarderPixels ),
-					new PointF( boarderPixels, innerHgt )
+					new PointF( boarderPixels + innerWdt, boarderPixels ),
+					new PointF( boarderPixels, boarderPixels + innerHgt )
 				}
 				);
 			} catch {
