@@ -352,7 +352,10 @@ namespace Jaltavan.Synapse
                 // not replaced during the rename.
                 pipedit = false;
                 
-                (e.Node.Tag as Core.Group).Name = e.Label;
+                if (e.Label != null)
+                {
+                    (e.Node.Tag as Core.Group).Name = e.Label;
+                }
 
                 e.Node.EndEdit(true);
 
