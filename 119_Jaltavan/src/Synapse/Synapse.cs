@@ -308,8 +308,12 @@ namespace Jaltavan.Synapse
 		private void CleanTempFiles()
 		{
 			string temp=Environment.GetFolderPath( Environment.SpecialFolder.ApplicationData ) + @"\Jaltavan\Synapse\Temp";
-			if (Directory.Exists(temp))
-				Directory.Delete(temp, true);
+			try
+			{
+				if (Directory.Exists(temp))
+					Directory.Delete(temp, true);
+			}
+			catch (IOException) { }
         }
 
 		/// <summary>
@@ -545,10 +549,10 @@ namespace Jaltavan.Synapse
 					free = false;
 					this.Invoke(syncNexus);
 					Application.DoEvents();
-					free = true;
 				}
 				catch (InvalidOperationException){}
 				catch (Exception){}
+				finally { free = true; }
 			}
 		}
 		
@@ -724,6 +728,7 @@ namespace Jaltavan.Synapse
 					ActiveWorkArea.Commander.Anything( );
 					break;
 				case "tbPlay":
+					if (ActiveWorkArea == null) break;
 					ActiveWorkArea.Structure.Run();
 					// A run or step on a structure with groups marks the solution unsaved, unless
 					// the control system has NoUpdate set.
@@ -731,25 +736,30 @@ namespace Jaltavan.Synapse
 						nexus.Solution.Filthy=true;
 					break;
 				case "tbPause":
+					if (ActiveWorkArea == null) break;
 					ActiveWorkArea.Structure.Pause();
 					break;
 				case "tbStop":
+					if (ActiveWorkArea == null) break;
 					ActiveWorkArea.Structure.Halt();
 					ActiveWorkArea.Structure.Reset();
 					if (ActiveWorkArea.Structure.Groups.Length > 0)
 						nexus.Solution.Filthy=true;
 					break;
 				case "tbStepIter":
+					if (ActiveWorkArea == null) break;
 					ActiveWorkArea.Structure.StepEpoch();
 					if (((ControlSystem)ActiveWorkArea.Structure.ControlSystem).NoUpdate == false && ActiveWorkArea.Structure.Groups.Length > 0)
 						nexus.Solution.Filthy=true;
                     break;
 				case "tbStepSample":
+					if (ActiveWorkArea == null) break;
 					ActiveWorkArea.Structure.StepSample();
 					if (((ControlSystem)ActiveWorkArea.Structure.ControlSystem).NoUpdate == false && ActiveWorkArea.Structure.Groups.Length > 0)
 						nexus.Solution.Filthy=true;
 					break;
 				case "tbReset":
+					if (ActiveWorkArea == null) break;
 					ActiveWorkArea.Structure.Reset();
                    
 					if (ActiveWorkArea.Structure.Groups.Length > 0)
@@ -1265,7 +1275,7 @@ namespace Jaltavan.Synapse
 
 		/// <summary>
 		/// The whole document is turned into UTF-8 bytes and then compressed. Errors are reported
-		/// in a message box here and do not reach SaveProject.
+		/// in a message box here and then passed on to SaveProject.
 		/// </summary>
 		private void SaveBinary(string p, XmlDocument xml)
 		{
@@ -1278,6 +1288,7 @@ namespace Jaltavan.Synapse
 			{
 				Console.WriteLine(ee);
 				MessageBox.Show("File not saved.");
+				throw;
 			}
 		}
 
@@ -1451,7 +1462,7 @@ namespace Jaltavan.Synapse
 				ask = AskIfSave();
 				if (ask[0] == true)
 					SaveProject(false);
-				if (ask[2] == true)
+				if (ask[2] == true || (ask[0] == true && nexus.Solution.Filthy == true))
 					return false;
 			}
 			// The guardian is blocked and stopped before the children are disposed, so no sync
