@@ -173,9 +173,9 @@ namespace Jaltavan.Synapse.Training
 
 		public override void ZoomSelection(int boarderPixels)
 		{
-			if (mouse.selGroups.Count > 0)
+			if (selGroups.Count > 0)
 			{
-				Zoom(mouse.selectionBox, boarderPixels);
+				Zoom(selGroups.Bounds, boarderPixels);
 			}
 		}
 
@@ -305,7 +305,7 @@ namespace Jaltavan.Synapse.Training
 					case MouseModes.Link:
 						{
 							DLink[] lhit = linksHit(mouse.down);
-							mouse.self = (Display)GetChildAtPoint(mouse.down);
+							mouse.self = (Display)GetChildAtPoint(new System.Drawing.Point(e.X, e.Y));
 
 							if (mouse.self != null)
 							{
@@ -356,6 +356,7 @@ namespace Jaltavan.Synapse.Training
 									for (int i = 0; i < links.Length; i++)
 										links[i] = lhit[i].Link;
 
+									mouse.selLinks.AddRange(links);
 									commander.Select(false, links);
 									debout.Append("Done **** ( Selected " + links.Length + " links.)");
 								}
