@@ -59,6 +59,7 @@ namespace Jaltavan.Synapse
 					{
 						if (recursive)
 						{
+							setup.PrivateBinPath += ";" + dirs[i];
 							AppendDirsToBin(dirs[i], ref setup);
 						}
 						else
@@ -81,6 +82,7 @@ namespace Jaltavan.Synapse
 
 				// and unload
 				AppDomain.Unload(appDomain);
+				appDomain = null;
 			}
 			catch (DirectoryNotFoundException e)
 			{
@@ -205,7 +207,10 @@ namespace Jaltavan.Synapse
 		/// </summary>
 		public void Unload()
 		{
-			AppDomain.Unload(appDomain);
+			if (appDomain != null)
+			{
+				AppDomain.Unload(appDomain);
+			}
 			appDomain = null;
 		}
 
