@@ -287,9 +287,9 @@ namespace Jaltavan.Synapse {
 			set {
 				// DefaultMode is updated even when the mode is unchanged.
 				IControl.DefaultMode = value;
-				if (workMode != value) {
+				if (workMode != value || !Controls.Contains(cs[(int)value])) {
 					// detach in edit mode
-					if (cs[(int)workMode] != null)
+					if (cs[(int)workMode] != null && Controls.Contains(cs[(int)workMode]))
 						cs[(int)workMode].Detach();
 					// Remove
 					Controls.Remove(cs[(int)workMode]);
@@ -419,6 +419,10 @@ namespace Jaltavan.Synapse {
 				// Any failure is reported as a warning and not rethrown. Fields assigned before
 				// the failure keep their new values.
 				context.OnErrorDetected(this, new ReportErrorEventArgs("XML Error", "Could not load WorkArea", ErrorAlert.Warning, ErrorReportStyle.ErrorBox));
+				if (structure == null)
+					structure = new Structure(context);
+				if (com == null)
+					com = new Commander(this, structure);
 			}
 		}
 
@@ -504,9 +508,9 @@ namespace Jaltavan.Synapse {
 		}
 
 		protected override void OnFormClosing(FormClosingEventArgs e) {
-			// Every close request is cancelled here. Base is not called, so the FormClosing event
-			// is not raised from this path.
-			e.Cancel = true;
+			// Close requests are cancelled here until the internal close flag is set. Base is not
+			// called, so the FormClosing event is not raised from this path.
+			e.Cancel = !close;
 		}
 
 		protected override void OnClosed(EventArgs e) {					
