@@ -77,6 +77,8 @@ namespace Jaltavan.Plugins
 			cols = target.Cols;
 			custom = target.Custom;
 			random = !target.ZeroAll;
+			rDataR.Checked = random;
+			zDataR.Checked = !random;
 			
 			featureTB.Text = "" + cols;
 			sampleTB.Text = "" + rows;
@@ -578,20 +580,24 @@ namespace Jaltavan.Plugins
 		
 		private void maxValBox_TextChanged(object sender, EventArgs e)
 		{
-			maxval[featureList.SelectedIndex] = ParseDoubleTextBox(maxValBox, delegate(double check)
+			double v = ParseDoubleTextBox(maxValBox, delegate(double check)
 			{
 				// Max must stay above the feature's current min, and min below max, so equal
 				// bounds show red.
 				return check > GetMinVal(featureList.SelectedIndex);
 			});
+			if (maxValBox.ForeColor != Color.Red)
+				maxval[featureList.SelectedIndex] = v;
 		}
 
 		private void minValBox_TextChanged(object sender, EventArgs e)
 		{
-			minval[featureList.SelectedIndex] = ParseDoubleTextBox(minValBox, delegate(double check)
+			double v = ParseDoubleTextBox(minValBox, delegate(double check)
 			{
 				return check < GetMaxVal(featureList.SelectedIndex);
 			});
+			if (minValBox.ForeColor != Color.Red)
+				minval[featureList.SelectedIndex] = v;
 		}
 
 
@@ -604,15 +610,12 @@ namespace Jaltavan.Plugins
 			if (Int32.TryParse(t.Text, out n) && condition(n))
 			{
 				t.ForeColor = Color.Black;
-				finnishButton.Enabled = true;
-				customSwitch.Enabled = true;
 			}
 			else
 			{
 				t.ForeColor = Color.Red;
-				finnishButton.Enabled = false;
-				customSwitch.Enabled = false;
 			}
+			UpdateValidState();
 
 			return n;
         }
@@ -624,16 +627,24 @@ namespace Jaltavan.Plugins
 			if (double.TryParse(t.Text, out n) && condition(n))
 			{
 				t.ForeColor = Color.Black;
-				finnishButton.Enabled = true;
 			}
 			else
 			{
 				t.ForeColor = Color.Red;
-				finnishButton.Enabled = false;
 			}
+			UpdateValidState();
 
 			return n;
         }
+
+		private void UpdateValidState()
+		{
+			bool intsOk = featureTB.ForeColor != Color.Red && sampleTB.ForeColor != Color.Red
+				&& vPercent.ForeColor != Color.Red && seedText.ForeColor != Color.Red;
+			customSwitch.Enabled = intsOk;
+			finnishButton.Enabled = intsOk && maxValBox.ForeColor != Color.Red
+				&& minValBox.ForeColor != Color.Red;
+		}
 		#endregion
 		
 		private void customSwitch_CheckedChanged(object sender, EventArgs e)
