@@ -558,6 +558,7 @@ namespace Jaltavan.Plugins
                     else
                     {
                         dt.correct = false;
+                        downStatus[dt] = true;
                     }
                     NextDownload();
                 }
