@@ -41,7 +41,7 @@ namespace Jaltavan.Util
                 r.WriteTo(s);
                 s.Write(newLine,0,newLine.Length);
             }
-            byte[] trail = System.Text.Encoding.ASCII.GetBytes("--" + boundary + NewLine);
+            byte[] trail = System.Text.Encoding.ASCII.GetBytes("--" + boundary + "--" + NewLine);
             s.Write(trail, 0, trail.Length);
             if (queary != null)
             {
