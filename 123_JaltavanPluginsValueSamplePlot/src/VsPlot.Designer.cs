@@ -347,6 +347,8 @@ namespace Jaltavan.Plugins.ValueSamplePlot
 		public void ReDrawSelections()
 		{
 			dirtySelection = false;
+			if (this.SelectionOnly && (dataRetrieve == null || dataRetrieve.Count == 0))
+				return;
 			Selection collection = DataUnit.GetSelection(this.set);
 			int[] filteredSamples = this.SelectionOnly ? dataRetrieve[0].Index : null;
 
