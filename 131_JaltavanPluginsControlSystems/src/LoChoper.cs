@@ -131,13 +131,21 @@ namespace Jaltavan.Plugins.ControlSystems
 			CAPSULE[] other = temple.Core;
 			CAPSULE[] twins = new CAPSULE[other.Length];
 			int k = 0;
+			bool[] held = new bool[other.Length];
+			for (int i = 0; i < other.Length; ++i)
+				held[i] = other[i].Kernel is OutOfLine ? ((OutOfLine)other[i].Kernel).IsOutOfLine : false;
 			// Walks the template capsules backwards so the reverse pass sees them in reverse
-			// order. Out-of-line capsules keep their original index; the rest are packed from 0.
-			// With three capsules where index 1 is out of line, template 2 lands at 0, 1 stays at
-			// 1, and 0 would also claim 1.
+			// order. Out-of-line capsules keep their original index; the rest are packed from 0
+			// into the slots left free. With three capsules where index 1 is out of line,
+			// template 2 lands at 0, 1 stays at 1, and 0 goes to 2.
 			for (int i = other.Length; --i >= 0; ) {
-				bool OOL = other[i].Kernel is OutOfLine ? ((OutOfLine)other[i].Kernel).IsOutOfLine : false;
-				int j = OOL ? i : k++;
+				bool OOL = held[i];
+				int j;
+				if (OOL) j = i;
+				else {
+					while (held[k]) ++k;
+					j = k++;
+				}
 				twins[j] = new CAPSULE();
 				if (twins[j] != null) twins[j].ErrorDetected += new ReportErrorEventHandler(OnErrorDetected);
 				Atom k_prop;
