@@ -448,14 +448,14 @@ namespace Jaltavan.Plugins.ControlSystems {
 			bool re=false;
 			if(fDyns!=null)
 				foreach(FeatureDynamic featDyn in fDyns)
-					re= re || featDyn.ChangeFeatureCount();
+					re= featDyn.ChangeFeatureCount() || re;
 
 			// A change in feature count needs the chain rebuilt via Load.
 			if(re) Load();
 			re=false;
 			if(DynLenSens!=null)
 				foreach(DynamicSignalLengthSensitive lenSens in DynLenSens)
-					re= re || lenSens.ChangeRequiredLength();
+					re= lenSens.ChangeRequiredLength() || re;
 			// A required length change only raises lengthError, and lengths are recomputed later.
 			if(re) lengthError=true;
 		}
