@@ -266,6 +266,13 @@ namespace Jaltavan.Tests.Data
             ds.SetActiveRange(SetType.Training, 1, 1);
             Assert.Equal(new double[] { 12 }, ds.GetSignal()[0].Data.data);
 
+            // A unit with no rows: the first epoch is empty, and the step returns.
+            DataSourceGui empty = new DataSourceGui();
+            empty.Add(Unit("e", 0, 2, 0));
+            System.Threading.Tasks.Task<int> step = System.Threading.Tasks.Task.Run(() => empty.StepToNextEpoch(SetType.Training));
+            Assert.True(step.Wait(10000));
+            Assert.Equal(0, step.Result);
+
             // Saved with no playlist (every unit played) and read back.
             TypeHolder.LoadedTypes.Add(typeof(ExtractFilter));
             TypeHolder.LoadedTypes.Add(typeof(ScNrFilterII));

@@ -201,6 +201,14 @@ namespace Jaltavan.Tests.Design
                     Area.Commander.Undo();
                 Assert.Single(Area.Structure.GLinks);
                 Assert.Equal(4, Area.Structure.Groups.Length);
+
+                // The limit lowered to one while all is undone: the next edit drops the undone steps.
+                ConfigManager.SetParam("Synapse_UndoLevels", 1);
+                ConfigManager.OnGlobalConfigChanged();
+                Drop("Jaltavan.Plugins.Sink.SinkG", 620);
+                Assert.Equal(5, Area.Structure.Groups.Length);
+                Area.Commander.Undo();
+                Assert.Equal(4, Area.Structure.Groups.Length);
             }
             finally
             {

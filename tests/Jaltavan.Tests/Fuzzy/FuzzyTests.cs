@@ -133,6 +133,11 @@ namespace Jaltavan.Tests.Fuzzy
             sys.Evalute();
             Assert.Equal(0.65, sys.Variables[2].Value, 0.002);
 
+            // A Gauss set peaks at its mean and falls to e^-1/2 one sigma away from it.
+            GaussMF mid = new GaussMF(0.5, 0.1);
+            Assert.Equal(1, mid.Evaluate(0.5), 10);
+            Assert.Equal(System.Math.Exp(-0.5), mid.Evaluate(0.6), 10);
+
             string[] bad = {
                 "Inp0 is High then Out0 is Low",        // no "if"
                 "if Inp0 is High",                      // no conclusion

@@ -66,6 +66,16 @@ namespace Jaltavan.Tests.Optimization
             Assert.Equal(new double[] { 10, 1, 12, 3, 14, 5 }, Values(alt[0]));
             Assert.Equal(new double[] { 0, 11, 2, 13, 4, 15 }, Values(alt[1]));
 
+            // Character genes cross alike and print as their characters.
+            Chromosome word = new Chromosome(new GeneCharacter(), 4), other = new Chromosome(new GeneCharacter(), 4);
+            for (int i = 0; i < 4; i++)
+            {
+                word[i].Value = (int)"gene"[i];
+                other[i].Value = (int)"WORD"[i];
+            }
+            alt = new CrossoverAlternating().Cross(word, other);
+            Assert.Equal("WeRe", string.Concat(Array.ConvertAll(alt[0].Genes, g => g.ToString())));
+
             // Without crossing the parents themselves come back.
             CrossoverSinglePoint never = new CrossoverSinglePoint();
             never.Probability = -1;
@@ -92,6 +102,8 @@ namespace Jaltavan.Tests.Optimization
             Population next = new SelectorArgMax(fit, 0.5).Select(p);
             Assert.Equal(6, next.Size);
             Assert.All(next.Chromosomes, c => Assert.True(fit.GetFitness(c) >= 3));
+            // The slots cycle through the upper half in rank order, each kept twice.
+            Assert.Equal(new double[] { 5, 4, 3, 5, 4, 3 }, Array.ConvertAll(next.Chromosomes, c => fit.GetFitness(c)));
 
             // Uniform mutation changes one gene, drawn within the bounds of the genes.
             Chromosome m = new Chromosome(new GeneDouble(2, 3), 4);

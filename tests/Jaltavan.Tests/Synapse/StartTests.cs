@@ -51,6 +51,8 @@ namespace TestPlugins { public class StillControl : GControlSystem, IPlugin {
             // No update check at this start: no test reaches the default update server.
             new ConfigManager(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
             ConfigManager.SetParam("Synapse_AutoUpdate", false);
+            // A stored recent entry with too few fields is dropped, not a failed start.
+            ConfigManager.SetParam("RecentFiles", "{ old.synx, Old }");
             string cwd = Environment.CurrentDirectory;
             Environment.CurrentDirectory = bin;
             try
@@ -65,10 +67,12 @@ namespace TestPlugins { public class StillControl : GControlSystem, IPlugin {
                     Assert.NotNull(main.nexus.PostProcessBank);
                     Assert.NotNull(main.nexus.InputManager);
                     Assert.Single(main.nexus.Solution.GetWorkAreas());
+                    Assert.DoesNotContain(main.RecentFiles.ToArray(), r => r.Path == "old.synx");
                 }
             }
             finally
             {
+                ConfigManager.Remove("RecentFiles");
                 Environment.CurrentDirectory = cwd;
                 Directory.Delete(root, true);
             }

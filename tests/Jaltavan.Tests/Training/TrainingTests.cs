@@ -325,6 +325,15 @@ namespace Jaltavan.Tests.Training
                 qp.Update(true);
             }
             Assert.Equal(3, p.WheightArray[0, 0], 6);
+
+            // A NoInterpolator's gradient over µ, -x * e, is the one of the latest batch.
+            NoInterpolatorPropagator np = new NoInterpolatorPropagator(new NoInterpolator());
+            np.BufferedSignal = new[] { new Signal(M(new double[,] { { 2 } })) };
+            np.SetSignal(new Signal(M(new double[,] { { 3 } })));
+            Assert.Equal(-6, np.JacobianTErr[0, 0], 10);
+            np.BufferedSignal = new[] { new Signal(M(new double[,] { { 1 } })) };
+            np.SetSignal(new Signal(M(new double[,] { { 5 } })));
+            Assert.Equal(-5, np.JacobianTErr[0, 0], 10);
         }
 
         [Fact]
@@ -404,6 +413,11 @@ namespace Jaltavan.Tests.Training
             for (int i = 0; i < 20; i++) ka.Update(true);
             Matrix c = svm.Classify(xs.Data);
             Assert.Equal(new double[] { 1, -1, 1, -1, -1, 1, -1, 1 }, c.data);
+
+            // The sigmoid kernel is kappa tanh of the dot product: plus or minus kappa for large samples.
+            SigmoidKernel sigmoid = new SigmoidKernel();
+            Assert.Equal(1f, sigmoid.Evalute(new SVMSample(new float[] { 30 }, 1), new SVMSample(new float[] { 30 }, 1)));
+            Assert.Equal(-1f, sigmoid.Evalute(new SVMSample(new float[] { 30 }, 1), new SVMSample(new float[] { -30 }, -1)));
         }
 
         [Fact]
