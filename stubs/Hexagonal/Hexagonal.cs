@@ -1,6 +1,6 @@
 // A stand-in for the Hexagonal hex-grid library written for this build: a board of pointy hexes
 // whose odd rows stand half a hex to the right, the hex under a point, and the board drawn with
-// GDI+ (colours, selection, hit histogram), written from how the SOM draw area (101) uses it.
+// GDI+ (colours, selection, hit histogram), written from how the SOM draw area uses it.
 using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;

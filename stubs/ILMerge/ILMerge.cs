@@ -1,4 +1,4 @@
-// A stand-in for ILMerge written for this build: the members 021's Merger calls, merging the input
+// A stand-in for ILMerge written for this build: the members the deployment's Merger calls, merging the input
 // assemblies into one with ILRepack.
 using System;
 using System.Collections.Generic;
