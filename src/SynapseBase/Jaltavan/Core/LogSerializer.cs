@@ -7,7 +7,7 @@ namespace Jaltavan.Core
 	public abstract class LogSerializer
 	{
 		
-		private ErrorHandler		hmpfh;      // Subscriber
+		private ErrorHandler		messHandler;      // Subscriber
 		private bool				active	=	true;		// If set, handling is performed
 
 		// Function that is called when a message is logged.
@@ -27,8 +27,8 @@ namespace Jaltavan.Core
 		/// </summary>
 		public ErrorHandler MessHandler
 		{
-			get { return hmpfh; }
-			set { hmpfh = value; }
+			get { return messHandler; }
+			set { messHandler = value; }
 		}
         
 

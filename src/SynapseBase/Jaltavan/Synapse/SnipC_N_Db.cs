@@ -168,14 +168,14 @@ namespace Jaltavan.Synapse
             {
                 if (!(sender is ToolStripMenuItem)) { return; }
                 ToolStripMenuItem tsi = (ToolStripMenuItem)sender;
-                object[] snrkt = tsi.Tag as object[];
+                object[] snippetAndMenu = tsi.Tag as object[];
                 // Only leaf items built by TraverseTree have this two-element shape.
-                if (snrkt == null || snrkt.Length <= 1 || !(snrkt[0] is NetSnippet) || !(snrkt[1] is ContextMenuStrip)) { return; }
+                if (snippetAndMenu == null || snippetAndMenu.Length <= 1 || !(snippetAndMenu[0] is NetSnippet) || !(snippetAndMenu[1] is ContextMenuStrip)) { return; }
                 if (commie != null)
                 {
                     // The snippet is pasted where the context menu was opened.
-                    Point focused_point = ((ContextMenuStrip)snrkt[1]).Location;
-                    Snippet snippet = (Snippet)snrkt[0];
+                    Point focused_point = ((ContextMenuStrip)snippetAndMenu[1]).Location;
+                    Snippet snippet = (Snippet)snippetAndMenu[0];
                     // Placement is read from the configuration on every click and stored on the
                     // cached snippet instance.
                     snippet.PivotStyle = (PivotStyle)ConfigManager.GetParam("Synapse_SnippetPlacement", default(PivotStyle));
