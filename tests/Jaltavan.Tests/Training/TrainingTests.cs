@@ -431,6 +431,8 @@ namespace Jaltavan.Tests.Training
                 Assert.True(d[1].Data[0, 0] > 0 && d[1].Data[0, 1] < 0, m.Name);
                 Assert.True(d[0].Data[0, 0] < 0 && d[0].Data[0, 1] > 0, m.Name);
             }
+            // The linear (absolute) error is |a - d| either way round.
+            Assert.Equal(new double[] { 2, 2 }, new LinearMetric().GetError(desired, actual).Data.data);
 
             // The L2 error per element is (a - d)²/2, and the fitness is its mean over the window.
             DeltaTerminator term = new DeltaTerminator();

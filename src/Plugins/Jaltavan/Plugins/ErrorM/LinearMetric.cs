@@ -13,9 +13,10 @@ namespace Jaltavan.Plugins.ErrorM
 		{
 		}
 		public Signal GetError(Signal s1, Signal s2) {
-			// Returned as a signed difference, not an absolute value. For s1 = 3 and s2 = 5 the
-			// element is 2, and with the operands swapped it is -2.
+			// The absolute difference: for s1 = 3 and s2 = 5 the element is 2, and with the
+			// operands swapped it is 2 too.
 			Signal errorSignal = new Signal( s2.Data - s1.Data );
+			errorSignal.Data.Abs();
 			return errorSignal;
 		}
 	
