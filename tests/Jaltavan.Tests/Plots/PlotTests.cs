@@ -42,6 +42,13 @@ namespace Jaltavan.Tests.Plots
             typeof(Histogram).GetMethod("dataSelectListener", f).Invoke(h, new object[] { null, new NPlotExtensions.WorldSpacialBoxSelection(5, 5.5, 0, 0) });
             typeof(Histogram).GetMethod("keepFilter_Click", f).Invoke(h, new object[] { null, System.EventArgs.Empty });
             Assert.Equal(new double[] { 5, 9, 5, 9 }, unit[SetType.Validation].Data.data);
+
+            // A bin count of 0 typed in the box is refused and the box shows the count again.
+            System.Windows.Forms.ToolStripTextBox binBox = (System.Windows.Forms.ToolStripTextBox)typeof(Histogram).GetField("binBox", f).GetValue(h);
+            binBox.Text = "0";
+            typeof(Histogram).GetMethod("TrySetBins", f).Invoke(h, null);
+            Assert.Equal(4, h.Bins);
+            Assert.Equal("4", binBox.Text);
         }
 
         [Fact]

@@ -1007,9 +1007,10 @@ namespace Jaltavan.Plugins.HistoVisualizer
 		private void TrySetBins()
 		{
 			int temp;
-			if (int.TryParse(this.binBox.Text, out temp))
+			if (int.TryParse(this.binBox.Text, out temp) && temp > 0)
 				this.Bins = temp;
-			// Always rewritten from bins, so unparsable input reverts to the current count.
+			// Always rewritten from bins, so unparsable input and counts below 1 revert to the
+			// current count.
 			this.binBox.Text = this.bins.ToString();
 		}
 
