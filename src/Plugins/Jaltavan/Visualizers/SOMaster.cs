@@ -1017,9 +1017,9 @@ namespace Jaltavan.Visualizers
             {
                 featureMultipliers = o.FeatureMultipliers;
                 FilterInfo fis = idu.Info;
-                // One weight per feature, taken from the user multipliers by feature Id. It takes
-                // effect on the next training run.
-                featureWeights = new Matrix(1, fis.Count);
+                // One weight per feature, taken from the user multipliers by feature Id; a feature
+                // without one weighs 1. It takes effect on the next training run.
+                featureWeights = new Matrix(1, fis.Count, 1.0);
                 int n = fis.Count;
                 for (int i = 0; i < n; i++)
                 {
