@@ -225,6 +225,14 @@ namespace Jaltavan.Tests.Design
             Assert.False(b[3].CanLinkOn(0));
             Assert.Throws<InvalidCastException>(() => Area.Commander.GLink(b[3], 0, b[0], 0));
             Assert.Equal(3, Area.Structure.GLinks.Length);
+            // A link let go over a display with one input springs its trap once.
+            var d = new Jaltavan.Synapse.Design.Display { Group = Area.Structure.Groups[1], Size = new System.Drawing.Size(100, 60) };
+            int sprung = 0;
+            d.SpringPortTrapEvent += (o, p, from) => sprung++;
+            System.Reflection.BindingFlags f = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+            typeof(Jaltavan.Synapse.Design.Display).GetMethod("EnablePortTrap", f).Invoke(d, new object[] { false });
+            typeof(Jaltavan.Synapse.Design.Display).GetMethod("OnMouseUp", f).Invoke(d, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 50, 30, 0) });
+            Assert.Equal(1, sprung);
 
             string reported = null;
             ReportErrorEventHandler h = (o, e) => reported = e.Description;

@@ -240,6 +240,7 @@ namespace Jaltavan.Synapse.Design
 				List<PortRef> lst = Group.Inputs;
 				if(lst.Count == 1) {
 					OnSpringPortTrap(lst[0], false);
+					return;
 				}
 				int seli = (int)(ea.Y/(Height/(float)lst.Count));
 				// A mouse release can land outside the display, giving an index out of range; it
