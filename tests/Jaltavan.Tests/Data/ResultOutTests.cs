@@ -45,6 +45,13 @@ namespace Jaltavan.Tests.Data
                 csv.Delimiter = ";";
                 csv.DecimalSeparator = ",";
                 csv.Mode = CSVOut.FMode.CreateNew;
+                // Settings saved before FormatParameter existed still give the file mode.
+                XmlDocument old = csv.ToXml();
+                XmlNode format = old.SelectSingleNode("//FormatParameter");
+                format.ParentNode.RemoveChild(format);
+                CSVOutGui back = new CSVOutGui();
+                back.FromXml(old);
+                Assert.Equal(CSVOut.FMode.CreateNew, back.Mode);
                 Assert.True(csv.Write(Results()), csv.LastError);
                 Assert.Equal(new[] { "TrainingSet 2x2", "a;b", "0,5;-1", "2,25;3" }, File.ReadAllLines(Path.Combine(dir, "results.csv")));
 

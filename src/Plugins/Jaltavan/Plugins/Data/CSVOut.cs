@@ -582,8 +582,9 @@ namespace Jaltavan.Plugins.Data
 					DecimalSeparator = n.SelectSingleNode("DecimalSeparator").InnerText;
 					Delimiter = n.SelectSingleNode("Delimiter").InnerText;
 					// This assignment chain briefly stores the format string in DecimalSeparator;
-					// the next line reloads the saved separator so the stored value wins.
-					FormatParameter = DecimalSeparator = n.SelectSingleNode("FormatParameter").InnerText;
+					// the next line reloads the saved separator so the stored value wins. Settings
+					// saved before FormatParameter existed keep the current format.
+					FormatParameter = DecimalSeparator = n.SelectSingleNode("FormatParameter")?.InnerText ?? FormatParameter;
 					DecimalSeparator = n.SelectSingleNode("DecimalSeparator").InnerText;
 					Mode = XMLProducer.ParseEnum<FMode>(n.SelectSingleNode("Mode").InnerText);
 				}
