@@ -242,6 +242,10 @@ namespace Jaltavan.Tests.Filters
             DataUnit child = context.DataUnits[1];
             Assert.Equal(new[] { "Column 2" }, child.Info.GetNames());
             Assert.Equal(new double[] { 2, 5 }, Training(child));
+
+            // Locked down, as a refill does, the filter has no selection and shows the notice.
+            f.LockDown();
+            Assert.Contains(f.GetSettings(), x => x.Name == "Active");
         }
 
         // Deployed as SOM View does it; each set is clustered by the map of two units at 0 and 10.

@@ -145,7 +145,7 @@ namespace Jaltavan.Plugins.Data
                        new SettingInt(incomming.Count, "Original column count");
                 settings["Info", "Columns Out", 2] =
                         new SettingInt(outgoing.Count, "Remaining column count");
-                if (target.Mode != ExtractMode.Remove)
+                if (target.Mode != ExtractMode.Remove && target.Selected != null)
                     settings["Info", "Child Columns", 3] =
                            new SettingInt(target.Selected.IntersectionCount(
                                            incomming),
