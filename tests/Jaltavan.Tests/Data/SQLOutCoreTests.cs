@@ -50,6 +50,13 @@ namespace Jaltavan.Tests.Data
             for (int r = 0; r < m.Rows; r++)
                 for (int c = 0; c < m.Columns; c++)
                     Assert.Equal(m[r, c], (double)back.Rows[r][c]);
+
+            // Written again after the database is changed, the rows go to the new one.
+            o.Database = db + "b";
+            Assert.True(o.CreateDatabase(o.Database, out msg), msg);
+            Assert.True(o.CreateTable(o.Destination, 3, out msg), msg);
+            Assert.True(o.Write(new Matrix(1, 3)));
+            Assert.Equal(1, sql.Execute(o.Database, "SELECT c0 FROM Syn_resulttable").Rows.Count);
         }
 
         [Fact]

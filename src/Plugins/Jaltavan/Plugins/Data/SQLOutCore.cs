@@ -17,6 +17,7 @@ namespace Jaltavan.Plugins.Data
         #region SQL settings
         protected const string id = "eefb0956-6a82-4646-8a5f-92eaf25af34d";
         System.Data.SqlClient.SqlConnection con = null;
+        string conString = null;
         string destination = null;
         String sqlstring = null;
 
@@ -132,8 +133,9 @@ namespace Jaltavan.Plugins.Data
         }
         public bool Write(params Matrix[] data)
         {
-            if (con == null)
-                con = new System.Data.SqlClient.SqlConnection(GetConnectionString());
+            // A new connection is made when the settings give another connection string.
+            if (con == null || conString != GetConnectionString())
+                con = new System.Data.SqlClient.SqlConnection(conString = GetConnectionString());
             // A connection left in a state other than Open or Closed, for example Broken, is
             // closed first, because Open is only valid from Closed.
             if (con.State != System.Data.ConnectionState.Open)
