@@ -256,6 +256,9 @@ namespace Jaltavan.Tests.Data
             ds.Add(Unit("a", 3, 2, 0));
             ds.Add(Unit("b", 2, 2, 10));
             ds.RemoveColumn("a1");
+            // The optimizer's table (1 kept, 0 removed) written back leaves the choice as it was.
+            ds.OptTable.OptSettings = ds.OptTable.OptSettings;
+            Assert.True(ds.Kept(ds.IncommingFeatures[0]) && !ds.Kept(ds.IncommingFeatures[1]));
             ds.SetAction(ds.IncommingFeatures[0], DataSource.Action.Preserve);
 
             // One unit an epoch, the removed column left out.

@@ -35,7 +35,7 @@ namespace Jaltavan.Plugins
             {
                 foreach (OptimizationSetting setting in value)
                 {
-                    if ((setting as OptSetting<int>).Value == 1)
+                    if ((setting as OptSetting<int>).Value == 0)
                     {
                         target.RemoveColumn(setting.Name);
                     }
