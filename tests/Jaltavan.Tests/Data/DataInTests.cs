@@ -310,6 +310,13 @@ namespace Jaltavan.Tests.Data
             ds.StepToNextEpoch(SetType.Training);
             ds.SetActiveRange(SetType.Training, 0, 2);
             Assert.Equal(new double[] { 3, 7, 1, 5 }, ds.GetSignal()[0].Data.data);
+
+            // y set to Scale with the bounds fixed has none learned yet; it reloads at the middle.
+            ds.SetAction(ds.IncommingFeatures[1], DataSource.Action.Scale);
+            unit.ReCalc(true);
+            ds.StepToNextEpoch(SetType.Training);
+            ds.SetActiveRange(SetType.Training, 0, 2);
+            Assert.Equal(new double[] { 3, 0, 1, 0 }, ds.GetSignal()[0].Data.data);
             File.Delete(path);
         }
 

@@ -304,11 +304,10 @@ namespace Jaltavan.Plugins.Data
         foreach (ColumnSelection<Action>.ColSelIndex csi in actionIdx)
           switch (csi.Val)
           {
-            // The indexer throws if a scaled column has no depot entry; GetScale or the Min and
-            // Max setters create that entry.
-            case Action.Scale: sDump.Add(csi.Pos, scaleDepot[info[csi.Pos]]);
+            // GetScale and GetNormal give a column with no depot entry its default info.
+            case Action.Scale: sDump.Add(csi.Pos, GetScale(info[csi.Pos]));
               break;
-            case Action.Normalize: nDump.Add(csi.Pos, normalDepot[info[csi.Pos]]);
+            case Action.Normalize: nDump.Add(csi.Pos, GetNormal(info[csi.Pos]));
               break;
           }
 
