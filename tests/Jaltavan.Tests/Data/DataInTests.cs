@@ -320,6 +320,36 @@ namespace Jaltavan.Tests.Data
             File.Delete(path);
         }
 
+        class Item : System.Windows.Forms.GridItem
+        {
+            object value;
+            public Item(object value) { this.value = value; }
+            public override System.Windows.Forms.GridItemCollection GridItems { get { return null; } }
+            public override System.Windows.Forms.GridItemType GridItemType { get { return System.Windows.Forms.GridItemType.Property; } }
+            public override string Label { get { return "Scale/Normalize"; } }
+            public override System.Windows.Forms.GridItem Parent { get { return null; } }
+            public override System.ComponentModel.PropertyDescriptor PropertyDescriptor { get { return null; } }
+            public override object Value { get { return value; } }
+            public override bool Select() { return true; }
+        }
+
+        [Fact]
+        public void DataSourceSettingsScaleOrNormalizeEveryFeature()
+        {
+            DataSourceGui ds = new DataSourceGui();
+            ds.Add(Unit("a", 3, 2, 0));
+            Jaltavan.GLib.Gui.SettingsTable t = new DataSourceSettings(ds).GetSettings();
+            Jaltavan.GLib.Gui.FusingPropertySetting sn = null;
+            foreach (int k in t.Keys)
+                if (t[k].Name == "Scale/Normalize") sn = t[k];
+            // From the shown Scale to Normalize and back: the features follow both changes.
+            foreach (int choice in new[] { 2, 1 })
+            {
+                sn.OnUpdate(new System.Windows.Forms.PropertyValueChangedEventArgs(new Item(Enum.ToObject(sn.Value.GetType(), choice)), sn.Value));
+                Assert.Equal((DataSource.Action)choice, ds.GetAction(ds.KeeptFeatures[0]));
+            }
+        }
+
         static string Png(string dir, string name, int w, int h, System.Drawing.Color c)
         {
             string file = Path.Combine(dir, name);

@@ -374,14 +374,14 @@ namespace Jaltavan.Plugins
                 
                 case "Scale/Normalize":
                     // LeaveAsIs has no case below, so choosing it leaves every feature's action
-                    // unchanged. The comparison is against w as it stood when the table was built,
-                    // since w is not updated here.
+                    // unchanged. The comparison is against the last choice, kept in w.
                     WhatII temp = (WhatII) pargs.ChangedItem.Value;
                     
                     // we do not want to toggle if this is the same value
                     // as the last.
                     if(temp!=this.w)
                     {
+                        this.w = temp;
                         switch(temp)
                         {
                             case WhatII.Nothing:
