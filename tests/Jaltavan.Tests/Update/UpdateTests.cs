@@ -108,6 +108,19 @@ namespace Jaltavan.Tests.Update
         }
 
         [Fact]
+        public void TheEngineCheckWeighsAnEngineOfABuildAndRevision()
+        {
+            // An engine numbered as "1.0.*" numbers it, for a newer program than this: the check
+            // is made, and nothing is to be fetched.
+            StartServer();
+            string defs = Path.Combine(home, "engines.xml");
+            File.WriteAllText(defs, "<UpdateEngine><Product name=\"Synapse\"><Version engine=\"1.0.7000.20000\" requiredProduct=\"1.3\"><URL>"
+                + url + "/files/Engine/e.dll</URL></Version></Product></UpdateEngine>");
+            ConfigManager.SetParam("Synapse_UpdateEngineDefs", defs);
+            Assert.True(new AutoUpdate(new Version(1, 2)).UpdateUpdateEngine());
+        }
+
+        [Fact]
         public void TheCoreUpdaterIsCompiledAndCopiesWhatCoreUpdateXmlNames()
         {
             string from = Path.Combine(home, "new.txt"), to = Path.Combine(bin, "core.txt");

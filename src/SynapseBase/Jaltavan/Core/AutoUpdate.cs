@@ -135,10 +135,10 @@ namespace Jaltavan.Core
 				WriteLog("    Begin Version Comparison");
 				
 				DataTable UES = new DataTable();
-				UES.Columns.Add("version",typeof(Int32));
-				UES.Columns.Add("minReq",typeof(Int32));
+				UES.Columns.Add("version",typeof(Int64));
+				UES.Columns.Add("minReq",typeof(Int64));
 				UES.Columns.Add("url", typeof(string));
-				Dictionary<Int32, Version >translatef2i = new Dictionary<int,Version>();
+				Dictionary<Int64, Version >translatef2i = new Dictionary<long,Version>();
 
 				foreach(Version v in versions)
 				{	
@@ -167,7 +167,7 @@ namespace Jaltavan.Core
 				}
 
 				String selectedUrl =(string)drs[0][2];
-				Int32  highestMatch = (Int32)drs[0][0];
+				Int64  highestMatch = (Int64)drs[0][0];
 				PerformUpgrade(selectedUrl, localUEFname, translatef2i[highestMatch]);
 				return true;
 			}
@@ -292,13 +292,14 @@ namespace Jaltavan.Core
 		}
 	
 		///<summary>
-		/// for version to int, ie x.x.x.x to Int convertion
+		/// for version to int, ie x.x.x.x to Int convertion: 16 bits a part, a missing part as 0,
+		/// so the ints keep the versions' order
 		/// </summary>
 		/// <param name="x">Version to convert to int</param>
 		/// <returns></returns>
-		private int V2I(Version x)
+		private long V2I(Version x)
 		{
-			return int.Parse(x.ToString().Replace(".",""));
+			return ((long)x.Major << 48) + ((long)x.Minor << 32) + ((long)Math.Max(x.Build, 0) << 16) + Math.Max(x.Revision, 0);
 		}
 		
 		
