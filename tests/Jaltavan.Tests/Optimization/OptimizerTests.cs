@@ -290,6 +290,14 @@ namespace Jaltavan.Tests.Optimization
         }
 
         /// <summary>
+        /// A control system with a table of its own.
+        /// </summary>
+        class OptimizedControl : StaticXPropGUI, Optimizable
+        {
+            public OptimizationTable OptTable { get; set; } = new StepUpdateOptim(new StepUpdateGUI());
+        }
+
+        /// <summary>
         /// The error is the hidden layer's size, each one noted.
         /// </summary>
         class SizeError : FitnessProvider
@@ -347,6 +355,11 @@ namespace Jaltavan.Tests.Optimization
             Assert.Equal(best, hidden.Inputs[0]);
             Assert.Equal(best, ((SignalEmitter)first.Component).Outputs[0]);
             Assert.Equal(best, ((SignalReciever)second.Component).Inputs[0]);
+
+            // An optimizable control system's table is listed once, whatever the number of boxes.
+            OptimizedControl control = new OptimizedControl();
+            s.ControlSystem = control;
+            Assert.Single(Optimia.GetTables(s), t => t == control.OptTable);
         }
 
         class Unwritten : LogSerializer

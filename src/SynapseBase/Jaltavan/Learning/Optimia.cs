@@ -20,7 +20,8 @@ namespace Jaltavan.Learning
         /// <summary>
         /// Walks the lowest-level plug boxes of every group. For each box it adds the tables of the
         /// component, back update, forward update and propagator, in that order, when they are
-        /// Optimizable. Returns an empty array when nothing qualifies.
+        /// Optimizable, then the control system's table once, when it is Optimizable. Returns an
+        /// empty array when nothing qualifies.
         /// </summary>
         public static OptimizationTable[] GetTables(Structure s)
         {
@@ -41,10 +42,10 @@ namespace Jaltavan.Learning
                         lst.Add((gp.ForwardUpdate as Optimizable).OptTable);
                     if (gp.Propagator is Optimizable)
                         lst.Add((gp.Propagator as Optimizable).OptTable);
-                    if (s.ControlSystem is Optimizable)
-                        lst.Add((s.ControlSystem as Optimizable).OptTable);
                 }
             }
+            if (s.ControlSystem is Optimizable)
+                lst.Add((s.ControlSystem as Optimizable).OptTable);
 
             return lst.ToArray();
         }
