@@ -29,6 +29,19 @@ namespace Jaltavan.Tests.Core
             Assert.Equal(new double[] { 1, 2, 3, 4, 5, 6.5 }, back[SetType.Training].Data.data);
             Assert.Null(back[SetType.Testing]);
 
+            // A depot loads a unit after the ones it depends on: a stack of the unit, saved after
+            // it and an unrelated unit, comes back holding it.
+            TypeHolder.LoadedTypes.Add(typeof(UnitAgregateFormat));
+            UnitAgregateFormat stack = new UnitAgregateFormat();
+            stack.Add(unit);
+            DataUnit stacked = new DataUnit(stack);
+            Context saved = new Context(), loaded = new Context();
+            saved.DataUnits.Add(unit);
+            saved.DataUnits.Add(new DataUnit(new MatrixInputFormat()));
+            saved.DataUnits.Add(stacked);
+            loaded.FromXml(saved.ToXml());
+            Assert.Same(loaded.DataUnits[unit.GUID], Assert.Single((UnitAgregateFormat)loaded.DataUnits[stacked.GUID].InputFormat));
+
             // The data before filtering is what is saved, also when a filter splits off a
             // validation set the input had not.
             Jaltavan.Plugins.Data.Mixer mixer = new Jaltavan.Plugins.Data.Mixer();

@@ -523,7 +523,7 @@ namespace Jaltavan.Data
 
       /// <summary>
       /// Puts a container ahead of any container that lists its GUID. If B depends on A, then
-      /// A.CompareTo(B) is -1.
+      /// A.CompareTo(B) is -1 and B.CompareTo(A) is 1; unrelated containers compare as 0.
       /// </summary>
       public int CompareTo(DUPreloadContainer other)
       {
@@ -535,7 +535,11 @@ namespace Jaltavan.Data
         {
           return -1;
         }
-        return 1;
+        else if (this[other.Guid])
+        {
+          return 1;
+        }
+        return 0;
       }
 
       #endregion
