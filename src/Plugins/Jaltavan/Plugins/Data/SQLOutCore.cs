@@ -133,9 +133,11 @@ namespace Jaltavan.Plugins.Data
         }
         public bool Write(params Matrix[] data)
         {
-            // A new connection is made when the settings give another connection string.
-            if (con == null || conString != GetConnectionString())
-                con = new System.Data.SqlClient.SqlConnection(conString = GetConnectionString());
+            // A connection is made at the first write, and again when the settings give another
+            // connection string.
+            string current = GetConnectionString();
+            if (conString != current)
+                con = new System.Data.SqlClient.SqlConnection(conString = current);
             // A connection left in a state other than Open or Closed, for example Broken, is
             // closed first, because Open is only valid from Closed.
             if (con.State != System.Data.ConnectionState.Open)
