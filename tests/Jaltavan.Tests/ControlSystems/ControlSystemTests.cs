@@ -205,6 +205,18 @@ namespace Jaltavan.Tests.ControlSystems
             Assert.False(cs.Validate());
             Assert.Contains(reports, e => e.ErrorType == "Feature mismatched" && e.AlertLevel == ErrorAlert.Error);
             Assert.Throws<ControlSystemRuntimeException>(() => cs.Run());
+
+            // Asked to report loose emitters, it names the gain whose output nothing takes.
+            net = Build(false, 1, out data, out gain, out term, out loop, out alone);
+            net.AddLink(null, new Link(data, 0, loop, 0));
+            cs = new StaticXProp();
+            typeof(XProp<TopCap, TopChop>).GetField("verificationRestrictions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(cs, Restrictions.ReportLooseEmitter);
+            reports.Clear();
+            cs.ErrorDetected += (s, e) => reports.Add(e);
+            cs.Attach(net);
+            Assert.False(cs.Validate());
+            Assert.Contains(reports, e => e.ErrorType == "Loose Emitter" && e.Description == loop.IDTag + " has got unconnected output ports.");
         }
     
         [Fact]

@@ -170,7 +170,7 @@ namespace Jaltavan.Plugins.ControlSystems {
 
 			if((r & Restrictions.ReportLooseEmitter) >0)
 				foreach(CAPSULE cap in chain) 
-					if(cap.HasUnUsedInPorts()){
+					if(cap.UnUsedOutPorts()){
 						valid=false;
 						SendValidationMsg("Loose Emitter", cap.Kernel.IDTag +" has got unconnected output ports.", ErrorAlert.Warning);
 					}
