@@ -73,6 +73,18 @@ namespace Jaltavan.Tests.Plots
             Assert.Equal(0.9, surface.YAxis1.WorldMin, 12);
             Assert.Equal(3.1, surface.YAxis1.WorldMax, 12);
             Assert.Equal(2, surface.XAxis1.WorldMax);
+
+            // A lazy buffer made longer after an epoch was handed out still gives that epoch.
+            Jaltavan.Plugins.Plots.VsPlot lazy = new Jaltavan.Plugins.Plots.VsPlot();
+            lazy.BufferMode = BufferingReceiver.BufferStyle.LazyEpoch;
+            lazy.TrackSamples = false;
+            lazy.SetType = SetType.Training;
+            lazy.EpochLength = 1;
+            lazy.SampleNumber = 0;
+            lazy.SetSignal(new Signal(new Matrix(1, 1, new double[] { 4 }, true)));
+            lazy.EpochTerminated();
+            lazy.BufferLength = 2;
+            Assert.Equal(new double[] { 4 }, lazy.GetBuffer()[0].data);
         }
 
         [Fact]

@@ -300,9 +300,9 @@ namespace Jaltavan.Plugins
 					}else
 					{
 						cnt=0;
-						// This loop assumes Outlet holds at least bufferLength epochs, which
-						// epoch-mode resets and swaps always provide.
-						for (idx = 0; idx < bufferLength; ++idx)
+						// Every epoch in Outlet is copied, as counted above; after a change of
+						// buffer length Outlet may hold fewer or more than bufferLength.
+						for (idx = 0; idx < Outlet.Count; ++idx)
 						{
 							foreach(KeyValuePair<int,Matrix[]> dt in Outlet[idx].Data)
 							{
