@@ -172,6 +172,14 @@ namespace Jaltavan.Tests.Plots
             Jaltavan.GLib.ColorMap shown = (Jaltavan.GLib.ColorMap)typeof(Maplet).GetField("colorMap", f).GetValue(t.GetField("clusterPlot", f).GetValue(view));
             Jaltavan.GLib.ColorMap set = ((Jaltavan.Visualizers.SomSettingsGui)t.GetField("somSettings", f).GetValue(view)).ClusterColormap;
             Assert.Equal(set.Colors[set.Count - 1], shown.Colors[0]);
+
+            // Manual clustering takes the last valid count, though the box now holds text.
+            System.Windows.Forms.ToolStripTextBox box = (System.Windows.Forms.ToolStripTextBox)t.GetField("clustersBox", f).GetValue(view);
+            box.Text = "2";
+            box.Text = "two";
+            t.GetField("weights", f).SetValue(view, new Matrix(2, 4, new double[] { 0, 0, 0, 0, -5, -5, 5, 5 }, true));
+            t.GetMethod("FindClusters", f).Invoke(view, new object[] { true });
+            Assert.Equal(2, ((Matrix)t.GetField("gas", f).GetValue(view)).Columns);
         }
 
         [Fact]

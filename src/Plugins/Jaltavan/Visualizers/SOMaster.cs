@@ -150,6 +150,11 @@ namespace Jaltavan.Visualizers
         private Matrix clusters;
 
         /// <summary>
+        /// The last valid count typed in the clusters box, read there on the GUI thread.
+        /// </summary>
+        private int clusterCount = 3;
+
+        /// <summary>
         /// Holds the feature feature multipliers customized by the user
         /// </summary>
         private Dictionary<Guid, double> featureMultipliers;
@@ -625,7 +630,7 @@ namespace Jaltavan.Visualizers
 
                 // gas comes back as out, and DrawClusters reads its column count as the cluster
                 // count.
-                clusters = Clustering.FindClustersGas(weights, Int32.Parse(clustersBox.Text), out gas, somSettings);
+                clusters = Clustering.FindClustersGas(weights, clusterCount, out gas, somSettings);
             }
         }
 
@@ -1005,6 +1010,7 @@ namespace Jaltavan.Visualizers
             else
             {
                 clustersBox.ForeColor = Color.Black;
+                clusterCount = n;
             }
         }
 
