@@ -71,6 +71,15 @@ namespace Jaltavan.Tests.Data
             Assert.Equal(new double[] { 3, 4.5, 1, 0 }, Row(train, 2));
             Assert.Equal(new double[] { 4, 5.5, 0, 1 }, Row(unit.ValidationSet, 0));
             File.Delete(path);
+
+            // Each string column is expanded in its own place, though the right one meets text first.
+            path = TempFile("x,a,b\n1,2,red\n2,cat,blue\n");
+            unit = new DataUnit(Csv(path));
+            unit.ReCalc(true);
+            train = (NamedSignal)unit.TrainingSet;
+            Assert.Equal(new[] { "x", "C_cat", "C_red", "C_blue" }, train.ColumnDescriptors);
+            Assert.Equal(new double[] { 2, 1, 0, 1 }, Row(train, 1));
+            File.Delete(path);
         }
 
         [Fact]

@@ -112,7 +112,7 @@ namespace Jaltavan.Plugins.Data
 		/// <returns></returns>
 		public NamedSignal ParseToSignal(string inputstring, Regex byrow, Regex bycolumn, int maxrows, int skiprows)
 		{
-			Dictionary<int, Dictionary<string, List<int>>> keyTable = new Dictionary<int, Dictionary<string, List<int>>>();
+			SortedDictionary<int, Dictionary<string, List<int>>> keyTable = new SortedDictionary<int, Dictionary<string, List<int>>>();
 			MatchCollection rows;
 			try
 			{
@@ -305,9 +305,8 @@ namespace Jaltavan.Plugins.Data
 				int expandedtally = 0;
 				for (int i = 0; i < names.Length; i++)
 				{
-					// The expanded columns are taken in the order keyTable lists them, which must
-					// match the left-to-right order of the marked names for each block to land in
-					// the right place.
+					// keyTable lists the expanded columns left to right, the order of the marked
+					// names, so each block lands in its own place.
 					if (names[i] == stubs)
 					{
 						NamedSignal ns = expandedColumns[expandedtally++];
