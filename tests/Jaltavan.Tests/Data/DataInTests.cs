@@ -332,10 +332,11 @@ namespace Jaltavan.Tests.Data
         class Item : System.Windows.Forms.GridItem
         {
             object value;
-            public Item(object value) { this.value = value; }
+            string label;
+            public Item(object value, string label = "Scale/Normalize") { this.value = value; this.label = label; }
             public override System.Windows.Forms.GridItemCollection GridItems { get { return null; } }
             public override System.Windows.Forms.GridItemType GridItemType { get { return System.Windows.Forms.GridItemType.Property; } }
-            public override string Label { get { return "Scale/Normalize"; } }
+            public override string Label { get { return label; } }
             public override System.Windows.Forms.GridItem Parent { get { return null; } }
             public override System.ComponentModel.PropertyDescriptor PropertyDescriptor { get { return null; } }
             public override object Value { get { return value; } }
@@ -357,6 +358,10 @@ namespace Jaltavan.Tests.Data
                 sn.OnUpdate(new System.Windows.Forms.PropertyValueChangedEventArgs(new Item(Enum.ToObject(sn.Value.GetType(), choice)), sn.Value));
                 Assert.Equal((DataSource.Action)choice, ds.GetAction(ds.KeeptFeatures[0]));
             }
+            // A bound typed as text that is not a number changes nothing.
+            double min = ds.GetScale(ds.KeeptFeatures[0]).MinOut;
+            sn.OnUpdate(new System.Windows.Forms.PropertyValueChangedEventArgs(new Item("", "Scale Min"), ""));
+            Assert.Equal(min, ds.GetScale(ds.KeeptFeatures[0]).MinOut);
         }
 
         static string Png(string dir, string name, int w, int h, System.Drawing.Color c)

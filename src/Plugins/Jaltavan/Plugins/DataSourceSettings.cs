@@ -416,11 +416,12 @@ namespace Jaltavan.Plugins
                 
                 case "Scale Min":
                     // Text means the box started empty because the common value was NaN.
-                    // double.Parse throws FormatException for text that is not a number. This
-                    // branch has no equality check, so every Scale feature is set.
+                    // Text that is not a number changes nothing. This branch has no equality
+                    // check, so every Scale feature is set.
                     if(pargs.ChangedItem.Value is String)
                     {
-                        double d = double.Parse((string)pargs.ChangedItem.Value);
+                        double d;
+                        if (!double.TryParse((string)pargs.ChangedItem.Value, out d)) break;
                         foreach (ColumnInfo info in this.target.KeeptFeatures)
                         {
                             // Only features currently set to Scale take the new bound. Features
@@ -454,7 +455,8 @@ namespace Jaltavan.Plugins
                 case "Scale Max":
                     if(pargs.ChangedItem.Value is String)
                     {
-                        double d = double.Parse((string)pargs.ChangedItem.Value);
+                        double d;
+                        if (!double.TryParse((string)pargs.ChangedItem.Value, out d)) break;
                         foreach (ColumnInfo info in this.target.KeeptFeatures)
                         {
                             if(this.target.GetAction(info)==DataSource.Action.Scale)
@@ -485,7 +487,8 @@ namespace Jaltavan.Plugins
                     // Same pattern as Scale Min, applied to features set to Normalize.
                     if(pargs.ChangedItem.Value is String)
                     {
-                        double d = double.Parse((string)pargs.ChangedItem.Value);
+                        double d;
+                        if (!double.TryParse((string)pargs.ChangedItem.Value, out d)) break;
                         foreach (ColumnInfo info in this.target.KeeptFeatures)
                         {
                             if(this.target.GetAction(info)==DataSource.Action.Normalize)
