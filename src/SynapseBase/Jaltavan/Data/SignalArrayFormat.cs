@@ -248,8 +248,7 @@ namespace Jaltavan.Data
 				Signal res = null;
 				try
 				{
-					if (tp != null)
-					res = (Signal)Activator.CreateInstance(tp);
+					res = (Signal)Activator.CreateInstance(tp ?? typeof(Signal));
 				}
 				catch 
 				{
