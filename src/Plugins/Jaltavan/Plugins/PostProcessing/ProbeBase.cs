@@ -38,41 +38,48 @@ namespace Jaltavan.Plugins.PostProcessing
         {
             bool tmpDynamicFrozen = ((ControlSystem)st.ControlSystem).NoUpdate;
             ((ControlSystem)st.ControlSystem).NoUpdate = true;
-            if (!((ControlSystem)st.ControlSystem).Paused)
+            try
             {
-                st.Pause();
-            }
+                if (!((ControlSystem)st.ControlSystem).Paused)
+                {
+                    st.Pause();
+                }
 
-            // Finishing the running epoch first makes the pinned validation epoch the next one
-            // stepped.
-            if (!((ControlSystem)st.ControlSystem).EpochCompleted)
-            {
+                // Finishing the running epoch first makes the pinned validation epoch the next one
+                // stepped.
+                if (!((ControlSystem)st.ControlSystem).EpochCompleted)
+                {
+                    ((Helmsman)st.ControlSystem).StepEpoch();
+                }
+
+                ((ControlSystem)st.ControlSystem).PinnNextEpochAs(Jaltavan.Data.SetType.Validate);
+                // Only this source receives the caller's values. The other sources are handled in
+                // OverrideRest.
+                d.Override(data);
+
+                if (overrideData == null)
+                {
+                    overrideData = new Dictionary<string, NamedSignal>();
+                }
+
+                // Kept per source GUID, so later probes of other sources feed these values again
+                // instead of zeros.
+                overrideData[d.GUID] = data;
+
+                // Every other source also needs one row for the epoch: its last probed values, or
+                // zeros if it has never been probed.
+                OverrideRest(d);
                 ((Helmsman)st.ControlSystem).StepEpoch();
             }
-
-            ((ControlSystem)st.ControlSystem).PinnNextEpochAs(Jaltavan.Data.SetType.Validate);
-            // Only this source receives the caller's values. The other sources are handled in
-            // OverrideRest.
-            d.Override(data);
-
-            if (overrideData == null)
+            finally
             {
-                overrideData = new Dictionary<string, NamedSignal>();
+                // Overrides are removed right after the single epoch, or a failed step, so that
+                // normal data returns.
+                d.TurnOffOverride();
+                TurnOffOverride();
+                st.Pause();
+                ((ControlSystem)st.ControlSystem).NoUpdate = tmpDynamicFrozen; 
             }
-
-            // Kept per source GUID, so later probes of other sources feed these values again
-            // instead of zeros.
-            overrideData[d.GUID] = data;
-
-            // Every other source also needs one row for the epoch: its last probed values, or
-            // zeros if it has never been probed.
-            OverrideRest(d);
-            ((Helmsman)st.ControlSystem).StepEpoch();
-            // Overrides are removed right after the single epoch so that normal data returns.
-            d.TurnOffOverride();
-            TurnOffOverride();
-            st.Pause();
-            ((ControlSystem)st.ControlSystem).NoUpdate = tmpDynamicFrozen; 
         }
 
         private void TurnOffOverride()
