@@ -84,7 +84,7 @@ namespace Jaltavan.Tests.Design
             string ids = Ids(main.nexus.Solution);
             Assert.All(main.nexus.Solution.GetWorkAreas(), w => Assert.Equal(MouseModes.MoveSelect, w.MouseMode));
             string names = string.Join(",", Area.Structure.Groups.Select(g => g.Name)), ends = Ends(Area.Structure);
-            string file = Path.Combine(root, "net.synx");
+            string file = Path.Combine(root, "net, 1.synx");
             main.nexus.Solution.FileName = file;
             typeof(Jaltavan.Synapse.Synapse).GetMethod("SaveProject", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(main, new object[] { false });
 
@@ -99,6 +99,8 @@ namespace Jaltavan.Tests.Design
             Assert.Equal(ends, Ends(s2));
             Assert.Equal(13, ((Jaltavan.Plugins.FunctionSource.FunctionSource)s2.GetPlugBox("FunctionSource").GuiPlug).Samples);
             Assert.Contains(main.RecentFiles.ToArray(), r => r.Path == file);
+            // The stored list reads back the whole path, comma and all.
+            Assert.Contains(new Recent().ToArray(), r => r.Path == file && r.Intact);
 
             // Saved with a user key: it opens with that key and not with another.
             main.nexus.Solution.EncryptionKeyMode = EncryptionMode.UserKey;

@@ -84,13 +84,14 @@ namespace Jaltavan.Core {
                 if (entry == null)
                     return false;
 
-                string[] fields = entry.Split(',');
+                // A doubled comma is a comma of the path or name, as ToEntryString writes it.
+                string[] fields = entry.Replace(",,", "\0").Split(',');
                 if (fields.Length < 4)
                     return false;
 
                 int i;
                 for (i = 0; i < fields.Length; i++)
-                    fields[i] = fields[i].Trim();
+                    fields[i] = fields[i].Trim().Replace('\0', ',');
 
                 if (fields[0].Length == 0 || fields[0].IndexOfAny(System.IO.Path.GetInvalidPathChars()) >= 0)
                     return false;
@@ -226,12 +227,13 @@ namespace Jaltavan.Core {
             }
 
             /// <summary>
-            /// The braces are the delimiters the Recent constructor splits on. Dates use the
-            /// current culture, as DateTime.TryParse does when reading them back.
+            /// The braces are the delimiters the Recent constructor splits on. A comma in the path
+            /// or name is doubled. Dates use the current culture, as DateTime.TryParse does when
+            /// reading them back.
             /// </summary>
             internal string ToEntryString() {
-                return "{ " + Path + ", " +
-                        Name + ", " +
+                return "{ " + Path.Replace(",", ",,") + ", " +
+                        Name.Replace(",", ",,") + ", " +
                         LastModified.ToString() + ", " +
                         LastOpened.ToString() + "}";
             }
