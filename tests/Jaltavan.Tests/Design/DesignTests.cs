@@ -235,6 +235,13 @@ namespace Jaltavan.Tests.Design
             typeof(Jaltavan.Synapse.Design.Display).GetMethod("EnablePortTrap", f).Invoke(d, new object[] { false });
             typeof(Jaltavan.Synapse.Design.Display).GetMethod("OnMouseUp", f).Invoke(d, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 50, 30, 0) });
             Assert.Equal(1, sprung);
+            // A click on the display of grouped boxes, enabled but with no trap set, springs nothing.
+            Area.Commander.Select(false, Area.Structure.Groups[1], Area.Structure.Groups[2]);
+            Area.Commander.GroupSelected();
+            d.Group = Area.Structure.Groups.Last();
+            d.EnableGroupGui();
+            typeof(Jaltavan.Synapse.Design.Display).GetMethod("OnMouseUp", f).Invoke(d, new object[] { new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 50, 30, 0) });
+            Assert.Equal(1, sprung);
 
             string reported = null;
             ReportErrorEventHandler h = (o, e) => reported = e.Description;

@@ -214,7 +214,7 @@ namespace Jaltavan.Synapse.Design
 
 		protected override void OnMouseDown(MouseEventArgs ea) {
 			if(ctrl != null && ctrl.Enabled) return;
-			if(seekOutPorts) {
+			if(traped && seekOutPorts) {
 				List<PortRef> lst = Group.Outputs;
 				// Maps Y to a band: Height 90 with 3 outputs and Y 45 gives 45/30 = 1.
 				PortRef pr = lst[(int)(ea.Y/(Height/(float)lst.Count))];
@@ -236,7 +236,7 @@ namespace Jaltavan.Synapse.Design
 			}
 			if(ctrl != null && ctrl.Enabled) return;
 
-			if(!seekOutPorts) {
+			if(traped && !seekOutPorts) {
 				List<PortRef> lst = Group.Inputs;
 				if(lst.Count == 1) {
 					OnSpringPortTrap(lst[0], false);
