@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Xml;
 using Jaltavan.Core;
 using Jaltavan.Data;
@@ -75,6 +76,25 @@ namespace Jaltavan.Tests.Core
             depot.Remove(a);
             c.Name = "Iris";
             Assert.Equal("Iris", c.Name);
+
+            // A load that meets a unit twice reports it and announces the unit it did add; a
+            // cleared depot lets its units go.
+            TypeHolder.LoadedTypes.Add(typeof(MatrixInputFormat));
+            Context saved = new Context(), loaded = new Context();
+            DataUnit unit = new DataUnit(new MatrixInputFormat());
+            saved.DataUnits.Add(unit);
+            XmlDocument xml = saved.ToXml();
+            XmlNode resource = xml.SelectSingleNode("//Resource");
+            resource.ParentNode.AppendChild(resource.Clone());
+            List<string> seen = new List<string>();
+            loaded.DataUnits.ErrorDetected += (s, e) => seen.Add(e.ErrorType);
+            loaded.DataUnits.DepotChanged += (d, w) => seen.Add(w.ToString());
+            loaded.FromXml(xml);
+            Assert.Equal(new[] { "XML Error", "Add" }, seen);
+            DataUnit back = loaded.DataUnits[unit.GUID];
+            Assert.Same(loaded, back.Context);
+            loaded.DataUnits.Clear();
+            Assert.Null(back.Context);
         }
     }
 }

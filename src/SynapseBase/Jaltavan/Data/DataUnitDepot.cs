@@ -351,6 +351,8 @@ namespace Jaltavan.Data
       foreach (DataUnit u in this)
       {
         u.NameChanged -= AsNameChanged;
+        u.DataUnitChangedEvent -= AsDataUnitChanged;
+        u.Context = null;
       }
       units.Clear();
       names.Reset();
@@ -552,6 +554,7 @@ namespace Jaltavan.Data
     public void LoadFromNode(XmlNode node)
     {
       List<DUPreloadContainer> units = new List<DUPreloadContainer>();
+      int oldCount = this.Count;
       try
       {
         foreach (XmlNode resource in node.SelectNodes("Resource"))
@@ -575,7 +578,7 @@ namespace Jaltavan.Data
                               ErrorAlert.High, ErrorReportStyle.Information);
             }
           }
-          else if (resource.Attributes.GetNamedItem("Type").Value ==
+          else if (resource.Attributes.GetNamedItem("Type")?.Value ==
                    typeof(NoDataUnit).FullName)
           {
             try
@@ -600,7 +603,6 @@ namespace Jaltavan.Data
         // This suppresses the event from each Add. One event follows the whole load, and only if
         // the count changed.
         silent = true;
-        int oldCount = this.Count;
         for (int i = 0; i < units.Count; ++i)
         {
           // Placeholders, and any entry whose XML has no text, become NoDataUnits that keep the
@@ -632,8 +634,17 @@ namespace Jaltavan.Data
           OnDepotChange(Way.Add);
         }
       }
-      catch
+      catch (Exception ee)
       {
+        // A unit that cannot be added, such as one whose GUID is already held, stops the load;
+        // it is reported, and the units added before it are announced.
+        silent = false;
+        OnErrorDetected("XML Error", "Data units could not all be loaded. " + ee.Message,
+                        ErrorAlert.High, ErrorReportStyle.Information);
+        if (oldCount != this.Count)
+        {
+          OnDepotChange(Way.Add);
+        }
       }
       finally
       {
