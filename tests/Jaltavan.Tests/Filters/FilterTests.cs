@@ -129,6 +129,16 @@ namespace Jaltavan.Tests.Filters
             double[] expected = { 0.5, 1.5, 2.5, 3.5, 4.5, 5.5 };
             for (int i = 0; i < expected.Length; i++)
                 Assert.Equal(expected[i], unit[(SetType)(i / 2)].Data[i % 2, 0], 9);
+
+            // Saved and read back, it keeps its feature, its coefficients and its off switch.
+            f.Active = false;
+            f.SelectedFeature = 2;
+            f.Filter = new Jaltavan.Maths.Filters.DigitalFilter("Filters", "Step", new double[] { 1, -1 });
+            FIRFilterGUI back = new FIRFilterGUI();
+            back.FromXml(f.ToXml());
+            Assert.Equal(2, back.SelectedFeature);
+            Assert.Equal(new double[] { 1, -1 }, back.Filter.FilterData);
+            Assert.False(back.Active);
         }
 
         [Fact]

@@ -13,9 +13,11 @@ namespace Jaltavan.Plugins {
 
 	public partial class FIR : CoreUnitFilter {
 		public override XmlDocument ToXml() {
-			// The producer gets only the guid and the type, so no filter settings are written into
-			// this document.
+			// The base settings, the filtered feature and the filter's coefficients are written.
 			XMLProducer returnvalue    = new XMLProducer(guid, typeof(FIR), false);
+			returnvalue.EncloseBaseXML(base.ToXml());
+			returnvalue.WriteElementString("Feature", XmlConvert.ToString(selectedFeature));
+			returnvalue.WriteRaw(df.ToXml().DocumentElement.OuterXml);
 			return(returnvalue.Close());
 		}
 		/// <summary>
@@ -32,6 +34,11 @@ namespace Jaltavan.Plugins {
 				this.OnErrorDetected("XML Error.", 
 					"Can't load base class XML. Sorry.", ErrorAlert.Fatal, ErrorReportStyle.OnceInAWhile);
 			}
+			XmlNode root = XMLProducer.RootNode(xml);
+			if (root["Feature"] != null)
+				selectedFeature = XmlConvert.ToInt32(root["Feature"].InnerText);
+			if (root["DigitalFilter"] != null)
+				df.FromXml(root["DigitalFilter"]);
 		}
 	}
 }
