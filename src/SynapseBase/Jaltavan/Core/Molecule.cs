@@ -1127,7 +1127,7 @@ namespace Jaltavan.Core
                         } else {
                             //add links to same port on where this port may affect input / may not be affected by input
                             foreach (Link lk in GetAllLinksFrom(d_o.Atom, src.Port)) {
-                                if (((lk.From is HasPortDependences ? (((HasPortDependences)lk.From).PortDependences) : 0) & (PortDependences.InputsCanNotBeSet)) == 0) {
+                                if (((lk.To is HasPortDependences ? (((HasPortDependences)lk.To).PortDependences) : 0) & (PortDependences.InputsCanNotBeSet)) == 0) {
                                     hot.TryGetValue((Atom)lk.To, out bool[] don);
                                     if (don == null || !don[0] && !don[lk.ToPort + 1])
                                         qq_0.Enqueue(new Keeper(lk, true));
