@@ -165,6 +165,16 @@ namespace Jaltavan.Tests.PostProcess
                 Assert.Equal(weights, layer.DataMatrix.data);
                 Assert.Equal(epoch, cs.CurrentEpoch);
                 Assert.Equal(got[0], got[1]);
+
+                // A probe refused for too many outputs keeps its panel off when shown again.
+                ConfigManager.SetParam("Probe_MaxOutFeatures", 0);
+                ProbeGUI gui = (ProbeGUI)probe.Control;
+                try { gui.Reload(); }
+                finally { ConfigManager.Remove("Probe_MaxOutFeatures"); }
+                gui.Activate(null);
+                System.Windows.Forms.Control split = (System.Windows.Forms.Control)typeof(ProbeGUI)
+                    .GetField("mainSplit", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(gui);
+                Assert.False(split.Enabled);
             });
         }
     }

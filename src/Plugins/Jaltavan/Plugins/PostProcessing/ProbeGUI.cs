@@ -456,7 +456,8 @@ namespace Jaltavan.Plugins.PostProcessing
 				mainSplit.Enabled = false;
 				return;
 			}
-			mainSplit.Enabled = true ;
+			// The panel stays off while the output table was refused, as Reload left it.
+			mainSplit.Enabled = outputSplit.Panel1.Controls.Contains( obw );
 		}
 
 		#endregion
