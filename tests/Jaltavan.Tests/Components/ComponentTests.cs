@@ -198,6 +198,14 @@ namespace Jaltavan.Tests.Components
             Assert.Equal(0, b.GetPixel(15, 15).G);
             Assert.Equal(255, b.GetPixel(45, 15).G);
             Assert.InRange(b.GetPixel(75, 15).G, 100, 160);
+
+            // Differences of either sign add up: of units at (0, 0), (3, -3) and (1, 1) the middle
+            // one is farthest from the others.
+            som.Inputs = new[] { 2 };
+            som.DataMatrix = M(2, 3, 0, 3, 1, 0, -3, 1);
+            c.DrawToBitmap(b, new System.Drawing.Rectangle(0, 0, 90, 30));
+            Assert.InRange(b.GetPixel(45, 15).G, 200, 255);
+            Assert.InRange(b.GetPixel(75, 15).G, 0, 50);
         }
     }
 }

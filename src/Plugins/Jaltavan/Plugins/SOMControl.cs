@@ -216,9 +216,9 @@ namespace Jaltavan.Plugins
                         a = dad.DataMatrix[false, prot];
                         b = dad.DataMatrix[false, prot2];
                         diff = a - b;
-                        // The difference is summed over its components before the absolute value,
-                        // so positive and negative differences can cancel.
-                        sum = diff.Sum(true);
+                        // The absolute differences are summed over the components, so differences
+                        // of either sign add up.
+                        sum = diff.Abs().Sum(true);
                         abs = sum.Abs();
 
                         umatrix[currX, currY] += strength * abs[0, 0];
