@@ -59,6 +59,13 @@ namespace Jaltavan.Tests.Data
             unit.ReCalc(true);
             Assert.Equal(6, unit.TrainingSet.Rows);
             Assert.Equal(new double[] { 7 }, unit.ValidationSet.Data.data);
+
+            // Reading again closes the connection of the read before.
+            SQLFormat again = Format("SELECT id FROM readings", StringHandle.Remove);
+            again.FillData(unit);
+            System.Data.SqlClient.SqlConnection first = again.Connection;
+            again.FillData(unit);
+            Assert.Equal(System.Data.ConnectionState.Closed, first.State);
         }
 
         [Fact]

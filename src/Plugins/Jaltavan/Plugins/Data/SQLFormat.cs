@@ -139,6 +139,8 @@ namespace Jaltavan.Plugins.Data
 		{
 			try
 			{
+				// The connection of an earlier fill is closed before it is replaced.
+				if (con != null) con.Dispose();
 				con = new SqlConnection(BuildConnectionString());
 				con.Open();
 			}
