@@ -82,6 +82,13 @@ namespace Jaltavan.Tests.Optimization
             Chromosome[] same = never.Cross(father, mother);
             Assert.Same(father, same[0]);
             Assert.Same(mother, same[1]);
+
+            // In proportion to fitness: a father three times as fit gives about three genes in four.
+            double[] three = new double[400], one = new double[400];
+            for (int i = 0; i < 400; i++) { three[i] = 3; one[i] = 1; }
+            Chromosome[] kids = new CrossoverFitnessProprotional(new FirstGene()).Cross(Make(three), Make(one));
+            int fathers = Array.FindAll(Values(kids[0]), v => v == 3).Length + Array.FindAll(Values(kids[1]), v => v == 3).Length;
+            Assert.InRange(fathers, 520, 680);
         }
 
         [Fact]

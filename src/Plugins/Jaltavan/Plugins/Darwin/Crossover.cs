@@ -146,15 +146,15 @@ namespace Jaltavan.Plugins.Darwin
                     {
                         double tmp = rg.NextDouble();
                         // For example shares 0.7 and 0.3 give the fitter parent each gene with
-                        // chance 0.3 and the weaker parent with chance 0.7. With equal shares
-                        // every gene comes from the mother.
-                        if (tmp >= cp[0])
+                        // chance 0.7 and the weaker parent with chance 0.3. With equal shares
+                        // each parent gives half the genes.
+                        if (tmp < cp[0])
                         {
                             children[i].Genes[j] = pcf > pwm ? father[j] : mother[j];
                         }
                         else
                         {
-                            children[i].Genes[j] = pcf < pwm ? father[j] : mother[j];
+                            children[i].Genes[j] = pcf > pwm ? mother[j] : father[j];
                         }
                     }
             }
