@@ -628,28 +628,23 @@ namespace Jaltavan.Data
         // Sorts the whole list, including units held before the load, using the live Dependencies
         // objects. List.Sort is unstable, so pairs that compare equal may swap.
         this.units.Sort(new Comparison<DataUnit>(Cmp));
-        silent = false;
-        if (oldCount != this.Count)
-        {
-          OnDepotChange(Way.Add);
-        }
       }
       catch (Exception ee)
       {
-        // A unit that cannot be added, such as one whose GUID is already held, stops the load;
-        // it is reported, and the units added before it are announced.
-        silent = false;
+        // A unit that cannot be added, such as one whose GUID is already held, stops the load
+        // and is reported.
         OnErrorDetected("XML Error", "Data units could not all be loaded. " + ee.Message,
                         ErrorAlert.High, ErrorReportStyle.Information);
+      }
+      finally
+      {
+        // Runs on every exit, so a failed load cannot leave events suppressed, and the units
+        // added before a failure are announced too.
+        silent = false;
         if (oldCount != this.Count)
         {
           OnDepotChange(Way.Add);
         }
-      }
-      finally
-      {
-        // Runs on every exit, so a failed load cannot leave events suppressed.
-        silent = false;
       }
     }
 
