@@ -83,6 +83,14 @@ namespace Jaltavan.Tests.Data
             noDates.FillData(unit);
             Assert.Equal(new[] { "id" }, ((NamedSignal)unit.InputBuffer[0]).ColumnDescriptors);
 
+            // NULL text expands as an empty value and a NULL date stays 0; a value that two text
+            // columns share gets a column for each.
+            sql.Execute(db, "INSERT INTO readings (id) VALUES (9)");
+            Format("SELECT id, name, name AS other, taken FROM readings WHERE id = 2 OR id = 9", StringHandle.Expand).FillData(unit);
+            s = (NamedSignal)unit.InputBuffer[0];
+            Assert.Equal(new[] { "id", "taken", "C_blue", "C_", "C_other_blue", "C_other_" }, s.ColumnDescriptors);
+            Assert.Equal(new double[] { 9, 0, 0, 1, 0, 1 }, Row(s, 1));
+
             string error = null;
             SQLFormat bad = Format("SELECT nothing FROM nowhere", StringHandle.Remove);
             bad.ErrorDetected += (sender, e) => error = e.ErrorType;

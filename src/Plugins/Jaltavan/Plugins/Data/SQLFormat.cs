@@ -237,6 +237,9 @@ namespace Jaltavan.Plugins.Data
 						Matrix m = new Matrix(0, 0);
 						for (int i = 0; i < dt.Rows.Count; i++)
 						{
+							// A NULL date is left at 0, as a NULL number is.
+							if (dt.Rows[i][dc] is DBNull)
+								continue;
 							double[] daTa = dateConverter.Convert((DateTime)dt.Rows[i][dc]);
 							if (m.Columns == 0)
 								m = new Matrix(dt.Rows.Count, daTa.Length);
@@ -343,7 +346,7 @@ namespace Jaltavan.Plugins.Data
 			Dictionary<string, double> newcolumns = new Dictionary<string, double>();
 			//first part, create the expansion table...
 			foreach (DataRow dr in dt.Rows)
-				newcolumns[((string)dr[column]).Trim()] = 1;
+				newcolumns[Convert.ToString(dr[column]).Trim()] = 1;
 			// the three different approaches...
 			if (options == StringHandle.Enumerate)
 			{
@@ -358,7 +361,7 @@ namespace Jaltavan.Plugins.Data
 				DataColumn newc = new DataColumn(name, typeof(double));
 				dt.Columns.Add(newc);
 				for (int i = 0; i < dt.Rows.Count; i++)
-					dt.Rows[i][newc] = newcolumns[((string)dt.Rows[i][column]).Trim()];
+					dt.Rows[i][newc] = newcolumns[Convert.ToString(dt.Rows[i][column]).Trim()];
 				name = column.ColumnName;
 				dt.Columns.Remove(column);
 				newc.ColumnName = name;
@@ -374,12 +377,15 @@ namespace Jaltavan.Plugins.Data
 					// The prefix and encoding give each value a valid and distinct column name,
 					// e.g. "red" becomes "C_red".
 					string name = XmlConvert.EncodeName("C_" + s);
+					// A value that an earlier string column shares is named after its column too.
+					if (dt.Columns.Contains(name))
+						name = XmlConvert.EncodeName("C_" + column.ColumnName + "_" + s);
 					DataColumn newc = new DataColumn(name, typeof(double));
 					newc.Caption = XmlConvert.DecodeName(name);
 					dt.Columns.Add(newc);
 					for (int r = 0; r < dt.Rows.Count; r++)
 					{
-						string t = (string)dt.Rows[r][column];
+						string t = Convert.ToString(dt.Rows[r][column]);
 						if (s == t.Trim())
 							dt.Rows[r][newc] = 1;
 						else
