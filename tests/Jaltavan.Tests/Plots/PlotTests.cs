@@ -107,6 +107,17 @@ namespace Jaltavan.Tests.Plots
             Matrix m = (Matrix)typeof(ConfusionPlot).GetField("data", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plot);
             Assert.Equal(new[] { 1.0, 0, 0, 1 }, m.data);
 
+            // Too narrow for "100.0%", the cells are shaded: 100 percent black, 0 white.
+            ConfusionPlot small = new ConfusionPlot { Data = m, Names = new[] { "a", "b" }, Size = new Size(80, 80) };
+            using (Bitmap shot = new Bitmap(80, 80))
+            {
+                using (Graphics g = Graphics.FromImage(shot))
+                    typeof(ConfusionPlot).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(small, new object[] { new System.Windows.Forms.PaintEventArgs(g, new Rectangle(0, 0, 80, 80)) });
+                Assert.Equal(0, shot.GetPixel(24, 24).R);
+                Assert.Equal(255, shot.GetPixel(56, 24).R);
+            }
+
             // Output vs target plots each sample: the data's first feature on the target axis,
             // the output's on the other.
             term.Disply = DeltaTermGUI.DiplayType.Output_vs_Target;

@@ -168,8 +168,8 @@ namespace Jaltavan.Plugins
                     {
                         const double maxpercent = 100.0 / 255;
                         // Clamped to 0..255 below because Color.FromArgb throws outside that
-                        // range. For example, 50% gives 255 - 19 = 236.
-                        int brightness = 255 - (int)(maxpercent * percent);
+                        // range. For example, 50% gives 255 - 127 = 128 and 100% gives black.
+                        int brightness = 255 - (int)(percent / maxpercent);
                         brightness = brightness < 0 ? 0 : brightness;
                         brightness = brightness > 255 ? 255 : brightness;
                         Color color = Color.FromArgb(brightness, brightness, brightness);
