@@ -130,6 +130,13 @@ namespace Jaltavan.Tests.Filters
             for (int i = 0; i < expected.Length; i++)
                 Assert.Equal(expected[i], unit[(SetType)(i / 2)].Data[i % 2, 0], 9);
 
+            // Coefficients typed in the settings filter the data from then on.
+            Jaltavan.Settings.Setting<string> coefficients = (Jaltavan.Settings.Setting<string>)f.GetSettings().Find(x => x.Name == "Filter");
+            coefficients.Value = "[1 -1]";
+            coefficients.OnValueChanged();
+            unit.ReCalc(false);
+            Assert.All(unit[SetType.Validation].Data.data, y => Assert.Equal(1, y, 9));
+
             // Saved and read back, it keeps its feature, its coefficients and its off switch.
             f.Active = false;
             f.SelectedFeature = 2;

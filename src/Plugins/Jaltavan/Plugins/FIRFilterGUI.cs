@@ -60,8 +60,8 @@ namespace Jaltavan.Plugins
         {
             SettingTable table = new SettingTable();
 
-            // Only the feature setting has a callback; choosing a feature stores its index and
-            // raises OnFilterChanged so downstream units see the new selection.
+            // Each setting stores its value and raises OnFilterChanged so downstream units see
+            // the change.
             table["FIR", "Feature"] = new Jaltavan.Settings.Common.SettingIndexedStringList(this.SelectedFeature, this.IncommingInfo.GetNames(),
                 "Feature to be filtered",
                 delegate(int f)
@@ -71,14 +71,20 @@ namespace Jaltavan.Plugins
                 });
 
 
-            // The filter setting always starts from "[0.5 -0.5]", not from the current
-            // coefficients, and no callback is attached, so edits here do not reach the filter
-            // through this table.
-            table["FIR", "Filter"] = new SettingString("[0.5 -0.5]",
-                "Digital filter. For complex numbers interleave: [ re(x) im(x) re(y) im(y)...]");
-            // Starts from the current Complex flag but has no callback.
+            table["FIR", "Filter"] = new SettingString(Jaltavan.Maths.Filters.DigitalFilter.SerDblArray(this.Filter.FilterData),
+                "Digital filter. For complex numbers interleave: [ re(x) im(x) re(y) im(y)...]",
+                delegate(string s)
+                {
+                    this.Filter.FilterData = Jaltavan.Maths.Filters.DigitalFilter.DeSerDblArray(s);
+                    OnFilterChanged();
+                });
             table["FIR", "Complex"] = new SettingBool(this.Complex,
-                "Marks if the filter vector consists of complex numbers");
+                "Marks if the filter vector consists of complex numbers",
+                delegate(bool c)
+                {
+                    this.Complex = c;
+                    OnFilterChanged();
+                });
             return table;
         }
     }
