@@ -256,14 +256,13 @@ namespace Jaltavan.Tests.Plots
             control.Size = new Size(120, 120);
             Bitmap b = new Bitmap(120, 120);
             // libgdiplus ignores the plotter's mapping of values onto its box, so points land at
-            // (sample, -value); the shift brings them into view. The second paint has 116 samples.
-            for (int k = 0; k < 2; k++)
-                using (Graphics g = Graphics.FromImage(b))
-                {
-                    g.TranslateTransform(0, 60);
-                    typeof(System.Windows.Forms.Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
-                        .Invoke(control, new object[] { new System.Windows.Forms.PaintEventArgs(g, new Rectangle(0, 0, 120, 120)) });
-                }
+            // (sample, -value); the shift brings them into view. The first paint has 116 samples.
+            using (Graphics g = Graphics.FromImage(b))
+            {
+                g.TranslateTransform(0, 60);
+                typeof(System.Windows.Forms.Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(control, new object[] { new System.Windows.Forms.PaintEventArgs(g, new Rectangle(0, 0, 120, 120)) });
+            }
             int redColumns = 0;
             for (int x = 0; x < b.Width; x++)
                 for (int y = 0; y < b.Height; y++)

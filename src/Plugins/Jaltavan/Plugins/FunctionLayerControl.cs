@@ -68,10 +68,8 @@ namespace Jaltavan.Plugins
                 int smi = (this.Height/num);
 			    int sma = (this.Width/2);
                 
-                // Uses the column count from the previous paint, because cols is only updated on
-                // the next line; the first paint still sees the initial -5.
-                target.RenderFunction((Width-4)/cols);
                 cols = num;
+                target.RenderFunction((Width-4)/cols);
                 Matrix input = target.matrix;
                 ColorSet col = new ColorSet(new Color[]{Color.DarkGreen});
 
