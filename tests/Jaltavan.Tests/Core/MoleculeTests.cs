@@ -43,18 +43,26 @@ namespace Jaltavan.Tests.Core
             end.Inputs = new[] { 1 };
             Training.TrainingTests.Put(net, source, new BlockPropagator(), new StepUpdate());
             Training.TrainingTests.Put(net, end, new BlockPropagator(), new StepUpdate());
+            // Added as the public Add does it, with no propagator or back rule yet.
+            ZeroEmitter added = new ZeroEmitter();
+            added.Outputs = new[] { 1 };
+            net.Add(null, added, null);
             CompatiblesqueLibrary<UpdateRule> rules = SysLib.UpdateRuleLib;
+            CompatiblesqueLibrary<Propagator> propagators = SysLib.PropagatorLib;
             SysLib.UpdateRuleLib = new CompatiblesqueLibrary<UpdateRule>(new[] { typeof(StepUpdate), typeof(NoUpdateRule) }, typeof(NoUpdateRule));
+            SysLib.PropagatorLib = new CompatiblesqueLibrary<Propagator>(new[] { typeof(BlockPropagator) }, typeof(BlockPropagator));
             try
             {
                 Assert.True(net.HasNonCompatibles());
                 Assert.True(net.ReplaceWithCompatible(null));
                 Assert.IsType<NoUpdateRule>(net.GetBackwardRule(source));
                 Assert.IsType<NoUpdateRule>(net.GetBackwardRule(end));
+                Assert.IsType<BlockPropagator>(net.GetPropagator(added));
             }
             finally
             {
                 SysLib.UpdateRuleLib = rules;
+                SysLib.PropagatorLib = propagators;
             }
         }
     }

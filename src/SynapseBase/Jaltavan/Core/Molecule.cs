@@ -1244,11 +1244,11 @@ namespace Jaltavan.Core
             foreach (Attrib at in new List<Attrib>(construct.Values))
             {
                 Attrib a = at;
-                if (!a.fRule.IsCompatible(a.atom, consys))
+                if (a.fRule == null || !a.fRule.IsCompatible(a.atom, consys))
                     a.fRule = SysLib.UpdateRuleLib.GetCompatible(a.atom, consys);
-                if (!a.prop.IsCompatible(a.atom, consys))
+                if (a.prop == null || !a.prop.IsCompatible(a.atom, consys))
                     a.prop = SysLib.PropagatorLib.GetCompatible(a.atom, consys);
-                if (!a.bRule.IsCompatible((Atom)a.prop, consys))
+                if (a.bRule == null || !a.bRule.IsCompatible((Atom)a.prop, consys))
                     a.bRule = SysLib.UpdateRuleLib.GetCompatible((Atom)a.prop, consys);
                 construct[a.atom] = a;
             }
