@@ -74,6 +74,16 @@ namespace Jaltavan.Tests.Plots
             Assert.Equal(3.1, surface.YAxis1.WorldMax, 12);
             Assert.Equal(2, surface.XAxis1.WorldMax);
 
+            // A back plot over its limit draws every delta-th row: 10 rows at limit 4 give 4.
+            Jaltavan.Plugins.Plots.BackPlot back = new Jaltavan.Plugins.Plots.BackPlot();
+            back.BufferRetreiver = () => new[] { new Matrix(10, 1) };
+            back.Dirty = true;
+            back.Limit = 4;
+            back.Control.ReDraw();
+            surface = (NPlot.Windows.PlotSurface2D)typeof(Jaltavan.Plugins.Plots.PlotGui<Jaltavan.Plugins.Plots.BackPlot>)
+                .GetField("plotSurface", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(back.Control);
+            Assert.Equal(4, surface.XAxis1.WorldMax);
+
             // A lazy buffer made longer after an epoch was handed out still gives that epoch.
             Jaltavan.Plugins.Plots.VsPlot lazy = new Jaltavan.Plugins.Plots.VsPlot();
             lazy.BufferMode = BufferingReceiver.BufferStyle.LazyEpoch;

@@ -45,6 +45,10 @@ namespace Jaltavan.Plugins.Plots
             {
                 return;
             }
+            // Above the limit every delta-th row is kept, as the value/sample plot does, so at
+            // most Limit rows are drawn; the default 0 draws them all.
+            if (host.Limit > 0 && buf.Rows > host.Limit)
+                buf = buf.GetRows(Integer.Array(0, buf.Rows / host.Limit, host.Limit * (buf.Rows / host.Limit)));
 
             // Detects if the data rank has changed. Then we rebuild the plot by
             // adding and removing plots.
