@@ -115,6 +115,20 @@ namespace Jaltavan.Tests.Filters
             m = unit[SetType.Testing].Data;
             for (int r = 0; r < 2; r++)
                 Assert.Equal(m[r, 0], m[r, 1] + m[r, 2] + m[r, 3], 9);
+
+            // Another wavelet chosen in the settings tells the unit that its output is stale.
+            int changes = 0;
+            f.FilterChanged += x => changes++;
+            Jaltavan.Settings.Setting<int> wavelet = (Jaltavan.Settings.Setting<int>)f.GetSettings().Find(x => x.Name == "Wavelet");
+            wavelet.Value = 1;
+            wavelet.OnValueChanged();
+            Assert.Equal(1, changes);
+
+            // Saved and read back, it keeps the feature it decomposes.
+            f.SelectedFeature = 1;
+            DWTFilterGUI back = new DWTFilterGUI();
+            back.FromXml(f.ToXml());
+            Assert.Equal(1, back.SelectedFeature);
         }
 
         // The three sets are filtered as one sequence and each gets its own part of it back.

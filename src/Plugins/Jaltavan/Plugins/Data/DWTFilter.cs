@@ -262,6 +262,7 @@ namespace Jaltavan.Plugins.Data
             XMLProducer x = new XMLProducer(guid, this.GetType(), false);
             x.EncloseBaseXML(base.ToXml());
             x.WriteElementString("Level", XmlConvert.ToString(lev));
+            x.WriteElementString("Feature", XmlConvert.ToString(selectedFeature));
          
             if (df != null)
             {
@@ -294,6 +295,8 @@ namespace Jaltavan.Plugins.Data
                 // If Level cannot be read, the wavelet is not loaded either, and the outer catch
                 // reports a parse error.
                 lev = int.Parse(xn.SelectSingleNode("Level").InnerText);
+                if (xn["Feature"] != null)
+                    selectedFeature = XmlConvert.ToInt32(xn["Feature"].InnerText);
                 try
                 {
                     df = new DigitalFilter();

@@ -106,6 +106,7 @@ namespace Jaltavan.Plugins.Data
                     filters = new List<string>(WaveletManager.GetWaveletNames(families[idx]));
                     
                     WaveletFilter = WaveletManager.Get(families[idx], filters[0]);
+                    OnFilterChanged();
                 });
 
             // This choice list is built once from the filters current when the table is made; a
@@ -118,6 +119,7 @@ namespace Jaltavan.Plugins.Data
                     // Uses families[wavfam], so the wavelet is looked up in the last family chosen
                     // through the Family setting.
                     WaveletFilter = WaveletManager.Get(families[wavfam], filters[idx]);
+                    OnFilterChanged();
                 });
 
             t["DWT", "Level"] = new SettingInt(DecompLevel, "Level of decomposition.",
