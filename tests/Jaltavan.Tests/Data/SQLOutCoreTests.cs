@@ -55,8 +55,8 @@ namespace Jaltavan.Tests.Data
             o.Database = db + "b";
             Assert.True(o.CreateDatabase(o.Database, out msg), msg);
             Assert.True(o.CreateTable(o.Destination, 3, out msg), msg);
-            Assert.True(o.Write(new Matrix(1, 3)));
-            Assert.Equal(1, sql.Execute(o.Database, "SELECT c0 FROM Syn_resulttable").Rows.Count);
+            Assert.True(o.Write(new Matrix(1, 3), new Matrix(2, 3)));
+            Assert.Equal(3, sql.Execute(o.Database, "SELECT c0 FROM Syn_resulttable").Rows.Count);
         }
 
         [Fact]

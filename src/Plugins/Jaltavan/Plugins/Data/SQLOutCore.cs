@@ -164,7 +164,8 @@ namespace Jaltavan.Plugins.Data
                     // MatrixReader streams the rows by position, so the destination table needs
                     // its columns in the same order as the matrix columns and of a type that
                     // accepts double.
-                    destBulkcopy.WriteToServer(new MatrixReader(data[0]));
+                    foreach (Matrix m in data)
+                        destBulkcopy.WriteToServer(new MatrixReader(m));
                     destBulkcopy.Close();
                 }
                 catch
