@@ -77,7 +77,7 @@ namespace Jaltavan.Tests.Wizards
         // What BasicWizard does for the start page's "function modelling" and the other two: the
         // data stage on the unit, the target (t unless others are named) as output, then the
         // wizard's panes and Finish.
-        static void RunWizard(Jaltavan.Synapse.Synapse main, string name, Structure structure, DataUnit unit, params string[] target)
+        static EndStage RunWizard(Jaltavan.Synapse.Synapse main, string name, Structure structure, DataUnit unit, params string[] target)
         {
             if (target.Length == 0) target = new[] { "t" };
             EndStage wizard = (EndStage)GSysLib.WizardLib.GetInstance(name);
@@ -103,6 +103,7 @@ namespace Jaltavan.Tests.Wizards
             wizard.HandleNext(null, null);
             Assert.Equal("ProblemConfigurePane", area.Controls[0].GetType().Name);
             wizard.HandleFinish(null, null);
+            return wizard;
         }
 
         [Fact]
@@ -143,7 +144,12 @@ namespace Jaltavan.Tests.Wizards
                 Structure structure = main.nexus.Solution.GetWorkAreas()[0].Structure;
                 Jaltavan.Tests.PostProcess.ProbeTests.Box(structure, new Jaltavan.Plugins.WeightLayerGUI());
                 Jaltavan.Tests.PostProcess.ProbeTests.Box(structure, new Jaltavan.Plugins.DeltaTermGUI());
-                RunWizard(main, "Jaltavan.Plugins.Wizards.StaticWizard", structure, Csv());
+                // 120 rows of two inputs: the data size counts 60 rows a column, 3 in 100.
+                string rows = "a,b,t\n";
+                for (int i = 0; i < 120; i++)
+                    rows += i % 2 + "," + i % 3 + "," + i % 5 + "\n";
+                EndStage wizard = RunWizard(main, "Jaltavan.Plugins.Wizards.StaticWizard", structure, Csv(rows));
+                Assert.Equal(3, ((Jaltavan.Plugins.Wizards.StaticWizard)wizard).datasize);
 
                 Assert.NotEmpty(structure.GLinks);
                 Assert.All(structure.GLinks, l => Assert.True(l.Valid, l.ToString()));

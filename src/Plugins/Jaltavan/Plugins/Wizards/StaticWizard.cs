@@ -374,9 +374,9 @@ namespace Jaltavan.Plugins.Wizards
 			// More than 100 selected columns clamps to 100.
 			featurespacesize = (int)qs(selCols, 0, 100, 0, 100);
 
-			// Division binds before addition, so only the validation rows are divided by the
-			// column count. With zero selected input columns this throws a divide-by-zero.
-			int selRows = dwz.InData.Info.RowsIn(SetType.Training) + dwz.InData.Info.RowsIn(SetType.Validation) / selCols;
+			// The training and validation rows per selected column; the features page lets no
+			// one go on with no column selected.
+			int selRows = (dwz.InData.Info.RowsIn(SetType.Training) + dwz.InData.Info.RowsIn(SetType.Validation)) / selCols;
 			// 2000 or more rows map to the maximum of 100.
 			datasize = (int)qs(selRows, 0, 100, 0, 2000);
 		}
